@@ -1,0 +1,138 @@
+// Stand-in for the Unity engine, written for this project: networking part.
+// UnityWebRequest makes a real HTTP request with HttpClient in the background; the operation the
+// game yields on is done when the request ends (with no network: ConnectionError and an error text).
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler : IDisposable
+    {
+        volatile byte[] bytes;
+        public bool isDone { get; internal set; }
+        public byte[] data { get { return bytes; } }
+        public string text { get { var b = bytes; return b == null ? null : Encoding.UTF8.GetString(b); } }
+        internal void Receive(byte[] received) { bytes = received; }
+        public void Dispose() { }
+    }
+
+    public class DownloadHandlerBuffer : DownloadHandler { }
+
+    public class UnityWebRequestAsyncOperation : CustomYieldInstruction
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+        public bool isDone { get { return webRequest.isDone; } }
+        public float progress { get { return webRequest.isDone ? 1f : 0f; } }
+        public override bool keepWaiting { get { return !webRequest.isDone; } }
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
+
+        static readonly HttpClient client = new HttpClient();
+
+        public string url;
+        public string method = "GET";
+        public DownloadHandler downloadHandler;
+        public int timeout;
+        volatile bool done;
+        volatile string errorText;
+        Result state = Result.InProgress;
+        long code;
+        CancellationTokenSource cancel;
+        UnityWebRequestAsyncOperation operation;
+
+        public UnityWebRequest() { }
+        public UnityWebRequest(string url) { this.url = url; }
+        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler)
+        { this.url = url; this.method = method; this.downloadHandler = downloadHandler; }
+
+        public static UnityWebRequest Get(string uri)
+        {
+            return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer());
+        }
+
+        // result, error and responseCode are written before done, and read after it.
+        public bool isDone { get { return done; } }
+        public Result result { get { return done ? state : Result.InProgress; } }
+        public string error { get { return done ? errorText : null; } }
+        public long responseCode { get { return done ? code : 0; } }
+        public float downloadProgress { get { return done ? 1f : (operation == null ? -1f : 0f); } }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent.");
+            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            cancel = new CancellationTokenSource();
+            if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
+            var token = cancel.Token;
+            Task.Run(() => Run(token));
+            return operation;
+        }
+
+        async Task Run(CancellationToken token)
+        {
+            Result r;
+            string err = null;
+            try
+            {
+                using (var request = new HttpRequestMessage(new HttpMethod(method), url))
+                using (var response = await client.SendAsync(request, token).ConfigureAwait(false))
+                {
+                    code = (long)response.StatusCode;
+                    byte[] body = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
+                    if (downloadHandler != null) downloadHandler.Receive(body);
+                    if (response.IsSuccessStatusCode) r = Result.Success;
+                    else
+                    {
+                        r = Result.ProtocolError;
+                        err = "HTTP/" + response.Version + " " + code + " " + response.ReasonPhrase;
+                    }
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                r = Result.ConnectionError;
+                err = timeout > 0 && !aborted ? "Request timeout" : "Request aborted";
+            }
+            catch (Exception e)
+            {
+                r = Result.ConnectionError;
+                err = e.InnerException != null && !e.Message.Contains(e.InnerException.Message) ? e.Message + " (" + e.InnerException.Message + ")" : e.Message;
+            }
+            if (downloadHandler != null) downloadHandler.isDone = true;
+            Finish(r, err);
+        }
+
+        volatile bool aborted;
+        readonly object gate = new object();
+        void Finish(Result r, string err)
+        {
+            lock (gate)
+            {
+                if (done) return;
+                state = r;
+                errorText = err;
+                done = true;
+            }
+        }
+
+        public void Abort()
+        {
+            aborted = true;
+            if (cancel != null) cancel.Cancel();
+            Finish(Result.ConnectionError, "Request aborted");
+        }
+
+        public void Dispose()
+        {
+            if (!done) Abort();
+            if (downloadHandler != null) downloadHandler.Dispose();
+        }
+    }
+}
