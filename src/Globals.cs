@@ -94,7 +94,7 @@ public class Globals : MonoBehaviour
     public static void CancelBuild()
     {
         GameObject.Find("PlacementTest").GetComponent<Placement>().ChangePlacement(0);
-        GameObject.Find("PlacementTest").GetComponent<Placement>().SelectBuild();
+        GameObject.Find("PlacementTest").GetComponent<Placement>().SelectBuild(null);
     }
 
     // Update is called once per frame

@@ -1168,7 +1168,7 @@ public class NPC : MonoBehaviour
         }
 
         // The room is released before roomID is cleared, because the call needs the old id.
-        Globals.SetRoomOwner(roomID);
+        Globals.SetRoomOwner(roomID, null);
         roomID = 0;
         
         roomObj.Clear();
@@ -1829,14 +1829,14 @@ public class NPC : MonoBehaviour
 
 
         // Once fewer than 5 seconds of stay remain, this checks every 60th frame for a passenger
-        // ship that has not begun TakeOff, and adopts the first one found.
+        // ship that has not begun CloseGate, and adopts the first one found.
         if(shuttle == null && stayTimer < 5 && Time.frameCount % 60 == 0)
         {
             for(int a = 0; a < sp_ctrl.Global_Ships.Count; a++)
             {
                 if (sp_ctrl.Global_Ships[a].scr                    
                     && sp_ctrl.Global_Ships[a].scr.Type == Trader.ShipType.Passenger
-                    && sp_ctrl.Global_Ships[a].scr.phase < Trader.ShipPhase.TakeOff)
+                    && sp_ctrl.Global_Ships[a].scr.phase < Trader.Phase.CloseGate)
                 {
                     shuttle = sp_ctrl.Global_Ships[a].scr;
                     DockObj = shuttle.Dock.gameObject;

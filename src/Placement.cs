@@ -251,7 +251,7 @@ public class Placement : MonoBehaviour
             {
                 ChangeLayer(demolishTarget.transform.Find("Object"), 0);
                 demolishTarget = null;
-                Globals.InteractText(Vector3.zero);
+                Globals.InteractText(Vector3.zero, "");
             }
         }
         if (Globals.buildMode && obj != null) Destroy(obj);
@@ -534,7 +534,7 @@ public class Placement : MonoBehaviour
                     {
                         ChangeLayer(demolishTarget.transform.Find("Object"), 0);
                         demolishTarget = null;
-                        Globals.InteractText(Vector3.zero);
+                        Globals.InteractText(Vector3.zero, "");
                     }
                 }
             }
@@ -559,7 +559,7 @@ public class Placement : MonoBehaviour
                         playerGridPos = Vector3.zero;
                     }
                     demolishTarget = null;
-                    Globals.InteractText(Vector3.zero);
+                    Globals.InteractText(Vector3.zero, "");
                     
                 }
             }
@@ -995,7 +995,7 @@ public class Placement : MonoBehaviour
             Globals.InteractDelay -= Time.deltaTime;
             if (Globals.InteractDelay <= 0)
             {
-                Globals.InteractText(Vector3.zero);
+                Globals.InteractText(Vector3.zero, "");
             }
         }
     }

@@ -39,7 +39,7 @@ public partial class sp_ctrl : MonoBehaviour {
 		// A room whose type is not 1 cannot keep a tenant, so a renting NPC is sent out whenever
 		// the room is redrawn with another type.
 		if ((room.type != 1) && (room.rent_npcId > 0)) {
-			FindNpcByID(room.rent_npcId).LeaveRoom();
+			FindNpcByID(room.rent_npcId).LeaveRoom(2);
 		}
 
 		//  Design start
@@ -397,7 +397,7 @@ public partial class sp_ctrl : MonoBehaviour {
 
 		lastCPos = Vector3.zero;
 
-		ChangeDemolish();
+		ChangeDemolish(false);
 
 		if (sel == null) {
 			return;

@@ -520,12 +520,6 @@ public partial class sp_ctrl : MonoBehaviour
 		SceneManager.LoadScene(0);    	
     }
     
-    struct ShipArDes {
-    	public int Arrive_Hour;
-    	public int Arrive_Min;
-    	public int StayForMin;
-    }
-    
     void ShipArDes_Add(int hour, int min, int stay = 30) {
     	ShipArDes data;
     	

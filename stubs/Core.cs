@@ -227,7 +227,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool enabledFlag = true;
+        internal bool enabledFlag = true;
         public bool enabled
         {
             get { return enabledFlag; }
@@ -302,6 +302,7 @@ namespace UnityEngine
                 if (c is Transform || c.destroyed) continue;
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.Attach(go);
+                if (c is Behaviour b) ((Behaviour)copy).enabledFlag = b.enabledFlag;
                 go.components.Add(copy);
                 map[c] = copy;
             }
@@ -318,7 +319,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly && !all) continue;
-                    if (!all && (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || !Serializable(f.FieldType))) continue;
+                    if (!all && (f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || !Serializable(f.FieldType))) continue;
                     yield return f;
                 }
             }
@@ -330,7 +331,7 @@ namespace UnityEngine
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
             if (t.Assembly == typeof(Object).Assembly && t.IsValueType) return true;
-            return t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && !(t.IsGenericType && !t.IsValueType);
+            return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && !(t.IsGenericType && !t.IsValueType);
         }
 
         static object CopyValue(object value, Dictionary<Object, Object> map)
@@ -352,7 +353,7 @@ namespace UnityEngine
                 return copy;
             }
             if (value is ICollection && t.GetConstructor(new[] { t }) != null) return Activator.CreateInstance(t, value);
-            if (t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly)
+            if (t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly)
             {
                 object copy = t.IsValueType ? value : Activator.CreateInstance(t, true);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))

@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         volatile byte[] bytes;
-        public bool isDone { get; internal set; }
         public byte[] data { get { return bytes; } }
         public string text { get { var b = bytes; return b == null ? null : Encoding.UTF8.GetString(b); } }
         internal void Receive(byte[] received) { bytes = received; }
@@ -21,11 +20,13 @@ namespace UnityEngine.Networking
 
     public class DownloadHandlerBuffer : DownloadHandler { }
 
+    // A CustomYieldInstruction: the request ends on another thread, and AsyncOperation's isDone is not
+    // virtual, so it could only be completed from there (raising completed off the game's thread).
     public class UnityWebRequestAsyncOperation : CustomYieldInstruction
     {
         public UnityWebRequest webRequest { get; internal set; }
         public bool isDone { get { return webRequest.isDone; } }
-        public float progress { get { return webRequest.isDone ? 1f : 0f; } }
+        public float progress { get { return webRequest.downloadProgress; } }
         public override bool keepWaiting { get { return !webRequest.isDone; } }
     }
 
@@ -38,26 +39,21 @@ namespace UnityEngine.Networking
         public string url;
         public string method = "GET";
         public DownloadHandler downloadHandler;
-        public int timeout;
-        volatile bool done;
-        volatile string errorText;
+        // Written by the request's task before done is set; read by the game after it.
+        volatile bool done, aborted;
         Result state = Result.InProgress;
+        string errorText;
         long code;
+        readonly object gate = new object();
         CancellationTokenSource cancel;
         UnityWebRequestAsyncOperation operation;
 
-        public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler)
         { this.url = url; this.method = method; this.downloadHandler = downloadHandler; }
 
-        public static UnityWebRequest Get(string uri)
-        {
-            return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer());
-        }
+        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer()); }
 
-        // result, error and responseCode are written before done, and read after it.
         public bool isDone { get { return done; } }
         public Result result { get { return done ? state : Result.InProgress; } }
         public string error { get { return done ? errorText : null; } }
@@ -69,7 +65,6 @@ namespace UnityEngine.Networking
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent.");
             operation = new UnityWebRequestAsyncOperation { webRequest = this };
             cancel = new CancellationTokenSource();
-            if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             var token = cancel.Token;
             Task.Run(() => Run(token));
             return operation;
@@ -79,45 +74,44 @@ namespace UnityEngine.Networking
         {
             Result r;
             string err = null;
+            long status = 0;
             try
             {
                 using (var request = new HttpRequestMessage(new HttpMethod(method), url))
                 using (var response = await client.SendAsync(request, token).ConfigureAwait(false))
                 {
-                    code = (long)response.StatusCode;
+                    status = (long)response.StatusCode;
                     byte[] body = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
                     if (downloadHandler != null) downloadHandler.Receive(body);
                     if (response.IsSuccessStatusCode) r = Result.Success;
                     else
                     {
                         r = Result.ProtocolError;
-                        err = "HTTP/" + response.Version + " " + code + " " + response.ReasonPhrase;
+                        err = "HTTP/" + response.Version + " " + status + " " + response.ReasonPhrase;
                     }
                 }
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (aborted)
             {
                 r = Result.ConnectionError;
-                err = timeout > 0 && !aborted ? "Request timeout" : "Request aborted";
+                err = "Request aborted";
             }
             catch (Exception e)
             {
                 r = Result.ConnectionError;
                 err = e.InnerException != null && !e.Message.Contains(e.InnerException.Message) ? e.Message + " (" + e.InnerException.Message + ")" : e.Message;
             }
-            if (downloadHandler != null) downloadHandler.isDone = true;
-            Finish(r, err);
+            Finish(r, err, status);
         }
 
-        volatile bool aborted;
-        readonly object gate = new object();
-        void Finish(Result r, string err)
+        void Finish(Result r, string err, long status)
         {
             lock (gate)
             {
                 if (done) return;
                 state = r;
                 errorText = err;
+                code = status;
                 done = true;
             }
         }
@@ -126,7 +120,7 @@ namespace UnityEngine.Networking
         {
             aborted = true;
             if (cancel != null) cancel.Cancel();
-            Finish(Result.ConnectionError, "Request aborted");
+            Finish(Result.ConnectionError, "Request aborted", 0);
         }
 
         public void Dispose()

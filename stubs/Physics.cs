@@ -19,11 +19,8 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers = true;
 
         const float Inf = float.PositiveInfinity;
         const int Def = DefaultRaycastLayers;
@@ -31,8 +28,6 @@ namespace UnityEngine
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { hitInfo = default(RaycastHit); return false; }
         public static bool Raycast(Ray ray, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { return false; }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
@@ -40,19 +35,13 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return new RaycastHit[0]; }
 
         public static bool SphereCast(Ray ray, float radius, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { return false; }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { hitInfo = default(RaycastHit); return false; }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { hitInfo = default(RaycastHit); return false; }
 
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return new RaycastHit[0]; }
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { return new RaycastHit[0]; }
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
@@ -61,8 +50,6 @@ namespace UnityEngine
         { hitInfo = default(RaycastHit); return false; }
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return false; }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents)
         { return false; }
         public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { return false; }
@@ -77,7 +64,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider;
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public class Collider : Component
@@ -158,12 +144,8 @@ namespace UnityEngine
         public bool useGravity = true;
         public float mass = 1f;
         public float drag;
-        public float angularDrag = 0.05f;
         public RigidbodyConstraints constraints;
         Vector3 force, torque;
-
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         // Forces are only added up; nothing moves the body.
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { this.force += force; }
@@ -178,7 +160,6 @@ namespace UnityEngine
     {
         public Vector3 point;
         public Vector3 normal;
-        public float separation;
         public Collider thisCollider;
         public Collider otherCollider;
     }
@@ -188,7 +169,6 @@ namespace UnityEngine
         public Collider collider;
         public Vector3 relativeVelocity;
         public ContactPoint[] contacts = new ContactPoint[0];
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public int contactCount { get { return contacts.Length; } }

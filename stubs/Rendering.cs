@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine, written for this project: rendering part (materials, textures,
-// meshes, renderers, lights, cameras, particles, quality settings, layers).
+// meshes, renderers, lights, cameras, particles, gizmos, quality settings, layers).
 // Nothing is drawn; objects only keep the values set on them.
 using System;
 using System.Collections.Generic;
@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
 
@@ -20,9 +19,7 @@ namespace UnityEngine
     public class Material : Object
     {
         public Shader shader;
-        public int renderQueue = -1;
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
@@ -37,9 +34,7 @@ namespace UnityEngine
             if (source == null) return;
             name = source.name;
             shader = source.shader;
-            renderQueue = source.renderQueue;
             foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
-            foreach (var kv in source.ints) ints[kv.Key] = kv.Value;
             foreach (var kv in source.colors) colors[kv.Key] = kv.Value;
             foreach (var kv in source.vectors) vectors[kv.Key] = kv.Value;
             foreach (var kv in source.textures) textures[kv.Key] = kv.Value;
@@ -48,6 +43,7 @@ namespace UnityEngine
             foreach (var kv in source.keywords) keywords[kv.Key] = kv.Value;
         }
 
+        // color is the "_Color" property; white until set.
         public Color color
         {
             get { return colors.TryGetValue("_Color", out var c) ? c : Color.white; }
@@ -57,15 +53,8 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
-        public bool HasProperty(string name)
-        {
-            return floats.ContainsKey(name) || ints.ContainsKey(name) || colors.ContainsKey(name)
-                || vectors.ContainsKey(name) || textures.ContainsKey(name);
-        }
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0f; }
-        public void SetInt(string name, int value) { ints[name] = value; }
-        public int GetInt(string name) { return ints.TryGetValue(name, out var v) ? v : 0; }
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) { return name == "_Color" ? color : (colors.TryGetValue(name, out var v) ? v : default(Color)); }
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
@@ -83,10 +72,9 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public int width { get; protected set; }
+        public int height { get; protected set; }
         public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
     }
 
     public class Texture2D : Texture
@@ -105,9 +93,7 @@ namespace UnityEngine
         public Color GetPixel(int x, int y)
         {
             if (width <= 0 || height <= 0) return default(Color);
-            x = Math.Clamp(x, 0, width - 1);
-            y = Math.Clamp(y, 0, height - 1);
-            return pixels[y * width + x];
+            return pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
         }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -115,7 +101,6 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++)
                     SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void Apply() { }
     }
 
@@ -130,7 +115,6 @@ namespace UnityEngine
         public Vector3[] normals = new Vector3[0];
         public Vector2[] uv = new Vector2[0];
         public int[] triangles = new int[0];
-        public int vertexCount { get { return vertices.Length; } }
 
         public void RecalculateNormals()
         {
@@ -157,9 +141,9 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
-        public bool receiveShadows = true;
         Material[] shared = new Material[0];
-        // Which renderer made each instance material (kept outside the fields, so a copied renderer owns none).
+        // Which renderer made each instance material; kept outside the fields, so a copied
+        // renderer owns none and makes its own on first read.
         static readonly ConditionalWeakTable<Material, Renderer> owners = new ConditionalWeakTable<Material, Renderer>();
 
         public Material sharedMaterial
@@ -172,14 +156,14 @@ namespace UnityEngine
             get { return (Material[])shared.Clone(); }
             set { shared = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
-        // Reading material gives this renderer its own copy of the shared material, once.
+        // Reading material gives this renderer its own copy of the shared material, once; with no
+        // material at all it gets a blank one.
         public Material material
         {
             get
             {
                 if (shared.Length == 0) shared = new Material[1];
-                shared[0] = Own(shared[0]);
-                return shared[0];
+                return shared[0] = Own(shared[0]);
             }
             set { sharedMaterial = value; }
         }
@@ -201,7 +185,7 @@ namespace UnityEngine
         }
 
         // World-space box around the mesh of this object's MeshFilter, or a point at the position.
-        public virtual Bounds bounds
+        public Bounds bounds
         {
             get
             {
@@ -236,15 +220,13 @@ namespace UnityEngine
         public Sprite sprite;
         public Color color = Color.white;
         public Vector2 size = new Vector2(1f, 1f);
-        public bool flipX, flipY;
     }
 
     public class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
-        public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
+        public float startWidth = 1f, endWidth = 1f;
         public Color startColor = Color.white, endColor = Color.white;
-        public bool useWorldSpace = true, loop;
         public int positionCount
         {
             get { return points.Length; }
@@ -256,18 +238,11 @@ namespace UnityEngine
         {
             Array.Copy(positions, points, Math.Min(positions.Length, points.Length));
         }
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, points.Length);
-            Array.Copy(points, positions, n);
-            return n;
-        }
     }
 
     public class TrailRenderer : Renderer
     {
         public float time = 5f, startWidth = 1f, endWidth = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
         public bool emitting = true;
         public void Clear() { }
     }
@@ -278,11 +253,8 @@ namespace UnityEngine
         public float intensity = 1f;
         public Color color = Color.white;
         public float range = 10f;
-        public float spotAngle = 30f;
         public LightShadows shadows = LightShadows.None;
-        public float shadowStrength = 1f;
         public int shadowCustomResolution = -1;
-        public int cullingMask = -1;
     }
 
     public class Camera : Behaviour
@@ -294,14 +266,13 @@ namespace UnityEngine
         public float farClipPlane = 1000f;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask = -1;
-        public float depth;
 
         public static Camera main
         {
             get
             {
                 foreach (var c in Object.FindObjectsOfType<Camera>())
-                    if (c != null && c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
+                    if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
         }
@@ -309,16 +280,18 @@ namespace UnityEngine
         public int pixelWidth { get { return Math.Max(1, Screen.width); } }
         public int pixelHeight { get { return Math.Max(1, Screen.height); } }
         public float aspect { get { return (float)pixelWidth / pixelHeight; } }
+        float TanHalfFov { get { return (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0); } }
 
-        // Camera-space offset (before rotation) of a screen point at forward distance z.
+        // Camera-space point (before rotation) under a screen point, at forward distance z.
         Vector3 ScreenToLocal(Vector3 p, float z)
         {
             float nx = p.x / pixelWidth * 2f - 1f, ny = p.y / pixelHeight * 2f - 1f;
             if (orthographic) return new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, z);
-            float t = (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0);
+            float t = TanHalfFov;
             return new Vector3(nx * t * aspect * z, ny * t * z, z);
         }
 
+        // The ray starts on the near plane under the screen point.
         public Ray ScreenPointToRay(Vector3 pos)
         {
             Quaternion r = transform.rotation;
@@ -327,11 +300,13 @@ namespace UnityEngine
             return new Ray(origin, dir.normalized);
         }
 
+        // pos.z is the distance in front of the camera.
         public Vector3 ScreenToWorldPoint(Vector3 pos)
         {
             return transform.position + transform.rotation * ScreenToLocal(pos, pos.z);
         }
 
+        // The result's z is the distance in front of the camera.
         public Vector3 WorldToScreenPoint(Vector3 pos)
         {
             Vector3 l = Quaternion.Inverse(transform.rotation) * (pos - transform.position);
@@ -343,8 +318,7 @@ namespace UnityEngine
             }
             else
             {
-                float t = (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0);
-                float z = Math.Abs(l.z) < 1e-6f ? 1e-6f : l.z;
+                float t = TanHalfFov, z = Math.Abs(l.z) < 1e-6f ? 1e-6f : l.z;
                 sx = l.x / (z * t * aspect);
                 sy = l.y / (z * t);
             }
@@ -363,6 +337,7 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
 
+        // The modules are views on the system: setting a value through a copy sets it on the system.
         public struct EmissionModule
         {
             readonly ParticleSystem ps;
@@ -378,23 +353,20 @@ namespace UnityEngine
             public MinMaxCurve startLifetime { get { return ps.startLifetime; } set { ps.startLifetime = value; } }
             public MinMaxCurve startSpeed { get { return ps.startSpeed; } set { ps.startSpeed = value; } }
             public MinMaxCurve startSize { get { return ps.startSize; } set { ps.startSize = value; } }
-            public bool loop { get { return ps.looping; } set { ps.looping = value; } }
         }
 
-        bool emissionEnabled = true, looping = true;
+        bool emissionEnabled = true;
         MinMaxCurve rateOverTime = 10f, startLifetime = 5f, startSpeed = 5f, startSize = 1f;
 
         public EmissionModule emission { get { return new EmissionModule(this); } }
         public MainModule main { get { return new MainModule(this); } }
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
-        public bool isStopped { get { return !isPlaying && !isPaused; } }
+        // Emit only counts the particles asked for.
         public int particleCount { get; private set; }
 
-        public void Play() { isPlaying = true; isPaused = false; }
-        public void Stop() { isPlaying = false; isPaused = false; }
-        public void Pause() { if (isPlaying) { isPlaying = false; isPaused = true; } }
-        public void Clear() { particleCount = 0; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+        public void Pause() { isPlaying = false; }
         public void Emit(int count) { particleCount += Math.Max(0, count); }
     }
 
@@ -409,12 +381,10 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static Color ambientLight = Color.black;
-        public static float ambientIntensity = 1f;
         public static bool fog;
         public static Color fogColor = Color.gray;
         public static float fogDensity = 0.01f;
         public static Material skybox;
-        public static Light sun;
     }
 
     public static class QualitySettings
@@ -423,8 +393,7 @@ namespace UnityEngine
         public static string[] names { get; set; } = { "Low", "Medium", "High" };
         public static int vSyncCount = 1;
         public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+        public static void SetQualityLevel(int index)
         {
             if (index >= 0 && index < names.Length) level = index;
         }
@@ -442,14 +411,10 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
 
-        // Names a layer, so NameToLayer and GetMask know the project's layers.
+        // Not Unity's API: names a project layer, so NameToLayer and GetMask know it.
         public static void SetLayerName(int layer, string name) { layerNames[layer] = name; }
         public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? layerNames[layer] ?? "" : ""; }
-        public static int NameToLayer(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return -1;
-            return Array.IndexOf(layerNames, name);
-        }
+        public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(layerNames, name); }
         public static int GetMask(params string[] names)
         {
             int mask = 0;
@@ -476,14 +441,12 @@ namespace UnityEngine.Animations
         public float weight;
     }
 
+    // Keeps its sources; nothing is turned.
     public class RotationConstraint : Behaviour
     {
         readonly List<ConstraintSource> sources = new List<ConstraintSource>();
-        public bool constraintActive = true;
-        public float weight = 1f;
         public int sourceCount { get { return sources.Count; } }
         public int AddSource(ConstraintSource source) { sources.Add(source); return sources.Count - 1; }
         public ConstraintSource GetSource(int index) { return sources[index]; }
-        public void RemoveSource(int index) { sources.RemoveAt(index); }
     }
 }

@@ -1,0 +1,308 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine;
+using TMPro;
+
+public partial class sp_ctrl : MonoBehaviour
+{
+	/// <summary>
+	/// One room of the station. Entries of Global_Rooms are copied, changed and stored back.
+	/// </summary>
+	public struct RoomsData
+	{
+		public int id;
+		public string name;
+		public int type;
+		public Vector3 init;
+		public Vector3 pos;
+		public Vector2 size;
+		public Color color;
+		public int lightIntensity;
+		public int rent_npcId;
+		public float lastRent;
+		public bool hidden;
+		public GameObject go;
+		public List<GameObject> frames;
+		public List<Vector2Int> grid;
+	}
+
+	//****************************//
+	//       Global lists         //
+	//****************************//
+	public static List<GameObject> Global_Objects = new List<GameObject>(0);
+	public static List<GameObject> Global_Units = new List<GameObject>(0);
+	public static List<RoomsData> Global_Rooms = new List<RoomsData>(0);
+	public static List<ShipData> Global_Ships = new List<ShipData>(0);
+	public static List<GameObject> Global_Asteroids = new List<GameObject>(0);
+
+	public List<ItemType> AirCanisters = new List<ItemType>(0);
+	public List<ItemType> EnergyPods = new List<ItemType>(0);
+	List<ItemType> MaterialCrates = new List<ItemType>(0);
+	List<GameObject> Interactables = new List<GameObject>(0);
+	public List<GameObject> LeakingObjects = new List<GameObject>(0);
+	public List<GameObject> StartingPack = new List<GameObject>(0);
+	List<ShipArDes> ShipArDes_list = new List<ShipArDes>(0);
+	List<string> consoleCmds = new List<string>(0);
+	List<string> SaveLoadFiles = new List<string>(0);
+
+	//****************************//
+	//      Structure grids       //
+	//****************************//
+	public List<GameObject>[,,] StructureList;  //[x, level, z] pieces in the cell
+	int[,,] Structures;  //1 where the cell holds structure
+	string[,,] StructureWalls;  //sides with a wall: "N", "S", "E", "W"
+	string[,,] StructureDoor;  //sides with a door
+	public int[,,] StructureRoom;  //room id of the cell
+	public int[,,] AirPressure;
+	float AirPressureTimer;
+	float gridSize = 1f;
+
+	//****************************//
+	//        Modes, state        //
+	//****************************//
+	public static bool ConstructionMode;
+	public static bool Demolish;
+	public static bool FreeCamMode;
+	public static float onLevel;
+	public bool ControlEnabled = true;
+	bool guiEnabled = true;
+	bool LockCamera = true;
+	bool ShowInteractables;
+	public float gamespeed = 1;
+	public float CanvasScale = 1;
+	public float AsteroidSpawner = 5;
+	float MeteorsTimer = 10;
+	float Gametime_Timer;
+	float GameTitleVisibleTimer;
+	string gameFile = "";
+	string SaveLoadMode = "";
+	string latestConsoleCommand = "";
+	int selectedRoomID = -1;
+	int copiedRoomID = -1;
+	Vector3 selectedBuildablePlanPos;
+	Vector3 lastCPos;
+	Coroutine[] DevInfoRun = new Coroutine[5];
+
+	//****************************//
+	//     Player and camera      //
+	//****************************//
+	Vector3 PlayerBlockPos;
+	Vector3 PlayerBlockPos_old;
+	Vector3 PlayerPosOld;
+	Vector3 PushBackPlayerDir;
+	Vector3 lastFloorPos;
+	Vector3 floorObjectPos;
+	Vector3 CursorPosOld;
+	string floorName = "";
+	string ReadyForInteractInfo = "";
+	float InteractRange = 1.5f;
+	float JetPackEnergy = 1f;
+	bool helmetOn;
+	float playerSpd = 1.6f, playerAcc = 30f;
+	float CamY = 4.5f, CamZ = 0.8f, CamYMax = 6, CamYMin = 3, camSpd = 10;
+
+	//****************************//
+	//         Messages           //
+	//****************************//
+	public void ShowCoInfo(string text, float time) {
+		GameObject info = GetCanvas("CoInfo");
+		info.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = text;
+		info.SetActive(true);
+		if (CoInfoRun != null) {
+			StopCoroutine(CoInfoRun);
+		}
+		CoInfoRun = StartCoroutine(HideInfo(info, time));
+	}
+
+	public void ShowDevInfo(int line, string text, float time) {
+		GameObject info = GetCanvas("DevInfo/bg" + line);
+		info.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = text;
+		info.SetActive(true);
+		if (DevInfoRun[line] != null) {
+			StopCoroutine(DevInfoRun[line]);
+		}
+		DevInfoRun[line] = StartCoroutine(HideInfo(info, time));
+	}
+
+	void ShowGameInfo(string text) {
+		GameObject info = GetCanvas("GameInfo");
+		info.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = text;
+		info.SetActive(true);
+		if (GameInfoRun != null) {
+			StopCoroutine(GameInfoRun);
+		}
+		GameInfoRun = StartCoroutine(HideInfo(info, 5f));
+	}
+
+	// Real time, so a message still hides while the game is paused.
+	IEnumerator HideInfo(GameObject info, float time) {
+		yield return new WaitForSecondsRealtime(time);
+		info.SetActive(false);
+	}
+
+	//****************************//
+	//      Save text values      //
+	//****************************//
+	// Each value is written in hundredths as a whole number, joined with ',': (1.5, 1, -6.8) is
+	// "150,100,-680". NPC paths are read back from this text the same way.
+	public static string Vector3ToString(Vector3 v) {
+		return Mathf.RoundToInt(v.x * 100).ToString(CultureInfo.InvariantCulture) + "," + Mathf.RoundToInt(v.y * 100).ToString(CultureInfo.InvariantCulture) + "," + Mathf.RoundToInt(v.z * 100).ToString(CultureInfo.InvariantCulture);
+	}
+
+	public static Vector3 StringToVector3(string s) {
+		string[] v = s.Split(',');
+		return new Vector3(float.Parse(v[0], CultureInfo.InvariantCulture) / 100, float.Parse(v[1], CultureInfo.InvariantCulture) / 100, float.Parse(v[2], CultureInfo.InvariantCulture) / 100);
+	}
+
+	public static Vector2 StringToVector2(string s) {
+		string[] v = s.Split(',');
+		return new Vector2(float.Parse(v[0], CultureInfo.InvariantCulture) / 100, float.Parse(v[1], CultureInfo.InvariantCulture) / 100);
+	}
+
+	public static Color StringToColor(string s) {
+		string[] v = s.Split(',');
+		return new Color(float.Parse(v[0], CultureInfo.InvariantCulture) / 100, float.Parse(v[1], CultureInfo.InvariantCulture) / 100, float.Parse(v[2], CultureInfo.InvariantCulture) / 100, float.Parse(v[3], CultureInfo.InvariantCulture) / 100);
+	}
+
+	//****************************//
+	//      Objects and rooms     //
+	//****************************//
+	public static bool FindParentBuildable(Transform tr, out Buildable bb) {
+		while (tr != null) {
+			bb = tr.GetComponent<Buildable>();
+			if (bb) {
+				return true;
+			}
+			tr = tr.parent;
+		}
+		bb = null;
+		return false;
+	}
+
+	// An unknown id gives an empty room (id 0).
+	public RoomsData GetRoomById(int id) {
+		for (int i = 0; i < Global_Rooms.Count; i++) {
+			if (Global_Rooms[i].id == id) {
+				return Global_Rooms[i];
+			}
+		}
+		return new RoomsData();
+	}
+
+	// The room of the grid cell the object stands in, indexed as in GetStructureValue.
+	public RoomsData GetRoomByObject(GameObject go) {
+		Vector3Int cell = Vector3Int.RoundToInt(go.transform.position);
+		return GetRoomById(StructureRoom[cell.x + StructuresSize / 2, (int)Mathf.Floor(go.transform.position.y), cell.z + StructuresSize / 2]);
+	}
+
+	// Called from ItemType.Start (remove false) and ItemType.OnDestroy (remove true).
+	public void CheckItem(GameObject go, bool remove) {
+		ItemType it = go.GetComponent<ItemType>();
+		if (remove) {
+			AirCanisters.Remove(it);
+			EnergyPods.Remove(it);
+			MaterialCrates.Remove(it);
+			Interactables.Remove(go);
+			Global_Objects.Remove(go);
+			return;
+		}
+		if (it.Properties.MaxAirPressure > 0 && AirCanisters.IndexOf(it) < 0) {
+			AirCanisters.Add(it);
+		}
+		if (it.Properties.Energy > 0 && EnergyPods.IndexOf(it) < 0) {
+			EnergyPods.Add(it);
+		}
+		if (it.Item == "MaterialCrate" && it.CarriedBy == null && MaterialCrates.IndexOf(it) < 0) {
+			MaterialCrates.Add(it);
+		}
+		if ((it.CanCarry || it.Usable || it.Breakable) && Interactables.IndexOf(go) < 0) {
+			Interactables.Add(go);
+		}
+		if (Global_Objects.IndexOf(go) < 0) {
+			Global_Objects.Add(go);
+		}
+	}
+
+	// Levels 0..9: building reaches onLevel 8, with the ceiling above it. x and z reach size and
+	// their neighbours are read one further, so each side holds size + 2 cells.
+	void SetGridSize(int size) {
+		StructuresSize = size;
+		StructureLevels = 10;
+		int s = size + 2;
+		StructureList = new List<GameObject>[s, StructureLevels, s];
+		Structures = new int[s, StructureLevels, s];
+		StructureWalls = new string[s, StructureLevels, s];
+		StructureDoor = new string[s, StructureLevels, s];
+		StructureRoom = new int[s, StructureLevels, s];
+		AirPressure = new int[s, StructureLevels, s];
+		for (int x = 0; x < s; x++) {
+			for (int y = 0; y < StructureLevels; y++) {
+				for (int z = 0; z < s; z++) {
+					StructureList[x, y, z] = new List<GameObject>(0);
+					StructureWalls[x, y, z] = "";
+					StructureDoor[x, y, z] = "";
+				}
+			}
+		}
+	}
+
+	//****************************//
+	//  Behaviour in later issues //
+	//****************************//
+	IEnumerator LoadGame(string filename) {
+		throw new System.NotImplementedException();
+	}
+
+	void UpdateStructure(GameObject go, bool add) {
+		throw new System.NotImplementedException();
+	}
+
+	public int Area_Create(Vector3 pos, int id) {
+		throw new System.NotImplementedException();
+	}
+
+	public List<Vector2Int> Area_Check(Vector3 pos) {
+		throw new System.NotImplementedException();
+	}
+
+	public int Area_ID(Vector3 pos) {
+		throw new System.NotImplementedException();
+	}
+
+	public List<Vector2Int> Area_List(int id) {
+		throw new System.NotImplementedException();
+	}
+
+	public bool ControlShips(int mode) {
+		throw new System.NotImplementedException();
+	}
+
+	public void ShipResponse(string name, int answer) {
+		throw new System.NotImplementedException();
+	}
+
+	void UseRadio() {
+		throw new System.NotImplementedException();
+	}
+
+	void ChangePressureMap() {
+		throw new System.NotImplementedException();
+	}
+
+	void RefreshPressureMap() {
+		throw new System.NotImplementedException();
+	}
+
+	public void StationPower(bool on) {
+		throw new System.NotImplementedException();
+	}
+
+	public void ChangeStationConfig(string key, int value) {
+		throw new System.NotImplementedException();
+	}
+
+	public void MicrostoneHit() {
+		throw new System.NotImplementedException();
+	}
+}
