@@ -83,6 +83,7 @@ public partial class sp_ctrl : MonoBehaviour
 	Vector3 selectedBuildablePlanPos;
 	Vector3 lastCPos;
 	Coroutine[] DevInfoRun = new Coroutine[5];
+	int shipCounter;
 
 	//****************************//
 	//     Player and camera      //
@@ -274,8 +275,66 @@ public partial class sp_ctrl : MonoBehaviour
 		throw new System.NotImplementedException();
 	}
 
+	// Mode 0, once a game minute: sends the ship that the schedule or a call (callNow on the
+	// scene's Shuttle) asks for. Modes 1-3 ask for a passenger, trader or tanker ship now; true
+	// when one comes.
 	public bool ControlShips(int mode) {
-		throw new System.NotImplementedException();
+		for (int i = Global_Ships.Count - 1; i >= 0; i--) {
+			if (Global_Ships[i].go == null) {
+				Global_Ships.RemoveAt(i);
+			}
+		}
+		Trader shuttle = GameObject.Find("Shuttle").GetComponent<Trader>();
+		if (mode > 0) {
+			return SendShip(shuttle, (Trader.ShipType)mode, mode);
+		}
+		if (shuttle.callNow != Trader.ShipType.None) {
+			SendShip(shuttle, shuttle.callNow, 0);
+			shuttle.callNow = Trader.ShipType.None;
+		}
+		foreach (ShipArDes sched in ShipArDes_list) {
+			if (sched.Arrive_Hour == Gametime_h && sched.Arrive_Min == Gametime_m) {
+				SendShip(shuttle, Trader.ShipType.Passenger, 0);
+			}
+		}
+		return false;
+	}
+
+	// One ship at a time: a copy of the scene's Shuttle flies to a free powered Blastdoor, a
+	// tanker to the PipePort.
+	bool SendShip(Trader shuttle, Trader.ShipType type, int request) {
+		if (Global_Ships.Count > 0) {
+			return false;
+		}
+		Door dock = null;
+		if (type == Trader.ShipType.Tanker) {
+			if (PipePort == null) {
+				return false;
+			}
+		} else {
+			foreach (GameObject a in Global_Objects) {
+				if (a.name == "Blastdoor" && a.GetComponent<Buildable>().PowerOn && a.GetComponent<Door>().Occuppied == null) {
+					dock = a.GetComponent<Door>();
+					break;
+				}
+			}
+			if (dock == null) {
+				return false;
+			}
+		}
+		ShipData data = new ShipData();
+		data.id = ++shipCounter;
+		data.go = Instantiate(shuttle.gameObject);
+		data.go.name = "Ship_" + data.id;
+		data.scr = data.go.GetComponent<Trader>();
+		data.scr.Type = type;
+		data.scr.Dock = dock;
+		data.scr.shipID = data.id;
+		data.scr.enabled = true;
+		data.request = request;
+		data.type = type;
+		Global_Ships.Add(data);
+		return true;
 	}
 
 	public void ShipResponse(string name, int answer) {
