@@ -21,11 +21,14 @@ public static class Host
     // Panels that the scene keeps hidden until the game shows them.
     static readonly string[] Hidden = {
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
-        "EscapePrompt/background", "Config", "Computer", "Tablet", "Com", "CommandCircle", "DevInfo",
-        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge" };
+        "EscapePrompt/background", "Config", "Computer", "Tablet", "CommandCircle", "DevInfo",
+        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge", "TraderKiosk", "Helps",
+        "UpdateProcess", "VersionPanel", "Com/dialogue", "Tablet/Bar/room_dropdown/List" };
 
     public static readonly List<string> Log = new List<string>();
     public static bool Echo;
+    // Frames keep to the clock, as the engine's do; tests run them as fast as they can.
+    public static bool RealTime;
     static bool prefabsMade;
 
     /// <summary>Starts the game as the engine does when it loads the scene: one frame is run.</summary>
@@ -71,6 +74,16 @@ public static class Host
         ctrl.GhostMatRed = new Material((Shader)null);
         ctrl.SaveLoadList = Child(canvas, "EscapePrompt/saveload");
         ctrl.IntroObject = new[] { Child(roots["Intro"], "speak1"), Child(roots["Intro"], "speak2") };
+        // The settings sliders call ChangeOnGUI with themselves when moved.
+        foreach (var range in new[] { ("Slider_quality", 0f, 2f), ("Slider_framerate", 30f, 150f), ("Slider_aipath", 0f, 1f), ("Slider_guisize", 50f, 150f) })
+        {
+            GameObject go = Child(canvas, "Config/Bar/" + range.Item1);
+            var slider = go.GetComponent<UnityEngine.UI.Slider>();
+            slider.wholeNumbers = true;
+            slider.minValue = range.Item2;
+            slider.maxValue = range.Item3;
+            slider.onValueChanged.AddListener(v => ctrl.ChangeOnGUI(go));
+        }
         control.AddComponent<ComputerInterface>();
         control.AddComponent<Interactive>();
         var menu = control.AddComponent<BuildMenu>();
@@ -141,7 +154,14 @@ public static class Host
                 EngineHost.Step();
                 break;
             case "ui": output.Append(Ui(rest)); EngineHost.Step(); break;
-            case "wait": EngineHost.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+            case "wait":
+                float seconds = float.Parse(rest, CultureInfo.InvariantCulture);
+                for (float w = 0f; w < seconds - 1e-4f; w += EngineHost.FrameLength)
+                {
+                    EngineHost.Step();
+                    if (RealTime) System.Threading.Thread.Sleep((int)(EngineHost.FrameLength * 1000));
+                }
+                break;
             case "screen": output.Append(Screen()); break;
             case "": break;
             default: output.AppendLine("unknown command: " + words[0]); break;

@@ -6,6 +6,7 @@ static class Program
     static void Main(string[] args)
     {
         Host.Echo = true;
+        Host.RealTime = true;
         Host.Start(args.Length > 0 ? args[0] : null);
         string line;
         while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

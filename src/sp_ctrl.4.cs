@@ -335,9 +335,10 @@ public partial class sp_ctrl : MonoBehaviour {
         GameObject mEscape = GameObject.Find("Canvas").transform.Find("EscapePrompt").gameObject;
         mEscape.SetActive(false);
         ControlEnabled = true;
-        Time.timeScale = 1;
+        Time.timeScale = gamespeed;
         MainMenuVisible = false;
         ChangePlacement(!MainMenuVisible);
+        Player.pref.enabled = ControlEnabled;
         Camera.main.transform.Find("menufade").gameObject.SetActive(false);
         GetCanvas("EscapePrompt/saveload/overwrite").gameObject.SetActive(false);
         GetCanvas("EscapePrompt/bg").SetActive(true);

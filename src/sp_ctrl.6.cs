@@ -299,7 +299,7 @@ public partial class sp_ctrl : MonoBehaviour {
 				ChangeZoneMode (true);
 			} else if (ConfigScreen) {
 				GetCanvas ("Config").SetActive (false);
-				ControlEnabled = false;
+				ControlEnabled = true;
 				ConfigScreen = false;
 			} else {
 				GameObject MainMenu = GetCanvas ("EscapePrompt").gameObject;
