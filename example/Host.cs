@@ -21,8 +21,9 @@ public static class Host
     // Panels that the scene keeps hidden until the game shows them.
     static readonly string[] Hidden = {
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
-        "EscapePrompt/background", "Config", "Computer", "Tablet", "Com", "CommandCircle", "DevInfo",
-        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge" };
+        "EscapePrompt/saveload/files/file_def",
+        "EscapePrompt/background", "Config", "Computer", "Tablet", "Com/dialogue", "Com/fadebg", "CommandCircle", "DevInfo",
+        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge", "TraderKiosk" };
 
     public static readonly List<string> Log = new List<string>();
     public static bool Echo;
@@ -69,7 +70,7 @@ public static class Host
         ctrl.ZoneMat_B = Blank(4);
         ctrl.GhostMat = new Material((Shader)null);
         ctrl.GhostMatRed = new Material((Shader)null);
-        ctrl.SaveLoadList = Child(canvas, "EscapePrompt/saveload");
+        ctrl.SaveLoadList = Child(canvas, "EscapePrompt/saveload/files");
         ctrl.IntroObject = new[] { Child(roots["Intro"], "speak1"), Child(roots["Intro"], "speak2") };
         control.AddComponent<ComputerInterface>();
         control.AddComponent<Interactive>();
@@ -80,9 +81,13 @@ public static class Host
 
         roots["AIPath"].AddComponent<Dijkstra>();
         roots["AIPath"].AddComponent<PathFinding>();
-        roots["PlacementTest"].AddComponent<Placement>();
+        var placement = roots["PlacementTest"].AddComponent<Placement>();
+        placement.grids = new[] { Child(roots["PlacementTest"], "grid1"), Child(roots["PlacementTest"], "grid2") };
+        for (int i = 0; i < 5; i++) Child(roots["PlacementTest"], "Plan/plan" + i);  // one plan look a mode
         roots["Player"].AddComponent<Rigidbody>();
-        roots["Player"].AddComponent<Player>().StationBody = Child(roots["Station"], "Body");
+        var player = roots["Player"].AddComponent<Player>();
+        player.StationBody = Child(roots["Station"], "Body");
+        player.walk = Child(roots["Player"], "walking").GetComponent<AudioSource>();
         Child(canvas, "Com").AddComponent<ComSat>();
         Child(canvas, "CommandCircle").AddComponent<CommandCircle>();
         Child(canvas, "CommandCircle/Choice").SetActive(false);
@@ -90,6 +95,7 @@ public static class Host
         // The scene's Shuttle waits: ControlShips sends copies of it.
         roots["Shuttle"].AddComponent<Trader>().enabled = false;
         roots["Maindock"].AddComponent<Maindock>().DoorObj = Child(roots["Maindock"], "door");
+        Child(roots["StationLight"], "Light");  // the template light that SetStationLights copies
     }
 
     // The prefabs that carry scripts, for Resources.Load: each a blank placeholder with its script.
@@ -105,6 +111,14 @@ public static class Host
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         EngineHost.Prefab("Microstone").AddComponent<Rigidbody>();
         EngineHost.Prefab("Microstone").AddComponent<Microstone>();
+        // What the bundled maps and saves place: room walls and the objects in them.
+        EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
+        foreach (string item in new[] { "Bed", "Crystal" })
+        {
+            var it = EngineHost.Prefab("New/" + item).AddComponent<ItemType>();
+            it.Item = item;
+            it.Properties = new ItemProperties();
+        }
     }
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>

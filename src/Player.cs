@@ -1714,7 +1714,7 @@ public class Player : MonoBehaviour
         {
             // The depth-of-field override is fetched once and reused. It is active on foot and
             // inactive on the jetpack.
-            GameObject.Find("Lighting/Moon/InSpace").GetComponent<Volume>().profile.TryGet<DepthOfField>(out InSpace_depth);
+            GameObject.Find("Lighting/Moon").transform.Find("InSpace").GetComponent<Volume>().profile.TryGet<DepthOfField>(out InSpace_depth);
         }
         if (JetPackOn && !use)
         {

@@ -85,7 +85,7 @@ public class SaveLoad : MonoBehaviour
                 {
                     save += $" battery={Mathf.Floor(Inventory.iData[i].battery * 10)}";
                 }
-                save += $" amount={Inventory.iData[i].amount}";
+                save += $" amount={Mathf.FloorToInt(Inventory.iData[i].amount)}";
                 save += " />";
             }
         }
@@ -207,7 +207,7 @@ public class SaveLoad : MonoBehaviour
         int tmp_lightson = 0;
         int tmp_roomtype = 0;
 
-        string[] save = savedata.Split(System.Environment.NewLine);
+        string[] save = savedata.Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.None);
 
         for (int x = 0; x < save.Length; x++)
         {
@@ -222,8 +222,8 @@ public class SaveLoad : MonoBehaviour
                 sp.Reputation = int.Parse(save[x].Substring(5));
             } else if (save[x].StartsWith("Spotlight:"))
             {
-                // Only a saved 0 calls SwitchSpotlight. A saved 1 leaves the state as it was.
-                if (int.Parse(save[x].Substring(10)) == 0)
+                // Only a saved 1 calls SwitchSpotlight. A saved 0 leaves the state as it was.
+                if (int.Parse(save[x].Substring(10)) == 1)
                 {
                     sp.SwitchSpotlight(true);
                 }
@@ -415,9 +415,9 @@ public class SaveLoad : MonoBehaviour
                                 {
                                     itemType.BatteryData.energy = battery / 10f;
                                 }
-                                // This checks the Stack of the placed object, so stack is restored
-                                // only for objects whose Stack is already positive.
-                                if (itemType.Stack > 0)
+                                // Stackable objects get their saved stack back, as GatherObjectData
+                                // writes it.
+                                if (itemType.StackLimit > 0)
                                 {
                                     itemType.Stack = stack;
                                     itemType.UpdateStackDisplay();
@@ -432,7 +432,7 @@ public class SaveLoad : MonoBehaviour
                     //load inventory slots
                     string name = "";
                     int slot = 0;
-                    int battery = -1;
+                    int battery = -10;
                     int amount = 1;
 
                     if (GetStringFromData(save[x], "name", ref name))
@@ -447,7 +447,7 @@ public class SaveLoad : MonoBehaviour
                         Inventory.iData[slot] = new Inventory.iDatas();
                         Inventory.iData[slot].name = name;
                         Inventory.iData[slot].item = Resources.Load("New/" + Inventory.iData[slot].name) as GameObject;
-                        // Stored times ten. With no battery attribute, -1 becomes -0.1 here.
+                        // Stored times ten. With no battery attribute, -10 becomes -1 (none) here.
                         Inventory.iData[slot].battery = battery / 10f;
                         Inventory.iData[slot].amount = amount;
                         slot++;

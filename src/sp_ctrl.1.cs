@@ -251,8 +251,22 @@ public partial class sp_ctrl : MonoBehaviour
 	//****************************//
 	//  Behaviour in later issues //
 	//****************************//
+	// Runs after the scene reload that PrepareLoadGame asked for. "mem:NAME" is the bundled map
+	// Maps/NAME, written to a file as F10 does, so it goes through the same load path as a save.
+	// The watcher shows an error if the load or GameBegin stops on the way.
 	IEnumerator LoadGame(string filename) {
-		throw new System.NotImplementedException();
+		LevelLoading = true;
+		loadGameTimer = 2;
+		Coroutine watcher = StartCoroutine(LoadGameWatcher());
+		if (filename.StartsWith("mem:")) {
+			string txt = Resources.Load("Maps/" + filename.Substring(4)).ToString();
+			filename = Application.persistentDataPath + "/" + filename.Substring(4) + ".txt";
+			System.IO.File.WriteAllText(filename, txt);
+		}
+		yield return SaveLoad.LoadGame(filename);
+		GameBegin();
+		StopCoroutine(watcher);
+		LevelLoading = false;
 	}
 
 	void UpdateStructure(GameObject go, bool add) {

@@ -239,11 +239,12 @@ public partial class sp_ctrl : MonoBehaviour {
             GetCanvas("EscapePrompt/saveload/save_name").gameObject.SetActive(true);
             GetCanvas("EscapePrompt/saveload/saveload_do/Text").GetComponent<TextMeshProUGUI>().text = "Mentés";
             if(gameFile != ""){
-                // Only the last path segment is offered as the default name. Quicksave and
-                // autosave names are never proposed, so they are not overwritten by accident.
+                // Only the last path segment, without .txt, is offered as the default name.
+                // Quicksave and autosave names are never proposed, so they are not overwritten by
+                // accident.
                 String[] fPaths = gameFile.Split('/'); // Remove any other folders from filename
                 if(!fPaths[fPaths.Length-1].StartsWith("quicksave") && !fPaths[fPaths.Length-1].StartsWith("autosave")){
-                    GetCanvas("EscapePrompt/saveload/save_name").GetComponent<TMP_InputField>().text = fPaths[fPaths.Length-1];
+                    GetCanvas("EscapePrompt/saveload/save_name").GetComponent<TMP_InputField>().text = fPaths[fPaths.Length-1].Replace(".txt","");
                 }else{
                     GetCanvas("EscapePrompt/saveload/save_name").GetComponent<TMP_InputField>().text = "";
                 }

@@ -537,6 +537,7 @@ public partial class sp_ctrl : MonoBehaviour
         // A changed script blocks saving. The timestamp is still recorded before this check.
         if (ScriptChanged) { ShowGameInfo("<color=#f00>Script changed, cant save!</color>"); return; }
         gameFile = filename;
+        PlayerPrefs.SetString("latestsave", filename);
         Vector3 pos = PlayerObj.transform.position;
         if (pos.y < 0) { pos.y = 0; }
 

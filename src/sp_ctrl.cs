@@ -406,7 +406,7 @@ public partial class sp_ctrl : MonoBehaviour
 		    				CheckSaveFile();
 		    			} else {
 		    				CloseMainmenu();
-		    				PrepareLoadGame(Application.persistentDataPath + "/" + tx);
+		    				PrepareLoadGame(Application.persistentDataPath + "/" + tx + ".txt");
 		    			}
 		    		}
 		    	} else {
@@ -444,7 +444,7 @@ public partial class sp_ctrl : MonoBehaviour
     			CheckSaveFile();
     		} else {
 				string tx = GetCanvas("EscapePrompt/saveload/save_name").GetComponent<TMP_InputField>().text;
-    			PrepareLoadGame( Application.persistentDataPath + "/" + tx );
+    			PrepareLoadGame( Application.persistentDataPath + "/" + tx + ".txt" );
     		}
       		return;
 		}

@@ -1,0 +1,134 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class SaveLoadTests
+{
+    // The game at its title, saving into a fresh folder.
+    static string Title()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "saveload-" + Path.GetRandomFileName());
+        Host.Log.Clear();
+        // The slots are static, as in one run of the game: a slot left by another test would
+        // point at an object its scene took away.
+        for (int i = 0; i < Inventory.iData.Length; i++) Inventory.iData[i] = new Inventory.iDatas();
+        Host.Start(dir);
+        return dir;
+    }
+
+    // From the title: a new game, the intro skipped with a key, the bundled scenario loaded.
+    static string NewGame()
+    {
+        string dir = Title();
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/newgame");
+        Host.Do("wait 4");
+        Host.Do("key Space");
+        Host.Do("wait 10");
+        return dir;
+    }
+
+    // The title asks the web for a version, which fails offline.
+    static void NoErrors() { Assert.DoesNotContain(Host.Log, line => line.StartsWith("Error") && !line.Contains("version.php")); }
+
+    static bool Shown(string path) { return GameObject.Find("Canvas").transform.Find(path).gameObject.activeInHierarchy; }
+
+    static void SaveAs(string name)
+    {
+        Host.Do("key Escape");
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/savegame");
+        Host.Do("text EscapePrompt/saveload/save_name " + name);
+        Host.Do("ui Control sp_ctrl.SaveLoadSelected EscapePrompt/saveload/saveload_do");
+    }
+
+    [Fact]
+    public void New_game_shows_the_intro_and_ends_in_the_scenario_with_play_on()
+    {
+        Title();
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/newgame");
+        Host.Do("wait 4");
+        Assert.Contains("Canvas/Black/info: A földi delegáció", Host.Screen());
+        Host.Do("key Space");
+        Host.Do("wait 10");
+
+        Assert.True(Globals.playing);
+        Assert.False(sp_ctrl.CTRL.LevelLoading);
+        Assert.Equal(5000, sp_ctrl.CTRL.PlayerCash);
+        int room = Placement.GetRoomIndex(1001);
+        Assert.Contains(Placement.Rooms[room].content, go => go.name == "Bed");
+        Assert.DoesNotContain("An error occurred while loading", Host.Screen());
+        NoErrors();
+    }
+
+    [Fact]
+    public void Save_by_name_writes_the_file_and_the_same_name_asks_to_overwrite()
+    {
+        string dir = NewGame();
+        SaveAs("mygame");
+        string file = Path.Combine(dir, "mygame.txt");
+        string text = File.ReadAllText(file);
+        Assert.Contains("Cash:5000", text);
+        Assert.Contains("<ROOM id=1001", text);
+        Assert.Equal(file, PlayerPrefs.GetString("latestsave"));
+
+        sp_ctrl.CTRL.PlayerCash = 777;
+        SaveAs("mygame");
+        Assert.True(Shown("EscapePrompt/saveload/overwrite"));
+        Assert.Equal(text, File.ReadAllText(file));
+        Host.Do("ui Control sp_ctrl.SaveLoadSelected EscapePrompt/saveload/overwrite/overwrite_ok");
+        Assert.Contains("Cash:777", File.ReadAllText(file));
+        NoErrors();
+    }
+
+    [Fact]
+    public void Quicksave_then_quickload_brings_back_cash_time_and_station_config()
+    {
+        NewGame();
+        sp_ctrl sp = sp_ctrl.CTRL;
+        sp.PlayerCash = 1234;
+        sp.Gametime_h = 15;
+        sp_ctrl.StationConfig.unit_limit = 9;
+        sp.SwitchSpotlight(true);
+        Inventory.iData[0] = new Inventory.iDatas { name = "Crystal", amount = 3.4f, item = Resources.Load("New/Crystal") as GameObject };
+        Host.Do("key F5");
+
+        sp.PlayerCash = 1; sp.Gametime_h = 2; sp_ctrl.StationConfig.unit_limit = 1;
+        Host.Do("wait 3.5");
+        Host.Do("key F9");
+        Host.Do("wait 3");
+
+        sp = sp_ctrl.CTRL;
+        Assert.True(Globals.playing);
+        Assert.Equal(1234, sp.PlayerCash);
+        Assert.Equal(15, sp.Gametime_h);
+        Assert.Equal(9, sp_ctrl.StationConfig.unit_limit);
+        Assert.True(sp.Flashlight);
+        Assert.Equal(3, Inventory.iData[0].amount);
+        Assert.Equal(-1f, Inventory.iData[0].battery);
+        NoErrors();
+    }
+
+    [Fact]
+    public void A_saved_room_with_an_object_comes_back_from_the_load_list()
+    {
+        NewGame();
+        Placement placement = GameObject.Find("PlacementTest").GetComponent<Placement>();
+        placement.PlaceObject(Placement.GetRoomIndex(1001), "Bed", new Vector3(2, 0.96f, 2), 90, 0);
+        SaveAs("base");
+
+        Host.Do("key Escape");
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/loadgame");
+        Host.Do("ui Control sp_ctrl.SaveLoadSelected EscapePrompt/saveload/files/file");
+        Host.Do("ui Control sp_ctrl.SaveLoadSelected EscapePrompt/saveload/files/file");
+        Host.Do("wait 3");
+
+        Assert.True(Globals.playing);
+        Assert.NotSame(placement, GameObject.Find("PlacementTest").GetComponent<Placement>());
+        Placement.RoomsData room = Placement.Rooms[Placement.GetRoomIndex(1001)];
+        Assert.Equal(100, room.Progress);
+        GameObject bed = room.content.Find(go => go.name == "Bed" && go.transform.position == new Vector3(2, 0.96f, 2));
+        Assert.NotNull(bed);
+        Assert.Equal(90, Mathf.RoundToInt(bed.transform.eulerAngles.y));
+        Assert.Contains(room.content, go => go.name == "Door");
+        NoErrors();
+    }
+}
