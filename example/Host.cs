@@ -21,9 +21,10 @@ public static class Host
     // Panels that the scene keeps hidden until the game shows them.
     static readonly string[] Hidden = {
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
-        "EscapePrompt/background", "Config", "Computer", "Tablet", "CommandCircle", "DevInfo",
+        "EscapePrompt/saveload/files/file_def",
+        "EscapePrompt/background", "Config", "Computer", "Tablet", "Com/dialogue", "Com/fadebg", "CommandCircle", "DevInfo",
         "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge", "TraderKiosk", "Helps",
-        "UpdateProcess", "VersionPanel", "Com/dialogue", "Tablet/Bar/room_dropdown/List" };
+        "UpdateProcess", "VersionPanel", "Tablet/Bar/room_dropdown/List" };
 
     public static readonly List<string> Log = new List<string>();
     public static bool Echo;
@@ -36,13 +37,43 @@ public static class Host
     {
         Application.persistentDataPath = dataPath ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".station-game");
         Directory.CreateDirectory(Application.persistentDataPath);
+        Log.Clear();
         EngineHost.Log = line => { Log.Add(line); if (Echo) Console.WriteLine(line); };
         EngineHost.SceneLoader = scene => BuildScene();
-        foreach (GameObject go in EngineHost.SceneObjects()) if (go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+        EngineHost.Clear();
+        FreshStatics();
         Time.timeScale = 1f;
         if (!prefabsMade) { MakePrefabs(); prefabsMade = true; }
         BuildScene();
         EngineHost.Step();
+    }
+
+    // A new start is a new process to the game: its static fields get back the values they had
+    // before the first start.
+    static List<(FieldInfo, object)> statics;
+    static void FreshStatics()
+    {
+        if (statics == null)
+        {
+            statics = new List<(FieldInfo, object)>();
+            foreach (Type t in typeof(sp_ctrl).Assembly.GetTypes())
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsLiteral && !f.IsInitOnly && !t.IsGenericTypeDefinition) statics.Add((f, Copy(f.GetValue(null))));
+        }
+        else foreach (var (f, v) in statics) f.SetValue(null, Copy(v));
+    }
+    static object Copy(object v)
+    {
+        if (v is Array a)
+        {
+            var c = (Array)a.Clone();
+            for (int i = 0; i < c.Length; i++) c.SetValue(Copy(c.GetValue(i)), i);
+            return c;
+        }
+        if (v is System.Collections.IList list && v.GetType().IsGenericType) return Activator.CreateInstance(v.GetType(), list);
+        if (v != null && !(v is string) && !(v is UnityEngine.Object) && v.GetType().IsClass && v.GetType().Assembly == typeof(sp_ctrl).Assembly)
+            return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
+        return v;
     }
 
     static GameObject Root(string name) { return EngineHost.Placeholder(name); }
@@ -72,7 +103,7 @@ public static class Host
         ctrl.ZoneMat_B = Blank(4);
         ctrl.GhostMat = new Material((Shader)null);
         ctrl.GhostMatRed = new Material((Shader)null);
-        ctrl.SaveLoadList = Child(canvas, "EscapePrompt/saveload");
+        ctrl.SaveLoadList = Child(canvas, "EscapePrompt/saveload/files");
         ctrl.IntroObject = new[] { Child(roots["Intro"], "speak1"), Child(roots["Intro"], "speak2") };
         // The settings sliders call ChangeOnGUI with themselves when moved.
         foreach (var range in new[] { ("Slider_quality", 0f, 2f), ("Slider_framerate", 30f, 150f), ("Slider_aipath", 0f, 1f), ("Slider_guisize", 50f, 150f) })
@@ -93,9 +124,13 @@ public static class Host
 
         roots["AIPath"].AddComponent<Dijkstra>();
         roots["AIPath"].AddComponent<PathFinding>();
-        roots["PlacementTest"].AddComponent<Placement>();
+        var placement = roots["PlacementTest"].AddComponent<Placement>();
+        placement.grids = new[] { Child(roots["PlacementTest"], "grid1"), Child(roots["PlacementTest"], "grid2") };
+        for (int i = 0; i < 5; i++) Child(roots["PlacementTest"], "Plan/plan" + i);  // one plan look a mode
         roots["Player"].AddComponent<Rigidbody>();
-        roots["Player"].AddComponent<Player>().StationBody = Child(roots["Station"], "Body");
+        var player = roots["Player"].AddComponent<Player>();
+        player.StationBody = Child(roots["Station"], "Body");
+        player.walk = Child(roots["Player"], "walking").GetComponent<AudioSource>();
         Child(canvas, "Com").AddComponent<ComSat>();
         Child(canvas, "CommandCircle").AddComponent<CommandCircle>();
         Child(canvas, "CommandCircle/Choice").SetActive(false);
@@ -103,6 +138,7 @@ public static class Host
         // The scene's Shuttle waits: ControlShips sends copies of it.
         roots["Shuttle"].AddComponent<Trader>().enabled = false;
         roots["Maindock"].AddComponent<Maindock>().DoorObj = Child(roots["Maindock"], "door");
+        Child(roots["StationLight"], "Light");  // the template light that SetStationLights copies
     }
 
     // The prefabs that carry scripts, for Resources.Load: each a blank placeholder with its script.
@@ -118,6 +154,14 @@ public static class Host
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         EngineHost.Prefab("Microstone").AddComponent<Rigidbody>();
         EngineHost.Prefab("Microstone").AddComponent<Microstone>();
+        // What the bundled maps and saves place: room walls and the objects in them.
+        EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
+        foreach (string item in new[] { "Bed", "Crystal" })
+        {
+            var it = EngineHost.Prefab("New/" + item).AddComponent<ItemType>();
+            it.Item = item;
+            it.Properties = new ItemProperties();
+        }
     }
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>

@@ -45,6 +45,8 @@ namespace UnityEngine
         public static void Cursor(float x, float y) { Input.mousePosition = new Vector3(x, y, 0f); }
         public static void Type(string text) { Input.inputString = text; }
         public static void Scroll(float y) { Input.mouseScrollDelta = new Vector2(0f, y); }
+        // Clears the world for a fresh start: every scene object, kept ones too, and what was due.
+        public static void Clear() { Engine.Clear(); }
         // Every scene object, for a host that lists what is shown.
         public static List<GameObject> SceneObjects() { return Engine.SceneObjects(); }
         public static bool IsPlaceholder(GameObject go) { return go.placeholder; }
@@ -273,6 +275,13 @@ namespace UnityEngine
         {
             if (!(b is MonoBehaviour mb) || !mb.awoken || !mb.gameObject.activeInHierarchy) return;
             Send(mb, mb.enabled ? "OnEnable" : "OnDisable");
+        }
+
+        public static void Clear()
+        {
+            foreach (GameObject go in SceneObjects()) if (go.transform.parent == null) DestroyNow(go);
+            pendingDestroys.Clear();
+            sceneToLoad = null;
         }
 
         public static void ScheduleDestroy(Object obj, float t)

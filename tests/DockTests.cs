@@ -8,6 +8,7 @@ public class DockTests
     {
         var dock = new GameObject("Blastdoor").AddComponent<Dock>();
         dock.delay = 1f;
+        Time.timeScale = 1f;
         dock.lst_on = new[] { new GameObject("m0"), new GameObject("m1") };
         EngineHost.Run(1.1f);
         Assert.True(dock.lst_on[0].activeSelf);
