@@ -22,7 +22,7 @@ public static class Host
     static readonly string[] Hidden = {
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
         "EscapePrompt/background", "Config", "Computer", "Tablet", "Com", "CommandCircle", "DevInfo",
-        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge" };
+        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "Zonemenu", "GUI/AirGauge/ShowGauge" };
 
     public static readonly List<string> Log = new List<string>();
     public static bool Echo;
@@ -65,6 +65,7 @@ public static class Host
         var ctrl = control.AddComponent<sp_ctrl>();
         ctrl.PlayerObj = roots["Player"];
         ctrl.Pref_Grid = Root("Grid");
+        ctrl.Pref_Grid.transform.localScale = new Vector3(12f, 12f, 1f); // the buildable area of SetGridSize(12)
         ctrl.ZoneMat_A = Blank(4);
         ctrl.ZoneMat_B = Blank(4);
         ctrl.GhostMat = new Material((Shader)null);
@@ -77,10 +78,14 @@ public static class Host
         menu.Row = Child(canvas, "Buildmenu/row");
         menu.Row.AddComponent<Buildlist>();
         menu.Row.SetActive(false);
+        foreach (string name in Buildables) menu.Buildables.Add((GameObject)Resources.Load(name));
 
         roots["AIPath"].AddComponent<Dijkstra>();
         roots["AIPath"].AddComponent<PathFinding>();
-        roots["PlacementTest"].AddComponent<Placement>();
+        var placement = roots["PlacementTest"].AddComponent<Placement>();
+        placement.demolishMark = Child(roots["PlacementTest"], "demolishMark");
+        placement.grids = new[] { Child(roots["PlacementTest"], "grid_a"), Child(roots["PlacementTest"], "grid_b") };
+        for (int i = 1; i <= 5; i++) Child(roots["PlacementTest"], "Plan/plan_" + i);
         roots["Player"].AddComponent<Rigidbody>();
         roots["Player"].AddComponent<Player>().StationBody = Child(roots["Station"], "Body");
         Child(canvas, "Com").AddComponent<ComSat>();
@@ -105,7 +110,27 @@ public static class Host
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         EngineHost.Prefab("Microstone").AddComponent<Rigidbody>();
         EngineHost.Prefab("Microstone").AddComponent<Microstone>();
+        // The build menu's pieces: name, group, cost in materials.
+        foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" } })
+        {
+            GameObject prefab = EngineHost.Prefab(b[0]);
+            if (b[0] == "Floor") prefab.tag = "Floor";
+            var piece = prefab.AddComponent<Buildable>();
+            piece.Item = b[0];
+            piece.Group = b[1];
+            piece.Value = int.Parse(b[2]);
+            piece.BuildMaterial = new Material((Shader)null);
+            piece.defMat = new Material((Shader)null);
+            piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
+        }
+        GameObject crate = EngineHost.Prefab("MaterialCrate");
+        crate.tag = "Item";
+        var crateItem = crate.AddComponent<ItemType>();
+        crateItem.Item = "MaterialCrate";
+        crateItem.CanCarry = true;
+        crateItem.Properties = new ItemProperties { Materials = 20, MaxMaterials = 20 };
     }
+    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim" };
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
     public static string Do(string line)

@@ -1068,7 +1068,20 @@ public class ItemType : MonoBehaviour
         return false;
     }
 
+    // As a Buildable that is not a structure: shown on the viewed level and the one above it,
+    // by the floored height. Free-camera mode shows everything.
     public void CheckLevel() {
+        int level = (int)Mathf.Floor(this.transform.position.y);
+        if (level != sp_ctrl.onLevel && level != sp_ctrl.onLevel + 1 && !sp_ctrl.FreeCamMode) {
+            if (!hidden) {
+                hidden = true;
+                HideByLevel(transform);
+            }
+        }
+        else if (hidden) {
+            hidden = false;
+            ShowByLevel(transform);
+        }
     }
 
         private void OnDestroy()

@@ -3845,8 +3845,25 @@ public class NPC : MonoBehaviour
         _UsingElevator = null;
     }
 
+    // As a Buildable that is not a structure: shown on the viewed level and the one above it,
+    // the level taken as for the player's block (feet a little under it still count). Free-camera
+    // mode shows everything.
     public void CheckLevel()
     {
+        int level = Mathf.FloorToInt(transform.position.y + 0.2f);
+        if (level != sp_ctrl.onLevel && level != sp_ctrl.onLevel + 1 && !sp_ctrl.FreeCamMode)
+        {
+            if (!hidden)
+            {
+                hidden = true;
+                HideByLevel(transform);
+            }
+        }
+        else if (hidden)
+        {
+            hidden = false;
+            ShowByLevel(transform);
+        }
     }
 
 	/// <summary>

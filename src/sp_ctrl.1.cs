@@ -255,8 +255,51 @@ public partial class sp_ctrl : MonoBehaviour
 		throw new System.NotImplementedException();
 	}
 
+	// A built piece goes into (add) or out of the cell of its position, indexed as CheckStructure
+	// reads it. A Floor is the cell's 1 in Structures. A slim wall, or a door, closes the side its
+	// rotation faces (0 S, 90 W, 180 N, 270 E) and the same edge of the neighbour cell. The walls'
+	// connection is checked again 3 seconds later.
 	void UpdateStructure(GameObject go, bool add) {
-		throw new System.NotImplementedException();
+		if (go.GetComponent<Buildable>() == null) {
+			return;
+		}
+		int x = (int)go.transform.position.x + StructuresSize / 2;
+		int y = (int)Mathf.Floor(go.transform.position.y);
+		int z = (int)go.transform.position.z + StructuresSize / 2;
+		StructureList[x, y, z].Remove(go);
+		if (add) {
+			StructureList[x, y, z].Add(go);
+		}
+		if (go.name == "Floor") {
+			Structures[x, y, z] = add ? 1 : 0;
+		}
+
+		bool door = go.name.ToLower().Contains("door");
+		if (door || go.name.EndsWith("_slim")) {
+			string[,,] sides = door ? StructureDoor : StructureWalls;
+			int r = Mathf.RoundToInt(go.transform.eulerAngles.y);
+			if (r == 0) {
+				SetSide(sides, x, y, z, "S", add);
+				SetSide(sides, x, y, z - 1, "N", add);
+			} else if (r == 90) {
+				SetSide(sides, x, y, z, "W", add);
+				SetSide(sides, x - 1, y, z, "E", add);
+			} else if (r == 180) {
+				SetSide(sides, x, y, z, "N", add);
+				SetSide(sides, x, y, z + 1, "S", add);
+			} else if (r == 270) {
+				SetSide(sides, x, y, z, "E", add);
+				SetSide(sides, x + 1, y, z, "W", add);
+			}
+		}
+		structuresChanged = 3f;
+	}
+
+	void SetSide(string[,,] sides, int x, int y, int z, string side, bool add) {
+		sides[x, y, z] = sides[x, y, z].Replace(side, "");
+		if (add) {
+			sides[x, y, z] += side;
+		}
 	}
 
 	public int Area_Create(Vector3 pos, int id) {

@@ -268,7 +268,8 @@ public partial class sp_ctrl : MonoBehaviour
             {
                 Camera.main.transform.Find("FreeLight").gameObject.SetActive(false);
 
-                GameObject.Find("Lighting/Moon/Freeze").gameObject.SetActive(true);
+                // Find sees only active objects, so the hidden overlay is found under its parent.
+                GameObject.Find("Lighting/Moon").transform.Find("Freeze").gameObject.SetActive(true);
 
                 Cursor.visible = true;
                 Cursor.lockState = CursorLockMode.None;

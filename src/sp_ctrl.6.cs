@@ -346,8 +346,11 @@ public partial class sp_ctrl : MonoBehaviour {
 				if (Input.GetKeyDown (KeyCode.C) && !TabletMenuVisible) {
 					ChangeConstructMode (false);
 				}
+				// Delete in demolish mode leaves construction; the key uses up the frame, so the
+				// Delete handling below does not open it again.
 				if (Input.GetKeyDown (KeyCode.Delete) && Demolish) {
 					ChangeConstructMode (false);
+					return;
 				}
 
 				if (Input.GetKeyDown (KeyCode.P) && !TabletMenuVisible) {

@@ -30,8 +30,8 @@ public partial class sp_ctrl : MonoBehaviour
             Buildable item = Global_Objects[i].GetComponent<Buildable>();
             if (item)
             {
-                // Objects whose Item contains "door" are left out of this level pass.
-                if (!item.Item.Contains("door")) { item.CheckLevel(); }
+                // Objects whose Item contains "door", in any case, are left out of this level pass.
+                if (!item.Item.ToLower().Contains("door")) { item.CheckLevel(); }
             }
             else
             {

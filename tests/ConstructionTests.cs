@@ -1,0 +1,189 @@
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class ConstructionTests
+{
+    sp_ctrl ctrl;
+
+    // Until the load lands: the game in play as a load leaves it. The title is closed as the game
+    // does, the player stands on level 1 over a floor at the origin, and the pieces of the load
+    // are put into the grid.
+    void Play()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "construction-" + Path.GetRandomFileName());
+        sp_ctrl.ConstructionMode = sp_ctrl.Demolish = false; // statics, as a fresh start has them
+        Host.Start(dir);
+        ctrl = GameObject.Find("Control").GetComponent<sp_ctrl>();
+        Call("CloseMainmenu");
+        Globals.playing = true;
+        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
+        sp_ctrl.onLevel = 1f;
+        Piece("Floor", Vector3.zero, 0);
+        Call("UpdateStructureAll");
+        Host.Do("wait 0.1");
+    }
+
+    GameObject Piece(string name, Vector3 pos, float angle)
+    {
+        var go = (GameObject)Object.Instantiate(Resources.Load(name));
+        go.name = name;
+        go.transform.position = pos;
+        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
+        go.transform.SetParent(GameObject.Find("Station").transform);
+        go.GetComponent<Buildable>().Properties.State = 1;
+        sp_ctrl.Global_Objects.Add(go);
+        return go;
+    }
+
+    // A crate as the load puts one down; its Start adds it to the game's objects.
+    GameObject Crate(Vector3 pos)
+    {
+        var crate = (GameObject)Object.Instantiate(Resources.Load("MaterialCrate"));
+        crate.name = "MaterialCrate";
+        crate.transform.position = pos;
+        Host.Do("wait 0.02");
+        return crate;
+    }
+
+    object Call(string method, params object[] args)
+    {
+        return typeof(sp_ctrl).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(ctrl, args);
+    }
+
+    int Structure(Vector3 pos)
+    {
+        var grid = (int[,,])typeof(sp_ctrl).GetField("Structures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl);
+        return grid[(int)pos.x + ctrl.StructuresSize / 2, (int)pos.y, (int)pos.z + ctrl.StructuresSize / 2];
+    }
+
+    string Walls(Vector3 pos)
+    {
+        var grid = (string[,,])typeof(sp_ctrl).GetField("StructureWalls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl);
+        return grid[(int)pos.x + ctrl.StructuresSize / 2, (int)pos.y, (int)pos.z + ctrl.StructuresSize / 2];
+    }
+
+    bool InCell(GameObject go)
+    {
+        Vector3 p = go.transform.position;
+        return ctrl.StructureList[(int)p.x + ctrl.StructuresSize / 2, (int)p.y, (int)p.z + ctrl.StructuresSize / 2].Contains(go);
+    }
+
+    [Fact]
+    public void A_click_on_a_free_cell_beside_the_floor_builds_a_floor_the_crates_pay_for()
+    {
+        Play();
+        GameObject crate = Crate(new Vector3(0f, 1f, -1f));
+        Host.Do("wait 3.1");
+        Assert.Contains("Canvas/GUI/Structure/Text: 1 m<sup>2</sup>", Host.Screen());
+
+        Host.Do("key C");
+        Host.Do("type 0"); // the Structure group
+        Host.Do("type 0"); // its Floor
+        Assert.Contains("Canvas/Buildmenu/Mats/Amount: 20", Host.Screen());
+        Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(1f, 1f, 0f));
+        Host.Do("cursor " + cell.x + " " + cell.y);
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+
+        GameObject built = sp_ctrl.Global_Objects.Find(g => g.name == "Floor" && g.transform.position == new Vector3(1f, 0f, 0f));
+        Assert.NotNull(built);
+        Assert.True(InCell(built));
+        Assert.Equal(1, Structure(built.transform.position));
+        Assert.Equal(18, crate.GetComponent<ItemType>().Properties.Materials);
+        Host.Do("wait 3.1");
+        Assert.Contains("Canvas/GUI/Structure/Text: 2 m<sup>2</sup>", Host.Screen());
+
+        // The same cell again: the grid holds the floor, so it is refused and nothing is paid.
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+        Assert.Contains("Itt már van talaj!", Host.Screen());
+        Assert.Equal(18, crate.GetComponent<ItemType>().Properties.Materials);
+    }
+
+    [Fact]
+    public void A_wall_that_carries_another_is_kept_and_one_that_carries_nothing_is_removed()
+    {
+        Play();
+        GameObject lower = Piece("Wall_slim", new Vector3(0f, 1f, 0f), 0);
+        GameObject upper = Piece("Wall_slim", new Vector3(0f, 2f, 0f), 0);
+        Call("UpdateStructure", lower, true);
+        Call("UpdateStructure", upper, true);
+        Host.Do("key Delete");
+        Assert.True(sp_ctrl.ConstructionMode && sp_ctrl.Demolish);
+
+        // The demolish branch once its cast has picked the target (the stand-in's cast hits nothing).
+        ctrl.ChangeDemolish(true, lower);
+        Assert.False((bool)Call("CheckStructure", lower));
+        ctrl.ChangeDemolish(true, upper);
+        Assert.True((bool)Call("CheckStructure", upper));
+        Vector3 top = upper.transform.position;
+        Call("UpdateStructure", upper, false);
+        sp_ctrl.Global_Objects.Remove(upper);
+        Object.Destroy(upper);
+        Host.Do("wait 0.1");
+
+        Assert.True(upper == null);
+        Assert.True(InCell(lower));
+        Assert.Equal("", Walls(top));
+        Assert.Equal("S", Walls(lower.transform.position));
+        Assert.True((bool)Call("CheckStructure", lower));
+
+        // Delete again leaves demolish mode and construction.
+        Host.Do("key Delete");
+        Assert.False(sp_ctrl.ConstructionMode || sp_ctrl.Demolish);
+    }
+
+    [Fact]
+    public void A_floor_takes_the_zone_type_and_its_material()
+    {
+        Play();
+        GameObject floor = sp_ctrl.Global_Objects[0];
+        Host.Do("key Z");
+        Host.Do("type 1"); // Storage
+        Assert.Equal(2, ctrl.ZoneType);
+
+        // ControlZonemode's handling of a hit on the floor (the stand-in's cast hits nothing).
+        floor.GetComponent<Buildable>().ChangeZoneType(ctrl.ZoneType, ctrl.ZoneMat_B[ctrl.ZoneType - 1]);
+        Assert.Equal(2, floor.GetComponent<Buildable>().ZoneType);
+        Assert.Same(ctrl.ZoneMat_B[1], floor.transform.Find("zone").GetComponent<Renderer>().sharedMaterial);
+
+        Host.Do("key Z");
+        Assert.Same(ctrl.ZoneMat_A[1], floor.transform.Find("zone").GetComponent<Renderer>().sharedMaterial);
+        Assert.True(floor.transform.Find("zone/pathblocker").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Objects_above_the_viewed_level_hide_and_show_again()
+    {
+        Play();
+        GameObject crate = Crate(new Vector3(1f, 3f, 0f));
+        GameObject wall = Piece("Wall_slim", new Vector3(0f, 3f, 0f), 0);
+        GameObject door = Piece("Door_slim", new Vector3(0f, 3f, 0f), 180);
+        Host.Do("wait 0.1");
+        Renderer wallObject = wall.transform.Find("Object").GetComponent<Renderer>();
+
+        Console("freecam"); // on: everything shows
+        Assert.NotEqual(10, crate.layer);
+        Console("freecam"); // off: level 1 is viewed
+        Assert.Equal(10, crate.layer);
+        Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly, wallObject.shadowCastingMode);
+        Assert.NotEqual(10, door.transform.Find("Object").gameObject.layer);
+
+        // Up two levels, as PageUp does on the jetpack.
+        sp_ctrl.onLevel = 3f;
+        Call("ChangeVisibleLevels");
+        Assert.NotEqual(10, crate.layer);
+        Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, wallObject.shadowCastingMode);
+    }
+
+    void Console(string command)
+    {
+        Host.Do("key Escape");
+        Host.Do("key Return");
+        Host.Do("text Canvas/EscapePrompt/commandline " + command);
+        Host.Do("ui Control sp_ctrl.ConsoleCommand Canvas/EscapePrompt/commandline");
+        Host.Do("key Escape");
+    }
+}
