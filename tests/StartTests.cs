@@ -35,7 +35,7 @@ public class StartTests
         Assert.True(GameObject.Find("Canvas/EscapePrompt").activeSelf);
         Assert.Equal(0f, Time.timeScale);
         Assert.StartsWith("Build version: ", Text("EscapePrompt/ver"));
-        Assert.Equal(4, GameObject.Find("Canvas/Zonemenu/List").transform.childCount);
+        Assert.Equal(4, GameObject.Find("Canvas").transform.Find("Zonemenu/List").childCount);
         Assert.True(WaitForLog("version.php: Error"));
         Host.Do("wait 0.1");
         Assert.EndsWith(" [DEV]", Text("EscapePrompt/ver"));
