@@ -18,11 +18,13 @@ public static class Host
         "Station", "MainAsteroid", "Planet_earth", "Spacepath_l", "Spacepath_r", "Intro", "StationLight",
         "Maindock", "entrypoint", "devspawn_1", "station_temp1", "AudioTest_dingdong", "AudioTest_announ",
         "AudioTest_announ2" };
+    // The trader kiosk's goods (the computer's KioskTradeList), each a Resources prefab.
+    static readonly string[] Goods = { "MaterialCrate", "Detector", "Torchlight" };
     // Panels that the scene keeps hidden until the game shows them.
     static readonly string[] Hidden = {
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
-        "EscapePrompt/background", "Config", "Computer", "Tablet", "Com", "CommandCircle", "DevInfo",
-        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge" };
+        "EscapePrompt/background", "Config", "Computer", "Tablet", "Com/dialogue", "Com/fadebg", "CommandCircle", "DevInfo",
+        "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "GUI/AirGauge/ShowGauge", "TraderKiosk" };
 
     public static readonly List<string> Log = new List<string>();
     public static bool Echo;
@@ -71,7 +73,10 @@ public static class Host
         ctrl.GhostMatRed = new Material((Shader)null);
         ctrl.SaveLoadList = Child(canvas, "EscapePrompt/saveload");
         ctrl.IntroObject = new[] { Child(roots["Intro"], "speak1"), Child(roots["Intro"], "speak2") };
-        control.AddComponent<ComputerInterface>();
+        var computer = control.AddComponent<ComputerInterface>();
+        computer.KioskList = Child(canvas, "TraderKiosk/list");
+        Child(computer.KioskList, "item_def").SetActive(false);
+        foreach (string item in Goods) computer.KioskTradeList.Add((GameObject)Resources.Load(item));
         control.AddComponent<Interactive>();
         var menu = control.AddComponent<BuildMenu>();
         menu.Row = Child(canvas, "Buildmenu/row");
@@ -80,7 +85,9 @@ public static class Host
 
         roots["AIPath"].AddComponent<Dijkstra>();
         roots["AIPath"].AddComponent<PathFinding>();
-        roots["PlacementTest"].AddComponent<Placement>();
+        var placement = roots["PlacementTest"].AddComponent<Placement>();
+        placement.grids = new[] { Child(roots["PlacementTest"], "grid1"), Child(roots["PlacementTest"], "grid2") };
+        for (int i = 0; i < 5; i++) Child(roots["PlacementTest"], "Plan/plan" + i);  // one plan look a mode
         roots["Player"].AddComponent<Rigidbody>();
         roots["Player"].AddComponent<Player>().StationBody = Child(roots["Station"], "Body");
         Child(canvas, "Com").AddComponent<ComSat>();
@@ -96,12 +103,20 @@ public static class Host
     static void MakePrefabs()
     {
         EngineHost.Prefab("Units/NPC").AddComponent<Rigidbody>();
-        EngineHost.Prefab("Units/NPC").AddComponent<NPC>();
+        var npc = EngineHost.Prefab("Units/NPC").AddComponent<NPC>();
+        npc.walk = Child(npc.gameObject, "walking").AddComponent<AudioSource>();
+        Child(npc.gameObject, "human/body").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
+        Child(npc.gameObject, "human/body2").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
         EngineHost.Prefab("UI/ZoneUI").AddComponent<Zonelist>();
         EngineHost.Prefab("UI/Payment").AddComponent<Payment>();
         EngineHost.Prefab("Asteroid").AddComponent<Asteroid>();
-        foreach (string item in new[] { "Crystal", "Crystal_rare", "Crystal_green", "Sellbox", "Tradepos" })
-            EngineHost.Prefab(item).AddComponent<ItemType>().Item = item;
+        foreach (string item in new[] { "Crystal", "Crystal_rare", "Crystal_green", "Sellbox", "Tradepos", "MaterialCrate", "Detector", "Torchlight" })
+        {
+            var it = EngineHost.Prefab(item).AddComponent<ItemType>();
+            it.Item = item;
+            it.Properties = new ItemProperties();
+            it.gameObject.AddComponent<SetOutline>();
+        }
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         EngineHost.Prefab("Microstone").AddComponent<Rigidbody>();
         EngineHost.Prefab("Microstone").AddComponent<Microstone>();

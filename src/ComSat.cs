@@ -66,7 +66,7 @@ public class ComSat : MonoBehaviour
             } else if (btnid == 2) {
                 Message(99, "", "We hear you! Identify yourself!", "Spaceport 1-1-2-3;Spaceport here!");
             } else if (btnid == 3) {
-                Message(51, "stc", "Space Traffic Control is reporting!\r\n What type ship you want to call?", "Passenger;Trader;Tanker");
+                Message(51, "STC", "Space Traffic Control is reporting!\r\n What type ship you want to call?", "Passenger;Trader;Tanker");
             } else {
                 // Button 4 or more, or an unparsed name (btnid 0), gives the static reply.
                 Message(99, "", "*** static noise ***", "Close");

@@ -616,10 +616,10 @@ public class ComputerInterface : MonoBehaviour
                 {
                     GameObject go;
 
-                    // Cash is taken before the purchase goes to the shuttle's trader.
+                    // Cash is taken before the purchase goes to the docked ship's trader.
                     sp_ctrl.CTRL.AddCash(-it.Value);
 
-                    go = GameObject.Find("Shuttle");
+                    go = sp_ctrl.Global_Ships[0].go;
 
                     go.GetComponent<Trader>().BuyItem(it.Item);
                 }
@@ -714,10 +714,10 @@ public class ComputerInterface : MonoBehaviour
         for (int i = 0; i < sp_ctrl.Global_Objects.Count; i++)
         {
             b = sp_ctrl.Global_Objects[i].GetComponent<Buildable>();
-            // The first port with State 1 is handed to the shuttle as its pipe port.
+            // The first port with State 1 becomes the station's pipe port, which tankers use.
             if (b && b.Item == "PipePort" && b.Properties.State == 1f)
             {
-                GameObject.Find("Shuttle").GetComponent<Trader>().PipePort = sp_ctrl.Global_Objects[i];
+                sp_ctrl.CTRL.PipePort = sp_ctrl.Global_Objects[i];
                 return true;
             }
         }

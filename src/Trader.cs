@@ -203,16 +203,15 @@ public class Trader : MonoBehaviour {
 		}
 	}
 	/// <summary>
-	/// Game time is counted in minutes (day*3600 + hour*60 + min, which treats a day as 3600
-	/// minutes). Dividing by hourlySpeed turns the remaining minutes into real seconds at two game
-	/// minutes per second, and travelTime is subtracted so the ship arrives on the hour instead of
-	/// setting off then. Example: 120 minutes away with travelTime 33.2 gives 60 - 33.2 = 26.8
+	/// Game time is counted in minutes (day*1440 + hour*60 + min). Dividing by hourlySpeed turns
+	/// the remaining minutes into real seconds at two game minutes per second, and travelTime is
+	/// subtracted so the ship arrives on the hour instead of setting off then. Example: 120 minutes away with travelTime 33.2 gives 60 - 33.2 = 26.8
 	/// seconds of wait.
 	/// </summary>
 	private float CalcWaitTime(int day,int hour, int min) {
 		float hourlySpeed = 2f;
-		float desTime = day*3600 + hour*60 + min;
-		float curTime = sp_ctrl.CTRL.Gametime_d*3600 + sp_ctrl.CTRL.Gametime_h*60 + sp_ctrl.CTRL.Gametime_m;
+		float desTime = day*1440 + hour*60 + min;
+		float curTime = sp_ctrl.CTRL.Gametime_d*1440 + sp_ctrl.CTRL.Gametime_h*60 + sp_ctrl.CTRL.Gametime_m;
 		return ((desTime-curTime)/hourlySpeed) - travelTime;
 	}
 	private void ChangeDesign(ShipType stype = ShipType.None) {
@@ -831,7 +830,8 @@ public class Trader : MonoBehaviour {
 			} else {
 				if(phase == Phase.Initialize) {
 					ChangeDesign(Type);
-					isBusy = 20f;
+					isBusy = stayInDock;
+					state = 1;
 					maxWait = 0;
 					pFrom = new Vector3(-20f,-80f,-10f);
 					pCurve = new Vector3(150f,-80f,-10f);
@@ -867,6 +867,7 @@ public class Trader : MonoBehaviour {
 						}
 						Dock.Occuppied = this.gameObject;
 					}
+					state = 2;
 					pFrom = dockPos + new Vector3(30f,10f,-57f);
 					pTo = dockPos + new Vector3(0f,0f,-7f);
 					pCurve = dockPos + new Vector3(30f,0f,-7f);
@@ -905,6 +906,7 @@ public class Trader : MonoBehaviour {
 						}
 					}
 
+					state = 3;
 					phase++;
 					travelTime = Time.time - beginTime;
 					Debug.Log("Shuttle travel time: "+travelTime.ToString()+" s, at "+sp_ctrl.CTRL.Gametime_h.ToString().PadLeft(2,'0')+":"+sp_ctrl.CTRL.Gametime_m.ToString().PadLeft(2,'0'));
@@ -971,10 +973,12 @@ public class Trader : MonoBehaviour {
 							Dock.TunnelActive = false;
 							StartCoroutine(OpenBridge(false));
 						}
+						state = 5;
 						wait = 10;
 						phase++;
 					}
 				} else if(phase == Phase.DockOut) {
+					state = 6;
 					plasmaPower = 0f;
 					pFrom = transform.position;
 					pTo = dockPos + new Vector3(0f,0f,-7f);
@@ -990,6 +994,7 @@ public class Trader : MonoBehaviour {
 					if(Dock != null && Dock.Occuppied != null) {
 						Dock.Occuppied = null;
 					}
+					state = 7;
 					pFrom = transform.position;
 					pTo = dockPos + new Vector3(-30f,10f,-37f);
 					pCurve = dockPos + new Vector3(-15f,0f,-7f);

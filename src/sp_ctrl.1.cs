@@ -276,8 +276,8 @@ public partial class sp_ctrl : MonoBehaviour
 	}
 
 	// Mode 0, once a game minute: sends the ship that the schedule or a call (callNow on the
-	// scene's Shuttle) asks for. Modes 1-3 ask for a passenger, trader or tanker ship now; true
-	// when one comes.
+	// scene's Shuttle) asks for; a call waits until a ship can be sent. Modes 1-3 ask for a
+	// passenger, trader or tanker ship now; true when one comes.
 	public bool ControlShips(int mode) {
 		for (int i = Global_Ships.Count - 1; i >= 0; i--) {
 			if (Global_Ships[i].go == null) {
@@ -288,13 +288,13 @@ public partial class sp_ctrl : MonoBehaviour
 		if (mode > 0) {
 			return SendShip(shuttle, (Trader.ShipType)mode, mode);
 		}
-		if (shuttle.callNow != Trader.ShipType.None) {
-			SendShip(shuttle, shuttle.callNow, 0);
+		if (shuttle.callNow != Trader.ShipType.None && SendShip(shuttle, shuttle.callNow, 0)) {
 			shuttle.callNow = Trader.ShipType.None;
 		}
 		foreach (ShipArDes sched in ShipArDes_list) {
-			if (sched.Arrive_Hour == Gametime_h && sched.Arrive_Min == Gametime_m) {
-				SendShip(shuttle, Trader.ShipType.Passenger, 0);
+			if (sched.Arrive_Hour == Gametime_h && sched.Arrive_Min == Gametime_m && SendShip(shuttle, Trader.ShipType.Passenger, 0)) {
+				// The clock runs two game minutes a second.
+				Global_Ships[0].scr.stayInDock = sched.StayForMin / 2f;
 			}
 		}
 		return false;
@@ -337,12 +337,21 @@ public partial class sp_ctrl : MonoBehaviour
 		return true;
 	}
 
+	// The answer to a ship's call (dialogue 30, the ship's name as speaker) is kept as its last
+	// word.
 	public void ShipResponse(string name, int answer) {
-		throw new System.NotImplementedException();
+		for (int i = 0; i < Global_Ships.Count; i++) {
+			if (Global_Ships[i].go != null && Global_Ships[i].go.name == name) {
+				ShipData data = Global_Ships[i];
+				data.lastcom = answer;
+				Global_Ships[i] = data;
+			}
+		}
 	}
 
+	// The computer's radio: dialogue 50, whose third answer reaches Space Traffic Control.
 	void UseRadio() {
-		throw new System.NotImplementedException();
+		GetCanvas("Com").GetComponent<ComSat>().Message(50, "", "*** radio on ***\r\nWho do you call?", "Radio check;Anybody there?;Space Traffic Control");
 	}
 
 	void ChangePressureMap() {

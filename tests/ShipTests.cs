@@ -1,0 +1,154 @@
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class ShipTests
+{
+    // A fresh game put in play as a load would leave it (until LoadGame lands): time runs.
+    static sp_ctrl Play()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "shiptests-" + Path.GetRandomFileName());
+        Host.Start(dir);
+        Time.timeScale = 1;
+        Globals.playing = true;
+        return sp_ctrl.CTRL;
+    }
+
+    // A built, powered Blastdoor, as construction would register it.
+    static Door Blastdoor()
+    {
+        GameObject go = EngineHost.Placeholder("Blastdoor");
+        ItemType it = go.AddComponent<ItemType>();
+        it.Item = "Blastdoor";
+        it.Properties = new ItemProperties();
+        Buildable b = go.AddComponent<Buildable>();
+        b.PowerOn = true;
+        b.Properties = new BuildingProperties { State = 1 };
+        Door door = go.AddComponent<Door>();
+        door.DoorObj = go.transform.Find("Object/door").gameObject;
+        door.Tunnel = go.transform.Find("Tunnel").gameObject;
+        sp_ctrl.Global_Objects.Add(go);
+        EngineHost.Step();
+        it.PowerOn = true;
+        return door;
+    }
+
+    static string Console(string command)
+    {
+        Host.Do("key Return");
+        Host.Do("text EscapePrompt/commandline " + command);
+        return Host.Do("ui Control sp_ctrl.ConsoleCommand EscapePrompt/commandline");
+    }
+
+    static string Clock() { return GameObject.Find("Canvas/GUI/Gametime/Text").GetComponent<TMPro.TextMeshProUGUI>().text; }
+
+    [Fact]
+    public void Clock_shows_one_more_minute_each_half_second_and_rolls_over_the_day()
+    {
+        sp_ctrl ctrl = Play();
+        Host.Do("wait 0.5");
+        string before = Clock();
+        Host.Do("wait 0.5");
+        Assert.Equal(before.Substring(0, 3) + (int.Parse(before.Substring(3)) + 1).ToString("00"), Clock());
+        Console("timeset 23 59");
+        Host.Do("wait 0.5");
+        Assert.Equal("00:00", Clock());
+        Assert.Equal(1, ctrl.Gametime_d);
+    }
+
+    [Fact]
+    public void Scheduled_ship_is_sent_at_its_time_docks_and_passengers_step_out()
+    {
+        sp_ctrl ctrl = Play();
+        Door dock = Blastdoor();
+        sp_ctrl.StationConfig.transport_enabled = true;
+        ctrl.walkableFloor = 100;
+        Console("timeset 1 59");
+        Host.Do("wait 0.4");
+        Assert.Empty(sp_ctrl.Global_Ships);
+        Host.Do("wait 0.5");
+        Assert.Single(sp_ctrl.Global_Ships);
+        Trader ship = sp_ctrl.Global_Ships[0].scr;
+        Assert.Equal(Trader.ShipType.Passenger, ship.Type);
+        Assert.Equal(30f, ship.stayInDock);
+        Host.Do("wait 30");
+        Assert.Same(ship.gameObject, dock.Occuppied);
+        Assert.Equal(4, ship.state);
+        Assert.Contains(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_") && u.GetComponent<NPC>().NPC_Type == NPC.NPC_Types.Passenger);
+        Host.Do("wait 60");
+        Assert.Empty(sp_ctrl.Global_Ships);
+        Assert.Null(dock.Occuppied);
+    }
+
+    // A trader called from the console, docked at the Blastdoor.
+    static Trader DockedTrader()
+    {
+        Play();
+        Blastdoor();
+        Console("callship trader");
+        Host.Do("wait 30");
+        Trader ship = sp_ctrl.Global_Ships[0].scr;
+        Assert.Equal(Trader.ShipType.Trader, ship.Type);
+        Assert.Equal(4, ship.state);
+        return ship;
+    }
+
+    [Fact]
+    public void Kiosk_buy_takes_the_price_and_a_carrier_brings_the_item()
+    {
+        Trader ship = DockedTrader();
+        sp_ctrl ctrl = sp_ctrl.CTRL;
+        ctrl.PlayerCash = 1000;
+        Host.Do("ui Control ComputerInterface.ShowTraderKiosk");
+        Assert.Contains("Canvas/TraderKiosk/list/item1: Detector", Host.Screen());
+        Assert.Contains("Canvas/TraderKiosk/list/item1/price: 500 c", Host.Screen());
+        Host.Do("ui Control ComputerInterface.KioskItemSelected TraderKiosk/list/item1");
+        Host.Do("ui Control ComputerInterface.Clicked TraderKiosk/kiosk_buy");
+        Assert.Equal(500, ctrl.PlayerCash);
+        Host.Do("wait 0.1");
+        Assert.Contains(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_Carrier") && u.transform.parent == ship.transform);
+        Assert.Contains(sp_ctrl.Global_Objects, o => o.name == "Detector");
+    }
+
+    [Fact]
+    public void Kiosk_buy_with_too_little_cash_is_refused()
+    {
+        Trader ship = DockedTrader();
+        sp_ctrl.CTRL.PlayerCash = 499;
+        Host.Do("ui Control ComputerInterface.ShowTraderKiosk");
+        Host.Do("ui Control ComputerInterface.KioskItemSelected TraderKiosk/list/item0");
+        sp_ctrl.CTRL.GetComponent<ComputerInterface>().Clicked(GameObject.Find("Canvas/TraderKiosk/kiosk_buy"));
+        Assert.Equal(499, sp_ctrl.CTRL.PlayerCash);
+        Assert.Contains("Canvas/CoInfo/Text: <color=#f00>Nincs elég pénzed!</color>", Host.Screen());
+        Host.Do("wait 0.1");
+        Assert.DoesNotContain(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_Carrier"));
+    }
+
+    // The computer's radio, then Space Traffic Control, then the tanker.
+    static string RadioTanker()
+    {
+        typeof(sp_ctrl).GetMethod("UseRadio", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sp_ctrl.CTRL, null);
+        Assert.Equal(0.01f, Time.timeScale);
+        Host.Do("wait 1.1");
+        Host.Do("ui Canvas/Com ComSat.SelectOption Com/dialogue/options/btn_3");
+        Assert.Contains("Canvas/Com/dialogue/portrait_bg/Name: <color=#0af>STC</color>", Host.Screen());
+        Host.Do("ui Canvas/Com ComSat.SelectOption Com/dialogue/options/btn_3");
+        return Host.Screen();
+    }
+
+    [Fact]
+    public void Radio_tanker_request_is_refused_without_a_PipePort_and_accepted_with_one()
+    {
+        Play();
+        Assert.Contains("Sorry, but you need to build a PipePort!", RadioTanker());
+        Assert.Empty(sp_ctrl.Global_Ships);
+        Host.Do("ui Canvas/Com ComSat.SelectOption Com/dialogue/options/btn_1");
+        Assert.Equal(1f, Time.timeScale);
+
+        sp_ctrl.CTRL.PipePort = EngineHost.Placeholder("PipePort");
+        Assert.Contains("We sent you a Tanker shuttle!", RadioTanker());
+        Assert.Equal(Trader.ShipType.Tanker, sp_ctrl.Global_Ships[0].type);
+        Assert.Equal(3, sp_ctrl.Global_Ships[0].request);
+    }
+}
