@@ -36,6 +36,7 @@ public static class Host
     {
         Application.persistentDataPath = dataPath ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".station-game");
         Directory.CreateDirectory(Application.persistentDataPath);
+        Log.Clear();
         EngineHost.Log = line => { Log.Add(line); if (Echo) Console.WriteLine(line); };
         EngineHost.SceneLoader = scene => BuildScene();
         foreach (GameObject go in EngineHost.SceneObjects()) if (go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
@@ -84,6 +85,9 @@ public static class Host
             slider.maxValue = range.Item3;
             slider.onValueChanged.AddListener(v => ctrl.ChangeOnGUI(go));
         }
+        // The console line submits itself to ConsoleCommand.
+        var commandline = Child(canvas, "EscapePrompt/commandline").GetComponent<TMP_InputField>();
+        commandline.onSubmit.AddListener(text => ctrl.ConsoleCommand(commandline.gameObject));
         control.AddComponent<ComputerInterface>();
         control.AddComponent<Interactive>();
         var menu = control.AddComponent<BuildMenu>();
@@ -95,7 +99,9 @@ public static class Host
         roots["AIPath"].AddComponent<PathFinding>();
         roots["PlacementTest"].AddComponent<Placement>();
         roots["Player"].AddComponent<Rigidbody>();
-        roots["Player"].AddComponent<Player>().StationBody = Child(roots["Station"], "Body");
+        var player = roots["Player"].AddComponent<Player>();
+        player.StationBody = Child(roots["Station"], "Body");
+        player.walk = Child(roots["Player"], "walking").GetComponent<AudioSource>();
         Child(canvas, "Com").AddComponent<ComSat>();
         Child(canvas, "CommandCircle").AddComponent<CommandCircle>();
         Child(canvas, "CommandCircle/Choice").SetActive(false);
@@ -108,13 +114,41 @@ public static class Host
     // The prefabs that carry scripts, for Resources.Load: each a blank placeholder with its script.
     static void MakePrefabs()
     {
-        EngineHost.Prefab("Units/NPC").AddComponent<Rigidbody>();
-        EngineHost.Prefab("Units/NPC").AddComponent<NPC>();
+        GameObject npc = EngineHost.Prefab("Units/NPC");
+        npc.AddComponent<Rigidbody>();
+        // The step sound, and the body's skin and outfit materials.
+        npc.AddComponent<NPC>().walk = Child(npc, "walking").GetComponent<AudioSource>();
+        Child(npc, "human/body").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
         EngineHost.Prefab("UI/ZoneUI").AddComponent<Zonelist>();
         EngineHost.Prefab("UI/Payment").AddComponent<Payment>();
-        EngineHost.Prefab("Asteroid").AddComponent<Asteroid>();
+        GameObject asteroid = EngineHost.Prefab("Asteroid");
+        asteroid.AddComponent<Asteroid>().surface = Child(asteroid, "surface");
+        Child(asteroid, "surface").AddComponent<MeshRenderer>();
         foreach (string item in new[] { "Crystal", "Crystal_rare", "Crystal_green", "Sellbox", "Tradepos" })
-            EngineHost.Prefab(item).AddComponent<ItemType>().Item = item;
+        {
+            GameObject prefab = EngineHost.Prefab(item);
+            ItemType it = prefab.AddComponent<ItemType>();
+            it.Item = item;
+            it.Properties = new ItemProperties();
+            // A crystal sits in rock until mined out, then is carried and sold.
+            if (!item.StartsWith("Crystal")) continue;
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<SetOutline>();
+            it.Breakable = true;
+            it.HealthBar = Child(prefab, "canv/health/bar").GetComponent<UnityEngine.UI.Image>();
+        }
+        // The items that the console's additem spawns: carried in hand, outlined when pointed at.
+        foreach (string item in new[] { "Energypod", "Materialcrate", "Torchlight", "Detector", "Renovator" })
+        {
+            GameObject prefab = EngineHost.Prefab(item.ToLower());
+            prefab.tag = "Item";
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<SetOutline>();
+            ItemType it = prefab.AddComponent<ItemType>();
+            it.Item = item;
+            it.CanCarry = true;
+            it.Properties = new ItemProperties();
+        }
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         EngineHost.Prefab("Microstone").AddComponent<Rigidbody>();
         EngineHost.Prefab("Microstone").AddComponent<Microstone>();
@@ -200,7 +234,7 @@ public static class Host
                 Type type = method.GetParameters()[0].ParameterType;
                 if (type == typeof(GameObject))
                 {
-                    args[0] = Canvas(a[2]);
+                    args[0] = GameObject.Find(a[2]) ?? Canvas(a[2]);
                     if (args[0] == null) return "no such object: " + a[2] + "\n";
                 }
                 else args[0] = Convert.ChangeType(a[2], type, CultureInfo.InvariantCulture);

@@ -56,8 +56,14 @@ public class Microstone : MonoBehaviour
 	{
 	}
 
+	// A stone that hits a buildable damages it where it struck, and is gone.
 	void OnCollisionEnter(Collision collision)
-	{		
+	{
+		if (sp_ctrl.FindParentBuildable(collision.transform, out Buildable bb))
+		{
+			bb.HitDamage(collision.GetContact(0));
+			Destroy(gameObject);
+		}
 	}
 }
 public class MineralSpawner : MonoBehaviour

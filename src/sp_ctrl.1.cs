@@ -104,6 +104,16 @@ public partial class sp_ctrl : MonoBehaviour
 	float CamY = 4.5f, CamZ = 0.8f, CamYMax = 6, CamYMin = 3, camSpd = 10;
 
 	//****************************//
+	//        Each frame          //
+	//****************************//
+	// Each physics step of play the player is steered, while control is on.
+	void FixedUpdate() {
+		if (ControlEnabled && !LevelLoading) {
+			ControlPlayer();
+		}
+	}
+
+	//****************************//
 	//         Messages           //
 	//****************************//
 	public void ShowCoInfo(string text, float time) {
@@ -361,7 +371,8 @@ public partial class sp_ctrl : MonoBehaviour
 		throw new System.NotImplementedException();
 	}
 
+	// A stone hit a buildable (Buildable.HitDamage): the player is warned of the new leak.
 	public void MicrostoneHit() {
-		throw new System.NotImplementedException();
+		ShowCoInfo("<color=#f00>Meteor becsapódás! Szivárgás!</color>", 3f);
 	}
 }

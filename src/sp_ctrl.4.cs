@@ -397,6 +397,7 @@ public partial class sp_ctrl : MonoBehaviour {
         UnityEngine.Random.InitState(UnityEngine.Random.Range(0,999));
         if(Global_Asteroids.Count == 0){
             ShowNews("Ércekben gazdag aszteroida közeledik");
+            CreateAsteroid();
         }
     }
     private void CreateAsteroid ( Vector3 pos = new Vector3(), Vector3 move = new Vector3(), float size = 1f ) {

@@ -245,7 +245,6 @@ public partial class sp_ctrl : MonoBehaviour
 
         else if (cinp.text == "freecam")
         {
-            // This branch never sets done, so toggling free camera always blinks red.
             FreeCamMode = !FreeCamMode;
 
             if (FreeCamMode)
@@ -268,7 +267,8 @@ public partial class sp_ctrl : MonoBehaviour
             {
                 Camera.main.transform.Find("FreeLight").gameObject.SetActive(false);
 
-                GameObject.Find("Lighting/Moon/Freeze").gameObject.SetActive(true);
+                // GameObject.Find skips the overlay hidden above, so it is reached through Lighting.
+                GameObject.Find("Lighting").transform.Find("Moon/Freeze").gameObject.SetActive(true);
 
                 Cursor.visible = true;
                 Cursor.lockState = CursorLockMode.None;
@@ -279,6 +279,7 @@ public partial class sp_ctrl : MonoBehaviour
             }
 
             ShowCoInfo("<color=#f0a>Szabad kamera mód: " + FreeCamMode + "</color>", 3f);
+            done = true;
         }
 
         // The raw text is stored before the field is cleared, so the last command can be recalled.

@@ -911,8 +911,17 @@ public partial class sp_ctrl : MonoBehaviour
 
     }
 
+    // Labels what is under the cursor at its place on screen; an empty text hides the label.
     public void SetCursorInfo(Vector3 pos, string text, int icon=0)
     {
+        InteractDot.SetActive(text != "");
+        if (text == "")
+        {
+            return;
+        }
+        InteractDot.transform.Find("bg/info").GetComponent<TextMeshProUGUI>().text = text;
+        Vector3 uiPos = Camera.main.WorldToScreenPoint(pos) / CanvasScale;
+        InteractDot.GetComponent<RectTransform>().anchoredPosition = new Vector2(uiPos.x, uiPos.y);
     }
     
 

@@ -27,8 +27,17 @@ namespace TMPro
         public int selectionStringAnchorPosition;
         public int selectionStringFocusPosition;
         public bool isFocused { get; private set; }
-        public override void Select() { base.Select(); isFocused = true; }
+        [System.Serializable] public class SubmitEvent : UnityEngine.Events.UnityEvent<string> { }
+        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        bool activating;
+        public override void Select() { base.Select(); if (!isFocused) activating = true; }
         public void ActivateInputField() { isFocused = true; }
         public void DeactivateInputField() { isFocused = false; }
+        // A field selected in this frame takes keys from the next one on; Return submits its text.
+        void LateUpdate()
+        {
+            if (activating) { activating = false; isFocused = true; return; }
+            if (isFocused && Input.GetKeyDown(KeyCode.Return)) { isFocused = false; onSubmit.Invoke(text); }
+        }
     }
 }

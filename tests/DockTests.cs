@@ -6,6 +6,7 @@ public class DockTests
     [Fact]
     public void Dock_lights_its_markers_one_after_another()
     {
+        Time.timeScale = 1f; // an earlier test may leave the game paused at its title
         var dock = new GameObject("Blastdoor").AddComponent<Dock>();
         dock.delay = 1f;
         dock.lst_on = new[] { new GameObject("m0"), new GameObject("m1") };

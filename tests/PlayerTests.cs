@@ -1,0 +1,295 @@
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class PlayerTests
+{
+    static sp_ctrl Ctrl { get { return sp_ctrl.CTRL; } }
+    static T Get<T>(string field) { return (T)typeof(sp_ctrl).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Ctrl); }
+    static GameObject CommandLine { get { return GameObject.Find("Canvas/EscapePrompt/commandline"); } }
+    static Color Blink { get { return CommandLine.GetComponent<Outline>().effectColor; } }
+
+    static string[] Errors { get { return Host.Log.Where(l => l.Contains("Exception")).ToArray(); } }
+
+    // The title, as the scene starts: the console is open to the player here.
+    static void Title() { Host.Start(StartTests.NewDataDir()); }
+
+    // Closes the title as its "no" button does: time runs and the player has control.
+    static void Close() { Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/exit_no"); }
+    static void Play() { Title(); Close(); }
+
+    // Landed with little energy left: the stand-in has no floor for the jetpack to find.
+    static void Landed()
+    {
+        typeof(sp_ctrl).GetMethod("JetPack", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ctrl, new object[] { false });
+        typeof(sp_ctrl).GetField("JetPackEnergy", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Ctrl, 0.1f);
+    }
+
+    // Return opens the console line, the command is typed, Return submits it.
+    static void Console(string command)
+    {
+        Host.Do("key Return");
+        Host.Do("text EscapePrompt/commandline " + command);
+        Host.Do("key Return");
+    }
+
+    // A finished Window pane with its two shutters, as a construction would leave it.
+    static Buildable Window(float state = 1f)
+    {
+        GameObject go = EngineHost.Placeholder("Window");
+        go.transform.position = new Vector3(0f, 1f, 0.5f);
+        go.transform.Find("Object/pane/shutter_left");
+        go.transform.Find("Object/pane/shutter_right");
+        var bb = go.AddComponent<Buildable>();
+        bb.Item = "Window";
+        bb.Properties = new BuildingProperties { State = state };
+        bb.BuildMaterial = new Material((Shader)null);
+        sp_ctrl.Global_Objects.Add(go);
+        Host.Do("wait 0.02");
+        return bb;
+    }
+
+    static GameObject Shutter(Buildable window) { return window.transform.Find("Object").GetChild(0).Find("shutter_left").gameObject; }
+
+    [Fact]
+    public void WASD_moves_the_player_and_the_jetpack_spends_its_energy()
+    {
+        Play();
+        Vector3 start = Ctrl.PlayerObj.transform.position;
+        Host.Do("hold W");
+        Host.Do("hold D");
+        Host.Do("hold LeftShift");
+        Host.Do("wait 2");
+        Host.Do("release W");
+        Host.Do("release D");
+        Host.Do("release LeftShift");
+        Vector3 moved = Ctrl.PlayerObj.transform.position - start;
+        Assert.True(moved.z > 1f && moved.x > 1f, "moved " + moved);
+        // No floor below (the stand-in's casts never hit), so the jetpack carries the player.
+        Assert.True(Ctrl.JetPackOn);
+        Assert.InRange(Get<float>("JetPackEnergy"), 0.7f, 0.85f);
+        Host.Do("wait 1");
+        Assert.Equal(0f, Get<float>("playerAccZ"));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void The_jetpack_runs_low_and_the_player_slows_while_flying_on()
+    {
+        Play();
+        Host.Do("hold W");
+        Host.Do("hold LeftShift");
+        Host.Do("wait 12");
+        Assert.InRange(Get<float>("JetPackEnergy"), 0f, 0.02f);
+        Assert.True(Ctrl.JetPackOn);
+        float z = Ctrl.PlayerObj.transform.position.z;
+        Host.Do("wait 1");
+        float speed = Ctrl.PlayerObj.transform.position.z - z;
+        Assert.InRange(speed, 0.1f, 0.5f * 2.4f * 0.99f);
+    }
+
+    [Fact]
+    public void L_switches_the_flashlight_and_scroll_zooms_the_camera()
+    {
+        Play();
+        Host.Do("key L");
+        Assert.True(Ctrl.Flashlight);
+        Assert.True(Ctrl.PlayerObj.transform.Find("Headlight_on").gameObject.activeSelf);
+        Host.Do("key L");
+        Assert.False(Ctrl.Flashlight);
+        EngineHost.Scroll(1f);
+        for (int i = 0; i < 20; i++) { EngineHost.Scroll(1f); EngineHost.Step(); }
+        Assert.Equal(3f, Get<float>("CamY"));
+    }
+
+    [Fact]
+    public void A_carried_item_is_dropped_with_the_right_button_and_sold_from_the_hand()
+    {
+        Title();
+        Console("additem detector");
+        Close();
+        GameObject detector = GameObject.Find("detector");
+        Assert.NotNull(detector);
+        // Picking up needs the object under the cursor (a cast); the pick-up itself is called.
+        Ctrl.PickUpItem(detector);
+        Assert.Equal(detector, Get<GameObject>("CarryItem"));
+        Host.Do("wait 0.6");
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        Assert.Null(Get<GameObject>("CarryItem"));
+        Assert.False(Get<bool>("OnCarry"));
+
+        Ctrl.PickUpItem(detector);
+        // A sale needs the Sellbox under the drop (a cast); the sale itself is called.
+        Assert.True(Ctrl.SellItem(detector));
+        Host.Do("wait 0.1");
+        Assert.Equal(500, Ctrl.PlayerCash);
+        Assert.Contains("Canvas/GUI/Cash/Text: 500 c", Host.Do("screen"));
+    }
+
+    [Fact]
+    public void The_detector_pings_when_the_button_is_held()
+    {
+        Title();
+        Console("additem detector");
+        Close();
+        // Hands the item over without the cursor cast; the rest is the player's hold.
+        Ctrl.PickUpItem(GameObject.Find("detector"));
+        Landed();
+        Host.Do("mouse 0 down");
+        Host.Do("wait 1.1");
+        Host.Do("mouse 0 up");
+        Assert.NotNull(GameObject.Find("signal_mark"));
+    }
+
+    [Fact]
+    public void A_hit_stone_makes_a_buildable_leak_until_the_torch_repairs_it()
+    {
+        Title();
+        Console("additem renovator");
+        Close();
+        Buildable window = Window();
+        GameObject stone = Object.Instantiate(Resources.Load("Microstone")) as GameObject;
+        // The stand-in never collides: the collision message is sent as the engine would.
+        var hit = new Collision { collider = window.gameObject.AddComponent<BoxCollider>() };
+        hit.contacts = new[] { new ContactPoint { point = window.transform.position, normal = new Vector3(0f, 0f, -1f) } };
+        typeof(Microstone).GetMethod("OnCollisionEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(stone.GetComponent<Microstone>(), new object[] { hit });
+        Host.Do("wait 0.1");
+        Assert.Equal(1f, window.Damage);
+        Assert.Contains(window.gameObject, Ctrl.LeakingObjects);
+        Assert.NotNull(window.transform.Find("GasLeak"));
+        Assert.False(stone);
+        Assert.Contains("Canvas/CoInfo/Text:", Host.Do("screen"));
+
+        // The torch in hand, the button held next to the pane: it is repaired.
+        Ctrl.PickUpItem(GameObject.Find("renovator"));
+        Ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, -0.2f);
+        Host.Do("mouse 0 down");
+        Host.Do("wait 5");
+        Host.Do("mouse 0 up");
+        Assert.Equal(0f, window.Damage);
+        Assert.DoesNotContain(window.gameObject, Ctrl.LeakingObjects);
+    }
+
+    [Fact]
+    public void The_torch_builds_an_unfinished_piece()
+    {
+        Title();
+        Console("additem renovator");
+        Close();
+        Buildable window = Window(0f);
+        Ctrl.PickUpItem(GameObject.Find("renovator"));
+        Ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, -0.2f);
+        Host.Do("mouse 0 down");
+        Host.Do("wait 0.5");
+        Assert.InRange(window.Properties.State, 0.2f, 0.7f);
+        Host.Do("wait 1");
+        Host.Do("mouse 0 up");
+        Assert.Equal(1f, window.Properties.State);
+    }
+
+    [Fact]
+    public void Addcash_adds_to_the_cash_and_0_is_refused()
+    {
+        Title();
+        Console("addcash 100");
+        Assert.Equal(100, Ctrl.PlayerCash);
+        Assert.Equal(Color.green, Blink);
+        Assert.Contains("Canvas/GUI/Cash/Text: 100 c", Host.Do("screen"));
+        Console("addcash 0");
+        Assert.Equal(100, Ctrl.PlayerCash);
+        Assert.Equal(Color.red, Blink);
+        Host.Do("wait 0.6");
+        Assert.Equal(new Color(1f, 1f, 1f, 0.1f), Blink);
+    }
+
+    [Fact]
+    public void Tab_completes_a_command_and_UpArrow_recalls_the_last()
+    {
+        Title();
+        Host.Do("key Return");
+        Host.Do("text EscapePrompt/commandline spawn w");
+        Host.Do("key Tab");
+        Assert.Equal("spawn worker", CommandLine.GetComponent<TMP_InputField>().text);
+        Host.Do("key Return");
+        Host.Do("key UpArrow");
+        Assert.Equal("spawn worker", CommandLine.GetComponent<TMP_InputField>().text);
+        int units = sp_ctrl.Global_Units.Count;
+        Host.Do("key Return");
+        Assert.Equal(units + 1, sp_ctrl.Global_Units.Count);
+    }
+
+    [Fact]
+    public void Timeset_25_70_clamps_to_23_59()
+    {
+        Title();
+        Console("timeset 25 70");
+        Assert.Equal(23, Ctrl.Gametime_h);
+        Assert.Equal(59, Ctrl.Gametime_m);
+        Assert.Equal(Color.green, Blink);
+    }
+
+    [Fact]
+    public void Spawn_worker_adds_a_unit()
+    {
+        Title();
+        int units = sp_ctrl.Global_Units.Count;
+        Console("spawn worker");
+        Assert.Equal(units + 1, sp_ctrl.Global_Units.Count);
+        Assert.Equal(NPC.NPC_Types.Worker, sp_ctrl.Global_Units[units].GetComponent<NPC>().NPC_Type);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void A_wrong_command_blinks_red_and_freecam_green()
+    {
+        Title();
+        Console("fly me to the moon");
+        Assert.Equal(Color.red, Blink);
+        Console("freecam");
+        Assert.True(sp_ctrl.FreeCamMode);
+        Assert.Equal(Color.green, Blink);
+        Console("freecam");
+        Assert.False(sp_ctrl.FreeCamMode);
+        Assert.True(GameObject.Find("Lighting/Moon/Freeze").activeSelf);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void A_meteor_shower_closes_the_window_shutters_and_opens_them_after()
+    {
+        Title();
+        Console("meteors 5");
+        Close();
+        Buildable window = Window();
+        Assert.Contains("Canvas/News/Alert: !! Meteorzápor !!", Host.Do("screen"));
+        Host.Do("wait 5.1");
+        Assert.True(Ctrl.MeteorsOnTime);
+        Assert.NotNull(GameObject.Find("Microstone"));
+        Host.Do("wait 4.9");
+        Assert.True(Shutter(window).transform.localScale.x > 6f);
+        Host.Do("wait 6");
+        Assert.False(Ctrl.MeteorsOnTime);
+        Host.Do("wait 5");
+        Assert.Equal(1f, Shutter(window).transform.localScale.x);
+    }
+
+    [Fact]
+    public void With_no_asteroid_one_is_made_that_drifts()
+    {
+        Play();
+        Assert.Empty(sp_ctrl.Global_Asteroids);
+        Host.Do("wait 5");
+        Assert.Single(sp_ctrl.Global_Asteroids);
+        GameObject asteroid = sp_ctrl.Global_Asteroids[0];
+        Assert.InRange(asteroid.GetComponent<Asteroid>().ID, 1000, 9998);
+        Assert.Contains("Ércekben gazdag aszteroida közeledik", Host.Do("screen"));
+        float x = asteroid.transform.position.x;
+        Host.Do("wait 5");
+        Assert.Single(sp_ctrl.Global_Asteroids);
+        Assert.NotEqual(x, asteroid.transform.position.x);
+    }
+}
