@@ -132,6 +132,7 @@ public static class Host
             it.Properties = new ItemProperties();
             // A crystal sits in rock until mined out, then is carried and sold.
             if (!item.StartsWith("Crystal")) continue;
+            prefab.tag = "Item";
             prefab.AddComponent<Rigidbody>();
             prefab.AddComponent<SetOutline>();
             it.Breakable = true;

@@ -106,7 +106,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void A_carried_item_is_dropped_with_the_right_button_and_sold_from_the_hand()
+    public void A_carried_item_is_dropped_with_the_right_button_and_sold()
     {
         Title();
         Console("additem detector");
@@ -122,8 +122,7 @@ public class PlayerTests
         Assert.Null(Get<GameObject>("CarryItem"));
         Assert.False(Get<bool>("OnCarry"));
 
-        Ctrl.PickUpItem(detector);
-        // A sale needs the Sellbox under the drop (a cast); the sale itself is called.
+        // A sale needs the Sellbox under the drop (a cast); the sale that the drop makes is called.
         Assert.True(Ctrl.SellItem(detector));
         Host.Do("wait 0.1");
         Assert.Equal(500, Ctrl.PlayerCash);
@@ -189,6 +188,43 @@ public class PlayerTests
         Host.Do("wait 1");
         Host.Do("mouse 0 up");
         Assert.Equal(1f, window.Properties.State);
+    }
+
+    // A powered elevator at y, its stand point on it, as construction leaves one.
+    static Elevator Elevator(float y)
+    {
+        GameObject go = EngineHost.Placeholder("Elevator");
+        go.transform.position = new Vector3(2f, y, 0f);
+        var bb = go.AddComponent<Buildable>();
+        bb.Item = "Elevator";
+        bb.Properties = new BuildingProperties { State = 1f };
+        bb.PowerOn = true;
+        bb.checkAppearance = 0f;
+        var elevator = go.AddComponent<Elevator>();
+        elevator.direction = 1;
+        sp_ctrl.Global_Objects.Add(go);
+        return elevator;
+    }
+
+    [Fact]
+    public void E_rides_the_elevator_up_from_its_stand_point()
+    {
+        Play();
+        Elevator lower = Elevator(1f);
+        Elevator(3f);
+        Host.Do("wait 0.02");
+        lower.CheckElevs();
+        Ctrl.PlayerObj.transform.position = new Vector3(2f, 1.2f, 0f);
+        Host.Do("wait 0.2");
+        Host.Do("hold E");
+        Assert.True(Get<bool>("inElevator"));
+        Assert.True(Ctrl.PlayerObj.GetComponent<Rigidbody>().isKinematic);
+        Host.Do("release E");
+        Host.Do("wait 1.1");
+        Assert.False(Get<bool>("inElevator"));
+        // The ride lifts 2 units a second; the jetpack (no floor in the stand-in) pulls back 1.
+        Assert.True(Ctrl.PlayerObj.transform.position.y > 2f, "at " + Ctrl.PlayerObj.transform.position);
+        Assert.Empty(Errors);
     }
 
     [Fact]
