@@ -118,6 +118,9 @@ public static class Host
             slider.maxValue = range.Item3;
             slider.onValueChanged.AddListener(v => ctrl.ChangeOnGUI(go));
         }
+        // The console line submits itself to ConsoleCommand.
+        var commandline = Child(canvas, "EscapePrompt/commandline").GetComponent<TMP_InputField>();
+        commandline.onSubmit.AddListener(text => ctrl.ConsoleCommand(commandline.gameObject));
         var computer = control.AddComponent<ComputerInterface>();
         computer.KioskList = Child(canvas, "TraderKiosk/list");
         Child(computer.KioskList, "item_def").SetActive(false);
@@ -152,32 +155,36 @@ public static class Host
     // The prefabs that carry scripts, for Resources.Load: each a blank placeholder with its script.
     static void MakePrefabs()
     {
-        EngineHost.Prefab("Units/NPC").AddComponent<Rigidbody>();
-        var npc = EngineHost.Prefab("Units/NPC").AddComponent<NPC>();
-        npc.walk = Child(npc.gameObject, "walking").AddComponent<AudioSource>();
-        Child(npc.gameObject, "human/body").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
-        Child(npc.gameObject, "human/body2").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
+        GameObject npc = EngineHost.Prefab("Units/NPC");
+        npc.AddComponent<Rigidbody>();
+        // The step sound, and the body's skin and outfit materials.
+        npc.AddComponent<NPC>().walk = Child(npc, "walking").GetComponent<AudioSource>();
+        Child(npc, "human/body").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
+        Child(npc, "human/body2").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
         EngineHost.Prefab("UI/ZoneUI").AddComponent<Zonelist>();
         EngineHost.Prefab("UI/Payment").AddComponent<Payment>();
-        EngineHost.Prefab("Asteroid").AddComponent<Asteroid>();
-        foreach (string item in new[] { "Crystal", "Crystal_rare", "Crystal_green", "Sellbox", "Tradepos", "MaterialCrate", "Detector", "Torchlight" })
+        GameObject asteroid = EngineHost.Prefab("Asteroid");
+        asteroid.AddComponent<Asteroid>().surface = Child(asteroid, "surface");
+        Child(asteroid, "surface").AddComponent<MeshRenderer>();
+        foreach (string item in new[] { "Sellbox", "Tradepos" }) Item(item, item);
+        foreach (string item in new[] { "Crystal", "Crystal_rare", "Crystal_green" })
         {
-            var it = EngineHost.Prefab(item).AddComponent<ItemType>();
-            it.Item = item;
-            it.Properties = new ItemProperties();
-            it.gameObject.AddComponent<SetOutline>();
+            // A crystal sits in rock until mined out, then is carried and sold.
+            ItemType it = Carried(item);
+            it.CanCarry = false;
+            it.Breakable = true;
+            it.HealthBar = Child(it.gameObject, "canv/health/bar").GetComponent<UnityEngine.UI.Image>();
         }
+        // The items that the kiosk sells and the console's additem spawns: carried in hand.
+        foreach (string item in new[] { "EnergyPod", "MaterialCrate", "Torchlight", "Detector", "Renovator" }) Carried(item);
+        Carried("MaterialCrate").Properties = new ItemProperties { Materials = 20, MaxMaterials = 20 };
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
-        EngineHost.Prefab("Microstone").AddComponent<Rigidbody>();
-        EngineHost.Prefab("Microstone").AddComponent<Microstone>();
+        GameObject stone = EngineHost.Prefab("Microstone");
+        stone.AddComponent<Rigidbody>();
+        stone.AddComponent<Microstone>();
         // What the bundled maps and saves place: room walls and the objects in them.
         EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
-        foreach (string item in new[] { "Bed", "Crystal" })
-        {
-            var it = EngineHost.Prefab("New/" + item).AddComponent<ItemType>();
-            it.Item = item;
-            it.Properties = new ItemProperties();
-        }
+        foreach (string item in new[] { "Bed", "Crystal" }) Item("New/" + item, item);
         // The build menu's pieces: name, group, cost in materials.
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" } })
         {
@@ -191,12 +198,26 @@ public static class Host
             piece.defMat = new Material((Shader)null);
             piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
         }
-        GameObject crate = EngineHost.Prefab("MaterialCrate");
-        crate.tag = "Item";
-        var crateItem = crate.AddComponent<ItemType>();
-        crateItem.Item = "MaterialCrate";
-        crateItem.CanCarry = true;
-        crateItem.Properties = new ItemProperties { Materials = 20, MaxMaterials = 20 };
+    }
+    static ItemType Item(string path, string item)
+    {
+        GameObject prefab = EngineHost.Prefab(path);
+        ItemType it = prefab.GetComponent<ItemType>() ?? prefab.AddComponent<ItemType>();
+        it.Item = item;
+        it.Properties = it.Properties ?? new ItemProperties();
+        return it;
+    }
+    // An item the player picks up: tagged Item, outlined when pointed at.
+    static ItemType Carried(string item)
+    {
+        ItemType it = Item(item, item);
+        GameObject prefab = it.gameObject;
+        if (prefab.CompareTag("Item")) return it;
+        prefab.tag = "Item";
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<SetOutline>();
+        it.CanCarry = true;
+        return it;
     }
     static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim" };
 
@@ -280,7 +301,7 @@ public static class Host
                 Type type = method.GetParameters()[0].ParameterType;
                 if (type == typeof(GameObject))
                 {
-                    args[0] = Canvas(a[2]);
+                    args[0] = GameObject.Find(a[2]) ?? Canvas(a[2]);
                     if (args[0] == null) return "no such object: " + a[2] + "\n";
                 }
                 else args[0] = Convert.ChangeType(a[2], type, CultureInfo.InvariantCulture);

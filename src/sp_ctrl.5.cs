@@ -245,7 +245,6 @@ public partial class sp_ctrl : MonoBehaviour
 
         else if (cinp.text == "freecam")
         {
-            // This branch never sets done, so toggling free camera always blinks red.
             FreeCamMode = !FreeCamMode;
 
             if (FreeCamMode)
@@ -280,6 +279,7 @@ public partial class sp_ctrl : MonoBehaviour
             }
 
             ShowCoInfo("<color=#f0a>Szabad kamera mód: " + FreeCamMode + "</color>", 3f);
+            done = true;
         }
 
         // The raw text is stored before the field is cleared, so the last command can be recalled.

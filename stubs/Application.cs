@@ -66,11 +66,13 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        // Paths are matched without regard to case.
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         // The folder that holds src/Resources at run time.
         public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         internal static void Register(string path, Object asset) { loaded[path] = asset; }
+        internal static Object Registered(string path) { return loaded.TryGetValue(path, out Object found) ? found : null; }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
@@ -80,7 +82,7 @@ namespace UnityEngine
             string dir = Path.GetDirectoryName(Path.Combine(Root, path));
             if (Directory.Exists(dir) && type.IsAssignableFrom(typeof(TextAsset)))
             {
-                foreach (string file in Directory.GetFiles(dir, Path.GetFileName(path) + ".*"))
+                foreach (string file in Directory.GetFiles(dir, Path.GetFileName(path) + ".*", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }))
                     return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
             }
             // Missing art: a blank placeholder that stays the same for the same path.

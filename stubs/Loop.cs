@@ -33,6 +33,7 @@ namespace UnityEngine
         // A prefab for Resources.Load: kept out of the scene; Instantiate makes scene objects of it.
         public static GameObject Prefab(string path, bool placeholder = true)
         {
+            if (Resources.Registered(path) is GameObject known) return known;
             var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1), placeholder);
             go.placeholder = placeholder;
             go.asset = true;
