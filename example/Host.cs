@@ -36,6 +36,8 @@ public static class Host
     {
         Application.persistentDataPath = dataPath ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".station-game");
         Directory.CreateDirectory(Application.persistentDataPath);
+        // A fresh game starts a fresh log.
+        Log.Clear();
         EngineHost.Log = line => { Log.Add(line); if (Echo) Console.WriteLine(line); };
         EngineHost.SceneLoader = scene => BuildScene();
         foreach (GameObject go in EngineHost.SceneObjects()) if (go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
@@ -85,7 +87,8 @@ public static class Host
             slider.onValueChanged.AddListener(v => ctrl.ChangeOnGUI(go));
         }
         control.AddComponent<ComputerInterface>();
-        control.AddComponent<Interactive>();
+        // The panel's lights come back along its curve.
+        control.AddComponent<Interactive>().Curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
         var menu = control.AddComponent<BuildMenu>();
         menu.Row = Child(canvas, "Buildmenu/row");
         menu.Row.AddComponent<Buildlist>();
@@ -93,9 +96,21 @@ public static class Host
 
         roots["AIPath"].AddComponent<Dijkstra>();
         roots["AIPath"].AddComponent<PathFinding>();
-        roots["PlacementTest"].AddComponent<Placement>();
+        var placement = roots["PlacementTest"].AddComponent<Placement>();
+        placement.grids = new[] { Root("grid_a"), Root("grid_b") };
+        placement.gridMats = Blank(2);
+        placement.FloorTypes = Blank(3);
+        placement.demolishMark = Child(roots["PlacementTest"], "demolish_mark");
+        // The plan cursor has one look per placement mode.
+        for (int i = 1; i <= 5; i++) Child(roots["PlacementTest"], "Plan/plan_" + i);
         roots["Player"].AddComponent<Rigidbody>();
-        roots["Player"].AddComponent<Player>().StationBody = Child(roots["Station"], "Body");
+        var player = roots["Player"].AddComponent<Player>();
+        player.StationBody = Child(roots["Station"], "Body");
+        player.walk = Child(roots["Player"], "walking").GetComponent<AudioSource>();
+        // The player waits, disabled, for a game to load (SaveLoad.LoadGame enables it).
+        player.enabled = false;
+        // The template light that SetStationLights copies round the station.
+        Child(roots["StationLight"], "Light");
         Child(canvas, "Com").AddComponent<ComSat>();
         Child(canvas, "CommandCircle").AddComponent<CommandCircle>();
         Child(canvas, "CommandCircle/Choice").SetActive(false);
@@ -103,6 +118,9 @@ public static class Host
         // The scene's Shuttle waits: ControlShips sends copies of it.
         roots["Shuttle"].AddComponent<Trader>().enabled = false;
         roots["Maindock"].AddComponent<Maindock>().DoorObj = Child(roots["Maindock"], "door");
+        // The dock's way in and out, at the south edge of the station.
+        Child(roots["Maindock"], "portal_in").transform.position = new Vector3(0f, 1f, -6.5f);
+        Child(roots["Maindock"], "portal_out").transform.position = new Vector3(0f, 1f, -9f);
     }
 
     // The prefabs that carry scripts, for Resources.Load: each a blank placeholder with its script.
@@ -118,6 +136,61 @@ public static class Host
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         EngineHost.Prefab("Microstone").AddComponent<Rigidbody>();
         EngineHost.Prefab("Microstone").AddComponent<Microstone>();
+        // Placement's walls, and the objects a room is furnished with.
+        EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox" })
+        {
+            GameObject go = EngineHost.Prefab("New/" + name);
+            var b = go.AddComponent<Buildable>();
+            b.Item = name;
+            b.Properties = new BuildingProperties { State = 1 };
+            b.BuildOnlyWall = name == "Door";
+            b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : Buildable.Classes.None;
+            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox";
+            b.Interactive = name == "Electricbox";
+            var item = go.AddComponent<ItemType>();
+            item.Item = name;
+            item.Properties = new ItemProperties();
+            Child(go, "Object/on").SetActive(false);
+        }
+        // The electrical panel's lever and switch turn between their two ends.
+        var box = (GameObject)Resources.Load("New/Electricbox");
+        Child(box, "Lamp").SetActive(false);
+        foreach (string part in new[] { "lever_1", "switch_1" })
+        {
+            var it = Child(box, "Object/panel/" + part).AddComponent<Interactive>();
+            it.IsInteractive = true;
+            it.vars.angMin = 30f;
+            it.vars.angMax = 90f;
+            it.transform.localEulerAngles = new Vector3(0f, 0f, 30f);
+        }
+        Child(box, "Object/panel/led_1");
+        Child(box, "Object/panel/leds_1");
+        // A drill to carry, a crystal rock to drill and the crystal it yields.
+        var drill = EngineHost.Prefab("New/Drill").AddComponent<ItemType>();
+        drill.Item = "Drill";
+        drill.Properties = new ItemProperties();
+        drill.CanGrab = true;
+        drill.BatteryData = new Item_Battery { HaveBattery = true, energy = 50f, maxenergy = 100f, drain = 1f };
+        var crystal = EngineHost.Prefab("New/Crystal").AddComponent<ItemType>();
+        crystal.Item = "Crystal";
+        crystal.Properties = new ItemProperties();
+        crystal.CanGrab = true;
+        crystal.StackLimit = 10;
+        var bottle = EngineHost.Prefab("New/Oxygen").AddComponent<ItemType>();
+        bottle.Item = "Oxygen";
+        bottle.Properties = new ItemProperties();
+        bottle.CanGrab = true;
+        bottle.ContentData = new Item_Content { ContentName = "oxygen", amount = 50f, gain = 10f, drain = 10f };
+        GameObject rockGo = EngineHost.Prefab("New/Rock");
+        var rock = rockGo.AddComponent<ItemType>();
+        rock.Item = "Rock";
+        rock.Properties = new ItemProperties();
+        rock.StackLimit = 10;
+        rock.ResourceData = new Item_Resource { IsResource = true, hp = 20f, maxhp = 20f, maxGain = 10f, drop = crystal.gameObject };
+        var display = rockGo.AddComponent<DisplayCanvas>();
+        display.cg = Child(rockGo, "canv").GetComponent<CanvasGroup>();
+        display.img = Child(rockGo, "canv/bar").GetComponent<UnityEngine.UI.Image>();
     }
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
@@ -200,7 +273,8 @@ public static class Host
                 Type type = method.GetParameters()[0].ParameterType;
                 if (type == typeof(GameObject))
                 {
-                    args[0] = Canvas(a[2]);
+                    // A build button hands on its prefab (New/NAME); other buttons a Canvas object.
+                    args[0] = a[2].StartsWith("New/") ? Resources.Load(a[2]) : Canvas(a[2]);
                     if (args[0] == null) return "no such object: " + a[2] + "\n";
                 }
                 else args[0] = Convert.ChangeType(a[2], type, CultureInfo.InvariantCulture);

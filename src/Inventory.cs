@@ -175,14 +175,6 @@ public class Inventory : MonoBehaviour
         if (d.battery >= 0) battery.fillAmount = d.battery / it.BatteryData.maxenergy;
     }
 
-    /// <summary>
-    /// The slot's button calls this with its 1-based number.
-    /// </summary>
-    public void SelectSlot(int slot)
-    {
-        UpdateSlot(slot, true);
-    }
-
     public void UpdateSlotBattery(ItemType item)
     {
         iData[inUse - 1].battery = item.BatteryData.energy;

@@ -391,7 +391,7 @@ public class Placement : MonoBehaviour
         if (set == 1) tX = true;
         else if (set == 0) tX = false;
         else tX = !tX;
-        bool change = false;
+        bool change = tX != tRD.Lights;
         for (int y = 0; y < Rooms[room].content.Count; y++)
         {
             tGo = Rooms[room].content[y];
@@ -552,7 +552,7 @@ public class Placement : MonoBehaviour
                     Demolishables.Remove(demolishTarget);
                     // A result of 2 from RemoveObject clears the tracked room. Resetting
                     // playerGridPos makes the player's room be recomputed next frame.
-                    if (Globals.RemoveObject(demolishTarget, inRoom) == 2)
+                    if (Globals.RemoveObject(demolishTarget) == 2)
                     {
                         inRoom = -1;
                         inRoomOld = -1;
@@ -2229,9 +2229,9 @@ public class Placement : MonoBehaviour
     /// </summary>
     private bool CheckDoor(Vector3 pos)
     {
-        for (int i = 0; i < doors.Count; i++)
+        for (int i = 0; i < Doors.Count; i++)
         {
-            if (Vector3.Distance(pos, doors[i]) < 1.5f) return true;
+            if (Vector3.Distance(pos, Doors[i].pos) < 1.5f) return true;
         }
         return false;
     }

@@ -818,10 +818,9 @@ public class Player : MonoBehaviour
                     {
                         Equipment.ContentData.amount -= Time.deltaTime * Equipment.ContentData.drain;
                         GaugeValueTo += Time.deltaTime * Equipment.ContentData.gain;
-                        // Slot 0 mirrors the held container's amount. UpdateSlot is told slot 1,
-                        // which looks 1-based like inUse.
-                        Inventory.iData[0].amount = Equipment.ContentData.amount;
-                        Inventory.InventoryPref.UpdateSlot(1, false);
+                        // The slot in hand mirrors the held container's amount.
+                        Inventory.iData[Inventory.inUse - 1].amount = Equipment.ContentData.amount;
+                        Inventory.InventoryPref.UpdateSlot(Inventory.inUse, false);
                         if (gas_loading == 0)
                             transform.Find("gas_loading").GetComponent<AudioSource>().Play();
                         gas_loading = 0.2f;
@@ -1714,7 +1713,7 @@ public class Player : MonoBehaviour
         {
             // The depth-of-field override is fetched once and reused. It is active on foot and
             // inactive on the jetpack.
-            GameObject.Find("Lighting/Moon/InSpace").GetComponent<Volume>().profile.TryGet<DepthOfField>(out InSpace_depth);
+            GameObject.Find("Lighting/Moon").transform.Find("InSpace").GetComponent<Volume>().profile.TryGet<DepthOfField>(out InSpace_depth);
         }
         if (JetPackOn && !use)
         {
@@ -1828,7 +1827,7 @@ public class Player : MonoBehaviour
         GameObject.Find("PlacementTest").transform.Find("light_blocker1").gameObject.SetActive(inside);
         GameObject.Find("PlacementTest").transform.Find("light_blocker2").gameObject.SetActive(inside);
         transform.Find("AmbientLight").gameObject.SetActive(inside);
-        GameObject.Find("Lighting/Moon/InSpace").gameObject.SetActive(!inside);
+        GameObject.Find("Lighting/Moon").transform.Find("InSpace").gameObject.SetActive(!inside);
     }
 
     private void OnTriggerEnter(Collider other)

@@ -1,0 +1,251 @@
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class AstronautTests
+{
+    // A station room (id 100) round the origin; the player stands in it at (0,1,-4), helmet off.
+    const string Station = "Savegame:test\nPlayer_pos:0,100,-400\nPlayer_ang:0\ninside:1\n" +
+        "<ROOM id=100 ready=100 lights=1 type=0>\n<AREA>\n-700,175,-700\n-700,175,700\n700,175,700\n700,175,-700\n-700,175,-700\n</AREA>\n</ROOM>\n";
+    // A player room east of the player (x 1..4, z -5..-2) with its door on the west wall.
+    const string PlayerRoom = "<ROOM id=1000 ready={0} lights=0 type=1>\n<AREA>\n100,175,-500\n100,175,-200\n400,175,-200\n400,175,-500\n100,175,-500\n</AREA>\n" +
+        "<OBJ name=\"Door\" pos=100,175,-350 ang=90 seg=0 />\n<OBJ name=\"Bed\" pos=250,96,-400 ang=0 />\n</ROOM>\n";
+
+    // Loads a small save with the game's own loader, SaveLoad.LoadGame, as a coroutine on the
+    // controller (sp_ctrl's title-menu load is not on this branch yet), then closes the title menu.
+    static void Play(string extra = "", int oxygen = 100, int helmet = 0)
+    {
+        string dir = StartTests.NewDataDir();
+        Host.Start(dir);
+        File.WriteAllText(Path.Combine(dir, "test.txt"), "helmet:" + helmet + "\njetpack:0\noxygen:" + oxygen + "\n" + Station + extra);
+        sp_ctrl.CTRL.StartCoroutine(SaveLoad.LoadGame(Path.Combine(dir, "test.txt")));
+        Host.Do("wait 1.2");
+        Host.Do("key Escape");
+    }
+
+    // Puts the cursor over a point of the floor (y 1), as the player aims with the mouse.
+    static void Aim(float x, float z)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(x, 1f, z));
+        Host.Do(string.Format(CultureInfo.InvariantCulture, "cursor {0} {1}", p.x, p.y));
+    }
+
+    static void Click(float x, float z)
+    {
+        Aim(x, z);
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+    }
+
+    static void Hold(float x, float z, float seconds)
+    {
+        Aim(x, z);
+        Host.Do("mouse 0 down");
+        Host.Do("wait " + seconds.ToString(CultureInfo.InvariantCulture));
+        Host.Do("mouse 0 up");
+    }
+
+    static void Place(string name, float x, float z)
+    {
+        Host.Do("ui PlacementTest Placement.SelectBuild New/" + name);
+        Click(x, z);
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+    }
+
+    static void Walk(string key, float seconds)
+    {
+        Host.Do("hold " + key);
+        Host.Do("wait " + seconds.ToString(CultureInfo.InvariantCulture));
+        Host.Do("release " + key);
+        Host.Do("wait 0.5");
+    }
+
+    [Fact]
+    public void A_closed_outline_becomes_a_room_that_is_built_typed_and_lit()
+    {
+        Play();
+        Host.Do("ui PlacementTest Placement.ChangePlacement 1");
+        foreach (var c in new[] { (1f, -5f), (1f, -2f), (4f, -2f), (4f, -5f), (1f, -5f) }) Click(c.Item1, c.Item2);
+        Assert.Equal(2, Placement.Rooms.Count);
+        Assert.Equal(0, Globals.placementMode);
+        GameObject room = GameObject.Find("Room_" + Placement.Rooms[1].id);
+        Assert.Equal(4, Enumerable.Range(0, 4).Count(i => room.transform.Find("wall_" + i) != null));
+        Assert.NotNull(room.transform.Find("floor"));
+
+        Place("Door", 1f, -3.5f);
+        Walk("D", 1.5f);
+        Assert.Equal(1, Placement.inRoom);
+        Place("Bed", 3f, -4.5f);
+        Place("Intercom", 2f, -4.5f);
+        Place("Switch", 3.5f, -4f);
+        Place("Walllight", 1.5f, -2.5f);
+        Assert.Equal(new[] { "Door", "Bed", "Intercom", "Switch", "Walllight" }, Placement.Rooms[1].content.Select(g => g.name));
+
+        Hold(2.5f, -3.5f, 4.2f);
+        Assert.Equal(100f, Placement.Rooms[1].Progress);
+
+        // The player's own use of them (the collider cast finds nothing in the stand-in).
+        Globals.UseItem(Placement.GetRoomObject(1, "Intercom"));
+        Assert.Equal(2, Placement.Rooms[1].type);
+        Assert.Contains("Vendégszoba létrehozva", Host.Do("screen"));
+        GameObject lamp = Placement.GetRoomObject(1, "Walllight");
+        Globals.UseItem(Placement.GetRoomObject(1, "Switch"));
+        Assert.True(Placement.Rooms[1].Lights);
+        Assert.True(lamp.transform.Find("Object/on").gameObject.activeSelf);
+        Globals.UseItem(Placement.GetRoomObject(1, "Switch"));
+        Assert.False(Placement.Rooms[1].Lights);
+        Assert.False(lamp.transform.Find("Object/on").gameObject.activeSelf);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    [Fact]
+    public void No_door_goes_over_a_door()
+    {
+        Play(string.Format(PlayerRoom, 0));
+        Assert.Single(Placement.Doors);
+        Host.Do("ui PlacementTest Placement.SelectBuild New/Door");
+        Click(1f, -3f);
+        Assert.Single(Placement.Doors);
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        Assert.False(Globals.buildMode);
+    }
+
+    [Fact]
+    public void Demolishing_takes_the_object_out_of_its_own_room()
+    {
+        Play(string.Format(PlayerRoom, 100));
+        Assert.Equal(0, Placement.inRoom);
+        GameObject bed = Placement.GetRoomObject(1, "Bed");
+        Host.Do("ui PlacementTest Placement.SelectDemolish");
+        Hold(2.5f, -4f, 1.2f);
+        Assert.DoesNotContain(bed, Placement.Rooms[1].content);
+        Assert.Contains(Placement.Rooms[1].content, g => g.name == "Door");
+        // Choosing something to build ends demolishing; a right click ends building.
+        Place("Bed", -2f, -4f);
+        Assert.False(Globals.demolishMode || Globals.buildMode);
+    }
+
+    [Fact]
+    public void Oxygen_falls_outside_with_the_helmet_on_and_refills_inside_without_it()
+    {
+        Play();
+        var player = Player.pref;
+        Walk("S", 1.4f);
+        Host.Do("key F");
+        Host.Do("wait 2.5");
+        Assert.False(player.inside);
+        Assert.True(player.helmetOn);
+        Host.Do("wait 10");
+        Assert.InRange(Player.GaugeValueTo, 92f, 95f);
+        Host.Do("key F");
+        Host.Do("wait 2.5");
+        Assert.True(player.inside);
+        Assert.False(player.helmetOn);
+        Assert.Equal(100f, Player.GaugeValueTo);
+        // A second way out: the space volume is found again while it is switched off.
+        Host.Do("key F");
+        Host.Do("wait 2.5");
+        Assert.False(player.inside);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    [Fact]
+    public void A_held_oxygen_bottle_refills_the_gauge_from_the_slot_in_hand()
+    {
+        Play("<OBJ name=\"Oxygen\" pos=0,100,-440 ang=0 />\n", 50, 1);
+        Inventory.InventoryPref.UpdateSlot(2, true);
+        Hold(0f, -4.4f, 0.6f);
+        Assert.Equal("Oxygen", Inventory.iData[1].name);
+        Hold(-1.5f, -4f, 1f);
+        Assert.InRange(Player.GaugeValueTo, 55f, 62f);
+        Assert.InRange(Inventory.iData[1].amount, 38f, 45f);
+        Assert.Equal("", Inventory.iData[0].name);
+    }
+
+    [Fact]
+    public void A_picked_item_fills_a_free_slot_and_drilling_is_refused_when_the_slots_are_full()
+    {
+        Play("<OBJ name=\"Drill\" pos=0,100,-440 ang=0 battery=500 />\n<OBJ name=\"Rock\" pos=45,100,-400 ang=0 type=\"resource\" hp=200 gain=0 stack=0 />\n" +
+            "<SLOT slot=2 name=\"Crystal\" amount=10 />\n<SLOT slot=3 name=\"Crystal\" amount=10 />\n<SLOT slot=4 name=\"Crystal\" amount=10 />\n");
+        Transform slots = GameObject.Find("Canvas/GUI/Inventory").transform;
+        Assert.Equal("10", slots.Find("Slot2/amount").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+        Hold(0f, -4.4f, 0.6f);
+        Assert.Equal("Drill", Inventory.iData[0].name);
+        Assert.Equal("Drill", Player.Equipment.Item);
+        Assert.True(slots.Find("Slot1/battery").gameObject.activeSelf);
+        Assert.Equal(0.5f, slots.Find("Slot1/battery").GetComponent<UnityEngine.UI.Image>().fillAmount);
+
+        Click(0.45f, -4f);
+        Assert.Contains("Nincs szabad hely!", Host.Do("screen"));
+        Assert.Equal(20f, Object.FindObjectsOfType<ItemType>().First(i => i.name == "Rock").ResourceData.hp);
+    }
+
+    [Fact]
+    public void The_drill_mines_a_rock_and_its_crystals_go_to_a_slot()
+    {
+        Play("<OBJ name=\"Drill\" pos=0,100,-440 ang=0 battery=500 />\n<OBJ name=\"Rock\" pos=45,100,-400 ang=0 type=\"resource\" hp=200 gain=0 stack=0 />\n");
+        Inventory.InventoryPref.UpdateSlot(2, true);
+        Hold(0f, -4.4f, 0.6f);
+        Hold(0.45f, -4f, 2.5f);
+        ItemType rock = Object.FindObjectsOfType<ItemType>().First(i => i.name == "Rock");
+        Assert.Equal(0f, rock.ResourceData.hp);
+        Assert.True(rock.Stack > 0);
+        Assert.True(Inventory.iData[1].battery < 50f);
+
+        Inventory.InventoryPref.UpdateSlot(3, true);
+        Assert.Null(Player.Equipment);
+        int mined = rock.Stack;
+        Hold(0.45f, -4f, 0.6f);
+        Assert.Equal("Crystal", Inventory.iData[0].name);
+        Assert.Equal(mined, Inventory.iData[0].amount);
+        Assert.Equal(0, rock.Stack);
+    }
+
+    // The panel's own cast (layer 20) finds no part in the stand-in: the part is handed to the panel
+    // as that cast does on the click, and the player turns it with the mouse and lets go.
+    static void Throw(GameObject box, string part, float mouseY)
+    {
+        var panel = sp_ctrl.CTRL.GetComponent<Interactive>();
+        Host.Do("cursor 960 540");
+        Host.Do("mouse 0 down");
+        typeof(Interactive).GetField("pickedObj", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, box.transform.Find("Object/panel/" + part));
+        Host.Do(string.Format(CultureInfo.InvariantCulture, "cursor 960 {0}", 540 + mouseY));
+        Host.Do("mouse 0 up");
+        Host.Do("wait 0.1");
+    }
+
+    [Fact]
+    public void Switch_1_at_its_end_turns_the_station_lights_off_and_back_on()
+    {
+        Play("<OBJ name=\"Electricbox\" pos=0,100,-450 ang=0 />\n");
+        GameObject box = GameObject.Find("Electricbox");
+        Globals.UseItem(box);
+        Host.Do("wait 1.1");
+        Assert.Equal(box, Globals.InteractiveGo);
+        var lights = Object.FindObjectsOfType<Light>().Where(l => l.transform.parent.name == "StationLight").ToList();
+        Assert.Equal(24, lights.Count(l => l.enabled));
+
+        Throw(box, "lever_1", -20f);
+        Assert.True(Player.Blackout);
+        Assert.Equal(90f, box.transform.Find("Object/panel/switch_1").localEulerAngles.z, 2);
+        Assert.Equal(0, lights.Count(l => l.enabled));
+
+        Throw(box, "lever_1", 20f);
+        Assert.True(Player.Blackout);
+        Throw(box, "switch_1", 20f);
+        Assert.False(Player.Blackout);
+        Host.Do("wait 3");
+        Assert.Equal(24, lights.Count(l => l.enabled && l.intensity == 1f));
+
+        Host.Do("key Escape");
+        Host.Do("wait 1.1");
+        Assert.Null(Globals.InteractiveGo);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+}
