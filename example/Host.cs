@@ -125,7 +125,8 @@ public static class Host
         computer.KioskList = Child(canvas, "TraderKiosk/list");
         Child(computer.KioskList, "item_def").SetActive(false);
         foreach (string item in Goods) computer.KioskTradeList.Add((GameObject)Resources.Load(item));
-        control.AddComponent<Interactive>();
+        // The panel's lights come back along its curve.
+        control.AddComponent<Interactive>().Curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
         var menu = control.AddComponent<BuildMenu>();
         menu.Row = Child(canvas, "Buildmenu/row");
         menu.Row.AddComponent<Buildlist>();
@@ -135,13 +136,20 @@ public static class Host
         roots["AIPath"].AddComponent<Dijkstra>();
         roots["AIPath"].AddComponent<PathFinding>();
         var placement = roots["PlacementTest"].AddComponent<Placement>();
-        placement.demolishMark = Child(roots["PlacementTest"], "demolishMark");
-        placement.grids = new[] { Child(roots["PlacementTest"], "grid_a"), Child(roots["PlacementTest"], "grid_b") };
+        placement.grids = new[] { Root("grid_a"), Root("grid_b") };
+        placement.gridMats = Blank(2);
+        placement.FloorTypes = Blank(3);
+        placement.demolishMark = Child(roots["PlacementTest"], "demolish_mark");
+        // The plan cursor has one look per placement mode.
         for (int i = 1; i <= 5; i++) Child(roots["PlacementTest"], "Plan/plan_" + i);
         roots["Player"].AddComponent<Rigidbody>();
         var player = roots["Player"].AddComponent<Player>();
         player.StationBody = Child(roots["Station"], "Body");
         player.walk = Child(roots["Player"], "walking").GetComponent<AudioSource>();
+        // The player waits, disabled, for a game to load (SaveLoad.LoadGame enables it).
+        player.enabled = false;
+        // The template light that SetStationLights copies round the station.
+        Child(roots["StationLight"], "Light");
         Child(canvas, "Com").AddComponent<ComSat>();
         Child(canvas, "CommandCircle").AddComponent<CommandCircle>();
         Child(canvas, "CommandCircle/Choice").SetActive(false);
@@ -149,7 +157,9 @@ public static class Host
         // The scene's Shuttle waits: ControlShips sends copies of it.
         roots["Shuttle"].AddComponent<Trader>().enabled = false;
         roots["Maindock"].AddComponent<Maindock>().DoorObj = Child(roots["Maindock"], "door");
-        Child(roots["StationLight"], "Light");  // the template light that SetStationLights copies
+        // The dock's way in and out, at the south edge of the station.
+        Child(roots["Maindock"], "portal_in").transform.position = new Vector3(0f, 1f, -6.5f);
+        Child(roots["Maindock"], "portal_out").transform.position = new Vector3(0f, 1f, -9f);
     }
 
     // The prefabs that carry scripts, for Resources.Load: each a blank placeholder with its script.
@@ -182,9 +192,8 @@ public static class Host
         GameObject stone = EngineHost.Prefab("Microstone");
         stone.AddComponent<Rigidbody>();
         stone.AddComponent<Microstone>();
-        // What the bundled maps and saves place: room walls and the objects in them.
+        // Placement's walls, the objects a room is furnished with, and what the bundled maps place.
         EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
-        foreach (string item in new[] { "Bed", "Crystal" }) Item("New/" + item, item);
         // The build menu's pieces: name, group, cost in materials.
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" } })
         {
@@ -198,6 +207,61 @@ public static class Host
             piece.defMat = new Material((Shader)null);
             piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
         }
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox" })
+        {
+            GameObject go = EngineHost.Prefab("New/" + name);
+            var b = go.AddComponent<Buildable>();
+            b.Item = name;
+            b.Properties = new BuildingProperties { State = 1 };
+            b.BuildOnlyWall = name == "Door";
+            b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : Buildable.Classes.None;
+            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox";
+            b.Interactive = name == "Electricbox";
+            Child(go, "Object/on").SetActive(false);
+            // A door belongs to the room's walls; the others are objects in the room.
+            if (name == "Door") continue;
+            var item = go.AddComponent<ItemType>();
+            item.Item = name;
+            item.Properties = new ItemProperties();
+        }
+        // The electrical panel's lever and switch turn between their two ends.
+        var box = (GameObject)Resources.Load("New/Electricbox");
+        Child(box, "Lamp").SetActive(false);
+        foreach (string part in new[] { "lever_1", "switch_1" })
+        {
+            var it = Child(box, "Object/panel/" + part).AddComponent<Interactive>();
+            it.IsInteractive = true;
+            it.vars.angMin = 30f;
+            it.vars.angMax = 90f;
+            it.transform.localEulerAngles = new Vector3(0f, 0f, 30f);
+        }
+        Child(box, "Object/panel/led_1");
+        Child(box, "Object/panel/leds_1");
+        // A drill to carry, a crystal rock to drill and the crystal it yields.
+        var drill = EngineHost.Prefab("New/Drill").AddComponent<ItemType>();
+        drill.Item = "Drill";
+        drill.Properties = new ItemProperties();
+        drill.CanGrab = true;
+        drill.BatteryData = new Item_Battery { HaveBattery = true, energy = 50f, maxenergy = 100f, drain = 1f };
+        var crystal = EngineHost.Prefab("New/Crystal").AddComponent<ItemType>();
+        crystal.Item = "Crystal";
+        crystal.Properties = new ItemProperties();
+        crystal.CanGrab = true;
+        crystal.StackLimit = 10;
+        var bottle = EngineHost.Prefab("New/Oxygen").AddComponent<ItemType>();
+        bottle.Item = "Oxygen";
+        bottle.Properties = new ItemProperties();
+        bottle.CanGrab = true;
+        bottle.ContentData = new Item_Content { ContentName = "oxygen", amount = 50f, gain = 10f, drain = 10f };
+        GameObject rockGo = EngineHost.Prefab("New/Rock");
+        var rock = rockGo.AddComponent<ItemType>();
+        rock.Item = "Rock";
+        rock.Properties = new ItemProperties();
+        rock.StackLimit = 10;
+        rock.ResourceData = new Item_Resource { IsResource = true, hp = 20f, maxhp = 20f, maxGain = 10f, drop = crystal.gameObject };
+        var display = rockGo.AddComponent<DisplayCanvas>();
+        display.cg = Child(rockGo, "canv").GetComponent<CanvasGroup>();
+        display.img = Child(rockGo, "canv/bar").GetComponent<UnityEngine.UI.Image>();
     }
     static ItemType Item(string path, string item)
     {
@@ -301,7 +365,8 @@ public static class Host
                 Type type = method.GetParameters()[0].ParameterType;
                 if (type == typeof(GameObject))
                 {
-                    args[0] = GameObject.Find(a[2]) ?? Canvas(a[2]);
+                    // A build button hands on its prefab (New/NAME); other buttons a scene or Canvas object.
+                    args[0] = a[2].StartsWith("New/") ? Resources.Load(a[2]) : GameObject.Find(a[2]) ?? Canvas(a[2]);
                     if (args[0] == null) return "no such object: " + a[2] + "\n";
                 }
                 else args[0] = Convert.ChangeType(a[2], type, CultureInfo.InvariantCulture);

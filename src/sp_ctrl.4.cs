@@ -339,7 +339,6 @@ public partial class sp_ctrl : MonoBehaviour {
         Time.timeScale = gamespeed;
         MainMenuVisible = false;
         ChangePlacement(!MainMenuVisible);
-        Player.pref.enabled = ControlEnabled;
         Camera.main.transform.Find("menufade").gameObject.SetActive(false);
         GetCanvas("EscapePrompt/saveload/overwrite").gameObject.SetActive(false);
         GetCanvas("EscapePrompt/bg").SetActive(true);
