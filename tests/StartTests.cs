@@ -43,6 +43,43 @@ public class StartTests
     }
 
     [Fact]
+    public void Escape_opens_and_closes_the_main_menu_in_play()
+    {
+        Host.Start(NewDataDir());
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/newgame");
+        Host.Do("wait 4");
+        Host.Do("key Space");
+        Host.Do("wait 10");
+        GameObject menu = GameObject.Find("Canvas").transform.Find("EscapePrompt").gameObject;
+        Assert.True(Globals.playing);
+        Assert.False(menu.activeSelf);
+        Host.Do("key Escape");
+        Assert.True(menu.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(sp_ctrl.CTRL.ControlEnabled);
+        Host.Do("key Escape");
+        Assert.False(menu.activeSelf);
+        Assert.Equal(sp_ctrl.CTRL.gamespeed, Time.timeScale);
+        Assert.True(sp_ctrl.CTRL.ControlEnabled && Player.pref.enabled);
+        // Settings closed with Escape give control back, as F12 does.
+        Host.Do("key F12");
+        Assert.False(sp_ctrl.CTRL.ControlEnabled);
+        Host.Do("key Escape");
+        Assert.False(GameObject.Find("Canvas").transform.Find("Config").gameObject.activeSelf);
+        Assert.True(sp_ctrl.CTRL.ControlEnabled);
+        // The menu's "no" to quitting closes it the same way, back to the chosen game speed.
+        Host.Do("hold LeftControl");
+        Host.Do("key PageUp");
+        Host.Do("release LeftControl");
+        Assert.Equal(1.5f, sp_ctrl.CTRL.gamespeed);
+        Host.Do("key Escape");
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/exit_no");
+        Assert.False(menu.activeSelf);
+        Assert.True(sp_ctrl.CTRL.ControlEnabled);
+        Assert.Equal(sp_ctrl.CTRL.gamespeed, Time.timeScale);
+    }
+
+    [Fact]
     public void A_message_shows_for_its_time_then_hides()
     {
         Host.Start(NewDataDir());
