@@ -121,6 +121,21 @@ public static class Host
         // The console line submits itself to ConsoleCommand.
         var commandline = Child(canvas, "EscapePrompt/commandline").GetComponent<TMP_InputField>();
         commandline.onSubmit.AddListener(text => ctrl.ConsoleCommand(commandline.gameObject));
+        // The tablet: its light slider, its room types (room_type_N, listed in type order) and its
+        // colour map, a picture of colours to pick from.
+        GameObject lightin = Child(canvas, "Tablet/Bar/room_lightin");
+        var lightSlider = lightin.GetComponent<UnityEngine.UI.Slider>();
+        lightSlider.wholeNumbers = true;
+        lightSlider.maxValue = 100f;
+        lightSlider.onValueChanged.AddListener(v => ctrl.ChangeOnGUI(lightin));
+        string[] roomTypes = { "Nem meghatározott", "Vendégszoba", "Étkező", "Iroda" };
+        for (int i = 0; i < roomTypes.Length; i++) Child(canvas, "Tablet/Bar/room_dropdown/List/room_type_" + i).GetComponent<TextMeshProUGUI>().text = roomTypes[i];
+        var colors = new Texture2D(16, 16);
+        for (int i = 0; i < 256; i++) colors.SetPixel(i % 16, i / 16, new Color(i % 16 / 15f, i / 16 / 15f, 1f - i % 16 / 15f, 1f));
+        GameObject colormap = Child(canvas, "Tablet/cmap_bg/colormap");
+        colormap.GetComponent<UnityEngine.UI.Image>().sprite = new Sprite { texture = colors };
+        colormap.GetComponent<RectTransform>().sizeDelta = new Vector2(16f, 16f);
+        Child(canvas, "Tablet/cmap_bg").SetActive(false);
         var computer = control.AddComponent<ComputerInterface>();
         computer.KioskList = Child(canvas, "TraderKiosk/list");
         Child(computer.KioskList, "item_def").SetActive(false);

@@ -1150,7 +1150,7 @@ public class ItemType : MonoBehaviour
         // active once a room id is known.
         if (this.GetComponent<SetOutline>().showOutlines == true && roomId == 0) {
             if (sp_ctrl.CTRL.Area_Create(this.transform.position, 0) > 0) {
-                sp_ctrl.CTRL.Area_Check(this.transform.position);
+                SetRoomId(sp_ctrl.CTRL.Area_ID(this.transform.position), sp_ctrl.CTRL.Area_Check(this.transform.position));
                 if (roomId > 0) {
                     Active = true;
                     return;

@@ -326,20 +326,92 @@ public partial class sp_ctrl : MonoBehaviour
 		}
 	}
 
+	// A room lies on the level of pos, with the walls and doors of that level round it and its
+	// floors one level below (the level GameBegin and ChangeRoom read at init.y - 1). With id 0 the
+	// area keeps the room it has, or takes a new id. 0 where the area is not closed.
 	public int Area_Create(Vector3 pos, int id) {
-		throw new System.NotImplementedException();
+		List<Vector2Int> cells = Area_Check(pos);
+		if (cells.Count == 0) {
+			return 0;
+		}
+		if (id == 0) {
+			id = Area_ID(pos);
+		}
+		if (id == 0) {
+			foreach (RoomsData r in Global_Rooms) {
+				id = Mathf.Max(id, r.id);
+			}
+			id++;
+		}
+		int n = Global_Rooms.FindIndex(r => r.id == id);
+		RoomsData room = n < 0 ? new RoomsData { id = id, name = "", color = Color.white, lightIntensity = 20 } : Global_Rooms[n];
+		int y = (int)Mathf.Floor(pos.y);
+		Vector2Int min = cells[0], max = cells[0];
+		foreach (Vector2Int c in cells) {
+			StructureRoom[c.x, y, c.y] = id;
+			min = new Vector2Int(Mathf.Min(min.x, c.x), Mathf.Min(min.y, c.y));
+			max = new Vector2Int(Mathf.Max(max.x, c.x), Mathf.Max(max.y, c.y));
+		}
+		// pos and size are the rectangle round the cells, as the tablet finds the room.
+		room.init = pos;
+		room.pos = new Vector3((min.x + max.x) / 2f - StructuresSize / 2, y, (min.y + max.y) / 2f - StructuresSize / 2);
+		room.size = new Vector2(max.x - min.x + 1, max.y - min.y + 1);
+		room.grid = cells;
+		if (n < 0) {
+			Global_Rooms.Add(room);
+		} else {
+			Global_Rooms[n] = room;
+		}
+		return id;
 	}
 
+	// The cells (grid indices) reached from pos over floor without passing a wall or door side;
+	// empty where one side opens onto a cell without floor.
 	public List<Vector2Int> Area_Check(Vector3 pos) {
-		throw new System.NotImplementedException();
+		List<Vector2Int> cells = new List<Vector2Int>(0);
+		int y = (int)Mathf.Floor(pos.y);
+		Vector2Int start = new Vector2Int(Mathf.RoundToInt(pos.x) + StructuresSize / 2, Mathf.RoundToInt(pos.z) + StructuresSize / 2);
+		if (!FloorAt(start, y)) {
+			return cells;
+		}
+		string[] sides = { "N", "S", "E", "W" };
+		int[] dx = { 0, 0, 1, -1 }, dz = { 1, -1, 0, 0 };
+		cells.Add(start);
+		for (int i = 0; i < cells.Count; i++) {
+			Vector2Int c = cells[i];
+			for (int s = 0; s < 4; s++) {
+				if (StructureWalls[c.x, y, c.y].Contains(sides[s]) || StructureDoor[c.x, y, c.y].Contains(sides[s])) {
+					continue;
+				}
+				Vector2Int next = new Vector2Int(c.x + dx[s], c.y + dz[s]);
+				if (!FloorAt(next, y)) {
+					return new List<Vector2Int>(0);
+				}
+				if (!cells.Contains(next)) {
+					cells.Add(next);
+				}
+			}
+		}
+		return cells;
 	}
 
+	bool FloorAt(Vector2Int c, int y) {
+		return y > 0 && y < StructureLevels && c.x >= 0 && c.y >= 0 && c.x < Structures.GetLength(0) && c.y < Structures.GetLength(2) && Structures[c.x, y - 1, c.y] == 1;
+	}
+
+	// 0 outside the grid.
 	public int Area_ID(Vector3 pos) {
-		throw new System.NotImplementedException();
+		int x = Mathf.RoundToInt(pos.x) + StructuresSize / 2;
+		int y = (int)Mathf.Floor(pos.y);
+		int z = Mathf.RoundToInt(pos.z) + StructuresSize / 2;
+		if (x < 0 || y < 0 || z < 0 || x >= StructureRoom.GetLength(0) || y >= StructureLevels || z >= StructureRoom.GetLength(2)) {
+			return 0;
+		}
+		return StructureRoom[x, y, z];
 	}
 
 	public List<Vector2Int> Area_List(int id) {
-		throw new System.NotImplementedException();
+		return GetRoomById(id).grid;
 	}
 
 	// Mode 0, once a game minute: sends the ship that the schedule or a call (callNow on the

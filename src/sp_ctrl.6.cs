@@ -176,6 +176,8 @@ public partial class sp_ctrl : MonoBehaviour {
 		PlayerBlockPos.x = Mathf.Floor (PlayerBlockPos.x); 
 		PlayerBlockPos.y = Mathf.Floor (PlayerBlockPos.y + 0.2f);
 		PlayerBlockPos.z = Mathf.Floor (PlayerBlockPos.z);
+		playerRoomId = Area_ID (PlayerBlockPos);
+		playerRoomType = GetRoomType (playerRoomId);
 
 		if (!LevelLoading) {
 			Gametime_Tick ();

@@ -765,7 +765,7 @@ public partial class sp_ctrl : MonoBehaviour
 			}
 		}
 		
-		if (data.type != 1 && data.rent_npcId > 0) {  //not Passenger
+		if (data.type != 1 && data.rent_npcId > 0 && FindNpcByID(data.rent_npcId) != null) {  //not Passenger
 			FindNpcByID(data.rent_npcId).LeaveRoom(2);
 
 		}

@@ -1,0 +1,193 @@
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class RoomTests
+{
+    sp_ctrl ctrl;
+
+    // As ConstructionTests: the title closed, the player on level 1 over a floor at the origin,
+    // a full crate beside it.
+    void Play()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "rooms-" + Path.GetRandomFileName());
+        sp_ctrl.ConstructionMode = sp_ctrl.Demolish = false;
+        Host.Start(dir);
+        ctrl = GameObject.Find("Control").GetComponent<sp_ctrl>();
+        Call("CloseMainmenu");
+        Globals.playing = true;
+        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
+        sp_ctrl.onLevel = 1f;
+        Piece("Floor", Vector3.zero, 0);
+        Call("UpdateStructureAll");
+        var crate = (GameObject)Object.Instantiate(Resources.Load("MaterialCrate"));
+        crate.name = "MaterialCrate";
+        crate.transform.position = new Vector3(0f, 1f, -3f);
+        Host.Do("wait 0.1");
+    }
+
+    GameObject Piece(string name, Vector3 pos, float angle)
+    {
+        var go = (GameObject)Object.Instantiate(Resources.Load(name));
+        go.name = name;
+        go.transform.position = pos;
+        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
+        go.transform.SetParent(GameObject.Find("Station").transform);
+        go.GetComponent<Buildable>().Properties.State = 1;
+        sp_ctrl.Global_Objects.Add(go);
+        return go;
+    }
+
+    object Call(string method, params object[] args)
+    {
+        return typeof(sp_ctrl).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(ctrl, args);
+    }
+
+    void Click(float x, float z)
+    {
+        Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(x, 1f, z));
+        Host.Do("cursor " + cell.x + " " + cell.y);
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+    }
+
+    // A slim wall on the cell's side the angle faces: 0 S, 1 W, 2 N, 3 E (R turns it on).
+    void Wall(float x, float z, int angle)
+    {
+        int turn = (int)typeof(sp_ctrl).GetField("ConstructionAngle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl);
+        for (; turn != angle; turn = (turn + 1) % 4) Host.Do("key R");
+        Click(x, z);
+    }
+
+    // Floors at (0,0) and (1,0) walled round on level 1, built as a player builds them.
+    void BuildClosedPair(bool leaveEastOpen = false)
+    {
+        Host.Do("key C");
+        Host.Do("type 0"); // Structure
+        Host.Do("type 0"); // Floor
+        Click(1f, 0f);
+        Host.Do("type /");
+        Host.Do("type 1"); // Slim
+        Host.Do("type 0"); // Wall_slim
+        Wall(0f, 0f, 0);
+        Wall(1f, 0f, 0);
+        Wall(0f, 0f, 1);
+        Wall(0f, 0f, 2);
+        Wall(1f, 0f, 2);
+        if (!leaveEastOpen) Wall(1f, 0f, 3);
+        Host.Do("key C");
+    }
+
+    // The intercom of the room as the scene has it: it needs a room and is outlined when pointed at.
+    GameObject Intercom(Vector3 pos)
+    {
+        GameObject go = Piece("New/Intercom", pos, 0);
+        go.name = "Intercom";
+        go.GetComponent<Buildable>().Properties.RoomRequired = true;
+        go.AddComponent<SetOutline>().ChangeSelection(true);
+        Host.Do("wait 0.02");
+        return go;
+    }
+
+    void Tablet(string button)
+    {
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI Canvas/Tablet/" + button);
+    }
+
+    // An NPC as the controller finds it among the units; kept asleep, it does nothing on its own.
+    NPC Npc(int id)
+    {
+        var go = new GameObject("NPC_" + id);
+        go.SetActive(false);
+        NPC npc = go.AddComponent<NPC>();
+        npc.npcID = id;
+        sp_ctrl.GlobalUnits_Add(go);
+        return npc;
+    }
+
+    [Fact]
+    public void A_closed_square_becomes_a_room_that_the_tablet_names_colours_types_lights_and_clears()
+    {
+        Play();
+        BuildClosedPair();
+        Call("UseIntercom");
+        Assert.Contains("Érvénytelen szoba!", Host.Screen());
+
+        // The use of the intercom once the cursor's cast has picked it (the stand-in's cast hits nothing).
+        GameObject intercom = Intercom(new Vector3(1f, 1f, 0f));
+        intercom.GetComponent<ItemType>().RoomCheck();
+        Host.Do("wait 0.1");
+        Call("UseIntercom");
+
+        int s = ctrl.StructuresSize / 2;
+        sp_ctrl.RoomsData room = Assert.Single(sp_ctrl.Global_Rooms);
+        Assert.Equal(new[] { new Vector2Int(s + 1, s), new Vector2Int(s, s) }, room.grid);
+        Assert.True(intercom.GetComponent<ItemType>().Active);
+        Assert.Equal(room.id, ctrl.GetRoomByObject(ctrl.PlayerObj).id);
+        Assert.True(GameObject.Find("Canvas").transform.Find("Tablet").gameObject.activeSelf);
+
+        Host.Do("text Canvas/Tablet/Bar/room_name Lounge");
+        Tablet("Bar/room_name");
+        Tablet("Bar/room_color");
+        Host.Do("cursor " + (Screen.width / 2 + 4) + " " + (Screen.height / 2 - 2)); // pixel (12, 6) of the map
+        Tablet("cmap_bg/colormap");
+        Tablet("Bar/room_dropdown");
+        Tablet("Bar/room_dropdown/List/room_type_1");
+        Host.Do("ui Canvas/Tablet/Bar/room_lightin Slider.set_value 35");
+
+        room = sp_ctrl.Global_Rooms[0];
+        Color picked = new Color(12 / 15f, 6 / 15f, 1f - 12 / 15f, 1f);
+        Assert.Equal(("Lounge", picked, 1, 35), (room.name, room.color, room.type, room.lightIntensity));
+        GameObject floor = sp_ctrl.Global_Objects.Find(g => g.name == "Floor" && g.transform.position == new Vector3(1f, 0f, 0f));
+        Assert.Equal(picked, floor.transform.Find("room").GetComponent<SpriteRenderer>().color);
+        Assert.Contains("Canvas/Tablet/Bar/room_dropdown/room_type: Vendégszoba", Host.Screen());
+
+        Tablet("Bar/tablet_clear_room");
+        Assert.Empty(sp_ctrl.Global_Rooms);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    [Fact]
+    public void An_area_open_on_one_side_gives_no_room()
+    {
+        Play();
+        BuildClosedPair(leaveEastOpen: true);
+        GameObject intercom = Intercom(new Vector3(0f, 1f, 0f));
+
+        intercom.GetComponent<ItemType>().RoomCheck();
+
+        Assert.Empty(ctrl.Area_Check(intercom.transform.position));
+        Assert.Empty(sp_ctrl.Global_Rooms);
+        Assert.False(intercom.GetComponent<ItemType>().Active);
+        Assert.Contains("Érvényes szobában kell lennie!", Host.Screen());
+    }
+
+    [Fact]
+    public void A_tenant_takes_a_free_room_of_type_1_which_is_handed_out_again_15_s_after_it_is_let_go()
+    {
+        Play();
+        BuildClosedPair();
+        int id = ctrl.Area_Create(new Vector3(0f, 1f, 0f), 0);
+        Host.Do("wait 0.1");
+        Call("UseIntercom");
+        NPC first = Npc(11), second = Npc(12);
+        Assert.Equal(0, ctrl.ConnectRoomToNPC(11)); // type 0 is let to no one
+        Tablet("Bar/room_dropdown/List/room_type_1");
+
+        Assert.Equal(id, ctrl.ConnectRoomToNPC(11));
+        Assert.Equal(0, ctrl.ConnectRoomToNPC(12));
+        ctrl.DisconnectRoomFromNPC(11);
+        Host.Do("wait 14");
+        Assert.Equal(0, ctrl.ConnectRoomToNPC(12));
+        Host.Do("wait 1.1");
+        Assert.Equal(id, ctrl.ConnectRoomToNPC(12));
+
+        // The tenant has gone; the room takes another type all the same.
+        sp_ctrl.GlobalUnits_Remove(second.gameObject);
+        Object.Destroy(second.gameObject);
+        Tablet("Bar/room_dropdown/List/room_type_2");
+        Assert.Equal(2, sp_ctrl.Global_Rooms[0].type);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+}
