@@ -195,7 +195,8 @@ public static class Host
         // Placement's walls, the objects a room is furnished with, and what the bundled maps place.
         EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
         // The build menu's pieces: name, group, cost in materials.
-        foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" } })
+        foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },
+            new[] { "Airvent", "Machines", "4" }, new[] { "PowerSwitch", "Machines", "2" }, new[] { "Computer", "Machines", "6" } })
         {
             GameObject prefab = EngineHost.Prefab(b[0]);
             if (b[0] == "Floor") prefab.tag = "Floor";
@@ -206,6 +207,25 @@ public static class Host
             piece.BuildMaterial = new Material((Shader)null);
             piece.defMat = new Material((Shader)null);
             piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
+        }
+        // The floor's pressure column, shown by the pressure map (P). A slim door slides its leaf.
+        Child(EngineHost.Prefab("Floor"), "pressure").SetActive(false);
+        EngineHost.Prefab("Door_slim").AddComponent<Door>().DoorObj = Child(EngineHost.Prefab("Door_slim"), "Object/door");
+        // The station's machines are items too (the door's switch as well); kW drawn while on.
+        foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" }) Item(m, m == "Door_slim" ? "Door" : m);
+        EngineHost.Prefab("Airvent").GetComponent<Buildable>().Properties.EnergyUsage = 40;
+        EngineHost.Prefab("Computer").GetComponent<Buildable>().Properties.EnergyUsage = 30;
+        // A canister's air, a pod's energy (kW); each docks into a port ("connect") of its dock.
+        Carried("AirCanister").Properties = new ItemProperties { AirPressure = 100, MaxAirPressure = 100 };
+        Carried("EnergyPod").Properties.Energy = 100;
+        foreach (string[] d in new[] { new[] { "AirCanister", "AirDock" }, new[] { "EnergyPod", "PowerDock" } })
+        {
+            GameObject dock = EngineHost.Prefab(d[1]);
+            var b = dock.AddComponent<Buildable>();
+            b.Item = d[1];
+            b.Properties = new BuildingProperties { State = 1 };
+            Child(dock, "connect");
+            Carried(d[0]).Properties.DockableIn = dock;
         }
         foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox" })
         {
@@ -283,7 +303,7 @@ public static class Host
         it.CanCarry = true;
         return it;
     }
-    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim" };
+    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer" };
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
     public static string Do(string line)

@@ -106,10 +106,13 @@ public partial class sp_ctrl : MonoBehaviour
 	//****************************//
 	//        Each frame          //
 	//****************************//
-	// Each physics step of play the player is steered, while control is on.
+	// Each physics step of play, while control is on, the player is steered, the air flows and
+	// the player breathes.
 	void FixedUpdate() {
 		if (ControlEnabled && !LevelLoading) {
 			ControlPlayer();
+			CalcAirPressure();
+			CalcPlayerAirPressure();
 		}
 	}
 
@@ -421,20 +424,56 @@ public partial class sp_ctrl : MonoBehaviour
 		GetCanvas("Com").GetComponent<ComSat>().Message(50, "", "*** radio on ***\r\nWho do you call?", "Radio check;Anybody there?;Space Traffic Control");
 	}
 
+	// P: the pressure map on or off.
 	void ChangePressureMap() {
-		throw new System.NotImplementedException();
+		ShowPressureMap = !ShowPressureMap;
+		RefreshPressureMap();
 	}
 
+	// Each Floor's "pressure" child shows, as its height (10 full), the air of the cell the floor
+	// carries: one level above its own, as CheckWallsConnection takes a slab's walkable cell.
 	void RefreshPressureMap() {
-		throw new System.NotImplementedException();
+		foreach (GameObject go in Global_Objects) {
+			if (go.name == "Floor") {
+				Transform pressure = go.transform.Find("pressure");
+				int x = (int)go.transform.position.x + StructuresSize / 2;
+				int y = (int)Mathf.Floor(go.transform.position.y) + 1;
+				int z = (int)go.transform.position.z + StructuresSize / 2;
+				pressure.gameObject.SetActive(ShowPressureMap);
+				pressure.localScale = new Vector3(1f, AirPressure[x, y, z] / 10f, 1f);
+			}
+		}
 	}
 
+	// The station's power (PowerSwitch, or an overload). An item takes it and hands it on to its
+	// buildable (ItemType.Update); a plain buildable takes it at once, as TurnOffRooms does.
 	public void StationPower(bool on) {
-		throw new System.NotImplementedException();
+		PowerGrid = on;
+		foreach (GameObject go in Global_Objects) {
+			ItemType it = go.GetComponent<ItemType>();
+			if (it) {
+				it.PowerOn = on;
+			} else if (go.GetComponent<Buildable>()) {
+				go.GetComponent<Buildable>().PowerOn = on;
+			}
+		}
 	}
 
+	// The computer's config buttons: the flag is set and its button shows it (com_ + the
+	// button's name).
 	public void ChangeStationConfig(string key, int value) {
-		throw new System.NotImplementedException();
+		string button = "";
+		if (key == "transport_enabled") {
+			StationConfig.transport_enabled = value > 0;
+			button = "gates";
+		} else if (key == "station_title") {
+			StationConfig.station_title = value > 0;
+			button = "nametable";
+		} else if (key == "station_airvents") {
+			StationConfig.station_airvents = value > 0;
+			button = "airvents";
+		}
+		GetComponent<ComputerInterface>().ChangeConfig(button, value);
 	}
 
 	// A stone hit a buildable (Buildable.HitDamage): the player is warned of the new leak.

@@ -391,6 +391,8 @@ public partial class sp_ctrl : MonoBehaviour
             int x, y, z, y_max;
 
             y_max = StructureLevels;
+            // The station's air, summed over the scanned cells, for the computer's statistics.
+            TotalAirPressure = 0;
 
             // Cells are updated in place while scanning, so a unit moved east or north can be
             // compared again in the same pass; scan order shapes the flow but not the total.
@@ -444,6 +446,7 @@ public partial class sp_ctrl : MonoBehaviour
                                 AirPressure[x - 1, y, z] += 1;
                             }
                         }
+                        TotalAirPressure += AirPressure[x, y, z];
                     }
                 }
             }
