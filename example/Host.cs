@@ -17,7 +17,7 @@ public static class Host
         "Canvas", "Control", "Player", "AIPath", "PlacementTest", "Shuttle", "Lighting", "Main Camera",
         "Station", "MainAsteroid", "Planet_earth", "Spacepath_l", "Spacepath_r", "Intro", "StationLight",
         "Maindock", "entrypoint", "devspawn_1", "station_temp1", "AudioTest_dingdong", "AudioTest_announ",
-        "AudioTest_announ2" };
+        "AudioTest_announ2", "AudioTest_Music" };
     // The trader kiosk's goods (the computer's KioskTradeList), each a Resources prefab.
     static readonly string[] Goods = { "MaterialCrate", "Detector", "Torchlight" };
     // Panels that the scene keeps hidden until the game shows them.
@@ -154,12 +154,24 @@ public static class Host
         Child(canvas, "CommandCircle").AddComponent<CommandCircle>();
         Child(canvas, "CommandCircle/Choice").SetActive(false);
         Child(canvas, "GUI/Inventory").AddComponent<Inventory>();
+        // The ctrl-hover NPC infobars, the music that fades by room, the drone that follows the player.
+        control.AddComponent<NPC_Stat>();
+        roots["AudioTest_Music"].AddComponent<AudioControl>();
+        Child(roots["Player"], "Drone").AddComponent<Drone>();
         // The scene's Shuttle waits: ControlShips sends copies of it.
         roots["Shuttle"].AddComponent<Trader>().enabled = false;
         roots["Maindock"].AddComponent<Maindock>().DoorObj = Child(roots["Maindock"], "door");
         // The dock's way in and out, at the south edge of the station.
         Child(roots["Maindock"], "portal_in").transform.position = new Vector3(0f, 1f, -6.5f);
         Child(roots["Maindock"], "portal_out").transform.position = new Vector3(0f, 1f, -9f);
+        // The dock's gate swings open for the player, its sign cycles colour; the station's floor tiles light up under them.
+        var gate = Child(roots["Maindock"], "gate").AddComponent<ProximityEvent>();
+        gate.door_l = Child(gate.gameObject, "door_l").transform;
+        gate.door_r = Child(gate.gameObject, "door_r").transform;
+        var tile = Child(roots["Station"], "Body/floorgrid").AddComponent<FloorGrid>();
+        tile.curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+        Child(tile.gameObject, "light");
+        Child(roots["Maindock"], "sign").AddComponent<ColorChanger>();
     }
 
     // The prefabs that carry scripts, for Resources.Load: each a blank placeholder with its script.
@@ -195,19 +207,46 @@ public static class Host
         // Placement's walls, the objects a room is furnished with, and what the bundled maps place.
         EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
         // The build menu's pieces: name, group, cost in materials.
-        foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" } })
+        foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },
+            new[] { "Elevator", "Elevator", "4" }, new[] { "Elevator UP", "Elevator", "4" }, new[] { "Airlock", "Dock", "6" }, new[] { "Blastdoor", "Dock", "8" } })
         {
             GameObject prefab = EngineHost.Prefab(b[0]);
             if (b[0] == "Floor") prefab.tag = "Floor";
             var piece = prefab.AddComponent<Buildable>();
-            piece.Item = b[0];
+            piece.Item = b[0].StartsWith("Elevator") ? "Elevator" : b[0];
             piece.Group = b[1];
             piece.Value = int.Parse(b[2]);
             piece.BuildMaterial = new Material((Shader)null);
             piece.defMat = new Material((Shader)null);
             piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
+            if (b[0].StartsWith("Elevator")) prefab.AddComponent<Elevator>();
+            if (!b[0].StartsWith("Door") && b[0] != "Airlock" && b[0] != "Blastdoor") continue;
+            // The doors: powered through their ItemType, the slim door opens by itself for who comes near,
+            // the airlock pumps (two leds), the blast door stretches its tunnel to a docked ship.
+            prefab.tag = "Door";
+            Item(b[0], b[0]);
+            var door = prefab.AddComponent<Door>();
+            door.DoorObj = Child(prefab, "Object/door");
+            door.OpenPos = new Vector3(0.9f, 0f, 0f);
+            door.Automatic = b[0] == "Door_slim";
+            door.Leds = new[] { Child(prefab, "Object/led_open"), Child(prefab, "Object/led_closed") };
+            var area = Child(prefab, "DetectArea").AddComponent<BoxCollider>(); // the doorway and a step either side
+            area.center = new Vector3(0f, 1f, 0f);
+            area.size = new Vector3(1f, 2f, 3f);
+            if (b[0] == "Blastdoor") door.Tunnel = Child(prefab, "Tunnel");
         }
-        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox" })
+        // The blast door's landing markers run one after another, its warning flashers blink in turn;
+        // the airlock's lamp pulses along a curve.
+        GameObject blast = EngineHost.Prefab("Blastdoor");
+        blast.AddComponent<Dock>().lst_on = new[] { Child(blast, "Markers/m1"), Child(blast, "Markers/m2"), Child(blast, "Markers/m3") };
+        blast.GetComponent<Dock>().delay = 0.5f;
+        var flasher = blast.AddComponent<BlueRedFlasher>();
+        flasher.Flasher1 = Child(blast, "Object/flasher_blue");
+        flasher.Flasher2 = Child(blast, "Object/flasher_red");
+        var pulse = EngineHost.Prefab("Airlock").AddComponent<CurveController>();
+        pulse.ControlThis = Child(pulse.gameObject, "Object/lamp");
+        pulse.Curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel" })
         {
             GameObject go = EngineHost.Prefab("New/" + name);
             var b = go.AddComponent<Buildable>();
@@ -215,7 +254,7 @@ public static class Host
             b.Properties = new BuildingProperties { State = 1 };
             b.BuildOnlyWall = name == "Door";
             b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : Buildable.Classes.None;
-            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox";
+            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
             // A door belongs to the room's walls; the others are objects in the room.
@@ -224,6 +263,12 @@ public static class Host
             item.Item = name;
             item.Properties = new ItemProperties();
         }
+        // A bed earns, a solar panel folds its chain of panels and turns with the sun.
+        EngineHost.Prefab("New/Bed").AddComponent<Bed>();
+        GameObject solar = (GameObject)Resources.Load("New/Solarpanel");
+        Child(solar, "Object/solarpanel").AddComponent<Solarpanel>();
+        Child(solar, "Object/solarpanel/panel1/panel2/panel3");
+        Child(solar, "collider").AddComponent<BoxCollider>();
         // The electrical panel's lever and switch turn between their two ends.
         var box = (GameObject)Resources.Load("New/Electricbox");
         Child(box, "Lamp").SetActive(false);
@@ -283,7 +328,7 @@ public static class Host
         it.CanCarry = true;
         return it;
     }
-    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim" };
+    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
     public static string Do(string line)

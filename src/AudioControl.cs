@@ -87,6 +87,7 @@ public class AudioControl : MonoBehaviour {
             // When the player's room is -1, the sound is silenced at once with no fade.
             if(playerInRoom == -1){
                 au.volume = 0f;
+                lerp = 0.01f;
                 yield break;
             }
             while(lerp > 0f){

@@ -71,6 +71,7 @@ public class Elevator : MonoBehaviour
             transform.Find("Object/Light").GetComponent<Light>().color = new Color(0.5f, 0, 0);
             transform.Find("Object/effect_down").gameObject.SetActive(false);
             transform.Find("Object/effect_up").gameObject.SetActive(false);            
+            transform.Find("Object/arrow").gameObject.SetActive(false);
             PowerOn = false;
         } else {
             //downdir

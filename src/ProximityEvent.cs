@@ -33,7 +33,7 @@ public class ProximityEvent : MonoBehaviour
             {
                 open = true;
             }
-        } else if (open)
+        } else
         {
             //close door
             delay = 0;

@@ -106,12 +106,12 @@ public class Solarpanel : MonoBehaviour
         v.y = lAng;
         if (move != 0 || angle < 85 || swingPower > 0f) v.y = 0; //don't rotate while moving or idle
         // Moves a fraction of the way each frame, easing toward the target.
-        mainPanel.transform.localEulerAngles = Vector3.Slerp(mainPanel.transform.localEulerAngles, v, Time.deltaTime * 1);
+        mainPanel.transform.localRotation = Quaternion.Slerp(mainPanel.transform.localRotation, Quaternion.Euler(v), Time.deltaTime * 1);
 
         v = panelBase.transform.localEulerAngles;
         v.y = lAng;
         if (move != 0 || angle < 85 || swingPower > 0f) v.y = 0; //same for base
-        panelBase.transform.localEulerAngles = Vector3.Slerp(panelBase.transform.localEulerAngles, v, Time.deltaTime * 1);
+        panelBase.transform.localRotation = Quaternion.Slerp(panelBase.transform.localRotation, Quaternion.Euler(v), Time.deltaTime * 1);
     }
 
     /// <summary>

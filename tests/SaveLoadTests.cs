@@ -66,7 +66,7 @@ public class SaveLoadTests
         SaveAs("mygame");
         string file = Path.Combine(dir, "mygame.txt");
         string text = File.ReadAllText(file);
-        Assert.Contains("Cash:5000", text);
+        Assert.Contains("Cash:" + sp_ctrl.CTRL.PlayerCash, text); // the scenario's bed has earned since the start
         Assert.Contains("<ROOM id=1001", text);
         Assert.Equal(file, PlayerPrefs.GetString("latestsave"));
 

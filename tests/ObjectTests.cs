@@ -1,0 +1,141 @@
+using System.IO;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class ObjectTests
+{
+    sp_ctrl ctrl;
+
+    // The game in play as a load leaves it (ConstructionTests' way): title closed, the player on
+    // level 1 at the origin.
+    void Play()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "objects-" + Path.GetRandomFileName());
+        sp_ctrl.ConstructionMode = sp_ctrl.Demolish = false;
+        Host.Start(dir);
+        ctrl = sp_ctrl.CTRL;
+        typeof(sp_ctrl).GetMethod("CloseMainmenu", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(ctrl, null);
+        Globals.playing = true;
+        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
+        sp_ctrl.onLevel = 1f;
+        Host.Do("wait 0.1");
+    }
+
+    // A finished construction piece, as construction leaves one in the station.
+    GameObject Piece(string name, Vector3 pos, float angle = 0f)
+    {
+        var go = (GameObject)Object.Instantiate(Resources.Load(name));
+        go.name = name;
+        go.transform.position = pos;
+        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
+        go.transform.SetParent(GameObject.Find("Station").transform);
+        go.GetComponent<Buildable>().Properties.State = 1;
+        sp_ctrl.Global_Objects.Add(go);
+        return go;
+    }
+
+    static string Text(GameObject elevator) { return elevator.transform.Find("Object/canv/bg/text_l").GetComponent<TextMeshProUGUI>().text; }
+    static bool Arrow(GameObject elevator) { return elevator.transform.Find("Object/arrow").gameObject.activeSelf; }
+
+    [Fact]
+    public void A_powered_automatic_door_opens_for_a_unit_in_range_and_closes_after_its_delay()
+    {
+        Play();
+        GameObject go = Piece("Door_slim", new Vector3(0f, 1f, 1f));
+        Host.Do("wait 0.02");
+        // Power as StationPower hands it to the door's ItemType (StationPower is not on this branch).
+        go.GetComponent<ItemType>().PowerOn = true;
+        Door door = go.GetComponent<Door>();
+        Host.Do("wait 1.1");
+        Assert.Equal(1f, door.state);
+        Assert.Equal(new Vector3(0.9f, 0f, 0f), door.DoorObj.transform.localPosition);
+
+        // The player walks off: the door waits its delay (3 s), then shuts.
+        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, -5f);
+        Host.Do("wait 2.5");
+        Assert.Equal(1f, door.state);
+        Host.Do("wait 1.6");
+        Assert.Equal(0f, door.state);
+
+        // Out of power it no longer opens by itself for the player.
+        go.GetComponent<ItemType>().PowerOn = false;
+        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
+        Host.Do("wait 1");
+        Assert.Equal(0f, door.state);
+    }
+
+    [Fact]
+    public void Two_elevator_stops_a_floor_apart_link_both_ways_and_show_X_without_power()
+    {
+        Play();
+        GameObject lower = Piece("Elevator UP", new Vector3(2f, 1f, 0f));
+        GameObject upper = Piece("Elevator", new Vector3(2f, 3f, 0f));
+        lower.GetComponent<Elevator>().direction = 1; // as construction sets an "Elevator UP"
+        // Power as StationPower sets it on the Buildable; the Buildable's change relinks the stops.
+        lower.GetComponent<Buildable>().PowerOn = upper.GetComponent<Buildable>().PowerOn = true;
+        Host.Do("wait 0.1");
+        Assert.Same(upper, lower.GetComponent<Elevator>().Elev_lower);
+        Assert.Same(lower, upper.GetComponent<Elevator>().Elev_lower);
+        Assert.Equal("UP", Text(lower));
+        Assert.Equal("DOWN", Text(upper));
+        Assert.True(Arrow(lower) && Arrow(upper));
+
+        // The player steps on the lower stop: it is handed to the player.
+        ctrl.PlayerObj.transform.position = new Vector3(2f, 1.2f, 0f);
+        Host.Do("wait 0.2");
+        Assert.Same(lower.GetComponent<Elevator>(), typeof(sp_ctrl).GetField("nearestElevator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl));
+
+        lower.GetComponent<Buildable>().PowerOn = false;
+        Host.Do("wait 0.1");
+        Assert.Equal("X", Text(lower));
+        Assert.False(Arrow(lower));
+        Assert.Equal("DOWN", Text(upper));
+    }
+
+    [Fact]
+    public void A_bed_adds_1_to_the_cash_every_10_seconds()
+    {
+        Play();
+        GameObject.Find("PlacementTest").GetComponent<Placement>().PlaceObject(-1, "Bed", new Vector3(2f, 0.96f, 2f), 0f, 0);
+        int cash = ctrl.PlayerCash;
+        Host.Do("wait 9.9");
+        Assert.Equal(cash, ctrl.PlayerCash);
+        Host.Do("wait 0.2");
+        Assert.Equal(cash + 1, ctrl.PlayerCash);
+        Assert.Contains("Canvas/GUI/Cash/Text: " + (cash + 1) + " c", Host.Screen());
+        Host.Do("wait 10");
+        Assert.Equal(cash + 2, ctrl.PlayerCash);
+    }
+
+    [Fact]
+    public void The_airlock_pumps_the_air_of_the_cell_in_front_into_a_docked_canister_then_opens()
+    {
+        Play();
+        GameObject go = Piece("Airlock", new Vector3(0f, 1f, 2f));
+        var canister = EngineHost.Placeholder("Canister").AddComponent<ItemType>();
+        canister.Item = "Canister";
+        canister.Properties = new ItemProperties { MaxAirPressure = 10, InDock = 2 };
+        Host.Do("wait 0.02");
+        go.GetComponent<ItemType>().PowerOn = true; // as StationPower would
+        int x = ctrl.StructuresSize / 2, z = 2 + ctrl.StructuresSize / 2;
+        ctrl.AirPressure[x, 0, z - 1] = 3;
+        ctrl.AirPressure[x, 0, z + 1] = 5;
+
+        // The player uses the airlock, as a press of the use key does.
+        ctrl.PlayerObj.transform.position = go.transform.Find("interact").position;
+        Assert.Equal(1, go.GetComponent<ItemType>().Interact());
+        Door door = go.GetComponent<Door>();
+        Assert.True(door.suckAir > 0);
+        Host.Do("wait 0.7");
+        Assert.Equal(0, ctrl.AirPressure[x, 0, z - 1]);
+        Assert.Equal(5, ctrl.AirPressure[x, 0, z + 1]);
+        Assert.Equal(3, canister.Properties.AirPressure);
+
+        // The cell is empty: pumping stops and the door opens.
+        Host.Do("wait 1.5");
+        Assert.Equal(0f, door.suckAir);
+        Assert.Equal(1f, door.state);
+    }
+}
