@@ -482,10 +482,8 @@ public class Dijkstra: MonoBehaviour
 
     public bool PathFindNodeByRoom(GameObject go, int roomId)
     {
-        if(Nodes.Count > 0 && Placement.Rooms.Count > roomId)
+        if(Nodes.Count > 0 && roomId > -1 && Placement.Rooms.Count > roomId && Placement.Rooms[roomId].nodes.Count > 0)
         {
-            // Throws if the room has no collected nodes, since Random.Range(0, 0) returns 0 into
-            // an empty list.
             int i = Placement.Rooms[roomId].nodes[UnityEngine.Random.Range(0, Placement.Rooms[roomId].nodes.Count)];
             Vector3 pos = Nodes[i].pos;
             Calculate(go.transform.position, pos, go);
@@ -497,7 +495,7 @@ public class Dijkstra: MonoBehaviour
     public Vector3 GetNearestNodePosByRoom(GameObject go, int roomId)
     {
         Vector3 pos = go.transform.position;
-        if(Nodes.Count > 0 && Placement.Rooms.Count > roomId && Placement.Rooms[roomId].nodes.Count > 0)
+        if(Nodes.Count > 0 && roomId > -1 && Placement.Rooms.Count > roomId && Placement.Rooms[roomId].nodes.Count > 0)
         {   
             float tlast = 999;
             for(int i=0; i<Placement.Rooms[roomId].nodes.Count; i++)
@@ -655,7 +653,7 @@ public class Dijkstra: MonoBehaviour
                     }
                 }
                 
-                if(Nodes[ta].group == Nodes[tb].group)
+                if(ta > -1 && tb > -1 && Nodes[ta].group == Nodes[tb].group)
                 {
                     float hlth = Time.realtimeSinceStartup;
                     int tn;
@@ -741,10 +739,14 @@ public class Dijkstra: MonoBehaviour
                         List<Vector3> tvt = new List<Vector3>();
                         if(n)
                         {
-                            UnityEngine.Debug.DrawLine(Nodes[ta].pos + (Vector3.up * 0.5f), Nodes[tb].pos + (Vector3.up * 0.5f), Color.red, 5);
-                            Debug.Log("" + Job[0].by.name + " > From -> Node: " + ta.ToString() + ", g: " + Nodes[ta].group.ToString() + ", pos: " + Nodes[ta].pos.ToString()
-                            + "\r\nTo -> Node: " + tb.ToString() + ", g: " + Nodes[tb].group.ToString() + ", pos: " + Nodes[tb].pos.ToString());
-                            // An empty path is sent when start and goal lie in different groups.
+                            if(ta > -1 && tb > -1)
+                            {
+                                UnityEngine.Debug.DrawLine(Nodes[ta].pos + (Vector3.up * 0.5f), Nodes[tb].pos + (Vector3.up * 0.5f), Color.red, 5);
+                                Debug.Log("" + Job[0].by.name + " > From -> Node: " + ta.ToString() + ", g: " + Nodes[ta].group.ToString() + ", pos: " + Nodes[ta].pos.ToString()
+                                + "\r\nTo -> Node: " + tb.ToString() + ", g: " + Nodes[tb].group.ToString() + ", pos: " + Nodes[tb].pos.ToString());
+                            }
+                            // An empty path is sent when start and goal lie in different groups
+                            // or either has no node.
                             n.ReceivePath(tvt, "101");
                         }
                         else if (s)

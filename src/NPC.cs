@@ -1829,14 +1829,15 @@ public class NPC : MonoBehaviour
 
 
         // Once fewer than 5 seconds of stay remain, this checks every 60th frame for a passenger
-        // ship that has not begun CloseGate, and adopts the first one found.
+        // ship that has not begun CloseGate and has a dock, and adopts the first one found.
         if(shuttle == null && stayTimer < 5 && Time.frameCount % 60 == 0)
         {
             for(int a = 0; a < sp_ctrl.Global_Ships.Count; a++)
             {
                 if (sp_ctrl.Global_Ships[a].scr                    
                     && sp_ctrl.Global_Ships[a].scr.Type == Trader.ShipType.Passenger
-                    && sp_ctrl.Global_Ships[a].scr.phase < Trader.Phase.CloseGate)
+                    && sp_ctrl.Global_Ships[a].scr.phase < Trader.Phase.CloseGate
+                    && sp_ctrl.Global_Ships[a].scr.Dock)
                 {
                     shuttle = sp_ctrl.Global_Ships[a].scr;
                     DockObj = shuttle.Dock.gameObject;
@@ -3349,9 +3350,10 @@ public class NPC : MonoBehaviour
                 {
                     // Luggage goes to the room's first object named "Intercom". Without one, the
                     // NPC waits 3 seconds and tries again.
-                    for (int a = 0; a < Placement.Rooms[Placement.GetRoomIndex(roomID)].content.Count; a++)
+                    int ri = Placement.GetRoomIndex(roomID);
+                    for (int a = 0; ri > -1 && a < Placement.Rooms[ri].content.Count; a++)
                     {
-                        GameObject go = Placement.Rooms[Placement.GetRoomIndex(roomID)].content[a];
+                        GameObject go = Placement.Rooms[ri].content[a];
                         if (go.name == "Intercom")
                         {
 							pathTarget = go;
@@ -3671,9 +3673,10 @@ public class NPC : MonoBehaviour
     private void GetRoomObjects()
     {
         List<GameObject> tt = new List<GameObject>();
-        for (int a = 0; a < Placement.Rooms[Placement.GetRoomIndex(roomID)].content.Count; a++)
+        int ri = Placement.GetRoomIndex(roomID);
+        for (int a = 0; ri > -1 && a < Placement.Rooms[ri].content.Count; a++)
         {
-            tt.Add(Placement.Rooms[Placement.GetRoomIndex(roomID)].content[a]);
+            tt.Add(Placement.Rooms[ri].content[a]);
         }
         roomObj.Clear();
         int qq = 0;

@@ -1,0 +1,174 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class NpcTests
+{
+    // A station room round the origin with the player at (0,1,-4), and a finished guest room east
+    // of the player (x 1..4, z -5..-2) with its door, bed and intercom.
+    const string Save = "helmet:0\njetpack:0\noxygen:100\nSavegame:test\nPlayer_pos:0,100,-400\nPlayer_ang:0\ninside:1\n" +
+        "<ROOM id=100 ready=100 lights=1 type=0>\n<AREA>\n-700,175,-700\n-700,175,700\n700,175,700\n700,175,-700\n-700,175,-700\n</AREA>\n</ROOM>\n" +
+        "<ROOM id=1000 ready=100 lights=0 type=2>\n<AREA>\n100,175,-500\n100,175,-200\n400,175,-200\n400,175,-500\n100,175,-500\n</AREA>\n" +
+        "<OBJ name=\"Door\" pos=100,175,-350 ang=90 seg=0 />\n<OBJ name=\"Bed\" pos=250,96,-400 ang=0 />\n<OBJ name=\"Intercom\" pos=200,96,-450 ang=0 />\n</ROOM>\n";
+
+    // Loads the save with the game's own loader; the title stays up (time paused) until Play.
+    static void Load()
+    {
+        string dir = StartTests.NewDataDir();
+        Host.Start(dir);
+        File.WriteAllText(Path.Combine(dir, "test.txt"), Save);
+        sp_ctrl.CTRL.StartCoroutine(SaveLoad.LoadGame(Path.Combine(dir, "test.txt")));
+        Host.Do("wait 1.2");
+    }
+
+    static void Play() { Host.Do("key Escape"); }
+
+    // The console, from the title: in play the stand-in's missing floor keeps the jetpack on,
+    // and spawning is refused while it is.
+    static NPC Spawn(string type)
+    {
+        Host.Do("key Return");
+        Host.Do("text EscapePrompt/commandline spawn " + type);
+        Host.Do("key Return");
+        return sp_ctrl.Global_Units.Last().GetComponent<NPC>();
+    }
+
+    static T Field<T>(object o, string name)
+    {
+        return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+    }
+
+    static void Set(object o, string name, object value)
+    {
+        o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
+    }
+
+    // A path lasts one frame in the stand-in: with no floor under it (every cast says no hit) the
+    // NPC stops at its next step. Frames are run one by one until the NPC holds a path.
+    static List<Vector3> PathOf(NPC npc, float seconds)
+    {
+        for (float t = 0f; t < seconds; t += 0.02f)
+        {
+            Host.Do("wait 0.02");
+            if (npc != null && Field<List<Vector3>>(npc, "path").Count > 0) return new List<Vector3>(Field<List<Vector3>>(npc, "path"));
+        }
+        return new List<Vector3>();
+    }
+
+    static string[] Errors { get { return Host.Log.Where(l => l.Contains("Exception")).ToArray(); } }
+
+    static bool InRoom(Vector3 p, int room)
+    {
+        var nodes = GameObject.Find("AIPath").GetComponent<Dijkstra>().Nodes;
+        return Placement.Rooms[room].nodes.Any(i => nodes[i].pos == p);
+    }
+
+    [Fact]
+    public void R_prepares_the_grid_and_an_arriving_passenger_gets_a_path_to_its_free_room()
+    {
+        Load();
+        Play();
+        Host.Do("key R");
+        NPC guest = null;
+        List<Vector3> path = new List<Vector3>();
+        for (int f = 0; f < 100 && path.Count == 0; f++)
+        {
+            Host.Do("wait 0.02");
+            guest = sp_ctrl.Global_Units.Select(u => u.GetComponent<NPC>()).FirstOrDefault(n => n != null && n.roomID == 1000);
+            if (guest != null) path = Field<List<Vector3>>(guest, "path");
+        }
+        Assert.Equal(4096, GameObject.Find("AIPath").GetComponent<Dijkstra>().Nodes.Count);
+        Assert.Same(guest.gameObject, Placement.Rooms[1].owner);
+        Assert.Equal("I'm going to my room!#mood_good", Field<string>(guest, "lastThought"));
+        Assert.True(path.Count > 2);
+        Assert.True(Vector3.Distance(guest.transform.position, path[0]) < 0.5f);
+        Assert.True(InRoom(path.Last(), 1));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void A_path_asked_before_the_grid_is_prepared_fails_and_later_ones_are_served()
+    {
+        Load();
+        NPC guest = Spawn("passenger");
+        Play();
+        // Its room's intercom, for the luggage, over no grid yet.
+        Host.Do("wait 0.5");
+        Assert.Contains("<color='#a0f'>Can't reach navpoint! (101)</color>", Host.Log);
+        Assert.Empty(Errors);
+
+        Host.Do("key R");
+        List<Vector3> path = PathOf(guest, 6f);
+        Assert.NotEmpty(path);
+        Assert.True(Vector3.Distance(path.Last(), Placement.GetRoomObject(1, "Intercom").transform.position) < 0.5f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void A_passenger_whose_stay_is_over_pays_and_adds_its_satisfaction_to_the_reputation_at_the_exit()
+    {
+        Load();
+        NPC guest = Spawn("passenger");
+        Play();
+        Host.Do("key R");
+        Host.Do("wait 1");
+        int cash = sp_ctrl.CTRL.PlayerCash;
+        int units = sp_ctrl.Global_Units.Count;
+        // Its stay over and its room given back as GetPath leaves it, at the end of its walk to the
+        // exit (the stand-in has no floor to walk on).
+        Set(guest, "satisfaction", 3);
+        guest.stayTimer = 0f;
+        guest.LeaveRoom(0);
+        guest.transform.position = new Vector3(0f, 1f, -6.8f);
+        typeof(NPC).GetMethod("PathEnd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(guest, null);
+        Host.Do("wait 0.1");
+
+        Assert.Equal(cash + 2, sp_ctrl.CTRL.PlayerCash);
+        Assert.Equal(3, sp_ctrl.CTRL.Reputation);
+        Assert.Null(Placement.Rooms[1].owner);
+        Assert.True(guest == null);
+        Assert.Equal(units - 1, sp_ctrl.Global_Units.Count);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void A_worker_told_to_build_on_the_command_circle_raises_the_unfinished_piece_to_done()
+    {
+        Load();
+        NPC worker = Spawn("worker");
+        Play();
+        Host.Do("key R");
+        // A wall beside the worker as construction leaves it: State 0.
+        var wall = (GameObject)Object.Instantiate(Resources.Load("Wall_slim"));
+        wall.name = "Wall_slim";
+        wall.transform.position = new Vector3(1f, 1f, -3f);
+        Buildable piece = wall.GetComponent<Buildable>();
+        piece.Properties.State = 0f;
+        sp_ctrl.Global_Objects.Add(wall);
+        Host.Do("wait 1");
+
+        // The cursor over the worker and the button held (a physics hit in the game) open the circle.
+        Host.Do("cursor 500 500");
+        Host.Do("mouse 0 down");
+        Set(sp_ctrl.CTRL, "CommandCircle_Show", true);
+        Set(sp_ctrl.CTRL, "CommandCircle_Target", worker.gameObject);
+        var circle = GameObject.Find("Canvas").transform.Find("CommandCircle").GetComponent<CommandCircle>();
+        circle.ShowUp("Rest,Follow,Auto,Build,Repair,Mine,Store");
+        Assert.True(circle.Show);
+        // Build, the fourth of seven choices round the cursor.
+        float a = 3 * Mathf.PI * 2 / 7;
+        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", 500 + Mathf.Sin(a) * 80, 500 + Mathf.Cos(a) * 80));
+        Host.Do("mouse 0 up");
+        Assert.False(circle.Show);
+        Assert.Equal("build", Field<string>(worker, "workerJob"));
+
+        Host.Do("wait 2");
+        Assert.InRange(piece.Properties.State, 0.1f, 0.9f);
+        Host.Do("wait 3");
+        Assert.Equal(1f, piece.Properties.State);
+        Assert.Empty(Errors);
+    }
+}
