@@ -1169,6 +1169,7 @@ public class NPC : MonoBehaviour
 
         // The room is released before roomID is cleared, because the call needs the old id.
         Globals.SetRoomOwner(roomID, null);
+        sp_ctrl.CTRL.DisconnectRoomFromNPC(npcID);
         roomID = 0;
         
         roomObj.Clear();

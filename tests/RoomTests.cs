@@ -177,7 +177,7 @@ public class RoomTests
 
         Assert.Equal(id, ctrl.ConnectRoomToNPC(11));
         Assert.Equal(0, ctrl.ConnectRoomToNPC(12));
-        ctrl.DisconnectRoomFromNPC(11);
+        first.LeaveRoom(0); // the tenant lets the room go
         Host.Do("wait 14");
         Assert.Equal(0, ctrl.ConnectRoomToNPC(12));
         Host.Do("wait 1.1");
