@@ -9,30 +9,12 @@ public class AirTests
 {
     sp_ctrl ctrl;
 
-    // The game in play as a load leaves it (as ConstructionTests does): the title closed, the
-    // player on level 1 at the origin.
-    void Play()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), "air-" + Path.GetRandomFileName());
-        sp_ctrl.ConstructionMode = sp_ctrl.Demolish = false;
-        Host.Start(dir);
-        ctrl = GameObject.Find("Control").GetComponent<sp_ctrl>();
-        Call("CloseMainmenu");
-        Globals.playing = true;
-        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
-        sp_ctrl.onLevel = 1f;
-    }
+    void Play() { ctrl = Game.Play(); }
 
     // A finished piece as the load puts it down, in the structure grid.
     GameObject Piece(string name, Vector3 pos, float angle)
     {
-        var go = (GameObject)Object.Instantiate(Resources.Load(name));
-        go.name = name;
-        go.transform.position = pos;
-        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
-        go.transform.SetParent(GameObject.Find("Station").transform);
-        go.GetComponent<Buildable>().Properties.State = 1;
-        sp_ctrl.Global_Objects.Add(go);
+        GameObject go = Game.Piece(name, pos, angle);
         Call("UpdateStructure", go, true);
         return go;
     }
@@ -73,10 +55,7 @@ public class AirTests
         go.GetComponent<ItemType>().Interact();
     }
 
-    object Call(string method, params object[] args)
-    {
-        return typeof(sp_ctrl).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(ctrl, args);
-    }
+    static object Call(string method, params object[] args) { return Game.Call(method, args); }
 
     // Steps into a cell; the next breath (one unit of a part-filled cell) is ten calls away and
     // the next air tick a second away.

@@ -7,35 +7,16 @@ public class ConstructionTests
 {
     sp_ctrl ctrl;
 
-    // Until the load lands: the game in play as a load leaves it. The title is closed as the game
-    // does, the player stands on level 1 over a floor at the origin, and the pieces of the load
-    // are put into the grid.
+    // The game in play, over a floor at the origin that the load puts into the grid.
     void Play()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "construction-" + Path.GetRandomFileName());
-        sp_ctrl.ConstructionMode = sp_ctrl.Demolish = false; // statics, as a fresh start has them
-        Host.Start(dir);
-        ctrl = GameObject.Find("Control").GetComponent<sp_ctrl>();
-        Call("CloseMainmenu");
-        Globals.playing = true;
-        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
-        sp_ctrl.onLevel = 1f;
+        ctrl = Game.Play();
         Piece("Floor", Vector3.zero, 0);
         Call("UpdateStructureAll");
         Host.Do("wait 0.1");
     }
 
-    GameObject Piece(string name, Vector3 pos, float angle)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(name));
-        go.name = name;
-        go.transform.position = pos;
-        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
-        go.transform.SetParent(GameObject.Find("Station").transform);
-        go.GetComponent<Buildable>().Properties.State = 1;
-        sp_ctrl.Global_Objects.Add(go);
-        return go;
-    }
+    static GameObject Piece(string name, Vector3 pos, float angle) { return Game.Piece(name, pos, angle); }
 
     // A crate as the load puts one down; its Start adds it to the game's objects.
     GameObject Crate(Vector3 pos)
@@ -47,10 +28,7 @@ public class ConstructionTests
         return crate;
     }
 
-    object Call(string method, params object[] args)
-    {
-        return typeof(sp_ctrl).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(ctrl, args);
-    }
+    static object Call(string method, params object[] args) { return Game.Call(method, args); }
 
     int Structure(Vector3 pos)
     {

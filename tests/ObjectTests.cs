@@ -8,33 +8,13 @@ public class ObjectTests
 {
     sp_ctrl ctrl;
 
-    // The game in play as a load leaves it (ConstructionTests' way): title closed, the player on
-    // level 1 at the origin.
     void Play()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "objects-" + Path.GetRandomFileName());
-        sp_ctrl.ConstructionMode = sp_ctrl.Demolish = false;
-        Host.Start(dir);
-        ctrl = sp_ctrl.CTRL;
-        typeof(sp_ctrl).GetMethod("CloseMainmenu", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(ctrl, null);
-        Globals.playing = true;
-        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
-        sp_ctrl.onLevel = 1f;
+        ctrl = Game.Play();
         Host.Do("wait 0.1");
     }
 
-    // A finished construction piece, as construction leaves one in the station.
-    GameObject Piece(string name, Vector3 pos, float angle = 0f)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(name));
-        go.name = name;
-        go.transform.position = pos;
-        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
-        go.transform.SetParent(GameObject.Find("Station").transform);
-        go.GetComponent<Buildable>().Properties.State = 1;
-        sp_ctrl.Global_Objects.Add(go);
-        return go;
-    }
+    static GameObject Piece(string name, Vector3 pos, float angle = 0f) { return Game.Piece(name, pos, angle); }
 
     static string Text(GameObject elevator) { return elevator.transform.Find("Object/canv/bg/text_l").GetComponent<TextMeshProUGUI>().text; }
     static bool Arrow(GameObject elevator) { return elevator.transform.Find("Object/arrow").gameObject.activeSelf; }

@@ -7,18 +7,10 @@ public class RoomTests
 {
     sp_ctrl ctrl;
 
-    // As ConstructionTests: the title closed, the player on level 1 over a floor at the origin,
-    // a full crate beside it.
+    // As ConstructionTests: the game in play over a floor at the origin, a full crate beside it.
     void Play()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "rooms-" + Path.GetRandomFileName());
-        sp_ctrl.ConstructionMode = sp_ctrl.Demolish = false;
-        Host.Start(dir);
-        ctrl = GameObject.Find("Control").GetComponent<sp_ctrl>();
-        Call("CloseMainmenu");
-        Globals.playing = true;
-        ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
-        sp_ctrl.onLevel = 1f;
+        ctrl = Game.Play();
         Piece("Floor", Vector3.zero, 0);
         Call("UpdateStructureAll");
         var crate = (GameObject)Object.Instantiate(Resources.Load("MaterialCrate"));
@@ -27,22 +19,9 @@ public class RoomTests
         Host.Do("wait 0.1");
     }
 
-    GameObject Piece(string name, Vector3 pos, float angle)
-    {
-        var go = (GameObject)Object.Instantiate(Resources.Load(name));
-        go.name = name;
-        go.transform.position = pos;
-        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
-        go.transform.SetParent(GameObject.Find("Station").transform);
-        go.GetComponent<Buildable>().Properties.State = 1;
-        sp_ctrl.Global_Objects.Add(go);
-        return go;
-    }
+    static GameObject Piece(string name, Vector3 pos, float angle) { return Game.Piece(name, pos, angle); }
 
-    object Call(string method, params object[] args)
-    {
-        return typeof(sp_ctrl).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(ctrl, args);
-    }
+    static object Call(string method, params object[] args) { return Game.Call(method, args); }
 
     void Click(float x, float z)
     {

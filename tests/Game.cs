@@ -1,0 +1,36 @@
+using System.Reflection;
+using UnityEngine;
+
+// What the construction, room, air and object tests share: the game in play as a load leaves it,
+// and finished pieces put down as construction leaves them.
+static class Game
+{
+    // The title closed as the game closes it, play on, the player on level 1 at the origin.
+    public static sp_ctrl Play()
+    {
+        Host.Start(StartTests.NewDataDir());
+        Call("CloseMainmenu");
+        Globals.playing = true;
+        sp_ctrl.CTRL.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
+        sp_ctrl.onLevel = 1f;
+        return sp_ctrl.CTRL;
+    }
+
+    public static GameObject Piece(string name, Vector3 pos, float angle = 0f)
+    {
+        var go = (GameObject)Object.Instantiate(Resources.Load(name));
+        go.name = name;
+        go.transform.position = pos;
+        go.transform.eulerAngles = new Vector3(0f, angle, 0f);
+        go.transform.SetParent(GameObject.Find("Station").transform);
+        go.GetComponent<Buildable>().Properties.State = 1;
+        sp_ctrl.Global_Objects.Add(go);
+        return go;
+    }
+
+    // One of sp_ctrl's own methods, private ones too.
+    public static object Call(string method, params object[] args)
+    {
+        return typeof(sp_ctrl).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(sp_ctrl.CTRL, args);
+    }
+}
