@@ -251,7 +251,12 @@ public static class Host
             area.size = new Vector3(1f, 2f, 3f);
             if (b[0] == "Blastdoor") door.Tunnel = Child(prefab, "Tunnel");
         }
-        // The floor's pressure column, shown by the pressure map (P). 
+        // A floor is saved as an object, as the station's machines and doors are, and the loader
+        // puts each down again from New/NAME.
+        Item("Floor", "Floor");
+        foreach (string saved in Buildables) EngineHost.Prefab("New/" + saved, EngineHost.Prefab(saved));
+        EngineHost.Prefab("New/MaterialCrate", EngineHost.Prefab("MaterialCrate"));
+        // The floor's pressure column, shown by the pressure map (P).
         Child(EngineHost.Prefab("Floor"), "pressure").SetActive(false);
         // The station's machines are items too (the door's switch as well); kW drawn while on.
         foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" }) Item(m, m == "Door_slim" ? "Door" : m);

@@ -1169,13 +1169,13 @@ public class Placement : MonoBehaviour
         }
     }
     /// <summary>
-    /// Doors are allowed only while the room's progress is 0. They occupy seg and seg+1 and return
-    /// null. Other objects are loaded from Resources/New and, when rIndex is -1, are left outside
-    /// any room.
+    /// Doors of a room are allowed only while the room's progress is 0. They occupy seg and seg+1
+    /// and return null. Other objects, and doors outside any room, are loaded from Resources/New
+    /// and, when rIndex is -1, are left outside any room.
     /// </summary>
     public GameObject PlaceObject(int rIndex, string oname, Vector3 pos, float angle, int active, int seg = 0)
     {
-        if(oname.StartsWith("Door"))
+        if(oname.StartsWith("Door") && rIndex > -1)
         {
             if (Rooms[rIndex].Progress == 0)
             {

@@ -277,6 +277,7 @@ public partial class sp_ctrl : MonoBehaviour
 			System.IO.File.WriteAllText(filename, txt);
 		}
 		yield return SaveLoad.LoadGame(filename);
+		UpdateStructureAll();
 		GameBegin();
 		StopCoroutine(watcher);
 		LevelLoading = false;

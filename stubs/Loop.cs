@@ -40,6 +40,8 @@ namespace UnityEngine
             Resources.Register(path, go);
             return go;
         }
+        // The same prefab under a second path.
+        public static void Prefab(string path, GameObject prefab) { Resources.Register(path, prefab); }
         public static void KeyDown(KeyCode key) { Input.Press(key, true); }
         public static void KeyUp(KeyCode key) { Input.Press(key, false); }
         public static void Mouse(int button, bool down) { Input.PressMouse(button, down); }
