@@ -619,7 +619,7 @@ public class ComputerInterface : MonoBehaviour
                     // Cash is taken before the purchase goes to the docked ship's trader.
                     sp_ctrl.CTRL.AddCash(-it.Value);
 
-                    go = sp_ctrl.Global_Ships[0].go;
+                    go = sp_ctrl.Global_Ships[1].go;
 
                     go.GetComponent<Trader>().BuyItem(it.Item);
                 }

@@ -427,7 +427,16 @@ public partial class sp_ctrl : MonoBehaviour
 				Global_Ships.RemoveAt(i);
 			}
 		}
+		// The scene's Shuttle is entry 0, the station's line to its ships, as the computer's ship
+		// page reads it: its state is that of the ship out, 0 while none is.
 		Trader shuttle = GameObject.Find("Shuttle").GetComponent<Trader>();
+		if (Global_Ships.Count == 0) {
+			ShipData line = new ShipData();
+			line.go = shuttle.gameObject;
+			line.scr = shuttle;
+			Global_Ships.Add(line);
+		}
+		shuttle.state = Global_Ships.Count > 1 ? Global_Ships[1].scr.state : 0;
 		if (mode > 0) {
 			return SendShip(shuttle, (Trader.ShipType)mode, mode);
 		}
@@ -437,7 +446,7 @@ public partial class sp_ctrl : MonoBehaviour
 		foreach (ShipArDes sched in ShipArDes_list) {
 			if (sched.Arrive_Hour == Gametime_h && sched.Arrive_Min == Gametime_m && SendShip(shuttle, Trader.ShipType.Passenger, 0)) {
 				// The clock runs two game minutes a second.
-				Global_Ships[0].scr.stayInDock = sched.StayForMin / 2f;
+				Global_Ships[1].scr.stayInDock = sched.StayForMin / 2f;
 			}
 		}
 		return false;
@@ -446,7 +455,7 @@ public partial class sp_ctrl : MonoBehaviour
 	// One ship at a time: a copy of the scene's Shuttle flies to a free powered Blastdoor, a
 	// tanker to the PipePort.
 	bool SendShip(Trader shuttle, Trader.ShipType type, int request) {
-		if (Global_Ships.Count > 0) {
+		if (Global_Ships.Count > 1) {
 			return false;
 		}
 		Door dock = null;

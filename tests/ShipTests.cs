@@ -66,19 +66,40 @@ public class ShipTests
         ctrl.walkableFloor = 100;
         Console("timeset 1 59");
         Host.Do("wait 0.4");
-        Assert.Empty(sp_ctrl.Global_Ships);
-        Host.Do("wait 0.5");
+        // Entry 0 is the scene's Shuttle, the line that the computer's ship page reads.
         Assert.Single(sp_ctrl.Global_Ships);
-        Trader ship = sp_ctrl.Global_Ships[0].scr;
+        Host.Do("wait 0.5");
+        Assert.Equal(2, sp_ctrl.Global_Ships.Count);
+        Trader ship = sp_ctrl.Global_Ships[1].scr;
         Assert.Equal(Trader.ShipType.Passenger, ship.Type);
         Assert.Equal(30f, ship.stayInDock);
         Host.Do("wait 30");
         Assert.Same(ship.gameObject, dock.Occuppied);
         Assert.Equal(4, ship.state);
+        Assert.Equal(4, sp_ctrl.Global_Ships[0].scr.state);
         Assert.Contains(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_") && u.GetComponent<NPC>().NPC_Type == NPC.NPC_Types.Passenger);
         Host.Do("wait 60");
-        Assert.Empty(sp_ctrl.Global_Ships);
+        Assert.Single(sp_ctrl.Global_Ships);
+        Assert.Equal(0, sp_ctrl.Global_Ships[0].scr.state);
         Assert.Null(dock.Occuppied);
+    }
+
+    [Fact]
+    public void The_computer_ship_page_shows_the_dock_free_and_its_call_sends_a_ship()
+    {
+        sp_ctrl ctrl = Play();
+        Blastdoor();
+        GameObject computer = Game.Piece("Computer", new Vector3(2f, 1f, 0f));
+        Host.Do("wait 0.1");
+        ctrl.PlayerObj.transform.position = computer.transform.position;
+        computer.GetComponent<ItemType>().Interact();
+        Host.Do("ui Control ComputerInterface.Clicked Computer/screen/com_menu3");
+        Host.Do("wait 3");
+        Assert.Contains("Canvas/Computer/Bar_3/bg/info: A dokk nincs lefoglalva", Host.Screen());
+        Host.Do("ui Control ComputerInterface.Clicked Computer/Bar_3/bg/callship_trader");
+        Assert.Contains("Canvas/Computer/Bar_3/bg/info: Hajó hívása sikeres: Trader", Host.Screen());
+        Host.Do("wait 0.6");
+        Assert.Equal(Trader.ShipType.Trader, sp_ctrl.Global_Ships[1].type);
     }
 
     // A trader called from the console, docked at the Blastdoor.
@@ -88,7 +109,7 @@ public class ShipTests
         Blastdoor();
         Console("callship trader");
         Host.Do("wait 30");
-        Trader ship = sp_ctrl.Global_Ships[0].scr;
+        Trader ship = sp_ctrl.Global_Ships[1].scr;
         Assert.Equal(Trader.ShipType.Trader, ship.Type);
         Assert.Equal(4, ship.state);
         return ship;
@@ -142,13 +163,13 @@ public class ShipTests
     {
         Play();
         Assert.Contains("Sorry, but you need to build a PipePort!", RadioTanker());
-        Assert.Empty(sp_ctrl.Global_Ships);
+        Assert.Single(sp_ctrl.Global_Ships);
         Host.Do("ui Canvas/Com ComSat.SelectOption Com/dialogue/options/btn_1");
         Assert.Equal(1f, Time.timeScale);
 
         sp_ctrl.CTRL.PipePort = EngineHost.Placeholder("PipePort");
         Assert.Contains("We sent you a Tanker shuttle!", RadioTanker());
-        Assert.Equal(Trader.ShipType.Tanker, sp_ctrl.Global_Ships[0].type);
-        Assert.Equal(3, sp_ctrl.Global_Ships[0].request);
+        Assert.Equal(Trader.ShipType.Tanker, sp_ctrl.Global_Ships[1].type);
+        Assert.Equal(3, sp_ctrl.Global_Ships[1].request);
     }
 }
