@@ -575,7 +575,7 @@ public class Trader : MonoBehaviour {
 			Destroy(part.gameObject);
 		}
 		foreach(NPC a in NPCs) {
-			if(a.gameObject.name != "NPC_Carrier") {
+			if(!a.gameObject.name.StartsWith("NPC_Carrier")) {
 				VecList = new List<Vector3>(0);
 				VecList.Add(a.gameObject.transform.position);
 				VecList.Add(transform.position + new Vector3(0,0,2));
