@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { EngineHost.Log?.Invoke(message == null ? "Null" : message.ToString()); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogWarning(object message) { Log("Warning: " + message); }
         public static void LogError(object message) { Log("Error: " + message); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
@@ -51,7 +50,6 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { values[key] = value; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
         public static void Save() { }
     }
 
@@ -60,7 +58,6 @@ namespace UnityEngine
         public string text { get; }
         public TextAsset() : this("") { }
         public TextAsset(string text) { this.text = text; }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
         public override string ToString() { return text; }
     }
 
@@ -110,8 +107,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        internal static Scene active;
-        public static Scene GetActiveScene() { return active; }
         // The scene is cleared and built again at the end of the frame.
         public static void LoadScene(int buildIndex) { Engine.sceneToLoad = new Scene { name = "Scene" + buildIndex, buildIndex = buildIndex }; }
         public static void LoadScene(string name) { Engine.sceneToLoad = new Scene { name = name }; }

@@ -15,15 +15,12 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public float spatialBlend;
         public float time;
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; time = 0f; }
         public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = true; }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 
     public class AudioListener : Behaviour { }
@@ -56,10 +53,5 @@ namespace UnityEngine.Audio
 
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer;
-        public void TransitionTo(float timeToReach)
-        {
-            if (audioMixer != null) audioMixer.TransitionToSnapshots(new[] { this }, new[] { 1f }, timeToReach);
-        }
     }
 }

@@ -50,9 +50,6 @@ namespace UnityEngine
         public static void Scroll(float y) { Input.mouseScrollDelta = new Vector2(0f, y); }
         // Clears the world for a fresh start: every scene object, kept ones too, and what was due.
         public static void Clear() { Engine.Clear(); }
-        // Every scene object, for a host that lists what is shown.
-        public static List<GameObject> SceneObjects() { return Engine.SceneObjects(); }
-        public static bool IsPlaceholder(GameObject go) { return go.placeholder; }
     }
 
     public static class Time
@@ -65,7 +62,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float fixedTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeSinceLevelLoad { get; internal set; }
         public static int frameCount { get; internal set; }
@@ -92,10 +88,6 @@ namespace UnityEngine
     {
         internal bool done;
         public bool isDone { get { return done; } }
-        public float progress { get { return done ? 1f : 0f; } }
-        public bool allowSceneActivation = true;
-        public event Action<AsyncOperation> completed;
-        protected void Complete() { done = true; completed?.Invoke(this); }
     }
     public sealed class Coroutine : YieldInstruction
     {
@@ -347,7 +339,6 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.unscaledDeltaTime = length;
-            Time.unscaledTime += length;
             Time.realtimeSinceStartup += length;
             Time.deltaTime = length * Time.timeScale;
             Time.time += Time.deltaTime;
@@ -382,7 +373,6 @@ namespace UnityEngine
                 foreach (GameObject go in SceneObjects()) if (go.transform.parent == null && !go.keepOnLoad) DestroyNow(go);
                 pendingDestroys.Clear();
                 Time.timeSinceLevelLoad = 0f;
-                SceneManagement.SceneManager.active = scene;
                 if (EngineHost.SceneLoader != null) EngineHost.SceneLoader(scene);
             }
             Input.EndFrame();

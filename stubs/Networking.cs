@@ -43,7 +43,6 @@ namespace UnityEngine.Networking
         volatile bool done, aborted;
         Result state = Result.InProgress;
         string errorText;
-        long code;
         readonly object gate = new object();
         CancellationTokenSource cancel;
         UnityWebRequestAsyncOperation operation;
@@ -57,7 +56,6 @@ namespace UnityEngine.Networking
         public bool isDone { get { return done; } }
         public Result result { get { return done ? state : Result.InProgress; } }
         public string error { get { return done ? errorText : null; } }
-        public long responseCode { get { return done ? code : 0; } }
         public float downloadProgress { get { return done ? 1f : (operation == null ? -1f : 0f); } }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -101,17 +99,16 @@ namespace UnityEngine.Networking
                 r = Result.ConnectionError;
                 err = e.InnerException != null && !e.Message.Contains(e.InnerException.Message) ? e.Message + " (" + e.InnerException.Message + ")" : e.Message;
             }
-            Finish(r, err, status);
+            Finish(r, err);
         }
 
-        void Finish(Result r, string err, long status)
+        void Finish(Result r, string err)
         {
             lock (gate)
             {
                 if (done) return;
                 state = r;
                 errorText = err;
-                code = status;
                 done = true;
             }
         }
@@ -120,7 +117,7 @@ namespace UnityEngine.Networking
         {
             aborted = true;
             if (cancel != null) cancel.Cancel();
-            Finish(Result.ConnectionError, "Request aborted", 0);
+            Finish(Result.ConnectionError, "Request aborted");
         }
 
         public void Dispose()

@@ -69,20 +69,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
-        public Rigidbody attachedRigidbody
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    var rb = t.GetComponent<Rigidbody>();
-                    if (rb != null) return rb;
-                }
-                return null;
-            }
-        }
 
         // World-space box; a plain collider is a point at its position.
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -133,45 +120,34 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
         public bool isKinematic;
         public bool useGravity = true;
         public float mass = 1f;
         public float drag;
         public RigidbodyConstraints constraints;
-        Vector3 force, torque;
+        Vector3 torque;
 
         // Forces are only added up; nothing moves the body.
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { this.force += force; }
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { this.torque += torque; }
-        public Vector3 GetAccumulatedForce() { return force; }
-        public Vector3 GetAccumulatedTorque() { return torque; }
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rotation) { transform.rotation = rotation; }
     }
 
     public struct ContactPoint
     {
         public Vector3 point;
         public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public Collider collider;
-        public Vector3 relativeVelocity;
         public ContactPoint[] contacts = new ContactPoint[0];
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public int contactCount { get { return contacts.Length; } }
         public ContactPoint GetContact(int index) { return contacts[index]; }
     }
 }

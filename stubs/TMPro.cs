@@ -8,7 +8,6 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         public string text { get; set; } = "";
-        public float fontSize = 36f;
         public float alpha
         {
             get { return color.a; }
@@ -23,7 +22,6 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         public string text { get; set; } = "";
-        public int caretPosition;
         public int selectionStringAnchorPosition;
         public int selectionStringFocusPosition;
         public bool isFocused { get; private set; }
@@ -31,8 +29,6 @@ namespace TMPro
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         bool activating;
         public override void Select() { base.Select(); if (!isFocused) activating = true; }
-        public void ActivateInputField() { isFocused = true; }
-        public void DeactivateInputField() { isFocused = false; }
         // A field selected in this frame takes keys from the next one on; Return submits its text.
         void LateUpdate()
         {

@@ -6,20 +6,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     // Serializable, so an instantiated copy of a component gets its own event.
-    [System.Serializable]
-    public class UnityEvent
-    {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
-        public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
-    }
-
     [System.Serializable]
     public class UnityEvent<T0>
     {
@@ -51,7 +40,6 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }
 
@@ -65,7 +53,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget = true;
         public virtual Texture mainTexture { get { return null; } }
     }
 
@@ -96,8 +83,6 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        [System.Serializable] public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
     // value stays within minValue..maxValue (whole when wholeNumbers); a change is reported to onValueChanged.
@@ -135,7 +120,6 @@ namespace UnityEngine.UI
     public class Shadow : UIBehaviour
     {
         public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance = new Vector2(1f, -1f);
     }
 
     public class Outline : Shadow { }
