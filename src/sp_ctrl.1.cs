@@ -262,7 +262,7 @@ public partial class sp_ctrl : MonoBehaviour
 	}
 
 	//****************************//
-	//  Behaviour in later issues //
+	// Load, structures, rooms, ships, air and power //
 	//****************************//
 	// Runs after the scene reload that PrepareLoadGame asked for. "mem:NAME" is the bundled map
 	// Maps/NAME, written to a file as F10 does, so it goes through the same load path as a save.
