@@ -196,14 +196,20 @@ public static class Host
         npc.AddComponent<Rigidbody>();
         // The step sound, and the body's skin and outfit materials.
         npc.AddComponent<NPC>().walk = Child(npc, "walking").GetComponent<AudioSource>();
+        Shape(npc, "proxy", new Vector3(0f, 0.9f, 0f), new Vector3(0.5f, 1.8f, 0.5f), 2);
         Child(npc, "human/body").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
         Child(npc, "human/body2").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
         EngineHost.Prefab("UI/ZoneUI").AddComponent<Zonelist>();
         EngineHost.Prefab("UI/Payment").AddComponent<Payment>();
         GameObject asteroid = EngineHost.Prefab("Asteroid");
         asteroid.AddComponent<Asteroid>().surface = Child(asteroid, "surface");
+        // Its ground, where crystals grow and the player lands.
+        asteroid.layer = 9;
+        var ground = asteroid.AddComponent<BoxCollider>();
+        ground.center = new Vector3(0f, -0.5f, 0f);
+        ground.size = new Vector3(8f, 1f, 8f);
         Child(asteroid, "surface").AddComponent<MeshRenderer>();
-        foreach (string item in new[] { "Sellbox", "Tradepos" }) Item(item, item);
+        foreach (string item in new[] { "Sellbox", "Tradepos" }) Shape(Item(item, item).gameObject, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), 0);
         foreach (string item in new[] { "Crystal", "Crystal_rare", "Crystal_green" })
         {
             // A crystal sits in rock until mined out, then is carried and sold.
@@ -236,6 +242,21 @@ public static class Host
             piece.defMat = new Material((Shader)null);
             piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
             if (b[0].StartsWith("Elevator")) prefab.AddComponent<Elevator>();
+            // Its shape: a floor's slab under the level above it (layer 9, where the floor probes
+            // look), a slim wall or door on the south edge of its cell, a machine in its cell.
+            bool edge = b[1] == "Slim" || b[1] == "Dock";
+            Vector3 center = b[0] == "Floor" ? new Vector3(0f, 0.95f, 0f) : new Vector3(0f, 0.5f, edge ? -0.5f : 0f);
+            Vector3 size = b[0] == "Floor" ? new Vector3(1f, 0.1f, 1f) : edge ? new Vector3(1f, 1f, 0.1f) : new Vector3(0.8f, 1f, 0.8f);
+            // A door's leaf blocks the way and slides open with it; a lift is walked into.
+            bool leaf = edge && b[0] != "Wall_slim";
+            Shape(prefab, "collider", center, size, b[0] == "Floor" ? 9 : leaf || b[1] == "Elevator" ? 2 : 0);
+            if (leaf)
+            {
+                var body = Child(prefab, "Object/door").AddComponent<BoxCollider>();
+                body.center = center;
+                body.size = size;
+            }
+            if (b[0] == "Computer") Shape(prefab, "use_Radio", new Vector3(0.35f, 0.5f, 0f), new Vector3(0.1f, 0.2f, 0.1f), 2);
             if (!b[0].StartsWith("Door") && b[0] != "Airlock" && b[0] != "Blastdoor") continue;
             // The doors: powered through their ItemType, the slim door opens by itself for who comes near,
             // the airlock pumps (two leds), the blast door stretches its tunnel to a docked ship.
@@ -259,7 +280,7 @@ public static class Host
         // The floor's pressure column, shown by the pressure map (P).
         Child(EngineHost.Prefab("Floor"), "pressure").SetActive(false);
         // The station's machines are items too (the door's switch as well); kW drawn while on.
-        foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" }) Item(m, m == "Door_slim" ? "Door" : m);
+        foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" }) Item(m, m == "Door_slim" ? "Door" : m).Usable = m == "PowerSwitch" || m == "Computer";
         EngineHost.Prefab("Airvent").GetComponent<Buildable>().Properties.EnergyUsage = 40;
         EngineHost.Prefab("Computer").GetComponent<Buildable>().Properties.EnergyUsage = 30;
         // A canister's air, a pod's energy (kW); each docks into a port ("connect") of its dock.
@@ -272,6 +293,7 @@ public static class Host
             b.Item = d[1];
             b.Properties = new BuildingProperties { State = 1 };
             Child(dock, "connect");
+            Shape(dock, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), 0);
             Carried(d[0]).Properties.DockableIn = dock;
         }
         // The blast door's landing markers run one after another, its warning flashers blink in turn;
@@ -296,6 +318,7 @@ public static class Host
             b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
+            if (b.Usable && name != "Solarpanel") Shape(go, "collider", Vector3.zero, new Vector3(0.3f, 0.3f, 0.2f), 0);
             // A door belongs to the room's walls; the others are objects in the room.
             if (name == "Door") continue;
             var item = go.AddComponent<ItemType>();
@@ -311,8 +334,11 @@ public static class Host
         // The electrical panel's lever and switch turn between their two ends.
         var box = (GameObject)Resources.Load("New/Electricbox");
         Child(box, "Lamp").SetActive(false);
+        Child(box, "Object/panel").transform.localPosition = new Vector3(0f, 0.5f, 0f);
         foreach (string part in new[] { "lever_1", "switch_1" })
         {
+            // Within reach of the close-up camera, on layer 20 where the panel's cast looks.
+            Shape(box, "Object/panel/" + part, new Vector3(part == "lever_1" ? -0.15f : 0.15f, 0f, 0f), new Vector3(0.1f, 0.1f, 0.1f), 20);
             var it = Child(box, "Object/panel/" + part).AddComponent<Interactive>();
             it.IsInteractive = true;
             it.vars.angMin = 30f;
@@ -363,9 +389,22 @@ public static class Host
         if (prefab.CompareTag("Item")) return it;
         prefab.tag = "Item";
         prefab.AddComponent<Rigidbody>();
+        // Its body, and the same box for the cursor alone.
+        prefab.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+        Shape(prefab, "collider", Vector3.zero, new Vector3(0.5f, 0.5f, 0.5f), 2);
         prefab.AddComponent<SetOutline>();
         it.CanCarry = true;
         return it;
+    }
+    // A box that the scene's queries find: a child at its place in the object, sized by its scale
+    // (as Placement reads it), on a layer. Layer 2 (Ignore Raycast) holds what only the cursor tests.
+    static void Shape(GameObject go, string path, Vector3 center, Vector3 size, int layer)
+    {
+        GameObject shape = Child(go, path);
+        shape.layer = layer;
+        shape.transform.localPosition = center;
+        shape.transform.localScale = size;
+        shape.AddComponent<BoxCollider>();
     }
     static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
 
@@ -392,6 +431,17 @@ public static class Host
             case "cursor":
                 string[] c = rest.Split(' ');
                 EngineHost.Cursor(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture));
+                EngineHost.Step();
+                break;
+            case "point":
+                // The cursor on the active scene object of that name nearest the player.
+                GameObject nearest = null;
+                Vector3 player = GameObject.Find("Player").transform.position;
+                foreach (var each in UnityEngine.Object.FindObjectsOfType<Transform>())
+                    if (each.name == rest && (nearest == null || Vector3.Distance(each.position, player) < Vector3.Distance(nearest.transform.position, player))) nearest = each.gameObject;
+                if (nearest == null) { output.AppendLine("no such object: " + rest); break; }
+                Vector3 screen = Camera.main.WorldToScreenPoint(nearest.transform.position);
+                EngineHost.Cursor(screen.x, screen.y);
                 EngineHost.Step();
                 break;
             case "type": EngineHost.Type(rest); EngineHost.Step(); break;

@@ -147,6 +147,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
+            (c as BoxCollider)?.Fit();
             Engine.ComponentAdded(c);
             return c;
         }

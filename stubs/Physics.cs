@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine, written for this project: physics part.
-// There is no physics world: every query reports no hit, and bodies and colliders only keep the
-// values set on them.
+// No simulation: bodies do not move by physics and no collision is sent. The ray and overlap
+// queries answer from the colliders in the scene.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -26,35 +27,80 @@ namespace UnityEngine
         const int Def = DefaultRaycastLayers;
         const QueryTriggerInteraction Q = QueryTriggerInteraction.UseGlobal;
 
+        // The enabled colliders of active scene objects on the mask's layers.
+        static List<Collider> Colliders(int layerMask)
+        {
+            Collider.all.RemoveAll(c => c.destroyed);
+            var found = new List<Collider>();
+            foreach (Collider c in Collider.all)
+                if (c.Live && (layerMask & (1 << c.gameObject.layer)) != 0) found.Add(c);
+            return found;
+        }
+
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return false; }
+        { return Raycast(new Ray(origin, direction), out RaycastHit hit, maxDistance, layerMask); }
         public static bool Raycast(Ray ray, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return false; }
+        { return Raycast(ray, out RaycastHit hit, maxDistance, layerMask); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { hitInfo = default(RaycastHit); return false; }
+        { return SphereCast(ray, 0f, out hitInfo, maxDistance, layerMask); }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return new RaycastHit[0]; }
+        { return SphereCastAll(ray, 0f, maxDistance, layerMask); }
 
         public static bool SphereCast(Ray ray, float radius, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return false; }
+        { return SphereCast(ray, radius, out RaycastHit hit, maxDistance, layerMask); }
+        // The nearest hit.
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { hitInfo = default(RaycastHit); return false; }
+        {
+            hitInfo = default(RaycastHit);
+            foreach (RaycastHit hit in SphereCastAll(ray, radius, maxDistance, layerMask))
+                if (hitInfo.collider == null || hit.distance < hitInfo.distance) hitInfo = hit;
+            return hitInfo.collider != null;
+        }
 
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return new RaycastHit[0]; }
-
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return false; }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { hitInfo = default(RaycastHit); return false; }
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in Colliders(layerMask))
+                if (c.Cast(ray, radius, maxDistance, out RaycastHit hit)) hits.Add(hit);
+            return hits.ToArray();
+        }
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return false; }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return false; }
+        { return OverlapSphere(position, radius, layerMask).Length > 0; }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return new Collider[0]; }
+        { return Colliders(layerMask).FindAll(c => c.Overlaps(position, radius)).ToArray(); }
+
+        // Two boxes overlap unless one of the 15 axes of the separating-axis test parts them.
+        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
+        {
+            var box = new Vector3[8];
+            for (int i = 0; i < 8; i++) box[i] = center + orientation * Vector3.Scale(halfExtents, Collider.Corner(i) * 2f);
+            foreach (Collider c in Colliders(layerMask))
+                if (!Parted(box, c.Corners())) return true;
+            return false;
+        }
+        static bool Parted(Vector3[] a, Vector3[] b)
+        {
+            var axes = new List<Vector3>();
+            Vector3[] ea = { a[1] - a[0], a[2] - a[0], a[4] - a[0] }, eb = { b[1] - b[0], b[2] - b[0], b[4] - b[0] };
+            axes.AddRange(ea);
+            axes.AddRange(eb);
+            foreach (Vector3 x in ea) foreach (Vector3 y in eb) axes.Add(Vector3.Cross(x, y));
+            foreach (Vector3 axis in axes)
+            {
+                if (axis.sqrMagnitude < 1e-10f) continue;
+                Vector2 pa = Project(a, axis.normalized), pb = Project(b, axis.normalized);
+                if (pa.y <= pb.x + 1e-4f || pb.y <= pa.x + 1e-4f) return true;
+            }
+            return false;
+        }
+        static Vector2 Project(Vector3[] points, Vector3 axis)
+        {
+            float lo = Inf, hi = float.NegativeInfinity;
+            foreach (Vector3 p in points) { float d = Vector3.Dot(p, axis); lo = Math.Min(lo, d); hi = Math.Max(hi, d); }
+            return new Vector2(lo, hi);
+        }
     }
 
     public struct RaycastHit
@@ -66,19 +112,91 @@ namespace UnityEngine
         public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
+    // A collider is a box: in its object's space (a BoxCollider) or the world's (its bounds); a
+    // sphere collider is a sphere. Queries grow the shape by their radius; a ray that starts inside
+    // a shape does not hit it.
     public class Collider : Component
     {
+        internal static readonly List<Collider> all = new List<Collider>();
         public bool enabled = true;
 
+        public Collider() { all.Add(this); }
+
+        // A plain collider (what a placeholder makes when asked for one) is a point, which holds nothing.
+        internal bool Live
+        {
+            get { return enabled && !destroyed && gameObject.activeInHierarchy && !transform.root.gameObject.asset && Box.size != Vector3.zero; }
+        }
 
         // World-space box; a plain collider is a point at its position.
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        // The box and the space it is in (null for the world's).
+        internal virtual Transform Frame { get { return null; } }
+        internal virtual Bounds Box { get { return bounds; } }
 
-        // No physics world, so a ray never hits.
+        internal static Vector3 Corner(int i)
+        {
+            return new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
+        }
+        internal Vector3[] Corners()
+        {
+            var pts = new Vector3[8];
+            for (int i = 0; i < 8; i++)
+            {
+                pts[i] = Box.center + Vector3.Scale(Box.size, Corner(i));
+                if (Frame != null) pts[i] = Frame.TransformPoint(pts[i]);
+            }
+            return pts;
+        }
+        // The radius in the box's space, axis by axis.
+        Vector3 Grown(float radius)
+        {
+            if (Frame == null) return new Vector3(radius, radius, radius);
+            Vector3 s = Frame.lossyScale;
+            return new Vector3(Over(radius, s.x), Over(radius, s.y), Over(radius, s.z));
+        }
+        static float Over(float r, float s) { return s == 0f ? 0f : r / Math.Abs(s); }
+
+        internal virtual bool Overlaps(Vector3 p, float radius)
+        {
+            if (Frame != null) p = Frame.InverseTransformPoint(p);
+            Vector3 lo = Box.min - Grown(radius), hi = Box.max + Grown(radius);
+            return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
+        }
+
+        // Where the ray enters the shape grown by radius, within maxDistance.
+        internal virtual bool Cast(Ray ray, float radius, float maxDistance, out RaycastHit hit)
+        {
+            hit = default(RaycastHit);
+            Vector3 o = ray.origin, d = ray.direction;
+            if (Frame != null) { o = Frame.InverseTransformPoint(ray.origin); d = Frame.InverseTransformPoint(ray.origin + ray.direction) - o; }
+            Vector3 lo = Box.min - Grown(radius), hi = Box.max + Grown(radius);
+            float tin = float.NegativeInfinity, tout = float.PositiveInfinity;
+            int axis = -1;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(d[i]) < 1e-9f)
+                {
+                    if (o[i] < lo[i] || o[i] > hi[i]) return false;
+                    continue;
+                }
+                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+                if (t1 > tin) { tin = t1; axis = i; }
+                tout = Math.Min(tout, t2);
+            }
+            if (axis < 0 || tin < 0f || tin > tout || tin > maxDistance) return false;
+            var n = new Vector3();
+            n[axis] = d[axis] > 0f ? -1f : 1f;
+            if (Frame != null) n = (Frame.TransformPoint(n) - Frame.TransformPoint(Vector3.zero)).normalized;
+            hit = new RaycastHit { point = ray.origin + ray.direction * tin, normal = n, distance = tin, collider = this };
+            return true;
+        }
+
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default(RaycastHit);
-            return false;
+            return Live && Cast(ray, 0f, maxDistance, out hitInfo);
         }
     }
 
@@ -86,14 +204,29 @@ namespace UnityEngine
     {
         public Vector3 center;
         public Vector3 size = new Vector3(1f, 1f, 1f);
+        internal override Transform Frame { get { return transform; } }
+        internal override Bounds Box { get { return new Bounds(center, size); } }
+        // Added beside a mesh, the box takes the mesh's bounds.
+        internal void Fit()
+        {
+            MeshFilter[] filters = GetComponents<MeshFilter>();
+            if (filters.Length == 0 || filters[0].sharedMesh == null || filters[0].sharedMesh.vertices.Length == 0) return;
+            Vector3[] v = filters[0].sharedMesh.vertices;
+            Vector3 lo = v[0], hi = v[0];
+            foreach (Vector3 p in v)
+            {
+                lo = new Vector3(Math.Min(lo.x, p.x), Math.Min(lo.y, p.y), Math.Min(lo.z, p.z));
+                hi = new Vector3(Math.Max(hi.x, p.x), Math.Max(hi.y, p.y), Math.Max(hi.z, p.z));
+            }
+            center = (lo + hi) * 0.5f;
+            size = hi - lo;
+        }
         public override Bounds bounds
         {
             get
             {
                 var pts = new Vector3[8];
-                for (int i = 0; i < 8; i++)
-                    pts[i] = center + new Vector3(((i & 1) == 0 ? -0.5f : 0.5f) * size.x,
-                        ((i & 2) == 0 ? -0.5f : 0.5f) * size.y, ((i & 4) == 0 ? -0.5f : 0.5f) * size.z);
+                for (int i = 0; i < 8; i++) pts[i] = center + Vector3.Scale(size, Corner(i));
                 return Renderer.WorldBox(transform, pts);
             }
         }
@@ -103,9 +236,28 @@ namespace UnityEngine
     {
         public Vector3 center;
         public float radius = 0.5f;
+        Vector3 Center { get { return transform.TransformPoint(center); } }
+        float Radius
+        {
+            get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); }
+        }
         public override Bounds bounds
         {
-            get { return new Bounds(transform.TransformPoint(center), new Vector3(radius, radius, radius) * 2f); }
+            get { return new Bounds(Center, new Vector3(Radius, Radius, Radius) * 2f); }
+        }
+        internal override bool Overlaps(Vector3 p, float r) { return (p - Center).magnitude <= Radius + r; }
+        internal override bool Cast(Ray ray, float r, float maxDistance, out RaycastHit hit)
+        {
+            hit = default(RaycastHit);
+            float big = Radius + r;
+            Vector3 oc = ray.origin - Center;
+            float b = Vector3.Dot(oc, ray.direction), c = oc.sqrMagnitude - big * big, disc = b * b - c;
+            if (c <= 0f || disc < 0f) return false;
+            float t = -b - (float)Math.Sqrt(disc);
+            if (t < 0f || t > maxDistance) return false;
+            Vector3 point = ray.origin + ray.direction * t;
+            hit = new RaycastHit { point = point, normal = (point - Center).normalized, distance = t, collider = this };
+            return true;
         }
     }
 
