@@ -549,10 +549,11 @@ public class Placement : MonoBehaviour
                 else
                 {
                     demolishOther = 0;
-                    Demolishables.Remove(demolishTarget);
+                    int removed = Globals.RemoveObject(demolishTarget);
+                    if (removed > 0) Demolishables.Remove(demolishTarget);
                     // A result of 2 from RemoveObject clears the tracked room. Resetting
                     // playerGridPos makes the player's room be recomputed next frame.
-                    if (Globals.RemoveObject(demolishTarget) == 2)
+                    if (removed == 2)
                     {
                         inRoom = -1;
                         inRoomOld = -1;

@@ -273,7 +273,7 @@ public partial class sp_ctrl : MonoBehaviour
 		Coroutine watcher = StartCoroutine(LoadGameWatcher());
 		if (filename.StartsWith("mem:")) {
 			string txt = Resources.Load("Maps/" + filename.Substring(4)).ToString();
-			filename = Application.persistentDataPath + "/" + filename.Substring(4) + ".txt";
+			filename = gameFile = Application.persistentDataPath + "/" + filename.Substring(4) + ".txt";
 			System.IO.File.WriteAllText(filename, txt);
 		}
 		yield return SaveLoad.LoadGame(filename);

@@ -336,6 +336,7 @@ public partial class sp_ctrl : MonoBehaviour {
         GameObject mEscape = GameObject.Find("Canvas").transform.Find("EscapePrompt").gameObject;
         mEscape.SetActive(false);
         ControlEnabled = true;
+        if(Globals.playing){ Player.pref.enabled = ControlEnabled; }
         Time.timeScale = gamespeed;
         MainMenuVisible = false;
         ChangePlacement(!MainMenuVisible);

@@ -227,8 +227,7 @@ public partial class sp_ctrl : MonoBehaviour
             }
             else
             {
-                // An unknown NPC type destroys the fresh instance, yet the command still reports
-                // success.
+                // An unknown NPC type destroys the fresh instance.
                 Destroy(new_npc);
                 new_npc = null;
             }
@@ -238,9 +237,9 @@ public partial class sp_ctrl : MonoBehaviour
                 new_npc.GetComponent<NPC>().Spawn(0);
 
                 sp_ctrl.Global_Units.Add(new_npc);
-            }
 
-            done = true;
+                done = true;
+            }
         }
 
         else if (cinp.text == "freecam")
@@ -531,6 +530,7 @@ public partial class sp_ctrl : MonoBehaviour
         if (FreezeVolume > 1) { FreezeVolume = 1; }
 
         FreezeVolumeVal = FreezeVolume;
+        Gaugepin_f.fillAmount = FreezeVolumeVal;
     }
 
     public void CommandCircle(string cmd)

@@ -1102,11 +1102,13 @@ public partial class sp_ctrl : MonoBehaviour
         if (JetPackOn && Input.GetKeyDown(KeyCode.PageUp) && onLevel < 8f)
         {
             onLevel += 1f;
+            ChangeVisibleLevels();
         }
         else
             if (JetPackOn && Input.GetKeyDown(KeyCode.PageDown) && onLevel > 1f)
         {
             onLevel -= 1f;
+            ChangeVisibleLevels();
         }
         else if (JetPackOn && onLevel < 1f)
         {

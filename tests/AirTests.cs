@@ -76,6 +76,8 @@ public class AirTests
     }
 
     static string Text(string path) { return GameObject.Find("Canvas").transform.Find(path).GetComponent<TextMeshProUGUI>().text; }
+    // The gauge's freeze image, filled as far as the cold reaches.
+    static float Freeze() { return GameObject.Find("Canvas").transform.Find("GUI/AirGauge/freeze").GetComponent<Image>().fillAmount; }
 
     // Two floor cells (0,0) and (1,0) walled on level 1, the east side a door to space.
     GameObject Room()
@@ -170,17 +172,17 @@ public class AirTests
         StepTo(2f, 2f);
         Assert.Equal(9 * 33f, Get<float>("GaugeValueTo"));
         Assert.False(Get<bool>("helmetOn"));
-        Assert.Equal(0f, Get<float>("FreezeVolumeVal"));
+        Assert.Equal(0f, Freeze());
 
         StepTo(-2f, -2f);
         Assert.Equal(2 * 33f, Get<float>("GaugeValueTo"));
         Assert.True(Get<bool>("helmetOn"));
-        Assert.Equal(2f / 3f, Get<float>("FreezeVolumeVal"), 3);
+        Assert.Equal(2f / 3f, Freeze(), 3);
 
         // Out of the station: a vacuum, full freeze.
         StepTo(4f, -4f);
         Assert.Equal(0f, Get<float>("GaugeValueTo"));
-        Assert.Equal(1f, Get<float>("FreezeVolumeVal"));
+        Assert.Equal(1f, Freeze());
     }
 
     [Fact]

@@ -124,9 +124,12 @@ public class AstronautTests
         Assert.Equal(0, Placement.inRoom);
         GameObject bed = Placement.GetRoomObject(1, "Bed");
         Host.Do("ui PlacementTest Placement.SelectDemolish");
+        Hold(1f, -3.5f, 1.2f); // refused: the room is not empty
         Hold(2.5f, -4f, 1.2f);
         Assert.DoesNotContain(bed, Placement.Rooms[1].content);
         Assert.Contains(Placement.Rooms[1].content, g => g.name == "Door");
+        Hold(1f, -3.5f, 1.2f); // the door of the emptied room takes the room with it
+        Assert.Single(Placement.Rooms);
         // Choosing something to build ends demolishing; a right click ends building.
         Place("Bed", -2f, -4f);
         Assert.False(Globals.demolishMode || Globals.buildMode);

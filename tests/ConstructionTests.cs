@@ -149,9 +149,11 @@ public class ConstructionTests
         Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly, wallObject.shadowCastingMode);
         Assert.NotEqual(10, door.transform.Find("Object").gameObject.layer);
 
-        // Up two levels, as PageUp does on the jetpack.
-        sp_ctrl.onLevel = 3f;
-        Call("ChangeVisibleLevels");
+        // Up two levels with PageUp, in the air off the floor so that the jetpack is on.
+        ctrl.PlayerObj.transform.position = new Vector3(3f, 1.2f, 3f);
+        Host.Do("key PageUp");
+        Host.Do("key PageUp");
+        Assert.Equal(3f, sp_ctrl.onLevel);
         Assert.NotEqual(10, crate.layer);
         Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, wallObject.shadowCastingMode);
     }

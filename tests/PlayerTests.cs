@@ -276,6 +276,9 @@ public class PlayerTests
         Console("spawn worker");
         Assert.Equal(units + 1, sp_ctrl.Global_Units.Count);
         Assert.Equal(NPC.NPC_Types.Worker, sp_ctrl.Global_Units[units].GetComponent<NPC>().NPC_Type);
+        Console("spawn alien");
+        Assert.Equal(units + 1, sp_ctrl.Global_Units.Count);
+        Assert.Equal(Color.red, Blink);
         Assert.Empty(Errors);
     }
 

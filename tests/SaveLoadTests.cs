@@ -63,6 +63,11 @@ public class SaveLoadTests
     public void Save_by_name_writes_the_file_and_the_same_name_asks_to_overwrite()
     {
         string dir = NewGame();
+        // The dialog offers the name of the scenario's file that the new game loaded.
+        Host.Do("key Escape");
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/savegame");
+        Assert.Equal("scene_01", GameObject.Find("Canvas/EscapePrompt/saveload/save_name").GetComponent<TMPro.TMP_InputField>().text);
+        Host.Do("key Escape");
         SaveAs("mygame");
         string file = Path.Combine(dir, "mygame.txt");
         string text = File.ReadAllText(file);

@@ -75,7 +75,7 @@ public class StartTests
         Host.Do("key Escape");
         Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/exit_no");
         Assert.False(menu.activeSelf);
-        Assert.True(sp_ctrl.CTRL.ControlEnabled);
+        Assert.True(sp_ctrl.CTRL.ControlEnabled && Player.pref.enabled);
         Assert.Equal(sp_ctrl.CTRL.gamespeed, Time.timeScale);
     }
 
