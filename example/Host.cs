@@ -95,6 +95,9 @@ public static class Host
         foreach (string path in Hidden) Child(canvas, path).SetActive(false);
         roots["Main Camera"].AddComponent<Camera>();
         roots["Main Camera"].tag = "MainCamera";
+        // Over the station, as the astronaut's camera holds it over the player (Player.SetCamPos).
+        roots["Main Camera"].transform.position = new Vector3(0f, 5f, -0.2f);
+        roots["Main Camera"].transform.LookAt(Vector3.zero);
 
         // The controller first, so that its Start runs first.
         GameObject control = roots["Control"];
@@ -193,6 +196,8 @@ public static class Host
     static void MakePrefabs()
     {
         GameObject npc = EngineHost.Prefab("Units/NPC");
+        npc.tag = "Npc";
+        npc.AddComponent<SetOutline>();
         npc.AddComponent<Rigidbody>();
         // The step sound, and the body's skin and outfit materials.
         npc.AddComponent<NPC>().walk = Child(npc, "walking").GetComponent<AudioSource>();
@@ -243,25 +248,26 @@ public static class Host
             piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
             if (b[0].StartsWith("Elevator")) prefab.AddComponent<Elevator>();
             // Its shape: a floor's slab under the level above it (layer 9, where the floor probes
-            // look), a slim wall or door on the south edge of its cell, a machine in its cell.
-            bool edge = b[1] == "Slim" || b[1] == "Dock";
-            Vector3 center = b[0] == "Floor" ? new Vector3(0f, 0.95f, 0f) : new Vector3(0f, 0.5f, edge ? -0.5f : 0f);
-            Vector3 size = b[0] == "Floor" ? new Vector3(1f, 0.1f, 1f) : edge ? new Vector3(1f, 1f, 0.1f) : new Vector3(0.8f, 1f, 0.8f);
-            // A door's leaf blocks the way and slides open with it; a lift is walked into.
-            bool leaf = edge && b[0] != "Wall_slim";
-            Shape(prefab, "collider", center, size, b[0] == "Floor" ? 9 : leaf || b[1] == "Elevator" ? 2 : 0);
+            // look), a slim wall on the south edge of its cell, a machine in its cell. A door's
+            // leaf on that edge blocks the way and slides open with it; the door and a lift are
+            // walked through, so the cursor alone finds their cell.
+            bool wall = b[1] == "Slim" || b[1] == "Dock", leaf = wall && b[0] != "Wall_slim";
+            Vector3 edge = new Vector3(0f, 0.5f, -0.5f), across = new Vector3(1f, 1f, 0.1f);
+            if (b[0] == "Floor") Shape(prefab, "collider", new Vector3(0f, 0.95f, 0f), new Vector3(1f, 0.1f, 1f), 9);
+            else if (wall && !leaf) Shape(prefab, "collider", edge, across, 0);
+            else Shape(prefab, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), leaf || b[1] == "Elevator" ? 2 : 0);
             if (leaf)
             {
                 var body = Child(prefab, "Object/door").AddComponent<BoxCollider>();
-                body.center = center;
-                body.size = size;
+                body.center = edge;
+                body.size = across;
             }
             if (b[0] == "Computer") Shape(prefab, "use_Radio", new Vector3(0.35f, 0.5f, 0f), new Vector3(0.1f, 0.2f, 0.1f), 2);
             if (!b[0].StartsWith("Door") && b[0] != "Airlock" && b[0] != "Blastdoor") continue;
             // The doors: powered through their ItemType, the slim door opens by itself for who comes near,
             // the airlock pumps (two leds), the blast door stretches its tunnel to a docked ship.
             prefab.tag = "Door";
-            Item(b[0], b[0]);
+            Usable(Item(b[0], b[0]));
             var door = prefab.AddComponent<Door>();
             door.DoorObj = Child(prefab, "Object/door");
             door.OpenPos = new Vector3(0.9f, 0f, 0f);
@@ -280,9 +286,12 @@ public static class Host
         // The floor's pressure column, shown by the pressure map (P).
         Child(EngineHost.Prefab("Floor"), "pressure").SetActive(false);
         // The station's machines are items too (the door's switch as well); kW drawn while on.
-        foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" }) Item(m, m == "Door_slim" ? "Door" : m).Usable = m == "PowerSwitch" || m == "Computer";
+        foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" }) Item(m, m == "Door_slim" ? "Door" : m);
+        foreach (string m in new[] { "PowerSwitch", "Computer" }) Usable(Item(m, m));
         EngineHost.Prefab("Airvent").GetComponent<Buildable>().Properties.EnergyUsage = 40;
         EngineHost.Prefab("Computer").GetComponent<Buildable>().Properties.EnergyUsage = 30;
+        // The switch turns the station's power back on, so it works without it.
+        EngineHost.Prefab("PowerSwitch").GetComponent<Buildable>().UseWithoutPower = true;
         // A canister's air, a pod's energy (kW); each docks into a port ("connect") of its dock.
         Carried("AirCanister").Properties = new ItemProperties { AirPressure = 100, MaxAirPressure = 100 };
         Carried("EnergyPod").Properties.Energy = 100;
@@ -318,7 +327,9 @@ public static class Host
             b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
-            if (b.Usable && name != "Solarpanel") Shape(go, "collider", Vector3.zero, new Vector3(0.3f, 0.3f, 0.2f), 0);
+            // Its box, the one Placement checks a place with and the cursor tests: just above the
+            // room's floor and under the casts at waist height.
+            Shape(go, "collider", new Vector3(0f, 0.3f, 0f), new Vector3(0.3f, 0.15f, 0.3f), 0);
             // A door belongs to the room's walls; the others are objects in the room.
             if (name == "Door") continue;
             var item = go.AddComponent<ItemType>();
@@ -330,7 +341,6 @@ public static class Host
         GameObject solar = (GameObject)Resources.Load("New/Solarpanel");
         Child(solar, "Object/solarpanel").AddComponent<Solarpanel>();
         Child(solar, "Object/solarpanel/panel1/panel2/panel3");
-        Child(solar, "collider").AddComponent<BoxCollider>();
         // The electrical panel's lever and switch turn between their two ends.
         var box = (GameObject)Resources.Load("New/Electricbox");
         Child(box, "Lamp").SetActive(false);
@@ -380,6 +390,12 @@ public static class Host
         it.Item = item;
         it.Properties = it.Properties ?? new ItemProperties();
         return it;
+    }
+    // A piece the player uses, outlined when pointed at.
+    static void Usable(ItemType it)
+    {
+        it.Usable = true;
+        it.gameObject.AddComponent<SetOutline>();
     }
     // An item the player picks up: tagged Item, outlined when pointed at.
     static ItemType Carried(string item)

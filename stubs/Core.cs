@@ -125,6 +125,8 @@ namespace UnityEngine
             if (placeholder && Engine.IsEngineType(type))
             {
                 if (type == typeof(RectTransform) || type == typeof(Transform)) return transform;
+                // A part that holds only a collider stands for no art: it makes no renderer.
+                if (typeof(Renderer).IsAssignableFrom(type) && components.Exists(c => c is Collider) && components.TrueForAll(c => c is Transform || c is Collider || c.destroyed)) return null;
                 if (!type.IsAbstract && type != typeof(Component) && type != typeof(Behaviour)) return AddComponent(type);
             }
             return null;

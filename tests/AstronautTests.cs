@@ -57,7 +57,7 @@ public class AstronautTests
     }
 
     // The astronaut's Player and sp_ctrl's ControlPlayer both steer the player, so their speeds
-    // add; with no floor under it (the stand-in has no physics) sp_ctrl's jetpack is on.
+    // add.
     static void Walk(string key, float seconds)
     {
         Host.Do("hold " + key);
@@ -90,15 +90,17 @@ public class AstronautTests
         Hold(2.5f, -3.5f, 4.2f);
         Assert.Equal(100f, Placement.Rooms[1].Progress);
 
-        // The player's own use of them (the collider cast finds nothing in the stand-in).
-        Globals.UseItem(Placement.GetRoomObject(1, "Intercom"));
+        // The player's own use of them, standing by them.
+        Player.pref.transform.position = new Vector3(2.8f, 1f, -4.2f);
+        Host.Do("wait 0.1");
+        Use("Intercom");
         Assert.Equal(2, Placement.Rooms[1].type);
         Assert.Contains("Vendégszoba létrehozva", Host.Do("screen"));
         GameObject lamp = Placement.GetRoomObject(1, "Walllight");
-        Globals.UseItem(Placement.GetRoomObject(1, "Switch"));
+        Use("Switch");
         Assert.True(Placement.Rooms[1].Lights);
         Assert.True(lamp.transform.Find("Object/on").gameObject.activeSelf);
-        Globals.UseItem(Placement.GetRoomObject(1, "Switch"));
+        Use("Switch");
         Assert.False(Placement.Rooms[1].Lights);
         Assert.False(lamp.transform.Find("Object/on").gameObject.activeSelf);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
@@ -140,7 +142,7 @@ public class AstronautTests
     {
         Play();
         var player = Player.pref;
-        Walk("S", 0.6f);
+        Walk("S", 0.8f);
         Host.Do("key F");
         Host.Do("wait 2.5");
         Assert.False(player.inside);
@@ -212,15 +214,21 @@ public class AstronautTests
         Assert.Equal(0, rock.Stack);
     }
 
-    // The panel's own cast (layer 20) finds no part in the stand-in: the part is handed to the panel
-    // as that cast does on the click, and the player turns it with the mouse and lets go.
-    static void Throw(GameObject box, string part, float mouseY)
+    // The player's use of what is in reach: the cursor on it and a click.
+    static void Use(string name)
     {
-        var panel = sp_ctrl.CTRL.GetComponent<Interactive>();
-        Host.Do("cursor 960 540");
+        Host.Do("point " + name);
         Host.Do("mouse 0 down");
-        typeof(Interactive).GetField("pickedObj", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, box.transform.Find("Object/panel/" + part));
-        Host.Do(string.Format(CultureInfo.InvariantCulture, "cursor 960 {0}", 540 + mouseY));
+        Host.Do("mouse 0 up");
+    }
+
+    // The panel's part under the cursor, taken with the button, turned with the mouse and let go.
+    static void Throw(string part, float mouseY)
+    {
+        Host.Do("point " + part);
+        Vector3 at = Input.mousePosition;
+        Host.Do("mouse 0 down");
+        Host.Do(string.Format(CultureInfo.InvariantCulture, "cursor {0} {1}", at.x, at.y + mouseY));
         Host.Do("mouse 0 up");
         Host.Do("wait 0.1");
     }
@@ -230,20 +238,20 @@ public class AstronautTests
     {
         Play("<OBJ name=\"Electricbox\" pos=0,100,-450 ang=0 />\n");
         GameObject box = GameObject.Find("Electricbox");
-        Globals.UseItem(box);
+        Use("Electricbox");
         Host.Do("wait 1.1");
         Assert.Equal(box, Globals.InteractiveGo);
         var lights = Object.FindObjectsOfType<Light>().Where(l => l.transform.parent.name == "StationLight").ToList();
         Assert.Equal(24, lights.Count(l => l.enabled));
 
-        Throw(box, "lever_1", -20f);
+        Throw("lever_1", -20f);
         Assert.True(Player.Blackout);
         Assert.Equal(90f, box.transform.Find("Object/panel/switch_1").localEulerAngles.z, 2);
         Assert.Equal(0, lights.Count(l => l.enabled));
 
-        Throw(box, "lever_1", 20f);
+        Throw("lever_1", 20f);
         Assert.True(Player.Blackout);
-        Throw(box, "switch_1", 20f);
+        Throw("switch_1", 20f);
         Assert.False(Player.Blackout);
         Host.Do("wait 3");
         Assert.Equal(24, lights.Count(l => l.enabled && l.intensity == 1f));

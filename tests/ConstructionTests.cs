@@ -30,6 +30,16 @@ public class ConstructionTests
 
     static object Call(string method, params object[] args) { return Game.Call(method, args); }
 
+    // The cursor on the piece's box, and a click.
+    static void Click(GameObject piece)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(piece.transform.Find("collider").position);
+        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", p.x, p.y));
+        Host.Do("mouse 0 down");
+        Host.Do("wait 0.1");
+        Host.Do("mouse 0 up");
+    }
+
     int Structure(Vector3 pos)
     {
         var grid = (int[,,])typeof(sp_ctrl).GetField("Structures", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl);
@@ -91,15 +101,13 @@ public class ConstructionTests
         Host.Do("key Delete");
         Assert.True(sp_ctrl.ConstructionMode && sp_ctrl.Demolish);
 
-        // The demolish branch once its cast has picked the target (the stand-in's cast hits nothing).
-        ctrl.ChangeDemolish(true, lower);
-        Assert.False((bool)Call("CheckStructure", lower));
-        ctrl.ChangeDemolish(true, upper);
-        Assert.True((bool)Call("CheckStructure", upper));
+        // A click on the lower wall is refused; on the upper one, viewed from its level, removes it.
+        Click(lower);
+        Assert.Contains("Alátámasztást nem lehet lebontani!", Host.Screen());
+        Assert.True(lower != null);
+        sp_ctrl.onLevel = 2f;
         Vector3 top = upper.transform.position;
-        Call("UpdateStructure", upper, false);
-        sp_ctrl.Global_Objects.Remove(upper);
-        Object.Destroy(upper);
+        Click(upper);
         Host.Do("wait 0.1");
 
         Assert.True(upper == null);
@@ -122,8 +130,7 @@ public class ConstructionTests
         Host.Do("type 1"); // Storage
         Assert.Equal(2, ctrl.ZoneType);
 
-        // ControlZonemode's handling of a hit on the floor (the stand-in's cast hits nothing).
-        floor.GetComponent<Buildable>().ChangeZoneType(ctrl.ZoneType, ctrl.ZoneMat_B[ctrl.ZoneType - 1]);
+        Click(floor);
         Assert.Equal(2, floor.GetComponent<Buildable>().ZoneType);
         Assert.Same(ctrl.ZoneMat_B[1], floor.transform.Find("zone").GetComponent<Renderer>().sharedMaterial);
 

@@ -11,6 +11,8 @@ static class Game
         Host.Start(StartTests.NewDataDir());
         Call("CloseMainmenu");
         Globals.playing = true;
+        // The astronaut that a load lets go, with the camera over it.
+        sp_ctrl.CTRL.PlayerObj.GetComponent<Player>().enabled = true;
         sp_ctrl.CTRL.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
         sp_ctrl.onLevel = 1f;
         return sp_ctrl.CTRL;

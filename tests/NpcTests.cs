@@ -26,8 +26,7 @@ public class NpcTests
 
     static void Play() { Host.Do("key Escape"); }
 
-    // The console, from the title: in play the stand-in's missing floor keeps the jetpack on,
-    // and spawning is refused while it is.
+    // The console, from the title.
     static NPC Spawn(string type)
     {
         Host.Do("key Return");
@@ -46,8 +45,7 @@ public class NpcTests
         o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
     }
 
-    // A path lasts one frame in the stand-in: with no floor under it (every cast says no hit) the
-    // NPC stops at its next step. Frames are run one by one until the NPC holds a path.
+    // Frames are run one by one until the NPC holds a path.
     static List<Vector3> PathOf(NPC npc, float seconds)
     {
         for (float t = 0f; t < seconds; t += 0.02f)
@@ -114,21 +112,21 @@ public class NpcTests
         NPC guest = Spawn("passenger");
         Play();
         Host.Do("key R");
-        Host.Do("wait 1");
-        int cash = sp_ctrl.CTRL.PlayerCash;
-        int units = sp_ctrl.Global_Units.Count;
-        // Its stay over and its room given back as GetPath leaves it, at the end of its walk to the
-        // exit (the stand-in has no floor to walk on).
+        // Its stay over: it gives its room back and walks to the exit.
         Set(guest, "satisfaction", 3);
         guest.stayTimer = 0f;
-        guest.LeaveRoom(0);
-        guest.transform.position = new Vector3(0f, 1f, -6.8f);
-        typeof(NPC).GetMethod("PathEnd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(guest, null);
-        Host.Do("wait 0.1");
+        GameObject left = guest.gameObject;
+        int cash = 0, units = 0;
+        for (int f = 0; f < 300 && guest != null; f++)
+        {
+            cash = sp_ctrl.CTRL.PlayerCash;
+            units = sp_ctrl.Global_Units.Count;
+            Host.Do("wait 0.1");
+        }
 
         Assert.Equal(cash + 2, sp_ctrl.CTRL.PlayerCash);
         Assert.Equal(3, sp_ctrl.CTRL.Reputation);
-        Assert.Null(Placement.Rooms[1].owner);
+        Assert.NotSame(left, Placement.Rooms[1].owner);
         Assert.True(guest == null);
         Assert.Equal(units - 1, sp_ctrl.Global_Units.Count);
         Assert.Empty(Errors);
@@ -148,24 +146,23 @@ public class NpcTests
         Buildable piece = wall.GetComponent<Buildable>();
         piece.Properties.State = 0f;
         sp_ctrl.Global_Objects.Add(wall);
-        Host.Do("wait 1");
-
-        // The cursor over the worker and the button held (a physics hit in the game) open the circle.
-        Host.Do("cursor 500 500");
+        // Once the player's list of what can be used has taken the worker in (every 3 s), the
+        // cursor on it and the button held open the circle round the cursor.
+        Host.Do("wait 3");
+        Host.Do("point " + worker.name);
         Host.Do("mouse 0 down");
-        Set(sp_ctrl.CTRL, "CommandCircle_Show", true);
-        Set(sp_ctrl.CTRL, "CommandCircle_Target", worker.gameObject);
+        Host.Do("wait 1.1");
         var circle = GameObject.Find("Canvas").transform.Find("CommandCircle").GetComponent<CommandCircle>();
-        circle.ShowUp("Rest,Follow,Auto,Build,Repair,Mine,Store");
         Assert.True(circle.Show);
         // Build, the fourth of seven choices round the cursor.
         float a = 3 * Mathf.PI * 2 / 7;
-        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", 500 + Mathf.Sin(a) * 80, 500 + Mathf.Cos(a) * 80));
+        Vector3 at = Input.mousePosition;
+        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", at.x + Mathf.Sin(a) * 80, at.y + Mathf.Cos(a) * 80));
         Host.Do("mouse 0 up");
         Assert.False(circle.Show);
         Assert.Equal("build", Field<string>(worker, "workerJob"));
 
-        Host.Do("wait 2");
+        for (int f = 0; f < 100 && piece.Properties.State == 0f; f++) Host.Do("wait 0.1");
         Assert.InRange(piece.Properties.State, 0.1f, 0.9f);
         Host.Do("wait 3");
         Assert.Equal(1f, piece.Properties.State);

@@ -21,11 +21,13 @@ public class PlayerTests
     static void Close() { Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/exit_no"); }
     static void Play() { Title(); Close(); }
 
-    // Landed with little energy left: the stand-in has no floor for the jetpack to find.
-    static void Landed()
+    // The cursor on the item and the button held: the player picks it up.
+    static void PickUp(string item)
     {
-        typeof(sp_ctrl).GetMethod("JetPack", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ctrl, new object[] { false });
-        typeof(sp_ctrl).GetField("JetPackEnergy", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Ctrl, 0.1f);
+        Host.Do("point " + item);
+        Host.Do("mouse 0 down");
+        Host.Do("wait 1.1");
+        Host.Do("mouse 0 up");
     }
 
     // Return opens the console line, the command is typed, Return submits it.
@@ -68,7 +70,7 @@ public class PlayerTests
         Host.Do("release LeftShift");
         Vector3 moved = Ctrl.PlayerObj.transform.position - start;
         Assert.True(moved.z > 1f && moved.x > 1f, "moved " + moved);
-        // No floor below (the stand-in's casts never hit), so the jetpack carries the player.
+        // No floor below in the empty scene, so the jetpack carries the player.
         Assert.True(Ctrl.JetPackOn);
         Assert.InRange(Get<float>("JetPackEnergy"), 0.7f, 0.85f);
         Host.Do("wait 1");
@@ -109,22 +111,33 @@ public class PlayerTests
     public void A_carried_item_is_dropped_with_the_right_button_and_sold()
     {
         Title();
-        Console("additem detector");
+        Console("additem Crystal");
         Close();
-        GameObject detector = GameObject.Find("Detector");
-        Assert.NotNull(detector);
-        // Picking up needs the object under the cursor (a cast); the pick-up itself is called.
-        Ctrl.PickUpItem(detector);
-        Assert.Equal(detector, Get<GameObject>("CarryItem"));
+        GameObject crystal = GameObject.Find("Crystal");
+        // Mined out of its rock with the button held, then picked up.
+        Host.Do("point Crystal");
+        Host.Do("mouse 0 down");
+        Host.Do("wait 4");
+        Host.Do("mouse 0 up");
+        PickUp("Crystal");
+        Assert.Equal(crystal, Get<GameObject>("CarryItem"));
         Host.Do("wait 0.6");
         Host.Do("mouse 1 down");
         Host.Do("mouse 1 up");
         Assert.Null(Get<GameObject>("CarryItem"));
         Assert.False(Get<bool>("OnCarry"));
 
-        // A sale needs the Sellbox under the drop (a cast); the sale that the drop makes is called.
-        Assert.True(Ctrl.SellItem(detector));
+        // Put down again over a Sellbox in front of the player, a mined crystal is sold.
+        Host.Do("wait 1");
+        PickUp("Crystal");
+        var box = (GameObject)Object.Instantiate(Resources.Load("Sellbox"));
+        box.name = "Sellbox";
+        box.transform.position = Ctrl.PlayerObj.transform.position + Ctrl.PlayerObj.transform.forward - new Vector3(0f, 0.2f, 0f);
+        Host.Do("wait 0.6");
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
         Host.Do("wait 0.1");
+        Assert.True(crystal == null);
         Assert.Equal(500, Ctrl.PlayerCash);
         Assert.Contains("Canvas/GUI/Cash/Text: 500 c", Host.Do("screen"));
     }
@@ -134,10 +147,11 @@ public class PlayerTests
     {
         Title();
         Console("additem detector");
+        // On a floor, where the jetpack stays off.
+        Game.Piece("Floor", new Vector3(0f, -1f, 0f));
         Close();
-        // Hands the item over without the cursor cast; the rest is the player's hold.
-        Ctrl.PickUpItem(GameObject.Find("Detector"));
-        Landed();
+        PickUp("Detector");
+        Assert.False(Ctrl.JetPackOn);
         Host.Do("mouse 0 down");
         Host.Do("wait 1.1");
         Host.Do("mouse 0 up");
@@ -164,7 +178,7 @@ public class PlayerTests
         Assert.Contains("Canvas/CoInfo/Text:", Host.Do("screen"));
 
         // The torch in hand, the button held next to the pane: it is repaired.
-        Ctrl.PickUpItem(GameObject.Find("Renovator"));
+        PickUp("Renovator");
         Ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, -0.2f);
         Host.Do("mouse 0 down");
         Host.Do("wait 5");
@@ -180,7 +194,7 @@ public class PlayerTests
         Console("additem renovator");
         Close();
         Buildable window = Window(0f);
-        Ctrl.PickUpItem(GameObject.Find("Renovator"));
+        PickUp("Renovator");
         Ctrl.PlayerObj.transform.position = new Vector3(0f, 1f, -0.2f);
         Host.Do("mouse 0 down");
         Host.Do("wait 0.5");
@@ -222,7 +236,7 @@ public class PlayerTests
         Host.Do("release E");
         Host.Do("wait 1.1");
         Assert.False(Get<bool>("inElevator"));
-        // The ride lifts 2 units a second; the jetpack (no floor in the stand-in) pulls back 1.
+        // The ride lifts 2 units a second; the jetpack (no floor under the lift) pulls back 1.
         Assert.True(Ctrl.PlayerObj.transform.position.y > 2f, "at " + Ctrl.PlayerObj.transform.position);
         Assert.Empty(Errors);
     }
