@@ -150,6 +150,8 @@ public static class Host
         menu.Row.AddComponent<Buildlist>();
         menu.Row.SetActive(false);
         foreach (string name in Buildables) menu.Buildables.Add((GameObject)Resources.Load(name));
+        // The astronaut's gear, laid out at each start of play (GameBegin).
+        foreach (string gear in new[] { "New/Drill", "New/Oxygen" }) ctrl.StartingPack.Add((GameObject)Resources.Load(gear));
 
         roots["AIPath"].AddComponent<Dijkstra>();
         roots["AIPath"].AddComponent<PathFinding>();
@@ -278,9 +280,7 @@ public static class Host
             area.size = new Vector3(1f, 2f, 3f);
             if (b[0] == "Blastdoor") door.Tunnel = Child(prefab, "Tunnel");
         }
-        // A floor is saved as an object, as the station's machines and doors are, and the loader
-        // puts each down again from New/NAME.
-        Item("Floor", "Floor");
+        // The loader puts each saved piece down again from New/NAME.
         foreach (string saved in Buildables) EngineHost.Prefab("New/" + saved, EngineHost.Prefab(saved));
         EngineHost.Prefab("New/MaterialCrate", EngineHost.Prefab("MaterialCrate"));
         // The floor's pressure column, shown by the pressure map (P).
@@ -382,6 +382,10 @@ public static class Host
         var display = rockGo.AddComponent<DisplayCanvas>();
         display.cg = Child(rockGo, "canv").GetComponent<CanvasGroup>();
         display.img = Child(rockGo, "canv/bar").GetComponent<UnityEngine.UI.Image>();
+        // SaveGame writes items only: every construction piece is one, as the station's machines
+        // and doors are, so that a load puts it back.
+        foreach (string saved in Buildables)
+            if (!EngineHost.Prefab(saved).GetComponent<ItemType>()) Item(saved, EngineHost.Prefab(saved).GetComponent<Buildable>().Item);
     }
     static ItemType Item(string path, string item)
     {
@@ -491,7 +495,9 @@ public static class Host
     static GameObject Canvas(string path)
     {
         if (path.StartsWith("Canvas/")) path = path.Substring(7);
-        Transform t = GameObject.Find("Canvas").transform.Find(path);
+        // The placeholder makes what a panel lacks, but a panel that the Canvas lacks is no object.
+        Transform canvas = GameObject.Find("Canvas").transform, t = null;
+        foreach (Transform panel in canvas) if (panel.name == path.Split('/')[0]) t = canvas.Find(path);
         return t == null ? null : t.gameObject;
     }
 

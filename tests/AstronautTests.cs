@@ -194,12 +194,16 @@ public class AstronautTests
     }
 
     [Fact]
-    public void The_drill_mines_a_rock_and_its_crystals_go_to_a_slot()
+    public void A_new_game_lays_out_the_gear_and_the_drill_mines_the_scenarios_rock_into_a_slot()
     {
-        Play("<OBJ name=\"Drill\" pos=0,100,-440 ang=0 battery=500 />\n<OBJ name=\"Rock\" pos=45,100,-400 ang=0 type=\"resource\" hp=200 gain=0 stack=0 />\n");
+        // The drill and the bottle at (-1,1,0) and (0,1,0), the rock at (-1,1,-1).
+        SaveLoadTests.NewGame();
+        Assert.Contains(sp_ctrl.Global_Objects, g => g && g.name == "Oxygen");
+        Player.pref.transform.position = new Vector3(-1f, 1f, -0.5f);
+        Host.Do("wait 1"); // the camera comes over the player
         Inventory.InventoryPref.UpdateSlot(2, true);
-        Hold(0f, -4.4f, 0.6f);
-        Hold(0.45f, -4f, 2.5f);
+        Hold(-1f, 0f, 0.6f);
+        Hold(-1f, -1f, 2.5f);
         ItemType rock = Object.FindObjectsOfType<ItemType>().First(i => i.name == "Rock");
         Assert.Equal(0f, rock.ResourceData.hp);
         Assert.True(rock.Stack > 0);
@@ -208,7 +212,7 @@ public class AstronautTests
         Inventory.InventoryPref.UpdateSlot(3, true);
         Assert.Null(Player.Equipment);
         int mined = rock.Stack;
-        Hold(0.45f, -4f, 0.6f);
+        Hold(-1f, -1f, 0.6f);
         Assert.Equal("Crystal", Inventory.iData[0].name);
         Assert.Equal(mined, Inventory.iData[0].amount);
         Assert.Equal(0, rock.Stack);

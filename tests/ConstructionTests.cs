@@ -174,24 +174,28 @@ public class ConstructionTests
         Host.Do("key Escape");
     }
 
-    [Fact]
-    public void A_new_game_starts_on_a_platform_and_what_is_built_comes_back_from_a_quicksave()
+    static void Build(string group, float x, float z)
     {
-        Host.Start(StartTests.NewDataDir());
-        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/newgame");
-        Host.Do("wait 4");
-        Host.Do("key Space");
-        Host.Do("wait 10");
-        Assert.Contains("Canvas/GUI/Structure/Text: 9 m<sup>2</sup>", Host.Screen());
-
         Host.Do("key C");
+        Host.Do("type " + group);
         Host.Do("type 0");
-        Host.Do("type 0");
-        Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(-2f, 1f, 0f));
+        Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(x, 1f, z));
         Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", cell.x, cell.y));
         Host.Do("mouse 0 down");
         Host.Do("mouse 0 up");
         Host.Do("key C");
+    }
+
+    [Fact]
+    public void A_new_game_starts_on_a_platform_and_what_is_built_comes_back_from_a_quicksave()
+    {
+        SaveLoadTests.NewGame();
+        Assert.Contains("Canvas/GUI/Structure/Text: 9 m<sup>2</sup>", Host.Screen());
+
+        // From the build menu, its group and piece: a floor, a wall and a lift.
+        Build("0", -2f, 0f);
+        Build("1", 1f, -1f);
+        Build("3", 1f, 0f);
         Game.Piece("Door_slim", new Vector3(-1f, 1f, 0f), 90f);
         Host.Do("wait 3.5");
         Assert.Contains("Canvas/GUI/Structure/Text: 10 m<sup>2</sup>", Host.Screen());
@@ -202,7 +206,7 @@ public class ConstructionTests
         Host.Do("wait 4");
         Assert.True(Globals.playing);
         Assert.Contains("Canvas/GUI/Structure/Text: 10 m<sup>2</sup>", Host.Screen());
-        Assert.Contains(sp_ctrl.Global_Objects, g => g && g.name == "Door_slim");
+        foreach (string piece in new[] { "Door_slim", "Wall_slim", "Elevator" }) Assert.Contains(sp_ctrl.Global_Objects, g => g && g.name == piece);
         Assert.DoesNotContain(Host.Log, l => l.StartsWith("Error") && !l.Contains("version.php"));
     }
 }

@@ -53,8 +53,8 @@ public class ObjectTests
         GameObject lower = Piece("Elevator UP", new Vector3(2f, 1f, 0f));
         GameObject upper = Piece("Elevator", new Vector3(2f, 3f, 0f));
         lower.GetComponent<Elevator>().direction = 1; // as construction sets an "Elevator UP"
-        // Power as StationPower sets it on the Buildable; the Buildable's change relinks the stops.
-        lower.GetComponent<Buildable>().PowerOn = upper.GetComponent<Buildable>().PowerOn = true;
+        // The station's power: each stop's ItemType hands it to its Buildable, whose change relinks the stops.
+        ctrl.StationPower(true);
         Host.Do("wait 0.1");
         Assert.Same(upper, lower.GetComponent<Elevator>().Elev_lower);
         Assert.Same(lower, upper.GetComponent<Elevator>().Elev_lower);
@@ -67,7 +67,7 @@ public class ObjectTests
         Host.Do("wait 0.2");
         Assert.Same(lower.GetComponent<Elevator>(), typeof(sp_ctrl).GetField("nearestElevator", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl));
 
-        lower.GetComponent<Buildable>().PowerOn = false;
+        lower.GetComponent<ItemType>().PowerOn = false;
         Host.Do("wait 0.1");
         Assert.Equal("X", Text(lower));
         Assert.False(Arrow(lower));

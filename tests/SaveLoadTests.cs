@@ -17,7 +17,7 @@ public class SaveLoadTests
     }
 
     // From the title: a new game, the intro skipped with a key, the bundled scenario loaded.
-    static string NewGame()
+    internal static string NewGame()
     {
         string dir = Title();
         Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/newgame");

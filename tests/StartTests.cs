@@ -39,6 +39,8 @@ public class StartTests
         Assert.True(WaitForLog("version.php: Error"));
         Host.Do("wait 0.1");
         Assert.EndsWith(" [DEV]", Text("EscapePrompt/ver"));
+        // A callback on, or with, an object that the scene lacks is refused.
+        Assert.Equal("no such object: NoSuchThing\nno such object: x\n", Host.Do("ui NoSuchThing sp_ctrl.ChangeOnGUI x") + Host.Do("ui Control sp_ctrl.ChangeOnGUI x"));
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
