@@ -19,7 +19,7 @@ public static class Host
         "Maindock", "entrypoint", "devspawn_1", "station_temp1", "AudioTest_dingdong", "AudioTest_announ",
         "AudioTest_announ2", "AudioTest_Music" };
     // The trader kiosk's goods (the computer's KioskTradeList), each a Resources prefab.
-    static readonly string[] Goods = { "MaterialCrate", "Detector", "Torchlight" };
+    static readonly string[] Goods = { "MaterialCrate", "Detector", "Torchlight", "EnergyPod", "AirCanister" };
     // Panels that the scene keeps hidden until the game shows them.
     static readonly string[] Hidden = {
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
@@ -235,6 +235,7 @@ public static class Host
         // The build menu's pieces: name, group, cost in materials.
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },
             new[] { "Airvent", "Machines", "4" }, new[] { "PowerSwitch", "Machines", "2" }, new[] { "Computer", "Machines", "6" },
+            new[] { "PowerDock", "Machines", "4" }, new[] { "AirDock", "Machines", "4" }, new[] { "PipePort", "Machines", "6" }, new[] { "Window", "Structure", "4" },
             new[] { "Elevator", "Elevator", "4" }, new[] { "Elevator UP", "Elevator", "4" }, new[] { "Airlock", "Dock", "6" }, new[] { "Blastdoor", "Dock", "8" } })
         {
             GameObject prefab = EngineHost.Prefab(b[0]);
@@ -298,13 +299,14 @@ public static class Host
         foreach (string[] d in new[] { new[] { "AirCanister", "AirDock" }, new[] { "EnergyPod", "PowerDock" } })
         {
             GameObject dock = EngineHost.Prefab(d[1]);
-            var b = dock.AddComponent<Buildable>();
-            b.Item = d[1];
-            b.Properties = new BuildingProperties { State = 1 };
             Child(dock, "connect");
-            Shape(dock, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), 0);
             Carried(d[0]).Properties.DockableIn = dock;
         }
+        // A window fills its cell as a wall does (the computer's map draws it as one); its shutters
+        // (the first part of its Object) close over it in a meteor shower.
+        GameObject window = EngineHost.Prefab("Window");
+        window.GetComponent<Buildable>().Block = true;
+        foreach (string side in new[] { "left", "right" }) Child(window, "Object/pane/shutter_" + side);
         // The blast door's landing markers run one after another, its warning flashers blink in turn;
         // the airlock's lamp pulses along a curve.
         GameObject blast = EngineHost.Prefab("Blastdoor");
@@ -422,7 +424,7 @@ public static class Host
         shape.transform.localScale = size;
         shape.AddComponent<BoxCollider>();
     }
-    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
+    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "PowerDock", "AirDock", "PipePort", "Window", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
     public static string Do(string line)

@@ -48,28 +48,6 @@ public class AirTests
         return go.GetComponent<ItemType>();
     }
 
-    // The player's use of an item, standing at it: once the player's list of what can be used
-    // has taken it in (every 3 s), the cursor moved onto it and the button held.
-    void Use(GameObject go)
-    {
-        ctrl.PlayerObj.transform.position = go.transform.position;
-        Host.Do("wait 3");
-        Host.Do("cursor 0 0");
-        Host.Do("point " + go.name);
-        Host.Do("mouse 0 down");
-        Host.Do("wait 1.1");
-        Host.Do("mouse 0 up");
-    }
-
-    // The station's power on: a pod in its dock, the switch used.
-    GameObject Powered()
-    {
-        Docked("EnergyPod", "PowerDock", new Vector3(-3f, 1f, 0f));
-        GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f), 0);
-        Use(power);
-        return power;
-    }
-
     static object Call(string method, params object[] args) { return Game.Call(method, args); }
 
     // Steps into a cell; the next breath (one unit of a part-filled cell) is ten calls away and
@@ -127,9 +105,9 @@ public class AirTests
         Assert.False(Get<bool>("helmetOn"));
 
         // The computer's statistics page: the canister's air and the station's average.
-        Powered();
+        Game.Powered();
         GameObject computer = Piece("Computer", new Vector3(-2f, 1f, 1f), 0);
-        Use(computer);
+        Game.Use(computer);
         Host.Do("ui Control ComputerInterface.Clicked Computer/screen/com_menu2");
         Host.Do("wait 1.1");
         string screen = Host.Screen();
@@ -145,7 +123,7 @@ public class AirTests
         Assert.InRange(column.localScale.y, 0.5f, 0.9f);
 
         // The door opens (what the player's use of it does) and the air goes out into space.
-        Use(door);
+        Game.Use(door);
         Host.Do("wait 5");
         Assert.True(Air(1, 1, 0) <= 3);
         Assert.True(Get<float>("GaugeValueTo") <= 99);
@@ -203,7 +181,7 @@ public class AirTests
     public void Machines_over_the_docked_pods_capacity_warn_and_turn_the_station_off_the_switch_turns_it_on_again()
     {
         Play();
-        GameObject power = Powered();
+        GameObject power = Game.Powered();
         Assert.True(ctrl.PowerGrid);
         GameObject[] machines = { Built("Computer", new Vector3(2f, 1f, 2f)), Built("Computer", new Vector3(3f, 1f, 2f)) };
         Assert.True(machines[0].GetComponent<ItemType>().PowerOn);
@@ -229,8 +207,8 @@ public class AirTests
         Assert.False(machines[0].GetComponent<Buildable>().PowerOn);
 
         // The switch off and on: the station has power again.
-        Use(power);
-        Use(power);
+        Game.Use(power);
+        Game.Use(power);
         Host.Do("wait 0.1");
         Assert.True(ctrl.PowerGrid);
         Assert.True(machines[0].GetComponent<Buildable>().PowerOn);
@@ -241,9 +219,9 @@ public class AirTests
     {
         Play();
         Piece("Floor", Vector3.zero, 0);
-        Powered();
+        Game.Powered();
         GameObject computer = Piece("Computer", new Vector3(0f, 1f, 0f), 0);
-        Use(computer);
+        Game.Use(computer);
         Assert.True(ctrl.ComputerShow);
         Assert.False(ctrl.ControlEnabled);
 

@@ -70,6 +70,7 @@ public class ConstructionTests
         Host.Do("type 0"); // the Structure group
         Host.Do("type 0"); // its Floor
         Assert.Contains("Canvas/Buildmenu/Mats/Amount: 20", Host.Screen());
+        Assert.Contains("Canvas/Buildmenu/List/row/Content/Text: Window", Host.Screen());
         Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(1f, 1f, 0f));
         Host.Do("cursor " + cell.x + " " + cell.y);
         Host.Do("mouse 0 down");
@@ -88,6 +89,12 @@ public class ConstructionTests
         Host.Do("mouse 0 up");
         Assert.Contains("Itt már van talaj!", Host.Screen());
         Assert.Equal(18, crate.GetComponent<ItemType>().Properties.Materials);
+
+        // The Machines group: the docks for pods and canisters, and the tankers' pipe port.
+        Host.Do("key C");
+        Host.Do("key C");
+        Host.Do("type 2");
+        foreach (string piece in new[] { "PowerDock", "AirDock", "PipePort" }) Assert.Contains("Canvas/Buildmenu/List/row/Content/Text: " + piece, Host.Screen());
     }
 
     [Fact]

@@ -30,6 +30,37 @@ static class Game
         return go;
     }
 
+    // The player's use of a piece or pick-up of an item, standing at it: once the player's list of
+    // what can be used has taken it in (every 3 s), the cursor moved onto it and the button held.
+    public static void Use(GameObject go)
+    {
+        sp_ctrl.CTRL.PlayerObj.transform.position = go.transform.position;
+        Host.Do("wait 3");
+        Host.Do("cursor 0 0");
+        Host.Do("point " + go.name);
+        Host.Do("mouse 0 down");
+        Host.Do("wait 1.1");
+        Host.Do("mouse 0 up");
+    }
+
+    // The station's power on, as the player turns it on: an energy pod picked up, put with the right
+    // button into the PowerDock that the player turns to face, then the switch used.
+    public static GameObject Powered()
+    {
+        Piece("PowerDock", new Vector3(-3f, 1f, 0f));
+        var pod = (GameObject)Object.Instantiate(Resources.Load("EnergyPod"));
+        pod.name = "EnergyPod";
+        pod.transform.position = new Vector3(-3f, 1f, -1f);
+        Use(pod);
+        Host.Do("point PowerDock");
+        Host.Do("wait 3");
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f));
+        Use(power);
+        return power;
+    }
+
     // One of sp_ctrl's own methods, private ones too.
     public static object Call(string method, params object[] args)
     {

@@ -38,18 +38,11 @@ public class PlayerTests
         Host.Do("key Return");
     }
 
-    // A finished Window pane with its two shutters, as a construction would leave it.
+    // A Window piece, finished as a construction leaves it, or (state 0) just placed.
     static Buildable Window(float state = 1f)
     {
-        GameObject go = EngineHost.Placeholder("Window");
-        go.transform.position = new Vector3(0f, 1f, 0.5f);
-        go.transform.Find("Object/pane/shutter_left");
-        go.transform.Find("Object/pane/shutter_right");
-        var bb = go.AddComponent<Buildable>();
-        bb.Item = "Window";
-        bb.Properties = new BuildingProperties { State = state };
-        bb.BuildMaterial = new Material((Shader)null);
-        sp_ctrl.Global_Objects.Add(go);
+        var bb = Game.Piece("Window", new Vector3(0f, 1f, 0.5f)).GetComponent<Buildable>();
+        bb.Properties.State = state;
         Host.Do("wait 0.02");
         return bb;
     }

@@ -1,37 +1,16 @@
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class ShipTests
 {
-    // A fresh game put in play as a load would leave it (until LoadGame lands): time runs.
-    static sp_ctrl Play()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), "shiptests-" + Path.GetRandomFileName());
-        Host.Start(dir);
-        Time.timeScale = 1;
-        Globals.playing = true;
-        return sp_ctrl.CTRL;
-    }
+    static sp_ctrl Play() { return Game.Play(); }
 
-    // A built, powered Blastdoor, as construction would register it.
+    // A Blastdoor piece on the station's power: a pod in a PowerDock, the switch used.
     static Door Blastdoor()
     {
-        GameObject go = EngineHost.Placeholder("Blastdoor");
-        ItemType it = go.AddComponent<ItemType>();
-        it.Item = "Blastdoor";
-        it.Properties = new ItemProperties();
-        Buildable b = go.AddComponent<Buildable>();
-        b.PowerOn = true;
-        b.Properties = new BuildingProperties { State = 1 };
-        Door door = go.AddComponent<Door>();
-        door.DoorObj = go.transform.Find("Object/door").gameObject;
-        door.Tunnel = go.transform.Find("Tunnel").gameObject;
-        sp_ctrl.Global_Objects.Add(go);
-        EngineHost.Step();
-        it.PowerOn = true;
-        return door;
+        Game.Powered();
+        return Game.Piece("Blastdoor", new Vector3(1f, 1f, -1f)).GetComponent<Door>();
     }
 
     static string Console(string command)
@@ -85,7 +64,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void The_computer_ship_page_shows_the_dock_free_and_its_call_sends_a_ship()
+    public void The_computer_ship_page_shows_the_dock_free_and_a_tanker_call_needs_a_PipePort()
     {
         sp_ctrl ctrl = Play();
         Blastdoor();
@@ -96,22 +75,29 @@ public class ShipTests
         Host.Do("ui Control ComputerInterface.Clicked Computer/screen/com_menu3");
         Host.Do("wait 3");
         Assert.Contains("Canvas/Computer/Bar_3/bg/info: A dokk nincs lefoglalva", Host.Screen());
-        Host.Do("ui Control ComputerInterface.Clicked Computer/Bar_3/bg/callship_trader");
-        Assert.Contains("Canvas/Computer/Bar_3/bg/info: Hajó hívása sikeres: Trader", Host.Screen());
+        // A tanker docks at a PipePort, none yet; then one is built.
+        Host.Do("ui Control ComputerInterface.Clicked Computer/Bar_3/bg/callship_tanker");
+        Assert.Contains("Canvas/Computer/Bar_3/bg/info: Nincs csatlakozási pont az állomáson!", Host.Screen());
+        Game.Piece("PipePort", new Vector3(2f, 1f, 2f));
+        Host.Do("ui Control ComputerInterface.Clicked Computer/Bar_3/bg/callship_tanker");
+        Assert.Contains("Canvas/Computer/Bar_3/bg/info: Hajó hívása sikeres: Tanker", Host.Screen());
         Host.Do("wait 0.6");
-        Assert.Equal(Trader.ShipType.Trader, sp_ctrl.Global_Ships[1].type);
+        Assert.Equal(Trader.ShipType.Tanker, sp_ctrl.Global_Ships[1].type);
     }
 
-    // A trader called from the console, docked at the Blastdoor.
+    // A trader called from the console, docked at the Blastdoor, which the docked pod keeps
+    // powered: its tunnel is stretched out to the ship.
     static Trader DockedTrader()
     {
         Play();
-        Blastdoor();
+        Door dock = Blastdoor();
         Console("callship trader");
         Host.Do("wait 30");
         Trader ship = sp_ctrl.Global_Ships[1].scr;
         Assert.Equal(Trader.ShipType.Trader, ship.Type);
         Assert.Equal(4, ship.state);
+        Assert.True(dock.GetComponent<Buildable>().PowerOn);
+        Assert.Equal(3f, dock.Tunnel.transform.localScale.z);
         return ship;
     }
 
@@ -124,6 +110,8 @@ public class ShipTests
         Host.Do("ui Control ComputerInterface.ShowTraderKiosk");
         Assert.Contains("Canvas/TraderKiosk/list/item1: Detector", Host.Screen());
         Assert.Contains("Canvas/TraderKiosk/list/item1/price: 500 c", Host.Screen());
+        Assert.Contains("Canvas/TraderKiosk/list/item3: EnergyPod", Host.Screen());
+        Assert.Contains("Canvas/TraderKiosk/list/item4: AirCanister", Host.Screen());
         Host.Do("ui Control ComputerInterface.KioskItemSelected TraderKiosk/list/item1");
         Host.Do("ui Control ComputerInterface.Clicked TraderKiosk/kiosk_buy");
         Assert.Equal(500, ctrl.PlayerCash);
