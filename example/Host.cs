@@ -202,6 +202,8 @@ public static class Host
         // The step sound, and the body's skin and outfit materials.
         npc.AddComponent<NPC>().walk = Child(npc, "walking").GetComponent<AudioSource>();
         Shape(npc, "proxy", new Vector3(0f, 0.9f, 0f), new Vector3(0.5f, 1.8f, 0.5f), 2);
+        // The food in hand shows only while eating.
+        Child(npc, "Food").SetActive(false);
         Child(npc, "human/body").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
         Child(npc, "human/body2").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
         EngineHost.Prefab("UI/ZoneUI").AddComponent<Zonelist>();
@@ -215,6 +217,11 @@ public static class Host
         ground.size = new Vector3(8f, 1f, 8f);
         Child(asteroid, "surface").AddComponent<MeshRenderer>();
         foreach (string item in new[] { "Sellbox", "Tradepos" }) Shape(Item(item, item).gameObject, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), 0);
+        // The player uses the kiosk standing at its "interact" mark, across the counter from the
+        // trader: the trader's way ends 0.5 south of it, the station's side is north, and the
+        // kiosk stands turned 270, so its +x faces the station.
+        Usable(Item("Tradepos", "Tradepos"));
+        Child(EngineHost.Prefab("Tradepos"), "interact").transform.localPosition = new Vector3(0.6f, 0f, 0f);
         foreach (string item in new[] { "Crystal", "Crystal_rare", "Crystal_green" })
         {
             // A crystal sits in rock until mined out, then is carried and sold.
@@ -234,7 +241,7 @@ public static class Host
         EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
         // The build menu's pieces: name, group, cost in materials.
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },
-            new[] { "Airvent", "Machines", "4" }, new[] { "PowerSwitch", "Machines", "2" }, new[] { "Computer", "Machines", "6" },
+            new[] { "Airvent", "Machines", "4" }, new[] { "PowerSwitch", "Machines", "2" }, new[] { "Computer", "Machines", "6" }, new[] { "Intercom", "Machines", "2" },
             new[] { "Elevator", "Elevator", "4" }, new[] { "Elevator UP", "Elevator", "4" }, new[] { "Airlock", "Dock", "6" }, new[] { "Blastdoor", "Dock", "8" } })
         {
             GameObject prefab = EngineHost.Prefab(b[0]);
@@ -255,7 +262,7 @@ public static class Host
             Vector3 edge = new Vector3(0f, 0.5f, -0.5f), across = new Vector3(1f, 1f, 0.1f);
             if (b[0] == "Floor") Shape(prefab, "collider", new Vector3(0f, 0.95f, 0f), new Vector3(1f, 0.1f, 1f), 9);
             else if (wall && !leaf) Shape(prefab, "collider", edge, across, 0);
-            else Shape(prefab, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), leaf || b[1] == "Elevator" ? 2 : 0);
+            else if (b[0] != "Intercom") Shape(prefab, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), leaf || b[1] == "Elevator" ? 2 : 0);
             if (leaf)
             {
                 var body = Child(prefab, "Object/door").AddComponent<BoxCollider>();
@@ -316,15 +323,17 @@ public static class Host
         var pulse = EngineHost.Prefab("Airlock").AddComponent<CurveController>();
         pulse.ControlThis = Child(pulse.gameObject, "Object/lamp");
         pulse.Curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
-        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel" })
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel", "VendingMachine", "PcDesk" })
         {
             GameObject go = EngineHost.Prefab("New/" + name);
-            var b = go.AddComponent<Buildable>();
+            // The intercom is the build menu's piece as well.
+            var b = go.GetComponent<Buildable>() ?? go.AddComponent<Buildable>();
             b.Item = name;
-            b.Properties = new BuildingProperties { State = 1 };
+            b.Properties = b.Properties ?? new BuildingProperties();
+            b.Properties.State = 1;
             b.BuildOnlyWall = name == "Door";
             b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : Buildable.Classes.None;
-            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel";
+            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel" || name == "VendingMachine";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
             // Its box, the one Placement checks a place with and the cursor tests: just above the
@@ -336,6 +345,16 @@ public static class Host
             item.Item = name;
             item.Properties = new ItemProperties();
         }
+        // The intercom works in a closed room (it makes the room when used) and the player uses it.
+        Usable(Item("Intercom", "Intercom"));
+        EngineHost.Prefab("Intercom").GetComponent<Buildable>().Properties.RoomRequired = true;
+        // A desk draws power; an office worker sits at its one seat, facing it, and its screens
+        // change while used.
+        GameObject desk = EngineHost.Prefab("New/PcDesk");
+        desk.GetComponent<Buildable>().Properties.EnergyUsage = 10;
+        Child(desk, "sit1").transform.localPosition = new Vector3(0f, 0f, -0.5f);
+        foreach (string seat in new[] { "sit2", "sit3", "sit4" }) Child(desk, seat).SetActive(false);
+        foreach (string screen in new[] { "screen_1", "screen_2" }) Child(desk, "Object/on/screens/" + screen);
         // A bed earns, a solar panel folds its chain of panels and turns with the sun.
         EngineHost.Prefab("New/Bed").AddComponent<Bed>();
         GameObject solar = (GameObject)Resources.Load("New/Solarpanel");
@@ -422,7 +441,7 @@ public static class Host
         shape.transform.localScale = size;
         shape.AddComponent<BoxCollider>();
     }
-    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
+    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Intercom", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
     public static string Do(string line)

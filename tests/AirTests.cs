@@ -36,39 +36,9 @@ public class AirTests
         Host.Do("wait 0.02");
     }
 
-    // A carried item in its dock, as the load's "docked" puts it back into the dock's port.
-    ItemType Docked(string name, string dock, Vector3 pos)
-    {
-        Piece(dock, pos, 0);
-        var go = (GameObject)Object.Instantiate(Resources.Load(name));
-        go.name = name;
-        go.transform.position = pos;
-        go.GetComponent<ItemType>().Load("docked");
-        Host.Do("wait 0.04");
-        return go.GetComponent<ItemType>();
-    }
-
-    // The player's use of an item, standing at it: once the player's list of what can be used
-    // has taken it in (every 3 s), the cursor moved onto it and the button held.
-    void Use(GameObject go)
-    {
-        ctrl.PlayerObj.transform.position = go.transform.position;
-        Host.Do("wait 3");
-        Host.Do("cursor 0 0");
-        Host.Do("point " + go.name);
-        Host.Do("mouse 0 down");
-        Host.Do("wait 1.1");
-        Host.Do("mouse 0 up");
-    }
-
-    // The station's power on: a pod in its dock, the switch used.
-    GameObject Powered()
-    {
-        Docked("EnergyPod", "PowerDock", new Vector3(-3f, 1f, 0f));
-        GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f), 0);
-        Use(power);
-        return power;
-    }
+    static ItemType Docked(string name, string dock, Vector3 pos) { return Game.Docked(name, dock, pos); }
+    static void Use(GameObject go) { Game.Use(go); }
+    static GameObject Powered() { return Game.Powered(); }
 
     static object Call(string method, params object[] args) { return Game.Call(method, args); }
 

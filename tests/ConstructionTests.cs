@@ -165,14 +165,7 @@ public class ConstructionTests
         Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, wallObject.shadowCastingMode);
     }
 
-    void Console(string command)
-    {
-        Host.Do("key Escape");
-        Host.Do("key Return");
-        Host.Do("text Canvas/EscapePrompt/commandline " + command);
-        Host.Do("ui Control sp_ctrl.ConsoleCommand Canvas/EscapePrompt/commandline");
-        Host.Do("key Escape");
-    }
+    static void Console(string command) { Game.Console(command); }
 
     [Fact]
     public void A_new_game_starts_on_a_platform_and_what_is_built_comes_back_from_a_quicksave()

@@ -30,6 +30,51 @@ static class Game
         return go;
     }
 
+    // A carried item in its dock, as the load's "docked" puts it back into the dock's port.
+    public static ItemType Docked(string name, string dock, Vector3 pos)
+    {
+        Call("UpdateStructure", Piece(dock, pos), true);
+        var go = (GameObject)Object.Instantiate(Resources.Load(name));
+        go.name = name;
+        go.transform.position = pos;
+        go.GetComponent<ItemType>().Load("docked");
+        Host.Do("wait 0.04");
+        return go.GetComponent<ItemType>();
+    }
+
+    // The player's use of an item, standing at it (or at a place given): once the player's list
+    // of what can be used has taken it in (every 3 s), the cursor moved onto it and the button held.
+    public static void Use(GameObject go, Vector3? at = null)
+    {
+        sp_ctrl.CTRL.PlayerObj.transform.position = at ?? go.transform.position;
+        Host.Do("wait 3");
+        Host.Do("cursor 0 0");
+        Host.Do("point " + go.name);
+        Host.Do("mouse 0 down");
+        Host.Do("wait 1.1");
+        Host.Do("mouse 0 up");
+    }
+
+    // The station's power on: a pod in its dock, the switch used.
+    public static GameObject Powered()
+    {
+        Docked("EnergyPod", "PowerDock", new Vector3(-3f, 1f, 0f));
+        GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f));
+        Call("UpdateStructure", power, true);
+        Use(power);
+        return power;
+    }
+
+    // A line typed on the console, opened from the Escape menu.
+    public static void Console(string command)
+    {
+        Host.Do("key Escape");
+        Host.Do("key Return");
+        Host.Do("text Canvas/EscapePrompt/commandline " + command);
+        Host.Do("ui Control sp_ctrl.ConsoleCommand Canvas/EscapePrompt/commandline");
+        Host.Do("key Escape");
+    }
+
     // One of sp_ctrl's own methods, private ones too.
     public static object Call(string method, params object[] args)
     {

@@ -14,12 +14,16 @@ public class NpcTests
         "<ROOM id=1000 ready=100 lights=0 type=2>\n<AREA>\n100,175,-500\n100,175,-200\n400,175,-200\n400,175,-500\n100,175,-500\n</AREA>\n" +
         "<OBJ name=\"Door\" pos=100,175,-350 ang=90 seg=0 />\n<OBJ name=\"Bed\" pos=250,96,-400 ang=0 />\n<OBJ name=\"Intercom\" pos=200,96,-450 ang=0 />\n</ROOM>\n";
 
+    // A canteen west of the player (x -4..-1) with its door and a vending machine that is on.
+    const string Canteen = "<ROOM id=1001 ready=100 lights=1 type=3>\n<AREA>\n-100,175,-500\n-100,175,-200\n-400,175,-200\n-400,175,-500\n-100,175,-500\n</AREA>\n" +
+        "<OBJ name=\"Door\" pos=-100,175,-350 ang=90 seg=0 />\n<OBJ name=\"VendingMachine\" pos=-250,96,-450 ang=0 active=1 />\n</ROOM>\n";
+
     // Loads the save with the game's own loader; the title stays up (time paused) until Play.
-    static void Load()
+    static void Load(string extra = "")
     {
         string dir = StartTests.NewDataDir();
         Host.Start(dir);
-        File.WriteAllText(Path.Combine(dir, "test.txt"), Save);
+        File.WriteAllText(Path.Combine(dir, "test.txt"), Save + extra);
         sp_ctrl.CTRL.StartCoroutine(SaveLoad.LoadGame(Path.Combine(dir, "test.txt")));
         Host.Do("wait 1.2");
     }
@@ -33,6 +37,20 @@ public class NpcTests
         Host.Do("text EscapePrompt/commandline spawn " + type);
         Host.Do("key Return");
         return sp_ctrl.Global_Units.Last().GetComponent<NPC>();
+    }
+
+    // Once the player's list of what can be used has taken the NPC in (every 3 s), the cursor on
+    // it and the button held open the circle round the cursor; the button is let go on a choice.
+    static void Command(NPC npc, int choice, int choices)
+    {
+        Host.Do("wait 3");
+        Host.Do("point " + npc.name);
+        Host.Do("mouse 0 down");
+        Host.Do("wait 1.1");
+        float a = choice * Mathf.PI * 2 / choices;
+        Vector3 at = Input.mousePosition;
+        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", at.x + Mathf.Sin(a) * 80, at.y + Mathf.Cos(a) * 80));
+        Host.Do("mouse 0 up");
     }
 
     static T Field<T>(object o, string name)
@@ -146,26 +164,46 @@ public class NpcTests
         Buildable piece = wall.GetComponent<Buildable>();
         piece.Properties.State = 0f;
         sp_ctrl.Global_Objects.Add(wall);
-        // Once the player's list of what can be used has taken the worker in (every 3 s), the
-        // cursor on it and the button held open the circle round the cursor.
-        Host.Do("wait 3");
-        Host.Do("point " + worker.name);
-        Host.Do("mouse 0 down");
-        Host.Do("wait 1.1");
-        var circle = GameObject.Find("Canvas").transform.Find("CommandCircle").GetComponent<CommandCircle>();
-        Assert.True(circle.Show);
-        // Build, the fourth of seven choices round the cursor.
-        float a = 3 * Mathf.PI * 2 / 7;
-        Vector3 at = Input.mousePosition;
-        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", at.x + Mathf.Sin(a) * 80, at.y + Mathf.Cos(a) * 80));
-        Host.Do("mouse 0 up");
-        Assert.False(circle.Show);
+        Command(worker, 3, 7); // Build
+        Assert.False(GameObject.Find("Canvas").transform.Find("CommandCircle").GetComponent<CommandCircle>().Show);
         Assert.Equal("build", Field<string>(worker, "workerJob"));
 
         for (int f = 0; f < 100 && piece.Properties.State == 0f; f++) Host.Do("wait 0.1");
         Assert.InRange(piece.Properties.State, 0.1f, 0.9f);
         Host.Do("wait 3");
         Assert.Equal(1f, piece.Properties.State);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void A_hungry_guest_walks_to_the_canteen_and_buys_food_at_the_vending_machine()
+    {
+        Load(Canteen);
+        NPC guest = Spawn("passenger");
+        Play();
+        Host.Do("key R");
+        guest.energy = 100f;
+        guest.hunger = 80f;
+        for (int f = 0; f < 600 && !guest.transform.Find("Food").gameObject.activeSelf; f++) Host.Do("wait 0.1");
+        Assert.True(guest.transform.Find("Food").gameObject.activeSelf);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void An_office_worker_told_to_work_sits_at_a_powered_desk()
+    {
+        Load("<OBJ name=\"PcDesk\" pos=-250,96,-400 ang=0 />\n");
+        Play();
+        Host.Do("key R");
+        Game.Powered();
+        Game.Console("spawn officeworker");
+        NPC clerk = sp_ctrl.Global_Units.Last().GetComponent<NPC>();
+        Command(clerk, 2, 3); // Work
+        GameObject desk = GameObject.Find("PcDesk");
+        for (int f = 0; f < 600 && desk.GetComponent<Buildable>().UsedBy == null; f++) Host.Do("wait 0.1");
+        Assert.Same(clerk.gameObject, desk.GetComponent<Buildable>().UsedBy);
+        Host.Do("wait 6");
+        Assert.Equal("Working..", Field<string>(clerk, "lastThought"));
         Assert.Empty(Errors);
     }
 }

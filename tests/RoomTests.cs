@@ -58,15 +58,17 @@ public class RoomTests
         Host.Do("key C");
     }
 
-    // The intercom of the room as the scene has it: it needs a room and is outlined when pointed at.
-    GameObject Intercom(Vector3 pos)
+    // The intercom built from the menu (Machines, the fourth piece) in the cell, finished at once.
+    GameObject Intercom(float x, float z)
     {
-        GameObject go = Piece("New/Intercom", pos, 0);
-        go.name = "Intercom";
-        go.GetComponent<Buildable>().Properties.RoomRequired = true;
-        go.AddComponent<SetOutline>().ChangeSelection(true);
-        Host.Do("wait 0.02");
-        return go;
+        Game.Console("autobuild");
+        Host.Do("key C");
+        Host.Do("type 2");
+        Host.Do("type 3");
+        Click(x, z);
+        Host.Do("key C");
+        Host.Do("wait 1");
+        return GameObject.Find("Station/Intercom");
     }
 
     void Tablet(string button)
@@ -90,14 +92,12 @@ public class RoomTests
     {
         Play();
         BuildClosedPair();
-        Call("UseIntercom");
+        GameObject intercom = Intercom(1f, 0f);
+        Game.Powered();
+        // The first use makes the room, the next opens its tablet.
+        Game.Use(intercom);
         Assert.Contains("Érvénytelen szoba!", Host.Screen());
-
-        // The use of the intercom once the cursor's cast has picked it (the stand-in's cast hits nothing).
-        GameObject intercom = Intercom(new Vector3(1f, 1f, 0f));
-        intercom.GetComponent<ItemType>().RoomCheck();
-        Host.Do("wait 0.1");
-        Call("UseIntercom");
+        Game.Use(intercom);
 
         int s = ctrl.StructuresSize / 2;
         sp_ctrl.RoomsData room = Assert.Single(sp_ctrl.Global_Rooms);
@@ -132,14 +132,14 @@ public class RoomTests
     {
         Play();
         BuildClosedPair(leaveEastOpen: true);
-        GameObject intercom = Intercom(new Vector3(0f, 1f, 0f));
-
-        intercom.GetComponent<ItemType>().RoomCheck();
+        GameObject intercom = Intercom(0f, 0f);
+        Game.Powered();
+        Game.Use(intercom);
 
         Assert.Empty(ctrl.Area_Check(intercom.transform.position));
         Assert.Empty(sp_ctrl.Global_Rooms);
         Assert.False(intercom.GetComponent<ItemType>().Active);
-        Assert.Contains("Érvényes szobában kell lennie!", Host.Screen());
+        Assert.Contains("Érvénytelen szoba!", Host.Screen());
     }
 
     [Fact]

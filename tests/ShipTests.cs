@@ -15,10 +15,11 @@ public class ShipTests
         return sp_ctrl.CTRL;
     }
 
-    // A built, powered Blastdoor, as construction would register it.
+    // A built, powered Blastdoor on level 1, as construction would register it.
     static Door Blastdoor()
     {
         GameObject go = EngineHost.Placeholder("Blastdoor");
+        go.transform.position = new Vector3(0f, 1f, 0f);
         ItemType it = go.AddComponent<ItemType>();
         it.Item = "Blastdoor";
         it.Properties = new ItemProperties();
@@ -105,7 +106,7 @@ public class ShipTests
     // A trader called from the console, docked at the Blastdoor.
     static Trader DockedTrader()
     {
-        Play();
+        Game.Play();
         Blastdoor();
         Console("callship trader");
         Host.Do("wait 30");
@@ -121,7 +122,9 @@ public class ShipTests
         Trader ship = DockedTrader();
         sp_ctrl ctrl = sp_ctrl.CTRL;
         ctrl.PlayerCash = 1000;
-        Host.Do("ui Control ComputerInterface.ShowTraderKiosk");
+        // The kiosk used from its station side, across the counter from the trader.
+        GameObject kiosk = ship.transform.Find("Tradepos").gameObject;
+        Game.Use(kiosk, kiosk.transform.position + new Vector3(0f, 0f, 0.6f));
         Assert.Contains("Canvas/TraderKiosk/list/item1: Detector", Host.Screen());
         Assert.Contains("Canvas/TraderKiosk/list/item1/price: 500 c", Host.Screen());
         Host.Do("ui Control ComputerInterface.KioskItemSelected TraderKiosk/list/item1");
