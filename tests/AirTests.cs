@@ -36,17 +36,9 @@ public class AirTests
         Host.Do("wait 0.02");
     }
 
-    // A carried item in its dock, as the load's "docked" puts it back into the dock's port.
-    ItemType Docked(string name, string dock, Vector3 pos)
-    {
-        Piece(dock, pos, 0);
-        var go = (GameObject)Object.Instantiate(Resources.Load(name));
-        go.name = name;
-        go.transform.position = pos;
-        go.GetComponent<ItemType>().Load("docked");
-        Host.Do("wait 0.04");
-        return go.GetComponent<ItemType>();
-    }
+    static ItemType Docked(string name, string dock, Vector3 pos) { return Game.Docked(name, dock, pos); }
+    static void Use(GameObject go) { Game.Use(go); }
+    static GameObject Powered() { return Game.Powered(); }
 
     static object Call(string method, params object[] args) { return Game.Call(method, args); }
 

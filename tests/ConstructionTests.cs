@@ -172,14 +172,7 @@ public class ConstructionTests
         Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, wallObject.shadowCastingMode);
     }
 
-    void Console(string command)
-    {
-        Host.Do("key Escape");
-        Host.Do("key Return");
-        Host.Do("text Canvas/EscapePrompt/commandline " + command);
-        Host.Do("ui Control sp_ctrl.ConsoleCommand Canvas/EscapePrompt/commandline");
-        Host.Do("key Escape");
-    }
+    static void Console(string command) { Game.Console(command); }
 
     static void Build(string group, float x, float z)
     {

@@ -30,11 +30,23 @@ static class Game
         return go;
     }
 
-    // The player's use of a piece or pick-up of an item, standing at it: once the player's list of
-    // what can be used has taken it in (every 3 s), the cursor moved onto it and the button held.
-    public static void Use(GameObject go)
+    // A carried item in its dock, as the load's "docked" puts it back into the dock's port.
+    public static ItemType Docked(string name, string dock, Vector3 pos)
     {
-        sp_ctrl.CTRL.PlayerObj.transform.position = go.transform.position;
+        Call("UpdateStructure", Piece(dock, pos), true);
+        var go = (GameObject)Object.Instantiate(Resources.Load(name));
+        go.name = name;
+        go.transform.position = pos;
+        go.GetComponent<ItemType>().Load("docked");
+        Host.Do("wait 0.04");
+        return go.GetComponent<ItemType>();
+    }
+
+    // The player's use of an item, standing at it (or at a place given): once the player's list
+    // of what can be used has taken it in (every 3 s), the cursor moved onto it and the button held.
+    public static void Use(GameObject go, Vector3? at = null)
+    {
+        sp_ctrl.CTRL.PlayerObj.transform.position = at ?? go.transform.position;
         Host.Do("wait 3");
         Host.Do("cursor 0 0");
         Host.Do("point " + go.name);
@@ -59,6 +71,16 @@ static class Game
         GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f));
         Use(power);
         return power;
+    }
+
+    // A line typed on the console, opened from the Escape menu.
+    public static void Console(string command)
+    {
+        Host.Do("key Escape");
+        Host.Do("key Return");
+        Host.Do("text Canvas/EscapePrompt/commandline " + command);
+        Host.Do("ui Control sp_ctrl.ConsoleCommand Canvas/EscapePrompt/commandline");
+        Host.Do("key Escape");
     }
 
     // One of sp_ctrl's own methods, private ones too.

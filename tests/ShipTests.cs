@@ -107,7 +107,9 @@ public class ShipTests
         Trader ship = DockedTrader();
         sp_ctrl ctrl = sp_ctrl.CTRL;
         ctrl.PlayerCash = 1000;
-        Host.Do("ui Control ComputerInterface.ShowTraderKiosk");
+        // The kiosk used from its station side, across the counter from the trader.
+        GameObject kiosk = ship.transform.Find("Tradepos").gameObject;
+        Game.Use(kiosk, kiosk.transform.position + new Vector3(0f, 0f, 0.6f));
         Assert.Contains("Canvas/TraderKiosk/list/item1: Detector", Host.Screen());
         Assert.Contains("Canvas/TraderKiosk/list/item1/price: 500 c", Host.Screen());
         Assert.Contains("Canvas/TraderKiosk/list/item3: EnergyPod", Host.Screen());
