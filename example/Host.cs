@@ -19,7 +19,7 @@ public static class Host
         "Maindock", "entrypoint", "devspawn_1", "station_temp1", "AudioTest_dingdong", "AudioTest_announ",
         "AudioTest_announ2", "AudioTest_Music" };
     // The trader kiosk's goods (the computer's KioskTradeList), each a Resources prefab.
-    static readonly string[] Goods = { "MaterialCrate", "Detector", "Torchlight", "EnergyPod", "AirCanister" };
+    static readonly string[] Goods = { "MaterialCrate", "Detector", "Torchlight", "EnergyPod", "AirCanister", "Tablet" };
     // Panels that the scene keeps hidden until the game shows them.
     static readonly string[] Hidden = {
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
@@ -233,7 +233,7 @@ public static class Host
             it.HealthBar = Child(it.gameObject, "canv/health/bar").GetComponent<UnityEngine.UI.Image>();
         }
         // The items that the kiosk sells and the console's additem spawns: carried in hand.
-        foreach (string item in new[] { "EnergyPod", "MaterialCrate", "Torchlight", "Detector", "Renovator" }) Carried(item);
+        foreach (string item in new[] { "EnergyPod", "MaterialCrate", "Torchlight", "Detector", "Renovator", "Tablet" }) Carried(item);
         Carried("MaterialCrate").Properties = new ItemProperties { Materials = 20, MaxMaterials = 20 };
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         GameObject stone = EngineHost.Prefab("Microstone");
@@ -298,8 +298,10 @@ public static class Host
         foreach (string m in new[] { "PowerSwitch", "Computer" }) Usable(Item(m, m));
         EngineHost.Prefab("Airvent").GetComponent<Buildable>().Properties.EnergyUsage = 40;
         EngineHost.Prefab("Computer").GetComponent<Buildable>().Properties.EnergyUsage = 30;
-        // The switch turns the station's power back on, so it works without it.
+        // The switch turns the station's power back on, so it works without it; the player uses it
+        // standing in front of it.
         EngineHost.Prefab("PowerSwitch").GetComponent<Buildable>().UseWithoutPower = true;
+        Child(EngineHost.Prefab("PowerSwitch"), "interact").transform.localPosition = new Vector3(0f, 0f, -0.6f);
         // A canister's air, a pod's energy (kW); each docks into a port ("connect") of its dock.
         Carried("AirCanister").Properties = new ItemProperties { AirPressure = 100, MaxAirPressure = 100 };
         Carried("EnergyPod").Properties.Energy = 100;
@@ -379,6 +381,8 @@ public static class Host
         Child(box, "Object/panel/led_1");
         Child(box, "Object/panel/leds_1");
         // A drill to carry, a crystal rock to drill and the crystal it yields.
+        // The drill and the bottle have a body, which the player puts down by.
+        foreach (string gear in new[] { "New/Drill", "New/Oxygen" }) EngineHost.Prefab(gear).AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
         var drill = EngineHost.Prefab("New/Drill").AddComponent<ItemType>();
         drill.Item = "Drill";
         drill.Properties = new ItemProperties();

@@ -688,6 +688,7 @@ public partial class sp_ctrl : MonoBehaviour
 			}
 			
 			this.UseTorch();
+			this.UseTablet();
 		}
 		
 		if(this.InteractBlock && Input.GetMouseButtonUp(0)){

@@ -199,8 +199,8 @@ public class AirTests
         Assert.False(machines[0].GetComponent<Buildable>().PowerOn);
 
         // The switch off and on: the station has power again.
-        Game.Use(power);
-        Game.Use(power);
+        Game.UseSwitch(power);
+        Game.UseSwitch(power);
         Host.Do("wait 0.1");
         Assert.True(ctrl.PowerGrid);
         Assert.True(machines[0].GetComponent<Buildable>().PowerOn);

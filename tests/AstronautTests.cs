@@ -191,6 +191,13 @@ public class AstronautTests
         Click(0.45f, -4f);
         Assert.Contains("Nincs szabad hely!", Host.Do("screen"));
         Assert.Equal(20f, Object.FindObjectsOfType<ItemType>().First(i => i.name == "Rock").ResourceData.hp);
+
+        // The right button, the cursor off any item, puts the drill down by the player, out of the hand.
+        Host.Do("cursor 0 0");
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        Assert.Null(Object.FindObjectsOfType<ItemType>().First(i => i.name == "Drill").transform.parent);
+        Assert.Null(Player.Equipment);
     }
 
     [Fact]

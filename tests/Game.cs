@@ -69,8 +69,14 @@ static class Game
         Host.Do("mouse 1 down");
         Host.Do("mouse 1 up");
         GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f));
-        Use(power);
+        UseSwitch(power);
         return power;
+    }
+
+    // The switch is used from in front of it.
+    public static void UseSwitch(GameObject power)
+    {
+        Use(power, power.transform.position - new Vector3(0f, 0f, 0.6f));
     }
 
     // A line typed on the console, opened from the Escape menu.

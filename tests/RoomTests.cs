@@ -122,6 +122,17 @@ public class RoomTests
         Assert.Equal(picked, floor.transform.Find("room").GetComponent<SpriteRenderer>().color);
         Assert.Contains("Canvas/Tablet/Bar/room_dropdown/room_type: Vendégszoba", Host.Screen());
 
+        // A tablet carried in the room opens the room's page with a click.
+        Host.Do("key Escape");
+        var pad = (GameObject)Object.Instantiate(Resources.Load("Tablet"));
+        pad.name = "Tablet";
+        pad.transform.position = new Vector3(0f, 1.1f, 0f);
+        Game.Use(pad);
+        Assert.False(GameObject.Find("Canvas").transform.Find("Tablet").gameObject.activeSelf);
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+        Assert.Contains("Canvas/Tablet/Bar/room_dropdown/room_type: Vendégszoba", Host.Screen());
+
         Tablet("Bar/tablet_clear_room");
         Assert.Empty(sp_ctrl.Global_Rooms);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
