@@ -286,6 +286,7 @@ public static class Host
             var area = Child(prefab, "DetectArea").AddComponent<BoxCollider>(); // the doorway and a step either side
             area.center = new Vector3(0f, 1f, 0f);
             area.size = new Vector3(1f, 2f, 3f);
+            area.gameObject.layer = 2; // a trigger: no cast stops at it
             if (b[0] == "Blastdoor") door.Tunnel = Child(prefab, "Tunnel");
         }
         // The loader puts each saved piece down again from New/NAME.
@@ -380,9 +381,9 @@ public static class Host
         }
         Child(box, "Object/panel/led_1");
         Child(box, "Object/panel/leds_1");
-        // A drill to carry, a crystal rock to drill and the crystal it yields.
         // The drill and the bottle have a body, which the player puts down by.
         foreach (string gear in new[] { "New/Drill", "New/Oxygen" }) EngineHost.Prefab(gear).AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
+        // A drill to carry, a crystal rock to drill and the crystal it yields.
         var drill = EngineHost.Prefab("New/Drill").AddComponent<ItemType>();
         drill.Item = "Drill";
         drill.Properties = new ItemProperties();
