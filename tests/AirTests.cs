@@ -36,10 +36,6 @@ public class AirTests
         Host.Do("wait 0.02");
     }
 
-    static ItemType Docked(string name, string dock, Vector3 pos) { return Game.Docked(name, dock, pos); }
-    static void Use(GameObject go) { Game.Use(go); }
-    static GameObject Powered() { return Game.Powered(); }
-
     static object Call(string method, params object[] args) { return Game.Call(method, args); }
 
     // Steps into a cell; the next breath (one unit of a part-filled cell) is ten calls away and
@@ -84,7 +80,7 @@ public class AirTests
         GameObject door = Room();
         Piece("Airvent", new Vector3(0f, 1f, 0f), 0);
         // The player waits outside at the canister's dock, in vacuum, then steps in.
-        ItemType canister = Docked("AirCanister", "AirDock", new Vector3(-1f, 1f, 0f));
+        ItemType canister = Game.Docked("AirCanister", "AirDock", new Vector3(-1f, 1f, 0f));
         ctrl.PlayerObj.transform.position = new Vector3(-1f, 1f, 0f);
         Host.Do("wait 5");
         Assert.True(Get<bool>("helmetOn"));
