@@ -140,27 +140,36 @@ namespace UnityEngine
         }
         internal Vector3[] Corners()
         {
+            Bounds box = Box;
+            Transform frame = Frame;
             var pts = new Vector3[8];
             for (int i = 0; i < 8; i++)
             {
-                pts[i] = Box.center + Vector3.Scale(Box.size, Corner(i));
-                if (Frame != null) pts[i] = Frame.TransformPoint(pts[i]);
+                pts[i] = box.center + Vector3.Scale(box.size, Corner(i));
+                if (frame != null) pts[i] = frame.TransformPoint(pts[i]);
             }
             return pts;
         }
-        // The radius in the box's space, axis by axis.
-        Vector3 Grown(float radius)
+        // The box grown by the radius, in the box's space (the radius taken axis by axis there).
+        void Grown(Transform frame, float radius, out Vector3 lo, out Vector3 hi)
         {
-            if (Frame == null) return new Vector3(radius, radius, radius);
-            Vector3 s = Frame.lossyScale;
-            return new Vector3(Over(radius, s.x), Over(radius, s.y), Over(radius, s.z));
+            Vector3 r = new Vector3(radius, radius, radius);
+            if (frame != null)
+            {
+                Vector3 s = frame.lossyScale;
+                r = new Vector3(Over(radius, s.x), Over(radius, s.y), Over(radius, s.z));
+            }
+            Bounds box = Box;
+            lo = box.min - r;
+            hi = box.max + r;
         }
         static float Over(float r, float s) { return s == 0f ? 0f : r / Math.Abs(s); }
 
         internal virtual bool Overlaps(Vector3 p, float radius)
         {
-            if (Frame != null) p = Frame.InverseTransformPoint(p);
-            Vector3 lo = Box.min - Grown(radius), hi = Box.max + Grown(radius);
+            Transform frame = Frame;
+            if (frame != null) p = frame.InverseTransformPoint(p);
+            Grown(frame, radius, out Vector3 lo, out Vector3 hi);
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
 
@@ -168,9 +177,10 @@ namespace UnityEngine
         internal virtual bool Cast(Ray ray, float radius, float maxDistance, out RaycastHit hit)
         {
             hit = default(RaycastHit);
+            Transform frame = Frame;
             Vector3 o = ray.origin, d = ray.direction;
-            if (Frame != null) { o = Frame.InverseTransformPoint(ray.origin); d = Frame.InverseTransformPoint(ray.origin + ray.direction) - o; }
-            Vector3 lo = Box.min - Grown(radius), hi = Box.max + Grown(radius);
+            if (frame != null) { o = frame.InverseTransformPoint(ray.origin); d = frame.InverseTransformPoint(ray.origin + ray.direction) - o; }
+            Grown(frame, radius, out Vector3 lo, out Vector3 hi);
             float tin = float.NegativeInfinity, tout = float.PositiveInfinity;
             int axis = -1;
             for (int i = 0; i < 3; i++)
@@ -188,7 +198,7 @@ namespace UnityEngine
             if (axis < 0 || tin < 0f || tin > tout || tin > maxDistance) return false;
             var n = new Vector3();
             n[axis] = d[axis] > 0f ? -1f : 1f;
-            if (Frame != null) n = (Frame.TransformPoint(n) - Frame.TransformPoint(Vector3.zero)).normalized;
+            if (frame != null) n = (frame.TransformPoint(n) - frame.TransformPoint(Vector3.zero)).normalized;
             hit = new RaycastHit { point = ray.origin + ray.direction * tin, normal = n, distance = tin, collider = this };
             return true;
         }
