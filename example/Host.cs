@@ -295,8 +295,11 @@ public static class Host
         // The floor's pressure column, shown by the pressure map (P).
         Child(EngineHost.Prefab("Floor"), "pressure").SetActive(false);
         // The station's machines are items too (the door's switch as well); kW drawn while on.
-        foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" }) Item(m, m == "Door_slim" ? "Door" : m);
-        foreach (string m in new[] { "PowerSwitch", "Computer" }) Usable(Item(m, m));
+        foreach (string m in new[] { "Door_slim", "Airvent", "PowerSwitch", "Computer" })
+        {
+            ItemType it = Item(m, m == "Door_slim" ? "Door" : m);
+            if (m == "PowerSwitch" || m == "Computer") Usable(it);
+        }
         EngineHost.Prefab("Airvent").GetComponent<Buildable>().Properties.EnergyUsage = 40;
         EngineHost.Prefab("Computer").GetComponent<Buildable>().Properties.EnergyUsage = 30;
         // The switch turns the station's power back on, so it works without it; the player uses it
