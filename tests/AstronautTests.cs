@@ -26,23 +26,9 @@ public class AstronautTests
         Host.Do("key Escape");
     }
 
-    // Puts the cursor over a point of the floor (y 1), as the player aims with the mouse.
-    static void Aim(float x, float z)
-    {
-        Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(x, 1f, z));
-        Host.Do(string.Format(CultureInfo.InvariantCulture, "cursor {0} {1}", p.x, p.y));
-    }
-
-    static void Click(float x, float z)
-    {
-        Aim(x, z);
-        Host.Do("mouse 0 down");
-        Host.Do("mouse 0 up");
-    }
-
     static void Hold(float x, float z, float seconds)
     {
-        Aim(x, z);
+        Game.Aim(new Vector3(x, 1f, z));
         Host.Do("mouse 0 down");
         Host.Do("wait " + seconds.ToString(CultureInfo.InvariantCulture));
         Host.Do("mouse 0 up");
@@ -51,7 +37,7 @@ public class AstronautTests
     static void Place(string name, float x, float z)
     {
         Host.Do("ui PlacementTest Placement.SelectBuild New/" + name);
-        Click(x, z);
+        Game.Click(x, z);
         Host.Do("mouse 1 down");
         Host.Do("mouse 1 up");
     }
@@ -71,7 +57,7 @@ public class AstronautTests
     {
         Play();
         Host.Do("ui PlacementTest Placement.ChangePlacement 1");
-        foreach (var c in new[] { (1f, -5f), (1f, -2f), (4f, -2f), (4f, -5f), (1f, -5f) }) Click(c.Item1, c.Item2);
+        foreach (var c in new[] { (1f, -5f), (1f, -2f), (4f, -2f), (4f, -5f), (1f, -5f) }) Game.Click(c.Item1, c.Item2);
         Assert.Equal(2, Placement.Rooms.Count);
         Assert.Equal(0, Globals.placementMode);
         GameObject room = GameObject.Find("Room_" + Placement.Rooms[1].id);
@@ -112,7 +98,7 @@ public class AstronautTests
         Play(string.Format(PlayerRoom, 0));
         Assert.Single(Placement.Doors);
         Host.Do("ui PlacementTest Placement.SelectBuild New/Door");
-        Click(1f, -3f);
+        Game.Click(1f, -3f);
         Assert.Single(Placement.Doors);
         Host.Do("mouse 1 down");
         Host.Do("mouse 1 up");
@@ -188,7 +174,7 @@ public class AstronautTests
         Assert.True(slots.Find("Slot1/battery").gameObject.activeSelf);
         Assert.Equal(0.5f, slots.Find("Slot1/battery").GetComponent<UnityEngine.UI.Image>().fillAmount);
 
-        Click(0.45f, -4f);
+        Game.Click(0.45f, -4f);
         Assert.Contains("Nincs szabad hely!", Host.Do("screen"));
         Assert.Equal(20f, Object.FindObjectsOfType<ItemType>().First(i => i.name == "Rock").ResourceData.hp);
 

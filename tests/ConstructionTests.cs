@@ -7,14 +7,7 @@ public class ConstructionTests
 {
     sp_ctrl ctrl;
 
-    // The game in play, over a floor at the origin that the load puts into the grid.
-    void Play()
-    {
-        ctrl = Game.Play();
-        Piece("Floor", Vector3.zero, 0);
-        Call("UpdateStructureAll");
-        Host.Do("wait 0.1");
-    }
+    void Play() { ctrl = Game.PlayOnFloor(); }
 
     static GameObject Piece(string name, Vector3 pos, float angle) { return Game.Piece(name, pos, angle); }
 
@@ -33,8 +26,7 @@ public class ConstructionTests
     // The cursor on the piece's box, and a click.
     static void Click(GameObject piece)
     {
-        Vector3 p = Camera.main.WorldToScreenPoint(piece.transform.Find("collider").position);
-        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", p.x, p.y));
+        Game.Aim(piece.transform.Find("collider").position);
         Host.Do("mouse 0 down");
         Host.Do("wait 0.1");
         Host.Do("mouse 0 up");
@@ -71,10 +63,7 @@ public class ConstructionTests
         Host.Do("type 0"); // its Floor
         Assert.Contains("Canvas/Buildmenu/Mats/Amount: 20", Host.Screen());
         Assert.Contains("Canvas/Buildmenu/List/row/Content/Text: Window", Host.Screen());
-        Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(1f, 1f, 0f));
-        Host.Do("cursor " + cell.x + " " + cell.y);
-        Host.Do("mouse 0 down");
-        Host.Do("mouse 0 up");
+        Game.Click(1f, 0f);
 
         GameObject built = sp_ctrl.Global_Objects.Find(g => g.name == "Floor" && g.transform.position == new Vector3(1f, 0f, 0f));
         Assert.NotNull(built);
@@ -179,10 +168,7 @@ public class ConstructionTests
         Host.Do("key C");
         Host.Do("type " + group);
         Host.Do("type 0");
-        Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(x, 1f, z));
-        Host.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "cursor {0} {1}", cell.x, cell.y));
-        Host.Do("mouse 0 down");
-        Host.Do("mouse 0 up");
+        Game.Click(x, z);
         Host.Do("key C");
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
@@ -16,6 +17,31 @@ static class Game
         sp_ctrl.CTRL.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
         sp_ctrl.onLevel = 1f;
         return sp_ctrl.CTRL;
+    }
+
+    // The game in play over a floor at the origin that the load puts into the grid.
+    public static sp_ctrl PlayOnFloor()
+    {
+        sp_ctrl ctrl = Play();
+        Piece("Floor", Vector3.zero);
+        Call("UpdateStructureAll");
+        Host.Do("wait 0.1");
+        return ctrl;
+    }
+
+    // Puts the cursor over a point, as the player aims with the mouse.
+    public static void Aim(Vector3 at)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(at);
+        Host.Do(string.Format(CultureInfo.InvariantCulture, "cursor {0} {1}", p.x, p.y));
+    }
+
+    // A click on a point of the floor (y 1).
+    public static void Click(float x, float z)
+    {
+        Aim(new Vector3(x, 1f, z));
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
     }
 
     public static GameObject Piece(string name, Vector3 pos, float angle = 0f)

@@ -7,36 +7,24 @@ public class RoomTests
 {
     sp_ctrl ctrl;
 
-    // As ConstructionTests: the game in play over a floor at the origin, a full crate beside it.
+    // The game in play over a floor at the origin, a full crate beside it.
     void Play()
     {
-        ctrl = Game.Play();
-        Piece("Floor", Vector3.zero, 0);
-        Call("UpdateStructureAll");
+        ctrl = Game.PlayOnFloor();
         var crate = (GameObject)Object.Instantiate(Resources.Load("MaterialCrate"));
         crate.name = "MaterialCrate";
         crate.transform.position = new Vector3(0f, 1f, -3f);
         Host.Do("wait 0.1");
     }
 
-    static GameObject Piece(string name, Vector3 pos, float angle) { return Game.Piece(name, pos, angle); }
-
     static object Call(string method, params object[] args) { return Game.Call(method, args); }
-
-    void Click(float x, float z)
-    {
-        Vector3 cell = Camera.main.WorldToScreenPoint(new Vector3(x, 1f, z));
-        Host.Do("cursor " + cell.x + " " + cell.y);
-        Host.Do("mouse 0 down");
-        Host.Do("mouse 0 up");
-    }
 
     // A slim wall on the cell's side the angle faces: 0 S, 1 W, 2 N, 3 E (R turns it on).
     void Wall(float x, float z, int angle)
     {
         int turn = (int)typeof(sp_ctrl).GetField("ConstructionAngle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl);
         for (; turn != angle; turn = (turn + 1) % 4) Host.Do("key R");
-        Click(x, z);
+        Game.Click(x, z);
     }
 
     // Floors at (0,0) and (1,0) walled round on level 1, built as a player builds them.
@@ -45,7 +33,7 @@ public class RoomTests
         Host.Do("key C");
         Host.Do("type 0"); // Structure
         Host.Do("type 0"); // Floor
-        Click(1f, 0f);
+        Game.Click(1f, 0f);
         Host.Do("type /");
         Host.Do("type 1"); // Slim
         Host.Do("type 0"); // Wall_slim
@@ -65,7 +53,7 @@ public class RoomTests
         Host.Do("key C");
         Host.Do("type 2");
         Host.Do("type 3");
-        Click(x, z);
+        Game.Click(x, z);
         Host.Do("key C");
         Host.Do("wait 1");
         return GameObject.Find("Station/Intercom");
