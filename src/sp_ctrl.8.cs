@@ -911,10 +911,11 @@ public partial class sp_ctrl : MonoBehaviour
 
     }
 
-    // Labels what is under the cursor at its place on screen; an empty text hides the label.
+    // Labels what is under the cursor at its place on screen; an empty text hides the label, but
+    // not a prompt of Globals.InteractText, which hides itself 0.1 s after its last call.
     public void SetCursorInfo(Vector3 pos, string text, int icon=0)
     {
-        InteractDot.SetActive(text != "");
+        InteractDot.SetActive(text != "" || Globals.InteractOn == 1);
         if (text == "")
         {
             return;

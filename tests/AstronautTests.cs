@@ -211,6 +211,16 @@ public class AstronautTests
         Assert.Equal(0, rock.Stack);
     }
 
+    // The pick-up prompt stays up while the cursor stays on the item.
+    [Fact]
+    public void The_pick_up_prompt_stays_shown_on_the_drill()
+    {
+        Play("<OBJ name=\"Drill\" pos=0,100,-350 ang=0 battery=500 active=1 />\n");
+        Host.Do("point Drill");
+        Host.Do("wait 0.5");
+        Assert.Contains("Canvas/InteractDot/bg/info: Drill [50%]", Host.Do("screen"));
+    }
+
     // The player's use of what is in reach: the cursor on it and a click.
     static void Use(string name)
     {
