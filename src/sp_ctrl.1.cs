@@ -106,11 +106,10 @@ public partial class sp_ctrl : MonoBehaviour
 	//****************************//
 	//        Each frame          //
 	//****************************//
-	// Each physics step of play, while control is on, the player is steered, the air flows and
-	// the player breathes.
+	// Each physics step of play, while control is on, the air flows and the player breathes (the
+	// player is steered once a frame, in Update, where its keys are read).
 	void FixedUpdate() {
 		if (ControlEnabled && !LevelLoading) {
-			ControlPlayer();
 			CalcAirPressure();
 			CalcPlayerAirPressure();
 		}

@@ -16,6 +16,9 @@ using Random = UnityEngine.Random;
 public partial class sp_ctrl : MonoBehaviour {
 
 	void Update () {
+		if (ControlEnabled && !LevelLoading) {
+			ControlPlayer ();
+		}
 		if (Com_Delay > 0 && !LevelLoading && LockCamera) {
 			Com_Delay -= Time.deltaTime;
 			if (Com_Delay <= 0) {

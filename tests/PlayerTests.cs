@@ -100,6 +100,48 @@ public class PlayerTests
         Assert.Equal(3f, Get<float>("CamY"));
     }
 
+    // Keys are read once a frame: at gamespeed 2 one PageUp lifts the jetpack one level, one L
+    // switches the light on.
+    [Fact]
+    public void At_gamespeed_2_one_PageUp_lifts_the_jetpack_one_level_and_one_L_switches_the_light()
+    {
+        Play();
+        Host.Do("hold LeftControl");
+        Host.Do("key PageUp");
+        Host.Do("key PageUp");
+        Host.Do("release LeftControl");
+        Assert.Equal(2f, Time.timeScale);
+        float level = sp_ctrl.onLevel;
+        Host.Do("key PageUp");
+        Host.Do("key L");
+        Assert.Equal(level + 1f, sp_ctrl.onLevel);
+        Assert.True(Ctrl.Flashlight);
+    }
+
+    [Fact]
+    public void In_a_new_game_W_walks_along_plus_z()
+    {
+        SaveLoadTests.NewGame();
+        Vector3 start = Ctrl.PlayerObj.transform.position;
+        Host.Do("hold W");
+        Host.Do("wait 0.5");
+        Host.Do("release W");
+        Vector3 moved = Ctrl.PlayerObj.transform.position - start;
+        Assert.True(moved.z > 0.5f && Mathf.Abs(moved.x) < 0.01f, "moved " + moved);
+    }
+
+    // The room's Bed stands on the player's level, so a level change (freecam and back) leaves it
+    // shown.
+    [Fact]
+    public void The_new_games_Bed_stays_shown_after_freecam()
+    {
+        SaveLoadTests.NewGame();
+        Game.Console("freecam");
+        Game.Console("freecam");
+        // A hidden piece is drawn on layer 10.
+        Assert.Equal(0, GameObject.Find("Bed").layer);
+    }
+
     [Fact]
     public void A_carried_item_is_dropped_with_the_right_button_and_sold()
     {
