@@ -45,7 +45,7 @@ namespace UnityEngine
         { return SphereCast(ray, 0f, out hitInfo, maxDistance, layerMask); }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
-        { return SphereCastAll(ray, 0f, maxDistance, layerMask); }
+        { return Cast(ray, 0f, maxDistance, layerMask, false); }
 
         public static bool SphereCast(Ray ray, float radius, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         { return SphereCast(ray, radius, out RaycastHit hit, maxDistance, layerMask); }
@@ -53,16 +53,21 @@ namespace UnityEngine
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
         {
             hitInfo = default(RaycastHit);
-            foreach (RaycastHit hit in SphereCastAll(ray, radius, maxDistance, layerMask))
+            foreach (RaycastHit hit in Cast(ray, radius, maxDistance, layerMask, false))
                 if (hitInfo.collider == null || hit.distance < hitInfo.distance) hitInfo = hit;
             return hitInfo.collider != null;
         }
 
+        // Every hit, and the colliders that the sphere overlaps at its start: at distance 0, at the
+        // point zero, the normal against the sweep.
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Inf, int layerMask = Def, QueryTriggerInteraction queryTriggerInteraction = Q)
+        { return Cast(ray, radius, maxDistance, layerMask, true); }
+        static RaycastHit[] Cast(Ray ray, float radius, float maxDistance, int layerMask, bool atStart)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in Colliders(layerMask))
                 if (c.Cast(ray, radius, maxDistance, out RaycastHit hit)) hits.Add(hit);
+                else if (atStart && c.Overlaps(ray.origin, radius)) hits.Add(new RaycastHit { normal = -ray.direction, collider = c });
             return hits.ToArray();
         }
 

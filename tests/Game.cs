@@ -81,14 +81,14 @@ static class Game
         Host.Do("mouse 0 up");
     }
 
-    // The station's power on, as the player turns it on: an energy pod picked up, put with the right
-    // button into the PowerDock that the player turns to face, then the switch used.
+    // The station's power on, as the player turns it on: an energy pod picked up right beside the
+    // PowerDock, put with the right button into the dock the player faces, then the switch used.
     public static GameObject Powered()
     {
         Piece("PowerDock", new Vector3(-3f, 1f, 0f));
         var pod = (GameObject)Object.Instantiate(Resources.Load("EnergyPod"));
         pod.name = "EnergyPod";
-        pod.transform.position = new Vector3(-3f, 1f, -1f);
+        pod.transform.position = new Vector3(-3f, 1f, -0.6f);
         Use(pod);
         Host.Do("point PowerDock");
         Host.Do("wait 3");
