@@ -124,6 +124,9 @@ public static class Host
         // The console line submits itself to ConsoleCommand.
         var commandline = Child(canvas, "EscapePrompt/commandline").GetComponent<TMP_InputField>();
         commandline.onSubmit.AddListener(text => ctrl.ConsoleCommand(commandline.gameObject));
+        // The save dialog's name field hands itself to SaveLoadSelected when its text changes.
+        GameObject saveName = Child(canvas, "EscapePrompt/saveload/save_name");
+        saveName.GetComponent<TMP_InputField>().onValueChanged.AddListener(text => ctrl.SaveLoadSelected(saveName));
         // The tablet: its light slider, its room types (room_type_N, listed in type order) and its
         // colour map, a picture of colours to pick from.
         GameObject lightin = Child(canvas, "Tablet/Bar/room_lightin");

@@ -21,7 +21,11 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public string text { get; set; } = "";
+        string current = "";
+        // A new text is reported to onValueChanged.
+        public string text { get { return current; } set { if (current == value) return; current = value; onValueChanged.Invoke(value); } }
+        [System.Serializable] public class OnChangeEvent : UnityEngine.Events.UnityEvent<string> { }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public int selectionStringAnchorPosition;
         public int selectionStringFocusPosition;
         public bool isFocused { get; private set; }

@@ -67,6 +67,7 @@ public class SaveLoadTests
         Host.Do("key Escape");
         Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/savegame");
         Assert.Equal("scene_01", GameObject.Find("Canvas/EscapePrompt/saveload/save_name").GetComponent<TMPro.TMP_InputField>().text);
+        Assert.True(GameObject.Find("Canvas/EscapePrompt/saveload/saveload_do").GetComponent<UnityEngine.UI.Button>().interactable);
         Host.Do("key Escape");
         SaveAs("mygame");
         string file = Path.Combine(dir, "mygame.txt");
