@@ -1,9 +1,10 @@
 // Stand-in for the Unity engine, written for this project: Debug, Application, Screen, Cursor,
-// PlayerPrefs (kept in memory), Resources (text files shipped under src/Resources, prefabs the host
+// PlayerPrefs (in the data folder), Resources (text files shipped under src/Resources, prefabs the host
 // registered, blank placeholders for missing art), SceneManager and the attributes. Not Unity's code.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -44,12 +45,25 @@ namespace UnityEngine
         public static CursorLockMode lockState;
     }
 
+    // A key and its value a line, in a file in the data folder (not a .txt, which the save list would
+    // show), so they outlast the run.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "playerprefs"); } }
+        static Dictionary<string, string> Values()
+        {
+            var values = new Dictionary<string, string>();
+            if (File.Exists(FilePath)) foreach (string line in File.ReadAllLines(FilePath)) values[line.Split('\t')[0]] = line.Split('\t')[1];
+            return values;
+        }
         public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue) { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static void SetString(string key, string value) { values[key] = value; }
+        public static string GetString(string key, string defaultValue) { return Values().TryGetValue(key, out string s) ? s : defaultValue; }
+        public static void SetString(string key, string value)
+        {
+            Dictionary<string, string> values = Values();
+            values[key] = value;
+            File.WriteAllLines(FilePath, values.Select(pair => pair.Key + "\t" + pair.Value));
+        }
         public static void Save() { }
     }
 

@@ -114,6 +114,23 @@ public class SaveLoadTests
     }
 
     [Fact]
+    public void After_a_restart_the_title_offers_to_continue_the_quicksave()
+    {
+        string dir = NewGame();
+        sp_ctrl.CTRL.PlayerCash = 1234;
+        Host.Do("key F5");
+        // The save belongs to its data folder: a start on another offers none.
+        Host.Start(StartTests.NewDataDir());
+        Assert.False(Shown("EscapePrompt/bg/bg_continue"));
+        Host.Start(dir);
+        Assert.True(Shown("EscapePrompt/bg/bg_continue"));
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/bg_continue/continuegame");
+        Host.Do("wait 3");
+        Assert.True(Globals.playing);
+        Assert.Equal(1234, sp_ctrl.CTRL.PlayerCash);
+    }
+
+    [Fact]
     public void A_saved_room_with_an_object_comes_back_from_the_load_list()
     {
         NewGame();
