@@ -67,6 +67,7 @@ public class SaveLoadTests
         Host.Do("key Escape");
         Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/buttons/savegame");
         Assert.Equal("scene_01", GameObject.Find("Canvas/EscapePrompt/saveload/save_name").GetComponent<TMPro.TMP_InputField>().text);
+        Assert.True(GameObject.Find("Canvas/EscapePrompt/saveload/saveload_do").GetComponent<UnityEngine.UI.Button>().interactable);
         Host.Do("key Escape");
         SaveAs("mygame");
         string file = Path.Combine(dir, "mygame.txt");
@@ -110,6 +111,23 @@ public class SaveLoadTests
         Assert.Equal(3, Inventory.iData[0].amount);
         Assert.Equal(-1f, Inventory.iData[0].battery);
         NoErrors();
+    }
+
+    [Fact]
+    public void After_a_restart_the_title_offers_to_continue_the_quicksave()
+    {
+        string dir = NewGame();
+        sp_ctrl.CTRL.PlayerCash = 1234;
+        Host.Do("key F5");
+        // The save belongs to its data folder: a start on another offers none.
+        Host.Start(StartTests.NewDataDir());
+        Assert.False(Shown("EscapePrompt/bg/bg_continue"));
+        Host.Start(dir);
+        Assert.True(Shown("EscapePrompt/bg/bg_continue"));
+        Host.Do("ui Control sp_ctrl.ChangeOnGUI EscapePrompt/bg/bg_continue/continuegame");
+        Host.Do("wait 3");
+        Assert.True(Globals.playing);
+        Assert.Equal(1234, sp_ctrl.CTRL.PlayerCash);
     }
 
     [Fact]
