@@ -184,11 +184,14 @@ public static class Host
         // The dock's way in and out, at the south edge of the station.
         Child(roots["Maindock"], "portal_in").transform.position = new Vector3(0f, 1f, -6.5f);
         Child(roots["Maindock"], "portal_out").transform.position = new Vector3(0f, 1f, -9f);
-        // The dock's gate swings open for the player, its sign cycles colour; the station's floor tiles light up under them.
+        // The dock's gate at its way in swings open for the player, its sign cycles colour; the station's floor tile
+        // a step past the way out lights up under them.
         var gate = Child(roots["Maindock"], "gate").AddComponent<ProximityEvent>();
+        gate.transform.position = Child(roots["Maindock"], "portal_in").transform.position;
         gate.door_l = Child(gate.gameObject, "door_l").transform;
         gate.door_r = Child(gate.gameObject, "door_r").transform;
         var tile = Child(roots["Station"], "Body/floorgrid").AddComponent<FloorGrid>();
+        tile.transform.position = new Vector3(0f, 1f, -10f);
         tile.curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
         Child(tile.gameObject, "light");
         Child(roots["Maindock"], "sign").AddComponent<ColorChanger>();

@@ -148,6 +148,23 @@ public class AstronautTests
     }
 
     [Fact]
+    public void The_docks_gate_swings_open_at_its_way_in_and_the_floor_tile_a_step_outside_lights_underfoot()
+    {
+        Play();
+        Transform door = GameObject.Find("Maindock/gate/door_l").transform;
+        float Swung() => Vector3.Angle(Vector3.right, door.localRotation * Vector3.right);
+        Walk("S", 0.8f);
+        Host.Do("wait 0.5");
+        Assert.Equal(140f, Swung(), 1);
+        Host.Do("key F");
+        Host.Do("wait 2.5");
+        Assert.Equal(0f, Swung(), 1);
+        Assert.Null(GameObject.Find("Station/Body/floorgrid/light"));
+        Walk("S", 0.3f);
+        Assert.NotNull(GameObject.Find("Station/Body/floorgrid/light"));
+    }
+
+    [Fact]
     public void A_held_oxygen_bottle_refills_the_gauge_from_the_slot_in_hand()
     {
         Play("<OBJ name=\"Oxygen\" pos=0,100,-440 ang=0 />\n", 50, 1);
