@@ -25,6 +25,7 @@ public static class Host
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
         "EscapePrompt/saveload/files/file_def",
         "EscapePrompt/background", "Config", "Computer", "Tablet", "Com/dialogue", "Com/fadebg", "CommandCircle", "DevInfo",
+        "Computer/Bar_1", "Computer/Bar_2", "Computer/Bar_3", "Computer/Bar_4",
         "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "Zonemenu", "GUI/AirGauge/ShowGauge", "TraderKiosk", "Helps",
         "UpdateProcess", "VersionPanel", "Tablet/Bar/room_dropdown/List" };
 
@@ -140,6 +141,8 @@ public static class Host
         colormap.GetComponent<RectTransform>().sizeDelta = new Vector2(16f, 16f);
         Child(canvas, "Tablet/cmap_bg").SetActive(false);
         var computer = control.AddComponent<ComputerInterface>();
+        // The computer opens on its main page, as its BackToMain leaves it.
+        Child(canvas, "Computer/screen/Title").GetComponent<TextMeshProUGUI>().text = "Állomás vezérlő";
         computer.KioskList = Child(canvas, "TraderKiosk/list");
         Child(computer.KioskList, "item_def").SetActive(false);
         foreach (string item in Goods) computer.KioskTradeList.Add((GameObject)Resources.Load(item));

@@ -212,6 +212,10 @@ public class AirTests
         Game.Use(computer);
         Assert.True(ctrl.ComputerShow);
         Assert.False(ctrl.ControlEnabled);
+        // It opens on its main page alone.
+        Assert.Contains("Canvas/Computer/screen/Title: Állomás vezérlő", Host.Screen());
+        Assert.NotNull(GameObject.Find("Canvas/Computer/Bar_0"));
+        for (int i = 1; i <= 4; i++) Assert.Null(GameObject.Find("Canvas/Computer/Bar_" + i));
 
         Host.Do("ui Control ComputerInterface.Clicked Computer/screen/com_menu1");
         Assert.Contains("Canvas/Computer/screen/Title: Állomás konfig", Host.Screen());
