@@ -175,6 +175,14 @@ public class Inventory : MonoBehaviour
         if (d.battery >= 0) battery.fillAmount = d.battery / it.BatteryData.maxenergy;
     }
 
+    /// <summary>
+    /// A click on a slot's button (Slot1..Slot4) hands its number here: that slot goes into the hand.
+    /// </summary>
+    public void SelectSlot(int slot)
+    {
+        UpdateSlot(slot, true);
+    }
+
     public void UpdateSlotBattery(ItemType item)
     {
         iData[inUse - 1].battery = item.BatteryData.energy;

@@ -42,6 +42,9 @@ public class AstronautTests
         Host.Do("mouse 1 up");
     }
 
+    // A click on a slot of the GUI's inventory.
+    static void Slot(int n) { Host.Do("ui Canvas/GUI/Inventory Inventory.SelectSlot " + n); }
+
     // The astronaut's Player and sp_ctrl's ControlPlayer both steer the player, so their speeds
     // add.
     static void Walk(string key, float seconds)
@@ -168,7 +171,7 @@ public class AstronautTests
     public void A_held_oxygen_bottle_refills_the_gauge_from_the_slot_in_hand()
     {
         Play("<OBJ name=\"Oxygen\" pos=0,100,-440 ang=0 />\n", 50, 1);
-        Inventory.InventoryPref.UpdateSlot(2, true);
+        Slot(2);
         Hold(0f, -4.4f, 0.6f);
         Assert.Equal("Oxygen", Inventory.iData[1].name);
         Hold(-1.5f, -4f, 1f);
@@ -211,7 +214,7 @@ public class AstronautTests
         Assert.Contains(sp_ctrl.Global_Objects, g => g && g.name == "Oxygen");
         Player.pref.transform.position = new Vector3(-1f, 1f, -0.5f);
         Host.Do("wait 1"); // the camera comes over the player
-        Inventory.InventoryPref.UpdateSlot(2, true);
+        Slot(2);
         Hold(-1f, 0f, 0.6f);
         Hold(-1f, -1f, 2.5f);
         ItemType rock = Object.FindObjectsOfType<ItemType>().First(i => i.name == "Rock");
@@ -219,13 +222,16 @@ public class AstronautTests
         Assert.True(rock.Stack > 0);
         Assert.True(Inventory.iData[1].battery < 50f);
 
-        Inventory.InventoryPref.UpdateSlot(3, true);
+        Slot(3);
         Assert.Null(Player.Equipment);
         int mined = rock.Stack;
         Hold(-1f, -1f, 0.6f);
         Assert.Equal("Crystal", Inventory.iData[0].name);
         Assert.Equal(mined, Inventory.iData[0].amount);
         Assert.Equal(0, rock.Stack);
+        // The drill's slot clicked: the drill is in hand again.
+        Slot(2);
+        Assert.Equal("Drill", Player.Equipment.Item);
     }
 
     // The player's use of what is in reach: the cursor on it and a click.
