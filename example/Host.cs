@@ -337,7 +337,7 @@ public static class Host
         var pulse = EngineHost.Prefab("Airlock").AddComponent<CurveController>();
         pulse.ControlThis = Child(pulse.gameObject, "Object/lamp");
         pulse.Curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
-        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel", "VendingMachine", "PcDesk" })
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel", "VendingMachine", "PcDesk", "Table" })
         {
             GameObject go = EngineHost.Prefab("New/" + name);
             // The intercom is the build menu's piece as well.
@@ -346,7 +346,7 @@ public static class Host
             b.Properties = b.Properties ?? new BuildingProperties();
             b.Properties.State = 1;
             b.BuildOnlyWall = name == "Door";
-            b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : Buildable.Classes.None;
+            b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : name == "Table" ? Buildable.Classes.Seat : Buildable.Classes.None;
             b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel" || name == "VendingMachine";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
@@ -369,6 +369,14 @@ public static class Host
         Child(desk, "sit1").transform.localPosition = new Vector3(0f, 0f, -0.5f);
         foreach (string seat in new[] { "sit2", "sit3", "sit4" }) Child(desk, seat).SetActive(false);
         foreach (string screen in new[] { "screen_1", "screen_2" }) Child(desk, "Object/on/screens/" + screen);
+        // A canteen table seats four, one at each side, facing it.
+        GameObject table = EngineHost.Prefab("New/Table");
+        for (int i = 0; i < 4; i++)
+        {
+            Transform seat = Child(table, "sit" + (i + 1)).transform;
+            seat.localEulerAngles = new Vector3(0f, 90f * i, 0f);
+            seat.localPosition = seat.localRotation * new Vector3(0f, 0f, -0.5f);
+        }
         // A bed earns, a solar panel folds its chain of panels and turns with the sun.
         EngineHost.Prefab("New/Bed").AddComponent<Bed>();
         GameObject solar = (GameObject)Resources.Load("New/Solarpanel");

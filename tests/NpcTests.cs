@@ -14,9 +14,9 @@ public class NpcTests
         "<ROOM id=1000 ready=100 lights=0 type=2>\n<AREA>\n100,175,-500\n100,175,-200\n400,175,-200\n400,175,-500\n100,175,-500\n</AREA>\n" +
         "<OBJ name=\"Door\" pos=100,175,-350 ang=90 seg=0 />\n<OBJ name=\"Bed\" pos=250,96,-400 ang=0 />\n<OBJ name=\"Intercom\" pos=200,96,-450 ang=0 />\n</ROOM>\n";
 
-    // A canteen west of the player (x -4..-1) with its door and a vending machine that is on.
+    // A canteen west of the player (x -4..-1) with its door, a vending machine that is on and a table.
     const string Canteen = "<ROOM id=1001 ready=100 lights=1 type=3>\n<AREA>\n-100,175,-500\n-100,175,-200\n-400,175,-200\n-400,175,-500\n-100,175,-500\n</AREA>\n" +
-        "<OBJ name=\"Door\" pos=-100,175,-350 ang=90 seg=0 />\n<OBJ name=\"VendingMachine\" pos=-250,96,-450 ang=0 active=1 />\n</ROOM>\n";
+        "<OBJ name=\"Door\" pos=-100,175,-350 ang=90 seg=0 />\n<OBJ name=\"VendingMachine\" pos=-250,96,-450 ang=0 active=1 />\n<OBJ name=\"Table\" pos=-250,96,-300 ang=0 />\n</ROOM>\n";
 
     // Loads the save with the game's own loader; the title stays up (time paused) until Play.
     static void Load(string extra = "")
@@ -176,7 +176,7 @@ public class NpcTests
     }
 
     [Fact]
-    public void A_hungry_guest_walks_to_the_canteen_and_buys_food_at_the_vending_machine()
+    public void A_hungry_guest_walks_to_the_canteen_buys_food_at_the_vending_machine_and_eats_it_at_a_table()
     {
         Load(Canteen);
         NPC guest = Spawn("passenger");
@@ -186,6 +186,13 @@ public class NpcTests
         guest.hunger = 80f;
         for (int f = 0; f < 600 && !guest.transform.Find("Food").gameObject.activeSelf; f++) Host.Do("wait 0.1");
         Assert.True(guest.transform.Find("Food").gameObject.activeSelf);
+        // It sits at the table, eats up and goes on.
+        for (int f = 0; f < 100 && !Field<bool>(guest, "sitting"); f++) Host.Do("wait 0.1");
+        Assert.Equal("Table", Field<Transform>(guest, "sitOn")?.parent.name);
+        for (int f = 0; f < 300 && guest.transform.Find("Food").gameObject.activeSelf; f++) Host.Do("wait 0.1");
+        Assert.Equal("It was delicious!#mood_good", Field<string>(guest, "lastThought"));
+        Host.Do("wait 2");
+        Assert.False(Field<bool>(guest, "sitting"));
         Assert.Empty(Errors);
     }
 
