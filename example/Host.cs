@@ -25,6 +25,7 @@ public static class Host
         "EscapePrompt", "EscapePrompt/bg/bg_continue", "EscapePrompt/saveload", "EscapePrompt/saveload/overwrite",
         "EscapePrompt/saveload/files/file_def",
         "EscapePrompt/background", "Config", "Computer", "Tablet", "Com/dialogue", "Com/fadebg", "CommandCircle", "DevInfo",
+        "Computer/Bar_1", "Computer/Bar_2", "Computer/Bar_3", "Computer/Bar_4",
         "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "Zonemenu", "GUI/AirGauge/ShowGauge", "TraderKiosk", "Helps",
         "UpdateProcess", "VersionPanel", "Tablet/Bar/room_dropdown/List" };
 
@@ -143,6 +144,8 @@ public static class Host
         colormap.GetComponent<RectTransform>().sizeDelta = new Vector2(16f, 16f);
         Child(canvas, "Tablet/cmap_bg").SetActive(false);
         var computer = control.AddComponent<ComputerInterface>();
+        // The computer opens on its main page, as its BackToMain leaves it.
+        Child(canvas, "Computer/screen/Title").GetComponent<TextMeshProUGUI>().text = "Állomás vezérlő";
         computer.KioskList = Child(canvas, "TraderKiosk/list");
         Child(computer.KioskList, "item_def").SetActive(false);
         foreach (string item in Goods) computer.KioskTradeList.Add((GameObject)Resources.Load(item));
@@ -187,11 +190,14 @@ public static class Host
         // The dock's way in and out, at the south edge of the station.
         Child(roots["Maindock"], "portal_in").transform.position = new Vector3(0f, 1f, -6.5f);
         Child(roots["Maindock"], "portal_out").transform.position = new Vector3(0f, 1f, -9f);
-        // The dock's gate swings open for the player, its sign cycles colour; the station's floor tiles light up under them.
+        // The dock's gate at its way in swings open for the player, its sign cycles colour; the station's floor tile
+        // a step past the way out lights up under them.
         var gate = Child(roots["Maindock"], "gate").AddComponent<ProximityEvent>();
+        gate.transform.position = Child(roots["Maindock"], "portal_in").transform.position;
         gate.door_l = Child(gate.gameObject, "door_l").transform;
         gate.door_r = Child(gate.gameObject, "door_r").transform;
         var tile = Child(roots["Station"], "Body/floorgrid").AddComponent<FloorGrid>();
+        tile.transform.position = new Vector3(0f, 1f, -10f);
         tile.curve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
         Child(tile.gameObject, "light");
         Child(roots["Maindock"], "sign").AddComponent<ColorChanger>();
@@ -334,7 +340,7 @@ public static class Host
         var pulse = EngineHost.Prefab("Airlock").AddComponent<CurveController>();
         pulse.ControlThis = Child(pulse.gameObject, "Object/lamp");
         pulse.Curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
-        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel", "VendingMachine", "PcDesk" })
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel", "VendingMachine", "PcDesk", "Table" })
         {
             GameObject go = EngineHost.Prefab("New/" + name);
             // The intercom is the build menu's piece as well.
@@ -343,7 +349,7 @@ public static class Host
             b.Properties = b.Properties ?? new BuildingProperties();
             b.Properties.State = 1;
             b.BuildOnlyWall = name == "Door";
-            b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : Buildable.Classes.None;
+            b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : name == "Table" ? Buildable.Classes.Seat : Buildable.Classes.None;
             b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel" || name == "VendingMachine";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
@@ -366,6 +372,14 @@ public static class Host
         Child(desk, "sit1").transform.localPosition = new Vector3(0f, 0f, -0.5f);
         foreach (string seat in new[] { "sit2", "sit3", "sit4" }) Child(desk, seat).SetActive(false);
         foreach (string screen in new[] { "screen_1", "screen_2" }) Child(desk, "Object/on/screens/" + screen);
+        // A canteen table seats four, one at each side, facing it.
+        GameObject table = EngineHost.Prefab("New/Table");
+        for (int i = 0; i < 4; i++)
+        {
+            Transform seat = Child(table, "sit" + (i + 1)).transform;
+            seat.localEulerAngles = new Vector3(0f, 90f * i, 0f);
+            seat.localPosition = seat.localRotation * new Vector3(0f, 0f, -0.5f);
+        }
         // A bed earns, a solar panel folds its chain of panels and turns with the sun.
         EngineHost.Prefab("New/Bed").AddComponent<Bed>();
         GameObject solar = (GameObject)Resources.Load("New/Solarpanel");

@@ -42,6 +42,9 @@ public class AstronautTests
         Host.Do("mouse 1 up");
     }
 
+    // A click on a slot of the GUI's inventory.
+    static void Slot(int n) { Host.Do("ui Canvas/GUI/Inventory Inventory.SelectSlot " + n); }
+
     // The astronaut's Player and sp_ctrl's ControlPlayer both steer the player, so their speeds
     // add.
     static void Walk(string key, float seconds)
@@ -148,10 +151,27 @@ public class AstronautTests
     }
 
     [Fact]
+    public void The_docks_gate_swings_open_at_its_way_in_and_the_floor_tile_a_step_outside_lights_underfoot()
+    {
+        Play();
+        Transform door = GameObject.Find("Maindock/gate/door_l").transform;
+        float Swung() => Vector3.Angle(Vector3.right, door.localRotation * Vector3.right);
+        Walk("S", 0.8f);
+        Host.Do("wait 0.5");
+        Assert.Equal(140f, Swung(), 1);
+        Host.Do("key F");
+        Host.Do("wait 2.5");
+        Assert.Equal(0f, Swung(), 1);
+        Assert.Null(GameObject.Find("Station/Body/floorgrid/light"));
+        Walk("S", 0.3f);
+        Assert.NotNull(GameObject.Find("Station/Body/floorgrid/light"));
+    }
+
+    [Fact]
     public void A_held_oxygen_bottle_refills_the_gauge_from_the_slot_in_hand()
     {
         Play("<OBJ name=\"Oxygen\" pos=0,100,-440 ang=0 />\n", 50, 1);
-        Inventory.InventoryPref.UpdateSlot(2, true);
+        Slot(2);
         Hold(0f, -4.4f, 0.6f);
         Assert.Equal("Oxygen", Inventory.iData[1].name);
         Hold(-1.5f, -4f, 1f);
@@ -194,7 +214,7 @@ public class AstronautTests
         Assert.Contains(sp_ctrl.Global_Objects, g => g && g.name == "Oxygen");
         Player.pref.transform.position = new Vector3(-1f, 1f, -0.5f);
         Host.Do("wait 1"); // the camera comes over the player
-        Inventory.InventoryPref.UpdateSlot(2, true);
+        Slot(2);
         Hold(-1f, 0f, 0.6f);
         Hold(-1f, -1f, 2.5f);
         ItemType rock = Object.FindObjectsOfType<ItemType>().First(i => i.name == "Rock");
@@ -202,13 +222,16 @@ public class AstronautTests
         Assert.True(rock.Stack > 0);
         Assert.True(Inventory.iData[1].battery < 50f);
 
-        Inventory.InventoryPref.UpdateSlot(3, true);
+        Slot(3);
         Assert.Null(Player.Equipment);
         int mined = rock.Stack;
         Hold(-1f, -1f, 0.6f);
         Assert.Equal("Crystal", Inventory.iData[0].name);
         Assert.Equal(mined, Inventory.iData[0].amount);
         Assert.Equal(0, rock.Stack);
+        // The drill's slot clicked: the drill is in hand again.
+        Slot(2);
+        Assert.Equal("Drill", Player.Equipment.Item);
     }
 
     // The pick-up prompt stays up while the cursor stays on the item.
