@@ -241,7 +241,8 @@ public static class Host
         stone.AddComponent<Microstone>();
         // Placement's walls, the objects a room is furnished with, and what the bundled maps place.
         EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
-        // The build menu's pieces: name, group, cost in materials.
+        // The build menu's pieces: name, group, cost in materials; finished, as the loader puts them back
+        // (construction starts a new one at 0).
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },
             new[] { "Airvent", "Machines", "4" }, new[] { "PowerSwitch", "Machines", "2" }, new[] { "Computer", "Machines", "6" }, new[] { "Intercom", "Machines", "2" },
             new[] { "PowerDock", "Machines", "4" }, new[] { "AirDock", "Machines", "4" }, new[] { "PipePort", "Machines", "6" }, new[] { "Window", "Structure", "4" },
@@ -255,7 +256,7 @@ public static class Host
             piece.Value = int.Parse(b[2]);
             piece.BuildMaterial = new Material((Shader)null);
             piece.defMat = new Material((Shader)null);
-            piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
+            piece.Properties = new BuildingProperties { State = 1, Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
             if (b[0].StartsWith("Elevator")) prefab.AddComponent<Elevator>();
             // Its shape: a floor's slab under the level above it (layer 9, where the floor probes
             // look), a slim wall on the south edge of its cell, a machine in its cell. A door's
@@ -289,9 +290,10 @@ public static class Host
             area.gameObject.layer = 2; // a trigger: no cast stops at it
             if (b[0] == "Blastdoor") door.Tunnel = Child(prefab, "Tunnel");
         }
-        // The loader puts each saved piece down again from New/NAME.
+        // The loader puts each saved piece, and each loose item a save writes, down again from New/NAME.
         foreach (string saved in Buildables) EngineHost.Prefab("New/" + saved, EngineHost.Prefab(saved));
-        EngineHost.Prefab("New/MaterialCrate", EngineHost.Prefab("MaterialCrate"));
+        foreach (string item in new[] { "MaterialCrate", "EnergyPod", "AirCanister", "Torchlight", "Detector", "Renovator", "Tablet", "Crystal_rare", "Crystal_green" })
+            EngineHost.Prefab("New/" + item, EngineHost.Prefab(item));
         // The floor's pressure column, shown by the pressure map (P).
         Child(EngineHost.Prefab("Floor"), "pressure").SetActive(false);
         // The station's machines are items too (the door's switch as well); kW drawn while on.

@@ -89,14 +89,20 @@ static class Game
         var pod = (GameObject)Object.Instantiate(Resources.Load("EnergyPod"));
         pod.name = "EnergyPod";
         pod.transform.position = new Vector3(-3f, 1f, -1f);
-        Use(pod);
+        Dock(pod);
+        GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f));
+        UseSwitch(power);
+        return power;
+    }
+
+    // The pod picked up in front of the PowerDock at (-3,1,0) and put into it.
+    public static void Dock(GameObject pod)
+    {
+        Use(pod, new Vector3(-3f, 1f, -1f));
         Host.Do("point PowerDock");
         Host.Do("wait 3");
         Host.Do("mouse 1 down");
         Host.Do("mouse 1 up");
-        GameObject power = Piece("PowerSwitch", new Vector3(-2f, 1f, 0f));
-        UseSwitch(power);
-        return power;
     }
 
     // The switch is used from in front of it.

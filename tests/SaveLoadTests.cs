@@ -113,6 +113,23 @@ public class SaveLoadTests
     }
 
     [Fact]
+    public void A_quickload_puts_back_the_docked_pod_and_the_finished_dock_and_switch_it_powers_the_station_by()
+    {
+        NewGame();
+        Game.Powered();
+        Host.Do("key F5");
+        Host.Do("wait 3.5");
+        Host.Do("key F9");
+        Host.Do("wait 4");
+
+        Game.Dock(GameObject.Find("EnergyPod"));
+        Game.UseSwitch(GameObject.Find("PowerSwitch"));
+        Host.Do("wait 6"); // a refresh of the power data, which turns off a station with no pod docked
+        Assert.True(sp_ctrl.CTRL.PowerGrid);
+        NoErrors();
+    }
+
+    [Fact]
     public void A_saved_room_with_an_object_comes_back_from_the_load_list()
     {
         NewGame();
