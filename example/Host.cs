@@ -386,8 +386,8 @@ public static class Host
         }
         Child(box, "Object/panel/led_1");
         Child(box, "Object/panel/leds_1");
-        // The drill and the bottle have a body, which the player puts down by.
-        foreach (string gear in new[] { "New/Drill", "New/Oxygen" }) EngineHost.Prefab(gear).AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
+        // The drill, the bottle and the crystal have a body, which the player puts down by.
+        foreach (string gear in new[] { "New/Drill", "New/Oxygen", "New/Crystal" }) EngineHost.Prefab(gear).AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
         // A drill to carry, a crystal rock to drill and the crystal it yields.
         var drill = EngineHost.Prefab("New/Drill").AddComponent<ItemType>();
         drill.Item = "Drill";

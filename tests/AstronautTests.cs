@@ -209,6 +209,18 @@ public class AstronautTests
         Assert.Equal("Crystal", Inventory.iData[0].name);
         Assert.Equal(mined, Inventory.iData[0].amount);
         Assert.Equal(0, rock.Stack);
+
+        // The crystal in hand is put down on the floor with the right button and taken again.
+        Inventory.InventoryPref.UpdateSlot(1, true);
+        Host.Do("cursor 0 0");
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        Assert.Equal("", Inventory.iData[0].name);
+        Assert.Null(Player.Equipment);
+        Transform crystal = Object.FindObjectsOfType<ItemType>().First(i => i.name == "Crystal" && i.Stack == mined).transform;
+        Assert.Null(crystal.parent);
+        Hold(crystal.position.x, crystal.position.z, 0.6f);
+        Assert.Equal(mined, Inventory.iData[0].amount);
     }
 
     // The player's use of what is in reach: the cursor on it and a click.
