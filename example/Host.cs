@@ -275,10 +275,13 @@ public static class Host
             }
             if (b[0] == "Computer") Shape(prefab, "use_Radio", new Vector3(0.35f, 0.5f, 0f), new Vector3(0.1f, 0.2f, 0.1f), 2);
             if (!b[0].StartsWith("Door") && b[0] != "Airlock" && b[0] != "Blastdoor") continue;
-            // The doors: powered through their ItemType, the slim door opens by itself for who comes near,
+            // The doors: powered through their ItemType, used by hand without power from either side of
+            // the leaf (their interact mark), the slim door opens by itself for who comes near,
             // the airlock pumps (two leds), the blast door stretches its tunnel to a docked ship.
             prefab.tag = "Door";
             Usable(Item(b[0], b[0]));
+            piece.UseWithoutPower = true;
+            Child(prefab, "interact").transform.localPosition = new Vector3(0f, 0f, -0.5f);
             var door = prefab.AddComponent<Door>();
             door.DoorObj = Child(prefab, "Object/door");
             door.OpenPos = new Vector3(0.9f, 0f, 0f);

@@ -47,6 +47,21 @@ public class ObjectTests
     }
 
     [Fact]
+    public void An_unpowered_slim_door_opens_by_hand_from_in_front_of_its_leaf_and_closes_on_the_next_use()
+    {
+        Play();
+        GameObject go = Piece("Door_slim", new Vector3(0f, 1f, 1f));
+        Door door = go.GetComponent<Door>();
+        Vector3 front = go.transform.position - new Vector3(0f, 0f, 0.8f);
+        Game.Use(go, front);
+        Host.Do("wait 8");
+        Assert.Equal(1f, door.state);
+        Game.Use(go, front);
+        Host.Do("wait 8");
+        Assert.Equal(0f, door.state);
+    }
+
+    [Fact]
     public void Two_elevator_stops_a_floor_apart_link_both_ways_and_show_X_without_power()
     {
         Play();
