@@ -245,7 +245,7 @@ public static class Host
         // (construction starts a new one at 0).
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },
             new[] { "Airvent", "Machines", "4" }, new[] { "PowerSwitch", "Machines", "2" }, new[] { "Computer", "Machines", "6" }, new[] { "Intercom", "Machines", "2" },
-            new[] { "PowerDock", "Machines", "4" }, new[] { "AirDock", "Machines", "4" }, new[] { "PipePort", "Machines", "6" }, new[] { "Window", "Structure", "4" },
+            new[] { "PowerDock", "Machines", "4" }, new[] { "AirDock", "Machines", "4" }, new[] { "PipePort", "Machines", "6" }, new[] { "Solarpanel", "Machines", "4" }, new[] { "Window", "Structure", "4" },
             new[] { "Elevator", "Elevator", "4" }, new[] { "Elevator UP", "Elevator", "4" }, new[] { "Airlock", "Dock", "6" }, new[] { "Blastdoor", "Dock", "8" } })
         {
             GameObject prefab = EngineHost.Prefab(b[0]);
@@ -336,7 +336,7 @@ public static class Host
         var pulse = EngineHost.Prefab("Airlock").AddComponent<CurveController>();
         pulse.ControlThis = Child(pulse.gameObject, "Object/lamp");
         pulse.Curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
-        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel", "VendingMachine", "PcDesk" })
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "VendingMachine", "PcDesk" })
         {
             GameObject go = EngineHost.Prefab("New/" + name);
             // The intercom is the build menu's piece as well.
@@ -346,7 +346,7 @@ public static class Host
             b.Properties.State = 1;
             b.BuildOnlyWall = name == "Door";
             b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : Buildable.Classes.None;
-            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel" || name == "VendingMachine";
+            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "VendingMachine";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
             // Its box, the one Placement checks a place with and the cursor tests: just above the
@@ -368,9 +368,11 @@ public static class Host
         Child(desk, "sit1").transform.localPosition = new Vector3(0f, 0f, -0.5f);
         foreach (string seat in new[] { "sit2", "sit3", "sit4" }) Child(desk, seat).SetActive(false);
         foreach (string screen in new[] { "screen_1", "screen_2" }) Child(desk, "Object/on/screens/" + screen);
-        // A bed earns, a solar panel folds its chain of panels and turns with the sun.
+        // A bed earns, a solar panel folds its chain of panels and turns with the sun; the player's
+        // hand uses the built panel, which its Buildable registers.
         EngineHost.Prefab("New/Bed").AddComponent<Bed>();
         GameObject solar = (GameObject)Resources.Load("New/Solarpanel");
+        solar.GetComponent<Buildable>().Usable = true;
         Child(solar, "Object/solarpanel").AddComponent<Solarpanel>();
         Child(solar, "Object/solarpanel/panel1/panel2/panel3");
         // The electrical panel's lever and switch turn between their two ends.
@@ -460,7 +462,7 @@ public static class Host
         shape.transform.localScale = size;
         shape.AddComponent<BoxCollider>();
     }
-    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Intercom", "PowerDock", "AirDock", "PipePort", "Window", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
+    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Intercom", "PowerDock", "AirDock", "PipePort", "Solarpanel", "Window", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
     public static string Do(string line)

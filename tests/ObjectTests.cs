@@ -62,6 +62,33 @@ public class ObjectTests
     }
 
     [Fact]
+    public void A_built_solar_panel_unfolds_and_turns_to_the_sun_on_one_use_and_folds_on_the_next()
+    {
+        SaveLoadTests.NewGame();
+        Player.pref.transform.position = new Vector3(0.2f, 1f, -1f);
+        Host.Do("wait 1");
+        Game.Console("autobuild");
+        Host.Do("key C");
+        Host.Do("type 2"); // Machines
+        Host.Do("type 7"); // Solarpanel
+        Game.Click(1f, -1f);
+        Host.Do("key C");
+        Host.Do("wait 1");
+        Transform panel = GameObject.Find("Station/Solarpanel").transform.Find("Object/solarpanel/panel1");
+
+        Host.Do("point Solarpanel");
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+        Host.Do("wait 30");
+        Assert.InRange(panel.localEulerAngles.x, 354f, 356f); // 85 degrees up
+        Assert.NotEqual(0f, panel.localEulerAngles.y);
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+        Host.Do("wait 30");
+        Assert.InRange(panel.localEulerAngles.x, 274f, 276f); // down to 5
+    }
+
+    [Fact]
     public void Two_elevator_stops_a_floor_apart_link_both_ways_and_show_X_without_power()
     {
         Play();
