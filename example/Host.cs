@@ -250,10 +250,11 @@ public static class Host
         stone.AddComponent<Microstone>();
         // Placement's walls, the objects a room is furnished with, and what the bundled maps place.
         EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
-        // The build menu's pieces: name, group, cost in materials.
+        // The build menu's pieces: name, group, cost in materials; finished, as the loader puts them back
+        // (construction starts a new one at 0).
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },
             new[] { "Airvent", "Machines", "4" }, new[] { "PowerSwitch", "Machines", "2" }, new[] { "Computer", "Machines", "6" }, new[] { "Intercom", "Machines", "2" },
-            new[] { "PowerDock", "Machines", "4" }, new[] { "AirDock", "Machines", "4" }, new[] { "PipePort", "Machines", "6" }, new[] { "Window", "Structure", "4" },
+            new[] { "PowerDock", "Machines", "4" }, new[] { "AirDock", "Machines", "4" }, new[] { "PipePort", "Machines", "6" }, new[] { "Solarpanel", "Machines", "4" }, new[] { "Window", "Structure", "4" },
             new[] { "Elevator", "Elevator", "4" }, new[] { "Elevator UP", "Elevator", "4" }, new[] { "Airlock", "Dock", "6" }, new[] { "Blastdoor", "Dock", "8" } })
         {
             GameObject prefab = EngineHost.Prefab(b[0]);
@@ -264,7 +265,7 @@ public static class Host
             piece.Value = int.Parse(b[2]);
             piece.BuildMaterial = new Material((Shader)null);
             piece.defMat = new Material((Shader)null);
-            piece.Properties = new BuildingProperties { Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
+            piece.Properties = new BuildingProperties { State = 1, Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
             if (b[0].StartsWith("Elevator")) prefab.AddComponent<Elevator>();
             // Its shape: a floor's slab under the level above it (layer 9, where the floor probes
             // look), a slim wall on the south edge of its cell, a machine in its cell. A door's
@@ -283,10 +284,13 @@ public static class Host
             }
             if (b[0] == "Computer") Shape(prefab, "use_Radio", new Vector3(0.35f, 0.5f, 0f), new Vector3(0.1f, 0.2f, 0.1f), 2);
             if (!b[0].StartsWith("Door") && b[0] != "Airlock" && b[0] != "Blastdoor") continue;
-            // The doors: powered through their ItemType, the slim door opens by itself for who comes near,
+            // The doors: powered through their ItemType, used by hand without power from either side of
+            // the leaf (their interact mark), the slim door opens by itself for who comes near,
             // the airlock pumps (two leds), the blast door stretches its tunnel to a docked ship.
             prefab.tag = "Door";
             Usable(Item(b[0], b[0]));
+            piece.UseWithoutPower = true;
+            Child(prefab, "interact").transform.localPosition = new Vector3(0f, 0f, -0.5f);
             var door = prefab.AddComponent<Door>();
             door.DoorObj = Child(prefab, "Object/door");
             door.OpenPos = new Vector3(0.9f, 0f, 0f);
@@ -298,9 +302,10 @@ public static class Host
             area.gameObject.layer = 2; // a trigger: no cast stops at it
             if (b[0] == "Blastdoor") door.Tunnel = Child(prefab, "Tunnel");
         }
-        // The loader puts each saved piece down again from New/NAME.
+        // The loader puts each saved piece, and each loose item a save writes, down again from New/NAME.
         foreach (string saved in Buildables) EngineHost.Prefab("New/" + saved, EngineHost.Prefab(saved));
-        EngineHost.Prefab("New/MaterialCrate", EngineHost.Prefab("MaterialCrate"));
+        foreach (string item in new[] { "MaterialCrate", "EnergyPod", "AirCanister", "Torchlight", "Detector", "Renovator", "Tablet", "Crystal_rare", "Crystal_green" })
+            EngineHost.Prefab("New/" + item, EngineHost.Prefab(item));
         // The floor's pressure column, shown by the pressure map (P).
         Child(EngineHost.Prefab("Floor"), "pressure").SetActive(false);
         // The station's machines are items too (the door's switch as well); kW drawn while on.
@@ -340,7 +345,7 @@ public static class Host
         var pulse = EngineHost.Prefab("Airlock").AddComponent<CurveController>();
         pulse.ControlThis = Child(pulse.gameObject, "Object/lamp");
         pulse.Curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
-        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "Solarpanel", "VendingMachine", "PcDesk", "Table" })
+        foreach (string name in new[] { "Door", "Bed", "Intercom", "Switch", "Walllight", "Electricbox", "VendingMachine", "PcDesk", "Table" })
         {
             GameObject go = EngineHost.Prefab("New/" + name);
             // The intercom is the build menu's piece as well.
@@ -350,7 +355,7 @@ public static class Host
             b.Properties.State = 1;
             b.BuildOnlyWall = name == "Door";
             b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : name == "Table" ? Buildable.Classes.Seat : Buildable.Classes.None;
-            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "Solarpanel" || name == "VendingMachine";
+            b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "VendingMachine";
             b.Interactive = name == "Electricbox";
             Child(go, "Object/on").SetActive(false);
             // Its box, the one Placement checks a place with and the cursor tests: just above the
@@ -380,9 +385,11 @@ public static class Host
             seat.localEulerAngles = new Vector3(0f, 90f * i, 0f);
             seat.localPosition = seat.localRotation * new Vector3(0f, 0f, -0.5f);
         }
-        // A bed earns, a solar panel folds its chain of panels and turns with the sun.
+        // A bed earns, a solar panel folds its chain of panels and turns with the sun; the player's
+        // hand uses the built panel, which its Buildable registers.
         EngineHost.Prefab("New/Bed").AddComponent<Bed>();
         GameObject solar = (GameObject)Resources.Load("New/Solarpanel");
+        solar.GetComponent<Buildable>().Usable = true;
         Child(solar, "Object/solarpanel").AddComponent<Solarpanel>();
         Child(solar, "Object/solarpanel/panel1/panel2/panel3");
         // The electrical panel's lever and switch turn between their two ends.
@@ -401,8 +408,8 @@ public static class Host
         }
         Child(box, "Object/panel/led_1");
         Child(box, "Object/panel/leds_1");
-        // The drill and the bottle have a body, which the player puts down by.
-        foreach (string gear in new[] { "New/Drill", "New/Oxygen" }) EngineHost.Prefab(gear).AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
+        // The drill, the bottle and the crystal have a body, which the player puts down by.
+        foreach (string gear in new[] { "New/Drill", "New/Oxygen", "New/Crystal" }) EngineHost.Prefab(gear).AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
         // A drill to carry, a crystal rock to drill and the crystal it yields.
         var drill = EngineHost.Prefab("New/Drill").AddComponent<ItemType>();
         drill.Item = "Drill";
@@ -472,7 +479,7 @@ public static class Host
         shape.transform.localScale = size;
         shape.AddComponent<BoxCollider>();
     }
-    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Intercom", "PowerDock", "AirDock", "PipePort", "Window", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
+    static readonly string[] Buildables = { "Floor", "Wall_slim", "Door_slim", "Airvent", "PowerSwitch", "Computer", "Intercom", "PowerDock", "AirDock", "PipePort", "Solarpanel", "Window", "Elevator", "Elevator UP", "Airlock", "Blastdoor" };
 
     /// <summary>Runs one typed command and gives back what it printed.</summary>
     public static string Do(string line)
