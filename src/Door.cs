@@ -120,9 +120,9 @@ public class Door : MonoBehaviour
 
                 Vector3 ap = transform.position;
                 // World position to AirPressure cell: 1 unit per x/z cell offset by half
-                // StructuresSize, 1.5 units per floor.
+                // StructuresSize, 1 unit per level.
                 ap.x = Mathf.Floor(ap.x / 1) + sp_ctrl.CTRL.StructuresSize / 2;
-                ap.y = Mathf.Floor(ap.y / 1.5f);
+                ap.y = Mathf.Floor(ap.y / 1);
                 ap.z = Mathf.Floor(ap.z / 1) + sp_ctrl.CTRL.StructuresSize / 2;
 
                 int qu = 0;

@@ -102,8 +102,8 @@ public class ObjectTests
         int x = ctrl.StructuresSize / 2, z = 2 + ctrl.StructuresSize / 2;
         // The air between cells stands still (as while the computer is open), so only the pump moves it.
         ctrl.ControlEnabled = false;
-        ctrl.AirPressure[x, 0, z - 1] = 3;
-        ctrl.AirPressure[x, 0, z + 1] = 5;
+        ctrl.AirPressure[x, 1, z - 1] = 3;
+        ctrl.AirPressure[x, 1, z + 1] = 5;
 
         // The player uses the airlock, as a press of the use key does.
         ctrl.PlayerObj.transform.position = go.transform.Find("interact").position;
@@ -111,8 +111,8 @@ public class ObjectTests
         Door door = go.GetComponent<Door>();
         Assert.True(door.suckAir > 0);
         Host.Do("wait 0.7");
-        Assert.Equal(0, ctrl.AirPressure[x, 0, z - 1]);
-        Assert.Equal(5, ctrl.AirPressure[x, 0, z + 1]);
+        Assert.Equal(0, ctrl.AirPressure[x, 1, z - 1]);
+        Assert.Equal(5, ctrl.AirPressure[x, 1, z + 1]);
         Assert.Equal(3, canister.Properties.AirPressure);
 
         // The cell is empty: pumping stops and the door opens.
