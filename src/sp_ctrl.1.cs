@@ -284,9 +284,10 @@ public partial class sp_ctrl : MonoBehaviour
 	}
 
 	// A built piece goes into (add) or out of the cell of its position, indexed as CheckStructure
-	// reads it. A Floor is the cell's 1 in Structures. A slim wall, or a door, closes the side its
-	// rotation faces (0 S, 90 W, 180 N, 270 E) and the same edge of the neighbour cell. The walls'
-	// connection is checked again 3 seconds later.
+	// reads it. A Floor is the 1 in Structures of its cell, where construction reads it, and of the
+	// cell above, where the workers and the path grid read it. A slim wall, or a door, closes the
+	// side its rotation faces (0 S, 90 W, 180 N, 270 E) and the same edge of the neighbour cell. The
+	// walls' connection is checked again 3 seconds later.
 	void UpdateStructure(GameObject go, bool add) {
 		if (go.GetComponent<Buildable>() == null) {
 			return;
@@ -299,7 +300,7 @@ public partial class sp_ctrl : MonoBehaviour
 			StructureList[x, y, z].Add(go);
 		}
 		if (go.name == "Floor") {
-			Structures[x, y, z] = add ? 1 : 0;
+			Structures[x, y, z] = Structures[x, y + 1, z] = add ? 1 : 0;
 		}
 
 		bool door = go.name.ToLower().Contains("door");

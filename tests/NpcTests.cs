@@ -151,25 +151,26 @@ public class NpcTests
     }
 
     [Fact]
-    public void A_worker_told_to_build_on_the_command_circle_raises_the_unfinished_piece_to_done()
+    public void A_worker_told_to_build_on_the_command_circle_walks_to_the_unfinished_piece_and_raises_it_to_done()
     {
         Load();
         NPC worker = Spawn("worker");
         Play();
         Host.Do("key R");
-        // A wall beside the worker as construction leaves it: State 0.
-        var wall = (GameObject)Object.Instantiate(Resources.Load("Wall_slim"));
-        wall.name = "Wall_slim";
-        wall.transform.position = new Vector3(1f, 1f, -3f);
-        Buildable piece = wall.GetComponent<Buildable>();
+        // A switch three cells west of the worker, on a floor beside another, as construction leaves it: State 0.
+        Game.Piece("Floor", new Vector3(-2f, 0f, -3f));
+        Game.Piece("Floor", new Vector3(-3f, 0f, -3f));
+        Game.Call("UpdateStructureAll");
+        GameObject power = Game.Piece("PowerSwitch", new Vector3(-3f, 1f, -3f));
+        Buildable piece = power.GetComponent<Buildable>();
         piece.Properties.State = 0f;
-        sp_ctrl.Global_Objects.Add(wall);
         Command(worker, 3, 7); // Build
         Assert.False(GameObject.Find("Canvas").transform.Find("CommandCircle").GetComponent<CommandCircle>().Show);
         Assert.Equal("build", Field<string>(worker, "workerJob"));
 
         for (int f = 0; f < 100 && piece.Properties.State == 0f; f++) Host.Do("wait 0.1");
         Assert.InRange(piece.Properties.State, 0.1f, 0.9f);
+        Assert.True(Vector3.Distance(worker.transform.position, power.transform.position) <= 1.5f);
         Host.Do("wait 3");
         Assert.Equal(1f, piece.Properties.State);
         Assert.Empty(Errors);
