@@ -285,9 +285,9 @@ public partial class sp_ctrl : MonoBehaviour
 
 	// A built piece goes into (add) or out of the cell of its position, indexed as CheckStructure
 	// reads it. A Floor is the 1 in Structures of its cell, where construction reads it, and of the
-	// cell above, where the workers and the path grid read it. A slim wall, or a door, closes the
-	// side its rotation faces (0 S, 90 W, 180 N, 270 E) and the same edge of the neighbour cell. The
-	// walls' connection is checked again 3 seconds later.
+	// cell above, where the workers and the path grid read it. A slim wall, or a piece that carries
+	// a Door, closes the side its rotation faces (0 S, 90 W, 180 N, 270 E) and the same edge of the
+	// neighbour cell. The walls' connection is checked again 3 seconds later.
 	void UpdateStructure(GameObject go, bool add) {
 		if (go.GetComponent<Buildable>() == null) {
 			return;
@@ -303,7 +303,7 @@ public partial class sp_ctrl : MonoBehaviour
 			Structures[x, y, z] = Structures[x, y + 1, z] = add ? 1 : 0;
 		}
 
-		bool door = go.name.ToLower().Contains("door");
+		bool door = go.GetComponent<Door>() != null;
 		if (door || go.name.EndsWith("_slim")) {
 			string[,,] sides = door ? StructureDoor : StructureWalls;
 			int r = Mathf.RoundToInt(go.transform.eulerAngles.y);

@@ -123,20 +123,21 @@ public class AirTests
     }
 
     [Fact]
-    public void Air_flows_one_unit_a_tick_to_a_lower_open_neighbour_but_not_through_a_wall_or_a_closed_door()
+    public void Air_flows_one_unit_a_tick_to_a_lower_open_neighbour_but_not_through_a_wall_a_closed_door_or_an_airlock()
     {
         Play();
         ctrl.PlayerObj.transform.position = new Vector3(-4f, 1f, -4f);
         Piece("Wall_slim", new Vector3(0f, 1f, 0f), 270); // east
         Piece("Door_slim", new Vector3(0f, 1f, 0f), 180); // north, closed
+        Piece("Airlock", new Vector3(0f, 1f, 0f), 0); // south
         Air(0, 1, 0) = 9;
         Tick();
 
         Assert.Equal(0, Air(1, 1, 0));
         Assert.Equal(0, Air(0, 1, 1));
-        Assert.Equal(1, Air(0, 1, -1));
+        Assert.Equal(0, Air(0, 1, -1));
         Assert.Equal(1, Air(-1, 1, 0));
-        Assert.Equal(7, Air(0, 1, 0));
+        Assert.Equal(8, Air(0, 1, 0));
         // Level 0 with no floor is open space.
         Air(3, 0, 3) = 5;
         Tick();
