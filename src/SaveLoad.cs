@@ -168,6 +168,11 @@ public class SaveLoad : MonoBehaviour
             {
                 save += $" stack={it.Stack}";
             }
+            // A docked item goes back into its dock on load.
+            if (it.Properties.InDock == 2)
+            {
+                save += " docked=1";
+            }
         }
         // active=1 marks an enabled Object/on child, and LoadGame then calls Globals.UseItem on
         // the placed object.
@@ -377,6 +382,7 @@ public class SaveLoad : MonoBehaviour
 
                     int battery = 0;
                     int stack = 0;
+                    int docked = 0;
 
                     if (GetStringFromData(save[x], "name", ref name))
                     {
@@ -395,6 +401,7 @@ public class SaveLoad : MonoBehaviour
                         }
                         GetValueFromData(save[x], "battery", ref battery);
                         GetValueFromData(save[x], "stack", ref stack);
+                        GetValueFromData(save[x], "docked", ref docked);
 
                         GameObject g = pl.PlaceObject(Placement.GetRoomIndex(tmp_room), name, pos, ang, active, segAf);
 
@@ -422,6 +429,10 @@ public class SaveLoad : MonoBehaviour
                                     itemType.Stack = stack;
                                     itemType.UpdateStackDisplay();
                                 }
+                                // ItemType's own "docked" puts it back into the dock beside it once loading ends.
+                                if (docked > 0) itemType.Load("docked");
+                                // The power switch's on state is its item's, which powers the station.
+                                if (active > 0 && itemType.Item == "PowerSwitch") itemType.Change(true);
                             }
                             // Reapplies the on state recorded by CheckActive.
                             if(active > 0) Globals.UseItem(g, true);

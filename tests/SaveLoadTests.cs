@@ -131,18 +131,15 @@ public class SaveLoadTests
     }
 
     [Fact]
-    public void A_quickload_puts_back_the_docked_pod_and_the_finished_dock_and_switch_it_powers_the_station_by()
+    public void A_quickload_puts_back_the_docked_pod_and_the_switch_the_station_stays_powered()
     {
         NewGame();
         Game.Powered();
         Host.Do("key F5");
         Host.Do("wait 3.5");
         Host.Do("key F9");
-        Host.Do("wait 4");
-
-        Game.Dock(GameObject.Find("EnergyPod"));
-        Game.UseSwitch(GameObject.Find("PowerSwitch"));
-        Host.Do("wait 6"); // a refresh of the power data, which turns off a station with no pod docked
+        Host.Do("wait 10"); // past a refresh of the power data, which turns off a station with no pod docked
+        Assert.Equal(2, GameObject.Find("EnergyPod").GetComponent<ItemType>().Properties.InDock);
         Assert.True(sp_ctrl.CTRL.PowerGrid);
         NoErrors();
     }
