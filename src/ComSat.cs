@@ -87,7 +87,7 @@ public class ComSat : MonoBehaviour
             } else if (btnid == 3) {
                 if (sp_ctrl.CTRL.ControlShips(3)) {
                     Message(99, "STC", "We sent you a Tanker shuttle! Over'n Out!", "Thank you!");
-                } else if (sp_ctrl.CTRL.PipePort == null) {
+                } else if (!sp_ctrl.CTRL.GetComponent<ComputerInterface>().CheckPipePort()) {
                     Message(99, "STC", "Sorry, but you need to build a PipePort!</color>", "I understood!");
                 } else {
                     Message(99, "STC", "Sorry, but we cant send shuttle now!", "I understood!");

@@ -708,7 +708,7 @@ public class ComputerInterface : MonoBehaviour
         }
     }
 
-    private bool CheckPipePort()
+    public bool CheckPipePort()
     {
         Buildable b;
         for (int i = 0; i < sp_ctrl.Global_Objects.Count; i++)

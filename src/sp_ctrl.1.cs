@@ -460,7 +460,7 @@ public partial class sp_ctrl : MonoBehaviour
 		}
 		Door dock = null;
 		if (type == Trader.ShipType.Tanker) {
-			if (PipePort == null) {
+			if (!GetComponent<ComputerInterface>().CheckPipePort()) {
 				return false;
 			}
 		} else {

@@ -149,7 +149,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void Radio_tanker_request_is_refused_without_a_PipePort_and_accepted_with_one()
+    public void Radio_tanker_request_is_refused_without_a_PipePort_and_docks_at_a_built_one()
     {
         Play();
         Assert.Contains("Sorry, but you need to build a PipePort!", RadioTanker());
@@ -157,9 +157,16 @@ public class ShipTests
         Host.Do("ui Canvas/Com ComSat.SelectOption Com/dialogue/options/btn_1");
         Assert.Equal(1f, Time.timeScale);
 
-        sp_ctrl.CTRL.PipePort = EngineHost.Placeholder("PipePort");
+        // Built, the computer never used.
+        GameObject port = Game.Piece("PipePort", new Vector3(2f, 1f, 2f));
         Assert.Contains("We sent you a Tanker shuttle!", RadioTanker());
         Assert.Equal(Trader.ShipType.Tanker, sp_ctrl.Global_Ships[1].type);
         Assert.Equal(3, sp_ctrl.Global_Ships[1].request);
+        Host.Do("ui Canvas/Com ComSat.SelectOption Com/dialogue/options/btn_1");
+        Host.Do("wait 25");
+        Trader ship = sp_ctrl.Global_Ships[1].scr;
+        Assert.True(ship.Docked);
+        // Its dock point beside the port, less the 5 it stops short of it.
+        Assert.Equal(port.transform.position + new Vector3(-2.4f, 0f, 1f - 5f), ship.transform.position);
     }
 }
