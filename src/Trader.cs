@@ -573,6 +573,7 @@ public class Trader : MonoBehaviour {
 		if(part) {
 			sp_ctrl.Global_Objects.Remove(part.gameObject);
 			Destroy(part.gameObject);
+			sp_ctrl.CTRL.GetCanvas("TraderKiosk").gameObject.SetActive(false);
 		}
 		foreach(NPC a in NPCs) {
 			if(!a.gameObject.name.StartsWith("NPC_Carrier")) {

@@ -136,6 +136,16 @@ public class ShipTests
         Assert.DoesNotContain(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_Carrier"));
     }
 
+    [Fact]
+    public void The_kiosk_closes_when_the_trader_leaves()
+    {
+        DockedTrader();
+        Host.Do("ui Control ComputerInterface.ShowTraderKiosk");
+        Host.Do("wait 40");
+        Assert.Null(GameObject.Find("Tradepos"));
+        Assert.DoesNotContain("Canvas/TraderKiosk", Host.Screen());
+    }
+
     // The computer's radio, then Space Traffic Control, then the tanker.
     static string RadioTanker()
     {
