@@ -811,7 +811,7 @@ public class Placement : MonoBehaviour
             }
             int roomId = CheckInRoom(pPoint);
             // A room may only be drawn inside a station room (index found, id 999 or below).
-            if (roomId < 0 || roomId > 999) canPlace = false;
+            if (roomId < 0 || Rooms[roomId].id > 999) canPlace = false;
             if (wallSegObj.Count > 0)
             {
                 GameObject tAAA = wallSegObj[wallSegObj.Count-1];

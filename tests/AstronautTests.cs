@@ -93,6 +93,17 @@ public class AstronautTests
     }
 
     [Fact]
+    public void A_corner_inside_a_player_room_shows_red_and_makes_no_room()
+    {
+        Play(string.Format(PlayerRoom, 100));
+        Host.Do("ui PlacementTest Placement.ChangePlacement 1");
+        foreach (var c in new[] { (-1f, -4.5f), (-1f, -1f), (2f, -1f), (2f, -4.5f), (-1f, -4.5f) }) Game.Click(c.Item1, c.Item2);
+        Assert.Equal(2, Placement.Rooms.Count);
+        var segments = (System.Collections.Generic.List<GameObject>)typeof(Placement).GetField("wallSegObj", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameObject.Find("PlacementTest").GetComponent<Placement>());
+        Assert.Equal(new Color(0.5f, 0f, 0f, 0.5f), segments.Last().transform.Find("plan").GetComponent<Renderer>().material.color);
+    }
+
+    [Fact]
     public void No_door_goes_over_a_door()
     {
         Play(string.Format(PlayerRoom, 0));
