@@ -1,7 +1,10 @@
 // Stand-in for the Unity engine, written for this project: networking part.
 // UnityWebRequest makes a real HTTP request with HttpClient in the background; the operation the
 // game yields on is done when the request ends (with no network: ConnectionError and an error text).
+// The setting WEBSERVER_STANDIN=HOST=FOLDER points a host at the stand-in of the game's web server
+// (stubs/webserver): a request to that host is answered from the file at its path under FOLDER.
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -73,9 +76,25 @@ namespace UnityEngine.Networking
             Result r;
             string err = null;
             long status = 0;
+            string[] standIn = (Environment.GetEnvironmentVariable("WEBSERVER_STANDIN") ?? "").Split('=', 2);
             try
             {
-                using (var request = new HttpRequestMessage(new HttpMethod(method), url))
+                var uri = new Uri(url);
+                if (standIn.Length == 2 && uri.Host == standIn[0])
+                {
+                    string file = Path.Combine(standIn[1], uri.AbsolutePath.TrimStart('/'));
+                    if (File.Exists(file))
+                    {
+                        if (downloadHandler != null) downloadHandler.Receive(File.ReadAllBytes(file));
+                        r = Result.Success;
+                    }
+                    else
+                    {
+                        r = Result.ProtocolError;
+                        err = "HTTP/1.1 404 Not Found";
+                    }
+                }
+                else using (var request = new HttpRequestMessage(new HttpMethod(method), url))
                 using (var response = await client.SendAsync(request, token).ConfigureAwait(false))
                 {
                     status = (long)response.StatusCode;

@@ -108,13 +108,24 @@ public class StartTests
     }
 
     [Fact]
-    public void Updateapp_writes_an_autosave_and_logs_the_failed_download()
+    public void Updateapp_writes_an_autosave_downloads_the_setup_and_quits()
     {
         string dir = NewDataDir();
-        Host.Start(dir);
-        Host.Do("ui Control sp_ctrl.ChangeOnGUI VersionPanel/updateapp");
-        Assert.True(WaitForLog("Name or service not known"));
+        string setup = Application.dataPath + "/Spaceport_downloaded.exe";
+        File.Delete(setup);
+        // The game's web server is the stand-in in stubs/webserver, as the README's start points it.
+        System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", "game.example=" + Path.GetFullPath(Path.Combine(System.AppContext.BaseDirectory, "../../../../stubs/webserver")));
+        try
+        {
+            Host.Start(dir);
+            Host.Do("ui Control sp_ctrl.ChangeOnGUI VersionPanel/updateapp");
+            Assert.True(WaitForLog("Application.Quit"));
+        }
+        finally { System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", null); }
+        Assert.EndsWith(" [DEV]", GameObject.Find("Canvas").transform.Find("EscapePrompt/ver").GetComponent<TextMeshProUGUI>().text);
         Assert.Single(Directory.GetFiles(dir, "autosave_*.txt"));
-        Assert.Contains("Canvas/UpdateProcess/bg/from: 1.0", Host.Do("screen"));
+        Assert.Contains("Download done", Host.Log);
+        Assert.StartsWith("Stand-in for the game's setup", File.ReadAllText(setup));
+        Assert.Contains("Run Setup..", Host.Log);
     }
 }
