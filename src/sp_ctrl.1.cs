@@ -283,10 +283,11 @@ public partial class sp_ctrl : MonoBehaviour
 	}
 
 	// A built piece goes into (add) or out of the cell of its position, indexed as CheckStructure
-	// reads it. A Floor is the 1 in Structures of its cell, where construction reads it, and of the
-	// cell above, where the workers and the path grid read it. A slim wall, or a piece that carries
-	// a Door, closes the side its rotation faces (0 S, 90 W, 180 N, 270 E) and the same edge of the
-	// neighbour cell. The walls' connection is checked again 3 seconds later.
+	// reads it. A Floor is the 1 in Structures of its cell, where construction's neighbour checks
+	// read it, and of the cell above, where the workers and the path grid read it; a cell stays 1
+	// while a floor stands in it or under it. A slim wall, or a piece that carries a Door, closes
+	// the side its rotation faces (0 S, 90 W, 180 N, 270 E) and the same edge of the neighbour
+	// cell. The walls' connection is checked again 3 seconds later.
 	void UpdateStructure(GameObject go, bool add) {
 		if (go.GetComponent<Buildable>() == null) {
 			return;
@@ -299,7 +300,9 @@ public partial class sp_ctrl : MonoBehaviour
 			StructureList[x, y, z].Add(go);
 		}
 		if (go.name == "Floor") {
-			Structures[x, y, z] = Structures[x, y + 1, z] = add ? 1 : 0;
+			for (int l = y; l <= y + 1; l++) {
+				Structures[x, l, z] = StructureList[x, l, z].Exists(f => f.name == "Floor") || l > 0 && StructureList[x, l - 1, z].Exists(f => f.name == "Floor") ? 1 : 0;
+			}
 		}
 
 		bool door = go.GetComponent<Door>() != null;

@@ -291,7 +291,7 @@ public partial class sp_ctrl : MonoBehaviour
 					return;
 				}
 				
-				if(this.Structures[x, y, z] == 1)
+				if(this.StructureList[x, y, z].Exists(f => f.name == "Floor"))
 				{
 					this.selectedBuildablePlanMode(false);
 					if(Input.GetMouseButtonDown(0))

@@ -173,6 +173,26 @@ public class ConstructionTests
     }
 
     [Fact]
+    public void On_level_2_a_floor_is_built_over_a_level_1_floor()
+    {
+        Play();
+        Crate(new Vector3(0f, 1f, -1f));
+        Build("0", 1f, 0f);
+        // Up a level with PageUp, in the air off the floor so that the jetpack is on.
+        ctrl.PlayerObj.transform.position = new Vector3(1f, 1.2f, 2f);
+        Host.Do("key PageUp");
+        Host.Do("wait 1");
+        Host.Do("key C");
+        Host.Do("type 0");
+        Host.Do("type 0");
+        // Over the start floor, beside the one just built: nothing stands there yet.
+        Game.Aim(new Vector3(0f, 2f, 0f));
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+        Assert.Contains(sp_ctrl.Global_Objects, g => g.name == "Floor" && g.transform.position == new Vector3(0f, 1f, 0f));
+    }
+
+    [Fact]
     public void A_new_game_starts_on_a_platform_and_what_is_built_comes_back_from_a_quicksave()
     {
         SaveLoadTests.NewGame();
