@@ -403,7 +403,7 @@ public partial class sp_ctrl : MonoBehaviour
 		return y > 0 && y < StructureLevels && c.x >= 0 && c.y >= 0 && c.x < Structures.GetLength(0) && c.y < Structures.GetLength(2) && Structures[c.x, y - 1, c.y] == 1;
 	}
 
-	// 0 outside the grid.
+	// 0 outside the grid, and in the cells of a removed room.
 	public int Area_ID(Vector3 pos) {
 		int x = Mathf.RoundToInt(pos.x) + StructuresSize / 2;
 		int y = (int)Mathf.Floor(pos.y);
@@ -411,7 +411,7 @@ public partial class sp_ctrl : MonoBehaviour
 		if (x < 0 || y < 0 || z < 0 || x >= StructureRoom.GetLength(0) || y >= StructureLevels || z >= StructureRoom.GetLength(2)) {
 			return 0;
 		}
-		return StructureRoom[x, y, z];
+		return GetRoomById(StructureRoom[x, y, z]).id;
 	}
 
 	public List<Vector2Int> Area_List(int id) {

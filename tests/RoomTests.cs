@@ -56,7 +56,7 @@ public class RoomTests
         Game.Click(x, z);
         Host.Do("key C");
         Host.Do("wait 1");
-        return GameObject.Find("Station/Intercom");
+        return sp_ctrl.Global_Objects.FindLast(g => g.name == "Intercom");
     }
 
     void Tablet(string button)
@@ -123,6 +123,14 @@ public class RoomTests
 
         Tablet("Bar/tablet_clear_room");
         Assert.Empty(sp_ctrl.Global_Rooms);
+
+        // The cleared cells read no room, so an intercom built anew in the same walls makes it again.
+        GameObject again = Intercom(0f, 0f);
+        Game.Use(again);
+        Assert.Contains("Érvénytelen szoba!", Host.Screen());
+        Game.Use(again);
+        Assert.Equal(new[] { new Vector2Int(s, s), new Vector2Int(s + 1, s) }, Assert.Single(sp_ctrl.Global_Rooms).grid);
+        Assert.True(GameObject.Find("Canvas").transform.Find("Tablet").gameObject.activeSelf);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
