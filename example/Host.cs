@@ -100,7 +100,10 @@ public static class Host
         roots["Main Camera"].transform.position = new Vector3(0f, 5f, -0.2f);
         roots["Main Camera"].transform.LookAt(Vector3.zero);
 
-        // The controller first, so that its Start runs first.
+        // The astronaut's script first, so that its Update reads L before the controller's ControlPlayer,
+        // which then sets the lamp by its own Flashlight (what a save writes): the two agree.
+        var player = roots["Player"].AddComponent<Player>();
+        // The controller next; its Start runs first, as the player waits disabled.
         GameObject control = roots["Control"];
         var ctrl = control.AddComponent<sp_ctrl>();
         ctrl.PlayerObj = roots["Player"];
@@ -169,7 +172,6 @@ public static class Host
         // The plan cursor has one look per placement mode.
         for (int i = 1; i <= 5; i++) Child(roots["PlacementTest"], "Plan/plan_" + i);
         roots["Player"].AddComponent<Rigidbody>();
-        var player = roots["Player"].AddComponent<Player>();
         player.StationBody = Child(roots["Station"], "Body");
         player.walk = Child(roots["Player"], "walking").GetComponent<AudioSource>();
         // The player waits, disabled, for a game to load (SaveLoad.LoadGame enables it).

@@ -10,6 +10,7 @@ public class PlayerTests
     static sp_ctrl Ctrl { get { return sp_ctrl.CTRL; } }
     static T Get<T>(string field) { return (T)typeof(sp_ctrl).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Ctrl); }
     static GameObject CommandLine { get { return GameObject.Find("Canvas/EscapePrompt/commandline"); } }
+    static bool Lamp { get { return Ctrl.PlayerObj.transform.Find("Headlight_on").gameObject.activeSelf; } }
     static Color Blink { get { return CommandLine.GetComponent<Outline>().effectColor; } }
 
     static string[] Errors { get { return Host.Log.Where(l => l.Contains("Exception")).ToArray(); } }
@@ -86,15 +87,21 @@ public class PlayerTests
         Assert.InRange(speed, 0.1f, 0.5f * 2.4f * 0.99f);
     }
 
+    // In a game both the controller and the astronaut read L: the lamp shown is the one saved.
     [Fact]
-    public void L_switches_the_flashlight_and_scroll_zooms_the_camera()
+    public void L_switches_the_flashlight_a_quickload_keeps_it_and_scroll_zooms_the_camera()
     {
-        Play();
+        SaveLoadTests.NewGame();
         Host.Do("key L");
-        Assert.True(Ctrl.Flashlight);
-        Assert.True(Ctrl.PlayerObj.transform.Find("Headlight_on").gameObject.activeSelf);
+        Assert.True(Ctrl.Flashlight && Lamp);
         Host.Do("key L");
-        Assert.False(Ctrl.Flashlight);
+        Assert.False(Ctrl.Flashlight || Lamp);
+        Host.Do("key L");
+        Host.Do("key F5");
+        Host.Do("wait 3.5");
+        Host.Do("key F9");
+        Host.Do("wait 4");
+        Assert.True(Ctrl.Flashlight && Lamp);
         EngineHost.Scroll(1f);
         for (int i = 0; i < 20; i++) { EngineHost.Scroll(1f); EngineHost.Step(); }
         Assert.Equal(3f, Get<float>("CamY"));
