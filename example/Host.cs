@@ -241,8 +241,9 @@ public static class Host
             it.Breakable = true;
             it.HealthBar = Child(it.gameObject, "canv/health/bar").GetComponent<UnityEngine.UI.Image>();
         }
-        // The items that the kiosk sells and the console's additem spawns: carried in hand.
-        foreach (string item in new[] { "EnergyPod", "MaterialCrate", "Torchlight", "Detector", "Renovator", "Tablet" }) Carried(item);
+        // The items that the kiosk sells and the console's additem spawns: carried in hand (a
+        // blueprint is read when picked up).
+        foreach (string item in new[] { "EnergyPod", "MaterialCrate", "Torchlight", "Detector", "Renovator", "Tablet", "Blueprint" }) Carried(item);
         Carried("MaterialCrate").Properties = new ItemProperties { Materials = 20, MaxMaterials = 20 };
         EngineHost.Prefab("signal_mark").AddComponent<SignalMark>();
         GameObject stone = EngineHost.Prefab("Microstone");
@@ -353,7 +354,8 @@ public static class Host
             b.Item = name;
             b.Properties = b.Properties ?? new BuildingProperties();
             b.Properties.State = 1;
-            b.BuildOnlyWall = name == "Door";
+            // The door, intercom, switch and wall light go on a room's wall, turned by it.
+            b.BuildOnlyWall = name == "Door" || name == "Intercom" || name == "Switch" || name == "Walllight";
             b.Class = name == "Bed" ? Buildable.Classes.Bed : name == "Intercom" ? Buildable.Classes.Intercom : name == "Switch" ? Buildable.Classes.Switch : name == "Walllight" ? Buildable.Classes.Lamp : name == "Table" ? Buildable.Classes.Seat : Buildable.Classes.None;
             b.Usable = name == "Intercom" || name == "Switch" || name == "Electricbox" || name == "VendingMachine";
             b.Interactive = name == "Electricbox";

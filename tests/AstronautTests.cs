@@ -71,10 +71,12 @@ public class AstronautTests
         Walk("D", 0.6f);
         Assert.Equal(1, Placement.inRoom);
         Place("Bed", 3f, -4.5f);
-        Place("Intercom", 2f, -4.5f);
-        Place("Switch", 3.5f, -4f);
-        Place("Walllight", 1.5f, -2.5f);
+        // The wall items go on the wall beside the click, facing into the room.
+        Place("Intercom", 2.5f, -4.8f);
+        Place("Switch", 3.25f, -4.8f);
+        Place("Walllight", 2.5f, -2.2f);
         Assert.Equal(new[] { "Door", "Bed", "Intercom", "Switch", "Walllight" }, Placement.Rooms[1].content.Select(g => g.name));
+        Assert.Equal(new Vector3(2.5f, 1.75f, -5f), Placement.GetRoomObject(1, "Intercom").transform.position);
 
         Hold(2.5f, -3.5f, 4.2f);
         Assert.Equal(100f, Placement.Rooms[1].Progress);

@@ -194,6 +194,20 @@ public class PlayerTests
     }
 
     [Fact]
+    public void A_blueprint_picked_up_is_read_out_by_John_and_gone()
+    {
+        Title();
+        Console("additem Blueprint");
+        Close();
+        PickUp("Blueprint");
+        Assert.Contains("You found a blueprint!", Host.Do("screen"));
+        Host.Do("wait 1.1");
+        Host.Do("ui Canvas/Com ComSat.SelectOption Com/dialogue/options/btn_1");
+        Assert.Contains("Now, you can build new structures!", Host.Do("screen"));
+        Assert.Null(GameObject.Find("Blueprint"));
+    }
+
+    [Fact]
     public void A_hit_stone_makes_a_buildable_leak_until_the_torch_repairs_it()
     {
         Title();

@@ -22,9 +22,14 @@ public class RoomTests
     // A slim wall on the cell's side the angle faces: 0 S, 1 W, 2 N, 3 E (R turns it on).
     void Wall(float x, float z, int angle)
     {
+        Turn(angle);
+        Game.Click(x, z);
+    }
+
+    void Turn(int angle)
+    {
         int turn = (int)typeof(sp_ctrl).GetField("ConstructionAngle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ctrl);
         for (; turn != angle; turn = (turn + 1) % 4) Host.Do("key R");
-        Game.Click(x, z);
     }
 
     // Floors at (0,0) and (1,0) walled round on level 1, built as a player builds them.
@@ -46,13 +51,15 @@ public class RoomTests
         Host.Do("key C");
     }
 
-    // The intercom built from the menu (Machines, the fourth piece) in the cell, finished at once.
+    // The intercom built from the menu (Machines, the fourth piece) in the cell, finished at once;
+    // it goes on a wall, here the cell's south one.
     GameObject Intercom(float x, float z)
     {
         Game.Console("autobuild");
         Host.Do("key C");
         Host.Do("type 2");
         Host.Do("type 3");
+        Turn(2);
         Game.Click(x, z);
         Host.Do("key C");
         Host.Do("wait 1");
