@@ -276,6 +276,10 @@ public static class Host
             if (b[0] == "Floor") Shape(prefab, "collider", new Vector3(0f, 0.95f, 0f), new Vector3(1f, 0.1f, 1f), 9);
             else if (wall && !leaf) Shape(prefab, "collider", edge, across, 0);
             else if (b[0] != "Intercom") Shape(prefab, "collider", new Vector3(0f, 0.5f, 0f), new Vector3(0.8f, 1f, 0.8f), leaf || b[1] == "Elevator" ? 2 : 0);
+            // The lift's car under the rider: nothing moves it here, so its floor (a floor's slab, on
+            // 9) stands where the ride passes the level above the stop, which neither stop's floor is
+            // near enough for the floor probe under the rider.
+            if (b[1] == "Elevator") Shape(prefab, "car", new Vector3(0f, 0.95f, 0f), new Vector3(0.8f, 0.1f, 0.8f), 9);
             if (leaf)
             {
                 var body = Child(prefab, "Object/door").AddComponent<BoxCollider>();

@@ -1226,6 +1226,9 @@ public partial class sp_ctrl : MonoBehaviour
             yield return null;
         }
 
+        // The rider is two levels up or down: the levels are shown for the stop he stands at.
+        onLevel += 2f * dir;
+        ChangeVisibleLevels();
         PlayerObj.GetComponent<Rigidbody>().isKinematic = false;
 
         inElevator = false;

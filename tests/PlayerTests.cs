@@ -239,40 +239,35 @@ public class PlayerTests
         Assert.Equal(1f, window.Properties.State);
     }
 
-    // A powered elevator at y, its stand point on it, as construction leaves one.
-    static Elevator Elevator(float y)
-    {
-        GameObject go = EngineHost.Placeholder("Elevator");
-        go.transform.position = new Vector3(2f, y, 0f);
-        var bb = go.AddComponent<Buildable>();
-        bb.Item = "Elevator";
-        bb.Properties = new BuildingProperties { State = 1f };
-        bb.PowerOn = true;
-        bb.checkAppearance = 0f;
-        var elevator = go.AddComponent<Elevator>();
-        elevator.direction = 1;
-        sp_ctrl.Global_Objects.Add(go);
-        return elevator;
-    }
-
     [Fact]
-    public void E_rides_the_elevator_up_from_its_stand_point()
+    public void E_rides_the_elevator_up_from_its_stand_point_and_back()
     {
-        Play();
-        Elevator lower = Elevator(1f);
-        Elevator(3f);
-        Host.Do("wait 0.02");
-        lower.CheckElevs();
-        Ctrl.PlayerObj.transform.position = new Vector3(2f, 1.2f, 0f);
+        Game.Play();
+        // Two stops a floor apart, each on its floor, linked by the station's power.
+        Game.Piece("Floor", new Vector3(2f, 0f, 0f));
+        GameObject upper = Game.Piece("Floor", new Vector3(2f, 2f, 0f));
+        Game.Piece("Elevator UP", new Vector3(2f, 1f, 0f)).GetComponent<Elevator>().direction = 1; // as construction sets it
+        Game.Piece("Elevator", new Vector3(2f, 3f, 0f));
+        Ctrl.StationPower(true);
+        Ctrl.PlayerObj.transform.position = new Vector3(2f, 1f, 0f);
+        // On the stop's floor, the jetpack off, the levels shown for its level (the upper floor hidden below 3).
+        void At(float level)
+        {
+            Assert.InRange(Ctrl.PlayerObj.transform.position.y, level - 0.1f, level + 0.1f);
+            Assert.False(Ctrl.JetPackOn);
+            Assert.Equal(level, sp_ctrl.onLevel);
+            Assert.Equal(level < 3f ? 10 : 0, upper.transform.Find("hidden").gameObject.layer);
+        }
         Host.Do("wait 0.2");
         Host.Do("hold E");
         Assert.True(Get<bool>("inElevator"));
         Assert.True(Ctrl.PlayerObj.GetComponent<Rigidbody>().isKinematic);
         Host.Do("release E");
-        Host.Do("wait 1.1");
-        Assert.False(Get<bool>("inElevator"));
-        // The ride lifts 2 units a second; the jetpack (no floor under the lift) pulls back 1.
-        Assert.True(Ctrl.PlayerObj.transform.position.y > 2f, "at " + Ctrl.PlayerObj.transform.position);
+        Host.Do("wait 2.5");
+        At(3f);
+        Host.Do("key E");
+        Host.Do("wait 2.5");
+        At(1f);
         Assert.Empty(Errors);
     }
 
