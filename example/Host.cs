@@ -269,7 +269,8 @@ public static class Host
             piece.BuildMaterial = new Material((Shader)null);
             piece.defMat = new Material((Shader)null);
             piece.Properties = new BuildingProperties { State = 1, Build_Frames = Child(prefab, "frames"), Build_Ready = new[] { Child(prefab, "ready") } };
-            if (b[0].StartsWith("Elevator")) prefab.AddComponent<Elevator>();
+            // The up stop goes up, as construction sets it; a load puts it back from this prefab.
+            if (b[0].StartsWith("Elevator")) prefab.AddComponent<Elevator>().direction = b[0] == "Elevator UP" ? 1 : -1;
             // Its shape: a floor's slab under the level above it (layer 9, where the floor probes
             // look), a slim wall on the south edge of its cell, a machine in its cell. A door's
             // leaf on that edge blocks the way and slides open with it; the door and a lift are

@@ -267,7 +267,7 @@ public class PlayerTests
         // Two stops a floor apart, each on its floor, linked by the station's power.
         Game.Piece("Floor", new Vector3(2f, 0f, 0f));
         GameObject upper = Game.Piece("Floor", new Vector3(2f, 2f, 0f));
-        Game.Piece("Elevator UP", new Vector3(2f, 1f, 0f)).GetComponent<Elevator>().direction = 1; // as construction sets it
+        Game.Piece("Elevator UP", new Vector3(2f, 1f, 0f));
         Game.Piece("Elevator", new Vector3(2f, 3f, 0f));
         Ctrl.StationPower(true);
         Ctrl.PlayerObj.transform.position = new Vector3(2f, 1f, 0f);
