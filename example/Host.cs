@@ -186,6 +186,10 @@ public static class Host
         Child(roots["Player"], "Drone").AddComponent<Drone>();
         // The scene's Shuttle waits: ControlShips sends copies of it.
         roots["Shuttle"].AddComponent<Trader>().enabled = false;
+        // The station's gate for arrivals, on the floor's level at the dock's way in, where those
+        // who leave go out (NPC.GetPath): a docked ship's passengers step north from it.
+        roots["entrypoint"].transform.position = new Vector3(0f, 1f, -6.8f);
+        roots["entrypoint"].transform.eulerAngles = new Vector3(0f, 270f, 0f);
         roots["Maindock"].AddComponent<Maindock>().DoorObj = Child(roots["Maindock"], "door");
         // The dock's way in and out, at the south edge of the station.
         Child(roots["Maindock"], "portal_in").transform.position = new Vector3(0f, 1f, -6.5f);

@@ -57,7 +57,11 @@ public class ShipTests
         Assert.Equal(4, ship.state);
         Assert.Equal(4, sp_ctrl.Global_Ships[0].scr.state);
         Assert.Contains(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_") && u.GetComponent<NPC>().NPC_Type == NPC.NPC_Types.Passenger);
-        Host.Do("wait 60");
+        // They stand on the floor's level, where R lays the path grid: each one's next ask gets a path.
+        Host.Do("key R");
+        Host.Do("wait 6");
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Start node far away!"));
+        Host.Do("wait 54");
         Assert.Single(sp_ctrl.Global_Ships);
         Assert.Equal(0, sp_ctrl.Global_Ships[0].scr.state);
         Assert.Null(dock.Occuppied);
