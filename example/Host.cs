@@ -186,6 +186,13 @@ public static class Host
         Child(roots["Player"], "Drone").AddComponent<Drone>();
         // The scene's Shuttle waits: ControlShips sends copies of it.
         roots["Shuttle"].AddComponent<Trader>().enabled = false;
+        // Its marks, on its deck: docked 5 south of the dock and turned 270, its +x faces the
+        // station. The trader steps out of its hatch at the tunnel and walks 2 north, then 1 west
+        // to the kiosk's counter; the kiosk and the sellbox flank that way at the point 3 north
+        // of the ship where the player holds it (Trader.Update).
+        Child(roots["Shuttle"], "entrypoint").transform.localPosition = new Vector3(1.5f, 0f, 0f);
+        Child(roots["Shuttle"], "tradepos").transform.localPosition = new Vector3(2.5f, 0f, 1f);
+        Child(roots["Shuttle"], "sellboxpos").transform.localPosition = new Vector3(2.5f, 0f, -1f);
         // The station's gate for arrivals, on the floor's level at the dock's way in, where those
         // who leave go out (NPC.GetPath): a docked ship's passengers step north from it.
         roots["entrypoint"].transform.position = new Vector3(0f, 1f, -6.8f);

@@ -953,9 +953,9 @@ public class Trader : MonoBehaviour {
 				} else if(phase == Phase.CloseGate) {
 					// The stay only ends once isBusy runs out. Departing passengers hold it at 3
 					// or more, but only during the first 30 seconds of maxWait.
-					if(isBusy > 0 && maxWait < 30) {
+					if(isBusy > 0) {
 						for(int a = 0; a < DeparturingNpc.Count; a++) {
-							if(DeparturingNpc[a] != null && isBusy < 3) {
+							if(DeparturingNpc[a] != null && isBusy < 3 && maxWait < 30) {
 								isBusy = 3;
 							}
 						}

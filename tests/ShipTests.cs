@@ -141,6 +141,19 @@ public class ShipTests
     }
 
     [Fact]
+    public void Standing_at_the_kiosk_holds_the_trader_until_the_player_walks_off()
+    {
+        Trader ship = DockedTrader();
+        GameObject kiosk = ship.transform.Find("Tradepos").gameObject;
+        Game.Use(kiosk, kiosk.transform.position + new Vector3(0f, 0f, 0.6f));
+        Host.Do("wait 60");
+        Assert.Contains("Canvas/TraderKiosk/list/item0: MaterialCrate", Host.Screen());
+        sp_ctrl.CTRL.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
+        Host.Do("wait 12");
+        Assert.Null(GameObject.Find("Tradepos"));
+    }
+
+    [Fact]
     public void The_kiosk_closes_when_the_trader_leaves()
     {
         DockedTrader();
