@@ -57,7 +57,11 @@ public class ShipTests
         Assert.Equal(4, ship.state);
         Assert.Equal(4, sp_ctrl.Global_Ships[0].scr.state);
         Assert.Contains(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_") && u.GetComponent<NPC>().NPC_Type == NPC.NPC_Types.Passenger);
-        Host.Do("wait 60");
+        // They stand on the floor's level, where R lays the path grid: each one's next ask gets a path.
+        Host.Do("key R");
+        Host.Do("wait 6");
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Start node far away!"));
+        Host.Do("wait 54");
         Assert.Single(sp_ctrl.Global_Ships);
         Assert.Equal(0, sp_ctrl.Global_Ships[0].scr.state);
         Assert.Null(dock.Occuppied);
@@ -134,6 +138,19 @@ public class ShipTests
         Assert.Contains("Canvas/CoInfo/Text: <color=#f00>Nincs elég pénzed!</color>", Host.Screen());
         Host.Do("wait 0.1");
         Assert.DoesNotContain(sp_ctrl.Global_Units, u => u.name.StartsWith("NPC_Carrier"));
+    }
+
+    [Fact]
+    public void Standing_at_the_kiosk_holds_the_trader_until_the_player_walks_off()
+    {
+        Trader ship = DockedTrader();
+        GameObject kiosk = ship.transform.Find("Tradepos").gameObject;
+        Game.Use(kiosk, kiosk.transform.position + new Vector3(0f, 0f, 0.6f));
+        Host.Do("wait 60");
+        Assert.Contains("Canvas/TraderKiosk/list/item0: MaterialCrate", Host.Screen());
+        sp_ctrl.CTRL.PlayerObj.transform.position = new Vector3(0f, 1f, 0f);
+        Host.Do("wait 12");
+        Assert.Null(GameObject.Find("Tradepos"));
     }
 
     [Fact]
