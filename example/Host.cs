@@ -435,6 +435,8 @@ public static class Host
         var display = rockGo.AddComponent<DisplayCanvas>();
         display.cg = Child(rockGo, "canv").GetComponent<CanvasGroup>();
         display.img = Child(rockGo, "canv/bar").GetComponent<UnityEngine.UI.Image>();
+        // The gear and the rock, made without Item, hold a hidden on part too.
+        foreach (string gear in new[] { "New/Drill", "New/Oxygen", "New/Crystal", "New/Rock" }) Child(EngineHost.Prefab(gear), "Object/on").SetActive(false);
         // SaveGame writes items only: every construction piece is one, as the station's machines
         // and doors are, so that a load puts it back.
         foreach (string saved in Buildables)
@@ -446,6 +448,8 @@ public static class Host
         ItemType it = prefab.GetComponent<ItemType>() ?? prefab.AddComponent<ItemType>();
         it.Item = item;
         it.Properties = it.Properties ?? new ItemProperties();
+        // Its on part (Object/on), where the save and the loader look, hidden until the game shows it.
+        Child(prefab, "Object/on").SetActive(false);
         return it;
     }
     // A piece the player uses, outlined when pointed at.

@@ -1129,9 +1129,10 @@ public class ItemType : MonoBehaviour
     public void Change(bool on) {
         Active = on;
 
-        // The power switch drives the whole station grid rather than a local display.
+        // The power switch drives the whole station grid; its on part shows it on, as the save reads it.
         if (Item == "PowerSwitch") {
             sp_ctrl.CTRL.StationPower(Active);
+            transform.Find("Object/on").gameObject.SetActive(Active);
         }
 
         ChangeActiveState();

@@ -131,7 +131,7 @@ public class SaveLoadTests
     }
 
     [Fact]
-    public void A_quickload_puts_back_the_docked_pod_and_the_switch_the_station_stays_powered()
+    public void A_quickload_puts_back_the_docked_pod_and_the_switch_the_station_stays_powered_or_unpowered()
     {
         NewGame();
         Game.Powered();
@@ -141,6 +141,14 @@ public class SaveLoadTests
         Host.Do("wait 10"); // past a refresh of the power data, which turns off a station with no pod docked
         Assert.Equal(2, GameObject.Find("EnergyPod").GetComponent<ItemType>().Properties.InDock);
         Assert.True(sp_ctrl.CTRL.PowerGrid);
+        // Switched off, it stays off.
+        Game.UseSwitch(GameObject.Find("PowerSwitch"));
+        Assert.False(sp_ctrl.CTRL.PowerGrid);
+        Host.Do("key F5");
+        Host.Do("wait 3.5");
+        Host.Do("key F9");
+        Host.Do("wait 10");
+        Assert.False(sp_ctrl.CTRL.PowerGrid);
         NoErrors();
     }
 
