@@ -1208,8 +1208,8 @@ public class Placement : MonoBehaviour
                 if (tT)
                 {
                     Buildable build = go.GetComponent<Buildable>();
-                    // Only Usable buildables become interactable.
-                    if (build && build.Usable)
+                    // Only Usable buildables become interactable; a Solarpanel's own Buildable.Start registers it.
+                    if (build && build.Usable && oname != "Solarpanel")
                     {
                         Globals.Interactables.Add(tT.GetComponent<Collider>());
                     }

@@ -62,7 +62,7 @@ public class ObjectTests
     }
 
     [Fact]
-    public void A_built_solar_panel_unfolds_and_turns_to_the_sun_on_one_use_and_folds_on_the_next()
+    public void A_built_solar_panel_after_a_quickload_unfolds_and_turns_to_the_sun_on_one_use_and_folds_on_the_next()
     {
         SaveLoadTests.NewGame();
         Player.pref.transform.position = new Vector3(0.2f, 1f, -1f);
@@ -74,7 +74,11 @@ public class ObjectTests
         Game.Click(1f, -1f);
         Host.Do("key C");
         Host.Do("wait 1");
-        Transform panel = GameObject.Find("Station/Solarpanel").transform.Find("Object/solarpanel/panel1");
+        Host.Do("key F5");
+        Host.Do("wait 3.5");
+        Host.Do("key F9");
+        Host.Do("wait 4");
+        Transform panel = GameObject.Find("Solarpanel").transform.Find("Object/solarpanel/panel1");
 
         Host.Do("point Solarpanel");
         Host.Do("mouse 0 down");
