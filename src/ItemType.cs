@@ -1129,10 +1129,9 @@ public class ItemType : MonoBehaviour
     public void Change(bool on) {
         Active = on;
 
-        // The power switch drives the whole station grid; its on part shows it on, as the save reads it.
+        // The power switch drives the whole station grid rather than a local display.
         if (Item == "PowerSwitch") {
             sp_ctrl.CTRL.StationPower(Active);
-            transform.Find("Object/on").gameObject.SetActive(Active);
         }
 
         ChangeActiveState();

@@ -531,13 +531,15 @@ public partial class sp_ctrl : MonoBehaviour
 	}
 
 	// The station's power (PowerSwitch, or an overload). An item takes it and hands it on to its
-	// buildable (ItemType.Update); a plain buildable takes it at once, as TurnOffRooms does.
+	// buildable (ItemType.Update); a plain buildable takes it at once, as TurnOffRooms does. A
+	// PowerSwitch shows it with its on part, which the save reads.
 	public void StationPower(bool on) {
 		PowerGrid = on;
 		foreach (GameObject go in Global_Objects) {
 			ItemType it = go.GetComponent<ItemType>();
 			if (it) {
 				it.PowerOn = on;
+				if (it.Item == "PowerSwitch") go.transform.Find("Object/on").gameObject.SetActive(on);
 			} else if (go.GetComponent<Buildable>()) {
 				go.GetComponent<Buildable>().PowerOn = on;
 			}
