@@ -172,6 +172,8 @@ public static class Host
         // The plan cursor has one look per placement mode.
         for (int i = 1; i <= 5; i++) Child(roots["PlacementTest"], "Plan/plan_" + i);
         roots["Player"].AddComponent<Rigidbody>();
+        // The lamp starts off, as the controller's Flashlight does.
+        Child(roots["Player"], "Headlight_on").SetActive(false);
         player.StationBody = Child(roots["Station"], "Body");
         player.walk = Child(roots["Player"], "walking").GetComponent<AudioSource>();
         // The player waits, disabled, for a game to load (SaveLoad.LoadGame enables it).
@@ -226,6 +228,10 @@ public static class Host
         // The step sound, and the body's skin and outfit materials.
         npc.AddComponent<NPC>().walk = Child(npc, "walking").GetComponent<AudioSource>();
         Shape(npc, "proxy", new Vector3(0f, 0.9f, 0f), new Vector3(0.5f, 1.8f, 0.5f), 2);
+        // The bag, shown with a passenger who has a room, which it sets down at the room's intercom
+        // and comes back to touch.
+        Shape(npc, "Luggage/collider", new Vector3(0f, 0.25f, 0f), new Vector3(0.4f, 0.5f, 0.2f), 2);
+        Child(npc, "Luggage").SetActive(false);
         // The food in hand shows only while eating.
         Child(npc, "Food").SetActive(false);
         Child(npc, "human/body").AddComponent<SkinnedMeshRenderer>().sharedMaterials = Blank(2);
@@ -263,7 +269,12 @@ public static class Host
         stone.AddComponent<Rigidbody>();
         stone.AddComponent<Microstone>();
         // Placement's walls, the objects a room is furnished with, and what the bundled maps place.
-        EngineHost.Prefab("New/Wall_seg").AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
+        GameObject wallSeg = EngineHost.Prefab("New/Wall_seg");
+        wallSeg.AddComponent<BuildDissolve>().dissolveList = new GameObject[0];
+        // A room's wall stands along its segment (which runs along its z, scaled to its length),
+        // from the floor at 0.75 under the segment up, on the layer of construction's walls, so the
+        // path grid leaves the nodes on it blocked.
+        Shape(wallSeg, "wall/collider", new Vector3(0f, 0f, 0.5f), new Vector3(0.1f, 1.5f, 1f), 0);
         // The build menu's pieces: name, group, cost in materials; finished, as the loader puts them back
         // (construction starts a new one at 0).
         foreach (string[] b in new[] { new[] { "Floor", "Structure", "2" }, new[] { "Wall_slim", "Slim", "2" }, new[] { "Door_slim", "Slim", "4" },

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine, written for this project: the frame loop (Awake, OnEnable, Start,
-// FixedUpdate, Update, coroutines, LateUpdate, destroys), Time, and EngineHost, the host-facing entry
-// that is not part of Unity's API: the host steps frames, feeds input and names the scene loader.
-// Not Unity's code.
+// FixedUpdate, the touches, Update, coroutines, LateUpdate, destroys), Time, and EngineHost, the
+// host-facing entry that is not part of Unity's API: the host steps frames, feeds input and names
+// the scene loader. Not Unity's code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -194,25 +194,25 @@ namespace UnityEngine
             Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
         }
 
-        static MethodInfo Message(Type type, string name)
+        static MethodInfo Message(Type type, string name, Type arg)
         {
             string key = type.FullName + "." + name;
             if (messages.TryGetValue(key, out MethodInfo m)) return m;
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
-                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, arg == null ? Type.EmptyTypes : new[] { arg }, null);
                 if (m != null) break;
             }
             messages[key] = m;
             return m;
         }
-        internal static void Send(MonoBehaviour mb, string name)
+        internal static void Send(MonoBehaviour mb, string name, object arg = null)
         {
-            MethodInfo m = Message(mb.GetType(), name);
+            MethodInfo m = Message(mb.GetType(), name, arg?.GetType());
             if (m == null) return;
             try
             {
-                object r = m.Invoke(mb, null);
+                object r = m.Invoke(mb, arg == null ? null : new[] { arg });
                 if (r is IEnumerator e) mb.StartCoroutine(e);
             }
             catch (Exception e) { Report(e); }
@@ -352,6 +352,7 @@ namespace UnityEngine
                 Time.fixedTime += Time.fixedDeltaTime;
                 Coroutines.fixedSteps++;
                 Each("FixedUpdate");
+                Physics.Touches();
                 Coroutines.Resume(0);
             }
             Time.inFixed = false;

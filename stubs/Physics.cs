@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine, written for this project: physics part.
-// No simulation: bodies do not move by physics and no collision is sent. The ray and overlap
-// queries answer from the colliders in the scene.
+// No simulation: bodies do not move by physics. The ray and overlap queries answer from the
+// colliders in the scene, and a body is told when one of its colliders begins to touch another.
 using System;
 using System.Collections.Generic;
 
@@ -100,6 +100,63 @@ namespace UnityEngine
             }
             return false;
         }
+
+        // After each fixed step: the scripts of a body (a Rigidbody's object) are sent OnCollisionEnter
+        // when one of its colliders begins to overlap another enabled collider, and so are the other's
+        // body's, once until they part.
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+        internal static void Touches()
+        {
+            List<Collider> live = Colliders(AllLayers);
+            var corners = new Vector3[live.Count][];
+            var boxes = new Bounds[live.Count];
+            var bodies = new Rigidbody[live.Count];
+            for (int i = 0; i < live.Count; i++)
+            {
+                corners[i] = live[i].Corners();
+                Vector3 lo = corners[i][0], hi = lo;
+                foreach (Vector3 p in corners[i]) { lo = Vector3.Min(lo, p); hi = Vector3.Max(hi, p); }
+                boxes[i] = new Bounds((lo + hi) * 0.5f, hi - lo);
+                bodies[i] = live[i].Body;
+            }
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+            {
+                if (bodies[i] == null) continue;
+                for (int j = 0; j < live.Count; j++)
+                {
+                    // Two bodies are met once, from the first of them.
+                    if (bodies[j] == bodies[i] || (bodies[j] != null && j < i)) continue;
+                    if (!Meet(boxes[i], boxes[j])) continue;
+                    // A touch holds while the two boxes meet; a new one needs the shapes to overlap.
+                    var pair = (live[i], live[j]);
+                    bool held = touching.Contains(pair);
+                    if (!held && Parted(corners[i], corners[j])) continue;
+                    now.Add(pair);
+                    if (held) continue;
+                    Touch(bodies[i], live[j], bodies[j], boxes[i], boxes[j]);
+                    if (bodies[j] != null) Touch(bodies[j], live[i], bodies[i], boxes[j], boxes[i]);
+                }
+            }
+            touching = now;
+        }
+        static bool Meet(Bounds a, Bounds b)
+        {
+            Vector3 d = a.center - b.center, e = a.extents + b.extents - new Vector3(1e-4f, 1e-4f, 1e-4f);
+            return Math.Abs(d.x) < e.x && Math.Abs(d.y) < e.y && Math.Abs(d.z) < e.z;
+        }
+        // The contact: amid where the two boxes meet, its normal along the axis they meet least on,
+        // from the other toward this body.
+        static void Touch(Rigidbody body, Collider other, Rigidbody otherBody, Bounds mine, Bounds theirs)
+        {
+            Vector3 lo = Vector3.Max(mine.min, theirs.min), hi = Vector3.Min(mine.max, theirs.max), n = new Vector3();
+            int axis = 0;
+            for (int k = 1; k < 3; k++) if (hi[k] - lo[k] < hi[axis] - lo[axis]) axis = k;
+            n[axis] = mine.center[axis] < theirs.center[axis] ? -1f : 1f;
+            var hit = new Collision { collider = other, body = otherBody, contacts = new[] { new ContactPoint { point = (lo + hi) * 0.5f, normal = n } } };
+            foreach (Component c in body.gameObject.components.ToArray())
+                if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Engine.Send(mb, "OnCollisionEnter", hit);
+        }
         static Vector2 Project(Vector3[] points, Vector3 axis)
         {
             float lo = Inf, hi = float.NegativeInfinity;
@@ -133,6 +190,17 @@ namespace UnityEngine
             get { return enabled && !destroyed && gameObject.activeInHierarchy && !transform.root.gameObject.asset && Box.size != Vector3.zero; }
         }
 
+        // The body it moves with: the nearest Rigidbody on its object or above it.
+        internal Rigidbody Body
+        {
+            get
+            {
+                for (Transform t = transform; t != null; t = t.parent)
+                    foreach (Component c in t.gameObject.components) if (c is Rigidbody rb && !rb.destroyed) return rb;
+                return null;
+            }
+        }
+
         // World-space box; a plain collider is a point at its position.
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         // The box and the space it is in (null for the world's).
@@ -147,12 +215,17 @@ namespace UnityEngine
         {
             Bounds box = Box;
             Transform frame = Frame;
-            var pts = new Vector3[8];
-            for (int i = 0; i < 8; i++)
+            // The first corner and the three edges from it, in the world: the others follow.
+            Vector3 lo = box.min, o = frame != null ? frame.TransformPoint(lo) : lo;
+            var edges = new Vector3[3];
+            for (int k = 0; k < 3; k++)
             {
-                pts[i] = box.center + Vector3.Scale(box.size, Corner(i));
-                if (frame != null) pts[i] = frame.TransformPoint(pts[i]);
+                Vector3 to = lo;
+                to[k] += box.size[k];
+                edges[k] = (frame != null ? frame.TransformPoint(to) : to) - o;
             }
+            var pts = new Vector3[8];
+            for (int i = 0; i < 8; i++) pts[i] = o + ((i & 1) != 0 ? edges[0] : Vector3.zero) + ((i & 2) != 0 ? edges[1] : Vector3.zero) + ((i & 4) != 0 ? edges[2] : Vector3.zero);
             return pts;
         }
         // The box grown by the radius, in the box's space (the radius taken axis by axis there).
@@ -309,12 +382,14 @@ namespace UnityEngine
         public Vector3 normal;
     }
 
+    // What was touched: the other's body, or its collider where it has none.
     public class Collision
     {
         public Collider collider;
+        internal Rigidbody body;
         public ContactPoint[] contacts = new ContactPoint[0];
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
+        public GameObject gameObject { get { return body != null ? body.gameObject : collider != null ? collider.gameObject : null; } }
+        public Transform transform { get { return gameObject != null ? gameObject.transform : null; } }
         public ContactPoint GetContact(int index) { return contacts[index]; }
     }
 }

@@ -67,7 +67,7 @@ public class AstronautTests
         Assert.Equal(4, Enumerable.Range(0, 4).Count(i => room.transform.Find("wall_" + i) != null));
         Assert.NotNull(room.transform.Find("floor"));
 
-        Place("Door", 1f, -3.5f);
+        Place("Door", 1f, -4f);
         Walk("D", 0.6f);
         Assert.Equal(1, Placement.inRoom);
         Place("Bed", 3f, -4.5f);

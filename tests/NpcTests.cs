@@ -12,7 +12,7 @@ public class NpcTests
     const string Save = "helmet:0\njetpack:0\noxygen:100\nSavegame:test\nPlayer_pos:0,100,-400\nPlayer_ang:0\ninside:1\n" +
         "<ROOM id=100 ready=100 lights=1 type=0>\n<AREA>\n-700,175,-700\n-700,175,700\n700,175,700\n700,175,-700\n-700,175,-700\n</AREA>\n</ROOM>\n" +
         "<ROOM id=1000 ready=100 lights=0 type=2>\n<AREA>\n100,175,-500\n100,175,-200\n400,175,-200\n400,175,-500\n100,175,-500\n</AREA>\n" +
-        "<OBJ name=\"Door\" pos=100,175,-350 ang=90 seg=0 />\n<OBJ name=\"Bed\" pos=250,96,-400 ang=0 />\n<OBJ name=\"Intercom\" pos=200,96,-450 ang=0 />\n</ROOM>\n";
+        "<OBJ name=\"Door\" pos=100,175,-350 ang=90 seg=0 />\n<OBJ name=\"Bed\" pos=250,96,-400 ang=0 />\n<OBJ name=\"Intercom\" pos=200,175,-500 ang=0 />\n</ROOM>\n";
 
     // A canteen west of the player (x -4..-1) with its door, a vending machine that is on and a table.
     const string Canteen = "<ROOM id=1001 ready=100 lights=1 type=3>\n<AREA>\n-100,175,-500\n-100,175,-200\n-400,175,-200\n-400,175,-500\n-100,175,-500\n</AREA>\n" +
@@ -102,6 +102,33 @@ public class NpcTests
         Assert.True(path.Count > 2);
         Assert.True(Vector3.Distance(guest.transform.position, path[0]) < 0.5f);
         Assert.True(InRoom(path.Last(), 1));
+        // Its way crosses the room's west wall in the doorway alone.
+        var crossing = path.Where(p => p.x == 1f && p.z >= -5f && p.z <= -2f).ToList();
+        Assert.NotEmpty(crossing);
+        Assert.All(crossing, p => Assert.InRange(p.z, -3.75f, -3.25f));
+        Assert.Empty(Errors);
+    }
+
+    // The guest reaches its intercom on the wall and its bag by touch: it sets the bag down at
+    // the intercom, and takes it along when its stay is over.
+    [Fact]
+    public void A_guest_sets_its_luggage_down_at_the_wall_intercom_and_takes_it_along_when_it_leaves()
+    {
+        Load();
+        NPC guest = Spawn("passenger");
+        Play();
+        Host.Do("key R");
+        Transform bag = guest.transform.Find("Luggage");
+        for (int f = 0; f < 300 && bag.parent != null; f++) Host.Do("wait 0.1");
+        Assert.Null(bag.parent);
+        Host.Do("wait 0.5");
+        Assert.True(Vector3.Distance(bag.position, Placement.GetRoomObject(1, "Intercom").transform.position) < 0.5f);
+
+        guest.stayTimer = 0f;
+        for (int f = 0; f < 300 && bag.parent == null; f++) Host.Do("wait 0.1");
+        Assert.Same(guest.transform, bag.parent);
+        for (int f = 0; f < 600 && guest != null; f++) Host.Do("wait 0.1");
+        Assert.True(guest == null);
         Assert.Empty(Errors);
     }
 

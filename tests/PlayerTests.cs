@@ -92,6 +92,7 @@ public class PlayerTests
     public void L_switches_the_flashlight_a_quickload_keeps_it_and_scroll_zooms_the_camera()
     {
         SaveLoadTests.NewGame();
+        Assert.False(Ctrl.Flashlight || Lamp);
         Host.Do("key L");
         Assert.True(Ctrl.Flashlight && Lamp);
         Host.Do("key L");
