@@ -8,7 +8,7 @@ using Xunit;
 public class NpcTests
 {
     // A station room round the origin with the player at (0,1,-4), and a finished guest room east
-    // of the player (x 1..4, z -5..-2) with its door, bed and intercom.
+    // of the player (x 1..4, z -5..-2) with its door, bed and intercom (on its south wall).
     const string Save = "helmet:0\njetpack:0\noxygen:100\nSavegame:test\nPlayer_pos:0,100,-400\nPlayer_ang:0\ninside:1\n" +
         "<ROOM id=100 ready=100 lights=1 type=0>\n<AREA>\n-700,175,-700\n-700,175,700\n700,175,700\n700,175,-700\n-700,175,-700\n</AREA>\n</ROOM>\n" +
         "<ROOM id=1000 ready=100 lights=0 type=2>\n<AREA>\n100,175,-500\n100,175,-200\n400,175,-200\n400,175,-500\n100,175,-500\n</AREA>\n" +
