@@ -27,7 +27,7 @@ public static class Host
         "EscapePrompt/background", "Config", "Computer", "Tablet", "Com/dialogue", "Com/fadebg", "CommandCircle", "DevInfo",
         "Computer/Bar_1", "Computer/Bar_2", "Computer/Bar_3", "Computer/Bar_4",
         "CoInfo", "GameInfo", "DemolishIcon", "Buildmenu", "Zonemenu", "GUI/AirGauge/ShowGauge", "TraderKiosk", "Helps",
-        "UpdateProcess", "VersionPanel", "Tablet/Bar/room_dropdown/List" };
+        "UpdateProcess", "Tablet/Bar/room_dropdown/List" };
 
     public static readonly List<string> Log = new List<string>();
     public static bool Echo;
@@ -94,6 +94,8 @@ public static class Host
         foreach (string name in Roots) roots[name] = Root(name);
         GameObject canvas = roots["Canvas"];
         foreach (string path in Hidden) Child(canvas, path).SetActive(false);
+        // The version panel is shown by its alpha alone (sp_ctrl.PopupVersionPanel).
+        Child(canvas, "VersionPanel").GetComponent<CanvasGroup>().alpha = 0;
         roots["Main Camera"].AddComponent<Camera>();
         roots["Main Camera"].tag = "MainCamera";
         // Over the station, as the astronaut's camera holds it over the player (Player.SetCamPos).
@@ -635,7 +637,7 @@ public static class Host
     {
         foreach (Transform child in t)
         {
-            if (!child.gameObject.activeSelf) continue;
+            if (!child.gameObject.activeSelf || child.GetComponents<CanvasGroup>().Length > 0 && child.GetComponent<CanvasGroup>().alpha <= 0) continue;
             string p = path + "/" + child.name;
             foreach (TMP_Text text in child.GetComponents<TMP_Text>()) if (text.enabled && !string.IsNullOrEmpty(text.text)) sb.AppendLine(p + ": " + text.text);
             Texts(child, p, sb);

@@ -239,7 +239,7 @@ public class ComputerInterface : MonoBehaviour
                     // The first sample only stores a baseline, so the rate shows up after 10
                     // seconds.
                     pressure10s = airsum;
-                    pressure10sTimer = 10;
+                    pressure10sTimer = 9;
                 }
             }
 
@@ -283,7 +283,7 @@ public class ComputerInterface : MonoBehaviour
                 int[,] lut = new int[30, 30];
                 int pxSize = 5;
                 // A new texture is made every second while the computer is open; the old one is
-                // simply replaced on the image.
+                // destroyed when the new one replaces it on the image.
                 Texture2D texture = new Texture2D(150, 150);
                 int baseo = sp_ctrl.CTRL.StructuresSize / 2;
 
@@ -382,6 +382,7 @@ public class ComputerInterface : MonoBehaviour
 
                 texture.Apply();
                 texture.filterMode = FilterMode.Point;
+                Destroy(mapImage.texture);
                 mapImage.texture = texture;
             }
         }

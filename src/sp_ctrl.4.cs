@@ -557,7 +557,7 @@ public partial class sp_ctrl : MonoBehaviour {
                 if(infoText.StartsWith("<br>")){
                     ch = infoText.Substring(0,4);
                     infoText = infoText.Substring(4);
-                }else if(infoText.StartsWith(" ")){
+                }else if(infoText.StartsWith(" ") && infoText.Length > 1){
                     ch = infoText.Substring(0,2);
                     infoText = infoText.Substring(2);
                 }else{

@@ -539,7 +539,7 @@ public partial class sp_ctrl : MonoBehaviour
 	IEnumerator DownloadSetup() {
     UpdateProcess = true;
     UnityEngine.Debug.Log("Download setup");
-    StartCoroutine(DownloadProcessImg());
+    Coroutine spinner = StartCoroutine(DownloadProcessImg());
     
     GetCanvas("EscapePrompt").gameObject.SetActive(false);
     GetCanvas("UpdateProcess").gameObject.SetActive(true);
@@ -560,13 +560,18 @@ public partial class sp_ctrl : MonoBehaviour
 	    UnityEngine.Debug.Log("Previous setup deleted..");
     }
     
-   	UnityWebRequest www = new UnityWebRequest("https://game.example/download/Spaceport_setup.exe");
+   	using UnityWebRequest www = new UnityWebRequest("https://game.example/download/Spaceport_setup.exe");
     www.downloadHandler = new DownloadHandlerBuffer();
     
     yield return www.SendWebRequest();
 
     if ( www.result != UnityWebRequest.Result.Success ) {
 	    UnityEngine.Debug.Log( www.error );
+	    // A failed download goes back to the menu.
+	    StopCoroutine(spinner);
+	    GetCanvas("UpdateProcess").gameObject.SetActive(false);
+	    GetCanvas("EscapePrompt").gameObject.SetActive(true);
+	    UpdateProcess = false;
     } else {
     	byte[] file = www.downloadHandler.data;
     	
@@ -694,16 +699,16 @@ public partial class sp_ctrl : MonoBehaviour
 		
 		float lerp = 0;
 		while (lerp < 1) {
-			lerp += Time.deltaTime * 2;
+			lerp += Time.unscaledDeltaTime * 2;
 			rt.anchoredPosition = new Vector2(0, 80 * lerp);
 			cg.alpha = lerp;
 			yield return null;
 		}
 		
-		yield return new WaitForSeconds(5f);
+		yield return new WaitForSecondsRealtime(5f);
 		
 		while (lerp > 0) {
-			lerp -= Time.deltaTime * 2;
+			lerp -= Time.unscaledDeltaTime * 2;
 			rt.anchoredPosition = new Vector2(0, 80 * lerp);
 			cg.alpha = lerp;
 			yield return null;

@@ -236,8 +236,13 @@ public class AirTests
         // The map page draws the station's floor.
         Host.Do("ui Control ComputerInterface.Clicked Computer/screen/com_menu4");
         Host.Do("wait 3");
-        var map = (Texture2D)GameObject.Find("Canvas").transform.Find("Computer/Bar_4/bg/map").GetComponent<RawImage>().texture;
+        RawImage image = GameObject.Find("Canvas").transform.Find("Computer/Bar_4/bg/map").GetComponent<RawImage>();
+        var map = (Texture2D)image.texture;
         Assert.NotNull(map);
+        // Each second's map replaces the last one, which is destroyed.
+        Host.Do("wait 1.1");
+        Assert.NotSame(map, image.texture);
+        Assert.True(map == null);
 
         Host.Do("ui Control ComputerInterface.Clicked Computer/screen/com_close");
         Assert.False(ctrl.ComputerShow);

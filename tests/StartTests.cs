@@ -107,14 +107,61 @@ public class StartTests
         Assert.False(GameObject.Find("Canvas").transform.Find("Config").gameObject.activeSelf);
     }
 
+    // The game's web server is the stand-in in stubs/webserver, as the README's start points it.
+    static readonly string WebServer = Path.GetFullPath(Path.Combine(System.AppContext.BaseDirectory, "../../../../stubs/webserver"));
+
+    [Fact]
+    public void A_newer_build_on_the_server_pops_up_the_version_panel_at_the_paused_title()
+    {
+        // An installed build: its Assembly-CSharp.dll is older than the server's build.
+        string dll = Application.dataPath + "/Managed/Assembly-CSharp.dll";
+        Directory.CreateDirectory(Path.GetDirectoryName(dll));
+        File.WriteAllText(dll, "");
+        System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", "game.example=" + WebServer);
+        try
+        {
+            Host.Start(NewDataDir());
+            Assert.True(WaitForLog(" ... "));
+            Host.Do("wait 1");
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Contains("Canvas/VersionPanel/Version: (", Host.Screen());
+            Host.Do("wait 5");
+            Assert.DoesNotContain("Canvas/VersionPanel", Host.Screen());
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", null);
+            Directory.Delete(Path.GetDirectoryName(dll), true);
+        }
+    }
+
+    [Fact]
+    public void A_failed_update_download_goes_back_to_the_title_menu()
+    {
+        string dir = NewDataDir();
+        // A server that holds no setup.
+        System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", "game.example=" + dir);
+        try
+        {
+            Host.Start(dir);
+            Host.Do("ui Control sp_ctrl.ChangeOnGUI VersionPanel/updateapp");
+            Transform canvas = GameObject.Find("Canvas").transform;
+            Assert.True(WaitForLog("Game saved"));
+            for (int i = 0; i < 100 && !canvas.Find("EscapePrompt").gameObject.activeSelf; i++) { Host.Do("wait 0.1"); System.Threading.Thread.Sleep(10); }
+            Assert.True(canvas.Find("EscapePrompt").gameObject.activeSelf);
+            Assert.False(canvas.Find("UpdateProcess").gameObject.activeSelf);
+            Assert.Contains("HTTP/1.1 404 Not Found", Host.Log);
+        }
+        finally { System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", null); }
+    }
+
     [Fact]
     public void Updateapp_writes_an_autosave_downloads_the_setup_and_quits()
     {
         string dir = NewDataDir();
         string setup = Application.dataPath + "/Spaceport_downloaded.exe";
         File.Delete(setup);
-        // The game's web server is the stand-in in stubs/webserver, as the README's start points it.
-        System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", "game.example=" + Path.GetFullPath(Path.Combine(System.AppContext.BaseDirectory, "../../../../stubs/webserver")));
+        System.Environment.SetEnvironmentVariable("WEBSERVER_STANDIN", "game.example=" + WebServer);
         try
         {
             Host.Start(dir);
