@@ -211,8 +211,8 @@ public class Dijkstra: MonoBehaviour
                     else
                     {
                         nt = Nodes[i];
-                        // Group 0 means ungrouped, so numbering starts at 1; with 32 lists there
-                        // are at most 31 groups alive at once.
+                        // Group 0 means ungrouped, so numbering starts at 1; the lists grow when
+                        // all are in use.
                         nt.group = GetEmptyGroup();
                         Nodes[i] = nt;
                         grouplist[nt.group].Add(i);
@@ -312,7 +312,7 @@ public class Dijkstra: MonoBehaviour
     }
 
     /// <summary>
-    /// Returns -1 when all 31 groups are in use.
+    /// Adds a list when all groups are in use.
     /// </summary>
     int GetEmptyGroup()
     {
@@ -320,7 +320,9 @@ public class Dijkstra: MonoBehaviour
         {
             if(grouplist[i].Count == 0) return i;
         }
-        return -1;
+        Array.Resize(ref grouplist, grouplist.Length + 1);
+        grouplist[grouplist.Length - 1] = new List<int>();
+        return grouplist.Length - 1;
     }
 
     List<int> Heap = new List<int>();

@@ -789,9 +789,10 @@ public class NPC : MonoBehaviour
         }
         if (path.Count > 0)
         {
-            // This resumes walking toward the saved node, not toward node 0. It relies on pathid
-            // being smaller than the number of loaded points.
-            targetPos = path[pathId];
+            // This resumes walking toward the saved node, not toward node 0. A path walked to its
+            // end (pathid past its last point, as ReceivePath leaves a one-point path) resumes at
+            // its last point.
+            targetPos = path[Mathf.Min(pathId, path.Count - 1)];
         }
         // A loaded NPC with no stay time left and no wait would never re-plan, because Update only
         // runs GetPath when a positive wait runs out.
@@ -1260,10 +1261,11 @@ public class NPC : MonoBehaviour
                 stayTimer = 0.1f;
             }
         }
-        else if(LeaveStation)
+        else if(!LeaveStation && energy >= 100)
         {
-            // After more than three minutes on the station, waking ends the visit. Otherwise one
-            // wake in four adds 30 seconds and +2 satisfaction, and the rest add 5 seconds and +1.
+            // A guest that wakes rested, not asked to leave: after more than three minutes on the
+            // station, waking ends the visit. Otherwise one wake in four adds 30 seconds and +2
+            // satisfaction, and the rest add 5 seconds and +1.
             if (totalstay > 3f * 60f)
             {
                 ChangeThought("<color=#0f0>I want to go home!</color>", 3f);
@@ -4280,13 +4282,13 @@ public class NPC : MonoBehaviour
     }
 
     /// <summary>
-    /// Reads the room by inRoom, so the NPC must be inside a room (inRoom above -1). The seat is
+    /// Reads the room by inRoom; outside any room (inRoom -1) there is no seat. The seat is
     /// picked at random among free slots and hidden to reserve it.
     /// </summary>
     bool GotoSeat()
     {
         List<Transform> bs = new List<Transform>();
-        for (int a = 0; a < Placement.Rooms[inRoom].content.Count; a++)
+        for (int a = 0; inRoom > -1 && a < Placement.Rooms[inRoom].content.Count; a++)
         {
             bb = Placement.Rooms[inRoom].content[a].GetComponent<Buildable>();
             if (bb.Class == Buildable.Classes.Seat)

@@ -69,6 +69,7 @@ public class NPC_Stat : MonoBehaviour {
                     lst.RemoveAt(a);
                     timer.RemoveAt(a);
                     scr.RemoveAt(a);
+                    a--;
                 } else {
                     Refresh(a);
                 }

@@ -241,6 +241,8 @@ public class PathFinding : MonoBehaviour
         // The per-node connect lists are new each time, so clearing here never touches the lists
         // in the live Nodes.
         Nodes_tmp.Clear();
+        // The last build's fillers (below) are dropped, so FloorWalls does not grow with each rebuild.
+        if (FloorWalls.Count > Floors.Count) FloorWalls.RemoveRange(Floors.Count, FloorWalls.Count - Floors.Count);
 
         // Calculate field positions to nodes
         int offset = sp_ctrl.CTRL.StructuresSize / 2;
@@ -329,9 +331,9 @@ public class PathFinding : MonoBehaviour
         for (int i = 0; i < sp_ctrl.Global_Objects.Count; i++)
         {
             Buildable so = sp_ctrl.Global_Objects[i].GetComponent<Buildable>();
-            // Only exact 0, 90 and 180 are matched. Any other yaw, such as 45 or 270, takes the
-            // west branch.
-            int rot = Mathf.FloorToInt(sp_ctrl.Global_Objects[i].transform.eulerAngles.y);
+            // The yaw is rounded to whole degrees (360 reads as 0), so 89.99 matches 90. Only 0,
+            // 90 and 180 are matched. Any other yaw, such as 45 or 270, takes the west branch.
+            int rot = Mathf.RoundToInt(sp_ctrl.Global_Objects[i].transform.eulerAngles.y) % 360;
             // Create stair
             if(so && so.Item == "Stairs" && so.Properties.State == 1)
             {
@@ -847,8 +849,8 @@ public class PathFinding : MonoBehaviour
         {
             if (by != null)
             {
-                // Calls DijkstraFail before any search started, so activeFinding drops by one
-                // without a matching increase.
+                // No search started: the count is raised for the one that DijkstraFail lowers.
+                activeFinding++;
                 DijkstraFail(by, "(try_again)");
             }
             else
@@ -1027,13 +1029,11 @@ public class PathFinding : MonoBehaviour
                 // a tobbit mar nem nezegeti
                 mark[m] = true;
 
-                // Any settled node with no outgoing links aborts the whole search, even if it is
-                // not on the best route.
+                // A settled node with no outgoing links (a lift's landing) is a dead end; the
+                // search goes on from the other nodes.
                 if(myNode[m].connect.Count == 0)
                 {
-                    DijkstraFail(by, "Hiányzó elem!");
                     Debug.Log("Nodes[" + m + "] no connect on pos: " + myNode[m].pos);
-                    yield break;
                 }
 
                 // Ez volt a legkozelebbi pont csak ezzel
@@ -1591,7 +1591,7 @@ public class PathFinding : MonoBehaviour
 
     /// <summary>
     /// Always lowers activeFinding, so it must be called at most once per search, and only after
-    /// Dijkstra has raised it.
+    /// the count has been raised for it.
     /// </summary>
     private void DijkstraFail(GameObject by, string err)
     {

@@ -290,9 +290,9 @@ public class Trader : MonoBehaviour {
         }
         state = 1;
         while(waitFor > 0) {
-        	// Counts down in real seconds scaled by timeScale. A requested ship type (callNow)
-        	// cuts the wait short.
-        	waitFor -=(Time.deltaTime*Time.timeScale);
+        	// Counts down in scaled seconds, as the game clock runs. A requested ship type
+        	// (callNow) cuts the wait short.
+        	waitFor -=Time.deltaTime;
             if(callNow != ShipType.None) {
                 waitFor = 0;
             }

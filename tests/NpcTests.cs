@@ -241,4 +241,26 @@ public class NpcTests
         Assert.Equal("Working..", Field<string>(clerk, "lastThought"));
         Assert.Empty(Errors);
     }
+
+    // The floors' walk graph (PathFinding): two up stops stacked, the lower one links its floor
+    // to the floor above, one way, and the upper one has none above it. A stair (its foot on the
+    // lower floor, its head 1.45 north and a level up) leads to another floor a level up.
+    [Fact]
+    public void A_path_goes_up_a_stair_past_a_one_way_lift_landing()
+    {
+        Game.Play();
+        Game.Piece("Elevator UP", new Vector3(2f, 1f, 0f));
+        Game.Piece("Elevator UP", new Vector3(2f, 3f, 0f));
+        Game.Piece("Floor", new Vector3(2f, 0f, 0f));
+        Game.Piece("Floor", new Vector3(2f, 2f, 0f));
+        Game.Piece("Floor", new Vector3(2f, 2f, 2f));
+        GameObject stair = Game.Piece("Floor", new Vector3(2f, 1f, 0.45f));
+        stair.name = "Stairs";
+        stair.GetComponent<Buildable>().Item = "Stairs";
+        Game.Call("UpdateStructureAll");
+        Host.Do("wait 0.1");
+        Assert.True(GameObject.Find("AIPath").GetComponent<PathFinding>().PathTest(new Vector3(2f, 1f, 0f), new Vector3(2f, 3f, 2f)));
+        Host.Do("wait 1");
+        Assert.True(GameObject.Find("PathTestDummy").activeSelf);
+    }
 }
