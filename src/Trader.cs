@@ -635,7 +635,8 @@ public class Trader : MonoBehaviour {
 	/// and never goes below zero. Docked is set true when the last passenger is out.
 	/// </summary>
 	private IEnumerator DeployNPC(int count, NPC.NPC_Types type = NPC.NPC_Types.Passenger) {
-		GameObject entrypoint = GameObject.Find("entrypoint");
+		// The station's gate, the scene's root 'entrypoint', not a ship's mark of that name.
+		GameObject entrypoint = GameObject.Find("/entrypoint");
 		int freeslots = 10 - (sp_ctrl.Global_Units.Count-1);
 		if(count > freeslots) {
 			count = freeslots;

@@ -132,6 +132,31 @@ public class NpcTests
         Assert.Empty(Errors);
     }
 
+    // Six by six closets of slim walls (cells x 1..6, z 1..6), each shut on every side: R lays
+    // the path grid over them, each closet's inside an area of its own.
+    [Fact]
+    public void R_prepares_the_grid_over_three_dozen_shut_closets()
+    {
+        Game.Play();
+        for (int a = 1; a <= 7; a++)
+        {
+            for (int b = 1; b <= 6; b++)
+            {
+                Game.Piece("Wall_slim", new Vector3(b, 1f, a)); // south edges
+                Game.Piece("Wall_slim", new Vector3(a, 1f, b), 90f); // west edges
+            }
+        }
+        Host.Do("key R");
+        Host.Do("wait 2");
+        var nodes = GameObject.Find("AIPath").GetComponent<Dijkstra>().Nodes;
+        Assert.Equal(4096, nodes.Count);
+        // A closet's middle, (x, z), is node (z * 4 + 32) * 64 + x * 4 + 32.
+        var groups = Enumerable.Range(1, 6).SelectMany(x => Enumerable.Range(1, 6).Select(z => nodes[(z * 4 + 32) * 64 + x * 4 + 32])).ToList();
+        Assert.All(groups, n => Assert.True(n.path && n.group > 0 && n.connect.Count == 4));
+        Assert.Equal(36, groups.Select(n => n.group).Distinct().Count());
+        Assert.Empty(Errors);
+    }
+
     [Fact]
     public void A_path_asked_before_the_grid_is_prepared_fails_and_later_ones_are_served()
     {
@@ -147,6 +172,44 @@ public class NpcTests
         List<Vector3> path = PathOf(guest, 6f);
         Assert.NotEmpty(path);
         Assert.True(Vector3.Distance(path.Last(), Placement.GetRoomObject(1, "Intercom").transform.position) < 0.5f);
+        Assert.Empty(Errors);
+    }
+
+    // A guest whose bag is down, rested and fed but bored, stands east of the station's room
+    // (x -7..7), in no room at all, when it next asks what to do.
+    [Fact]
+    public void A_bored_guest_outside_every_room_looks_for_no_seat_there_and_goes_on()
+    {
+        Load();
+        NPC guest = Spawn("passenger");
+        Play();
+        Host.Do("key R");
+        Set(guest, "luggagePos", new Vector3(2f, 1f, -4.5f));
+        guest.energy = 100f;
+        guest.fun = 10f;
+        guest.transform.position = new Vector3(7.5f, 1f, 0f);
+        Host.Do("wait 0.1");
+        Assert.Equal(-1, Field<int>(guest, "inRoom"));
+        Assert.NotEmpty(PathOf(guest, 8f));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void A_tired_guest_sleeps_in_its_bed_and_wakes_rested_and_pleased()
+    {
+        Load();
+        NPC guest = Spawn("passenger");
+        Play();
+        Host.Do("key R");
+        Set(guest, "luggagePos", new Vector3(2f, 1f, -4.5f));
+        guest.energy = 10f;
+        for (int f = 0; f < 300 && !Field<bool>(guest, "sleeping"); f++) Host.Do("wait 0.1");
+        Assert.True(Field<bool>(guest, "sleeping"));
+        int satisfaction = Field<int>(guest, "satisfaction");
+        for (int f = 0; f < 300 && Field<bool>(guest, "sleeping"); f++) Host.Do("wait 0.1");
+        Assert.True(guest.energy > 99f);
+        Assert.StartsWith("<color=#0f0>I slept", Field<string>(guest, "lastThought"));
+        Assert.InRange(Field<int>(guest, "satisfaction"), satisfaction + 1, satisfaction + 2);
         Assert.Empty(Errors);
     }
 
