@@ -290,9 +290,9 @@ public class Trader : MonoBehaviour {
         }
         state = 1;
         while(waitFor > 0) {
-        	// Counts down in real seconds scaled by timeScale. A requested ship type (callNow)
-        	// cuts the wait short.
-        	waitFor -=(Time.deltaTime*Time.timeScale);
+        	// Counts down in scaled seconds, as the game clock runs. A requested ship type
+        	// (callNow) cuts the wait short.
+        	waitFor -=Time.deltaTime;
             if(callNow != ShipType.None) {
                 waitFor = 0;
             }
@@ -635,7 +635,8 @@ public class Trader : MonoBehaviour {
 	/// and never goes below zero. Docked is set true when the last passenger is out.
 	/// </summary>
 	private IEnumerator DeployNPC(int count, NPC.NPC_Types type = NPC.NPC_Types.Passenger) {
-		GameObject entrypoint = GameObject.Find("entrypoint");
+		// The station's gate, the scene's root 'entrypoint', not a ship's mark of that name.
+		GameObject entrypoint = GameObject.Find("/entrypoint");
 		int freeslots = 10 - (sp_ctrl.Global_Units.Count-1);
 		if(count > freeslots) {
 			count = freeslots;
