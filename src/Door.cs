@@ -126,24 +126,25 @@ public class Door : MonoBehaviour
                 ap.z = Mathf.Floor(ap.z / 1) + sp_ctrl.CTRL.StructuresSize / 2;
 
                 int qu = 0;
-                // Exact angle compare picks the cell in front of the door; any other rotation
-                // pulls no air and ends pumping.
-                if (transform.eulerAngles.y == 0 ) {
+                // The angle rounded to whole degrees picks the cell in front of the door (a quarter
+                // turn may read back a hair off); any other rotation pulls no air and ends pumping.
+                int ay = Mathf.RoundToInt(transform.eulerAngles.y) % 360;
+                if (ay == 0 ) {
                     if (sp_ctrl.CTRL.AirPressure[(int)ap.x, (int)ap.y, (int)ap.z - 1] > 0) {
                         sp_ctrl.CTRL.AirPressure[(int)ap.x, (int)ap.y, (int)ap.z - 1]--;
                         qu = 1;
                     }
-                } else if (transform.eulerAngles.y == 180) {
+                } else if (ay == 180) {
                     if (sp_ctrl.CTRL.AirPressure[(int)ap.x, (int)ap.y, (int)ap.z + 1] > 0) {
                         sp_ctrl.CTRL.AirPressure[(int)ap.x, (int)ap.y, (int)ap.z + 1]--;
                         qu = 1;
                     }
-                } else if (transform.eulerAngles.y == 90) {
+                } else if (ay == 90) {
                     if (sp_ctrl.CTRL.AirPressure[(int)ap.x - 1, (int)ap.y, (int)ap.z ] > 0) {
                         sp_ctrl.CTRL.AirPressure[(int)ap.x - 1, (int)ap.y, (int)ap.z ]--;
                         qu = 1;
                     }
-                } else if (transform.eulerAngles.y == 270) {
+                } else if (ay == 270) {
                     if (sp_ctrl.CTRL.AirPressure[(int)ap.x + 1, (int)ap.y, (int)ap.z] > 0) {
                         sp_ctrl.CTRL.AirPressure[(int)ap.x + 1, (int)ap.y, (int)ap.z]--;
                         qu = 1;

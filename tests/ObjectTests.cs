@@ -166,4 +166,22 @@ public class ObjectTests
         Assert.Equal(0f, door.suckAir);
         Assert.Equal(1f, door.state);
     }
+
+    [Fact]
+    public void An_airlock_turned_a_quarter_turn_that_reads_back_a_hair_off_pumps_the_cell_in_front()
+    {
+        Play();
+        GameObject go = Piece("Airlock", new Vector3(0f, 1f, 2f), 89.99999f);
+        Host.Do("wait 0.02");
+        go.GetComponent<ItemType>().PowerOn = true;
+        int x = ctrl.StructuresSize / 2, z = 2 + ctrl.StructuresSize / 2;
+        ctrl.ControlEnabled = false;
+        ctrl.AirPressure[x - 1, 1, z] = 3;
+        ctrl.PlayerObj.transform.position = go.transform.Find("interact").position;
+        go.GetComponent<ItemType>().Interact();
+        Host.Do("wait 0.5");
+        Assert.NotEqual(90f, go.transform.eulerAngles.y);
+        Assert.Equal(0, ctrl.AirPressure[x - 1, 1, z]);
+        Assert.True(go.GetComponent<Door>().suckAir > 0);
+    }
 }
