@@ -58,6 +58,8 @@ public class FloorGrid : MonoBehaviour
         float t = 0;
         while(true)
         {
+            // Turning off ends the fade, so an off tile stays dark.
+            if (on == false) yield break;
             // t reaches 1 after 1/onSpeed seconds; the curve output scales both emission and light
             // intensity, up to 80.
             t += Time.deltaTime * onSpeed;

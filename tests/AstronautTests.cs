@@ -181,6 +181,22 @@ public class AstronautTests
     }
 
     [Fact]
+    public void A_floor_tile_left_before_its_fade_in_ends_goes_dark_and_stays_dark()
+    {
+        Play();
+        Walk("S", 0.8f);
+        Host.Do("key F");
+        Host.Do("wait 2.5");
+        GameObject tile = GameObject.Find("Station/Body/floorgrid");
+        tile.GetComponent<FloorGrid>().waitFor = 0.2f; // shorter than its 1 s fade
+        Player.pref.transform.position = tile.transform.position;
+        Host.Do("wait 0.3");
+        Player.pref.transform.position = tile.transform.position + new Vector3(0f, 0f, 3f);
+        Host.Do("wait 1.5");
+        Assert.Equal(0f, tile.GetComponent<Renderer>().material.GetFloat("_Emission"));
+    }
+
+    [Fact]
     public void A_held_oxygen_bottle_refills_the_gauge_from_the_slot_in_hand()
     {
         Play("<OBJ name=\"Oxygen\" pos=0,100,-440 ang=0 />\n", 50, 1);
