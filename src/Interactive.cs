@@ -26,6 +26,16 @@ public class Interactive : MonoBehaviour
     /// </summary>
     private bool MainLever = true;
     private AudioSource switchSound;
+    /// <summary>
+    /// Camera transitions under way; Escape waits for them to end.
+    /// </summary>
+    private int camMoving;
+    private Coroutine lightsCo;
+    /// <summary>
+    /// Each station light's own intensity, taken the first time it is restored, so a restore that
+    /// starts while another is still fading brings it back to full.
+    /// </summary>
+    private Dictionary<Light, float> lightPower = new Dictionary<Light, float>();
 
     void Start()
     {
@@ -54,7 +64,7 @@ public class Interactive : MonoBehaviour
 
     void Update()
     {
-        if (target != null && Input.GetKeyDown(KeyCode.Escape))
+        if (target != null && camMoving == 0 && Input.GetKeyDown(KeyCode.Escape))
         {
             InteractiveMode(null);
         }
@@ -124,7 +134,8 @@ public class Interactive : MonoBehaviour
     /// <summary>
     /// Mouse Y turns the held part. Passing either end snaps it there, and on release it settles to
     /// the nearer end. A switch at its minimum shows a green LED, at its maximum a red one. When
-    /// called is true the click sound is skipped, which is used when the lever forces switches.
+    /// called is true the mouse does not turn it and the click sound is skipped, which is used when
+    /// the lever forces switches.
     /// </summary>
     private void ControlItems(Transform tr, bool release = false, bool called = false)
     {
@@ -137,7 +148,7 @@ public class Interactive : MonoBehaviour
         float angMin = interact.vars.angMin;
         float angMax = interact.vars.angMax;
 
-        tr.Rotate(Vector3.forward, Input.GetAxis("Mouse Y") * -20, Space.Self);
+        if (!called) tr.Rotate(Vector3.forward, Input.GetAxis("Mouse Y") * -20, Space.Self);
 
         Vector3 chk = tr.localEulerAngles;
         if (Application.isEditor && Time.frameCount % 10 == 0)
@@ -167,7 +178,8 @@ public class Interactive : MonoBehaviour
                 // Only switch_1 drives the station lights.
                 if (tr.name == "switch_1")
                 {
-                    StartCoroutine(SwitchLights(true));
+                    if (lightsCo != null) StopCoroutine(lightsCo);
+                    lightsCo = StartCoroutine(SwitchLights(true));
                 }
                 if (interact.switchSound != null && !called)
                 {
@@ -310,7 +322,8 @@ public class Interactive : MonoBehaviour
     /// Blackout and restore. Turning off disables every light whose parent is named StationLight
     /// and shows each item's blackout child. Turning on brings back on/off from ItemType.IsOn, then
     /// fades the station lights back in after 2 seconds along Curve over 0.5 seconds. Each light's
-    /// intensity is captured before it is zeroed, so each ends at the intensity it had before.
+    /// intensity is captured the first time it is zeroed, so each ends at the intensity it had
+    /// before, even when switch_1 goes on again during the fade, which stops the earlier fade.
     /// </summary>
     IEnumerator SwitchLights(bool mode)
     {
@@ -320,9 +333,9 @@ public class Interactive : MonoBehaviour
         Light[] alllights = FindObjectsOfType(typeof(Light)) as Light[];
         for (int i = 0; i < alllights.Length; i++)
         {
-            // This assumes every Light in the scene has a parent transform.
-            string objName = alllights[i].transform.parent.name;
-            txt += "\r\n" + alllights[i].transform.parent.name;
+            // A light at the root of the scene has no parent, and so no name to match.
+            string objName = alllights[i].transform.parent ? alllights[i].transform.parent.name : "";
+            txt += "\r\n" + objName;
             if (objName == "StationLight")
             {
                 if (mode == false)
@@ -332,7 +345,8 @@ public class Interactive : MonoBehaviour
                 else
                 {
                     lights.Add(alllights[i]);
-                    pwr.Add(alllights[i].intensity);
+                    if (!lightPower.ContainsKey(alllights[i])) lightPower[alllights[i]] = alllights[i].intensity;
+                    pwr.Add(lightPower[alllights[i]]);
                 }
             }
         }
@@ -425,6 +439,7 @@ public class Interactive : MonoBehaviour
         float lerp;
         Vector3 lerpFrom;
         Vector3 lerpTo;
+        camMoving++;
 
         if (mode == true)
         {
@@ -479,6 +494,7 @@ public class Interactive : MonoBehaviour
             }
 
         }
+        camMoving--;
     }
 }
 

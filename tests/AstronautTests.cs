@@ -332,4 +332,34 @@ public class AstronautTests
         Assert.Null(Globals.InteractiveGo);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
+
+    [Fact]
+    public void Escape_waits_for_the_panel_to_fade_in_and_switch_1_on_off_on_in_the_fade_brings_the_lights_back_full()
+    {
+        Play("<OBJ name=\"Electricbox\" pos=0,100,-450 ang=0 />\n");
+        new GameObject("Sun").AddComponent<Light>(); // a light at the root of the scene
+        GameObject box = GameObject.Find("Electricbox");
+        Use("Electricbox");
+        Host.Do("wait 0.2");
+        Host.Do("key Escape");
+        Host.Do("wait 1.1");
+        Assert.Equal(box, Globals.InteractiveGo);
+        var lights = Object.FindObjectsOfType<Light>().Where(l => l.transform.parent && l.transform.parent.name == "StationLight").ToList();
+
+        Throw("lever_1", -20f);
+        Assert.True(Player.Blackout);
+        Throw("lever_1", 20f);
+        Throw("switch_1", 20f);
+        Throw("switch_1", -20f);
+        Assert.True(Player.Blackout);
+        Throw("switch_1", 20f);
+        Assert.False(Player.Blackout);
+        Host.Do("wait 3");
+        Assert.Equal(24, lights.Count(l => l.enabled && l.intensity == 1f));
+
+        Host.Do("key Escape");
+        Host.Do("wait 1.1");
+        Assert.Null(Globals.InteractiveGo);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
 }
