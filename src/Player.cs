@@ -284,7 +284,7 @@ public class Player : MonoBehaviour
                     StopDrilling(true);
                 }
             }
-            if (Input.GetMouseButtonUp(0))
+            if (MiningObject != null && Input.GetMouseButtonUp(0))
             {
                 StopDrilling();
             }
@@ -392,7 +392,7 @@ public class Player : MonoBehaviour
             lowOxygenAlarm = false;
         }
         #endregion
-        if (Input.GetKeyDown(KeyCode.Alpha8))
+        if (Application.isEditor && Input.GetKeyDown(KeyCode.Alpha8))
         {
             GaugeValueTo = 1;
 
@@ -655,7 +655,8 @@ public class Player : MonoBehaviour
                                 {
                                     // The button must be held for 0.5 s before the pick happens. A
                                     // release before that, with PickableDelay above zero, counts
-                                    // as a click and only switches a torch.
+                                    // as a click and only switches a torch; the hold then starts
+                                    // again from zero.
                                     if (PickableDelay < 0.5f)
                                     {
                                         PickableDelay += Time.deltaTime;
@@ -734,7 +735,11 @@ public class Player : MonoBehaviour
                                         // picking again in this frame.
                                         PickableObject = null;
                                     }
-                                }                                
+                                }
+                                else
+                                {
+                                    PickableDelay = 0;
+                                }
                             }
                             else
                             {
@@ -752,8 +757,9 @@ public class Player : MonoBehaviour
         }
         else
         {
-            // Right click drops the held equipment, except while the jetpack is on.
-            if (Input.GetMouseButtonDown(1) && !JetPackOn && Equipment != null)
+            // Right click drops the held equipment, except while the jetpack is on or the drill is
+            // at work (MiningCooldown is cleared when its animation has ended).
+            if (Input.GetMouseButtonDown(1) && !JetPackOn && Equipment != null && MiningCooldown <= 0)
             {
                 RaycastHit hit;
 
