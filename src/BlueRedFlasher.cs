@@ -21,7 +21,8 @@ public class BlueRedFlasher : MonoBehaviour
             enabled = false;
             return;
         }
-        // With only Flasher2 set, Flashing still runs and uses the null Flasher1.
+        // With only Flasher2 set, it blinks alone as a lone Flasher1 does.
+        if (Flasher1 == null) { Flasher1 = Flasher2; Flasher2 = null; }
         if (Flasher2 != null)
             StartCoroutine(Flashing());
         else

@@ -24,6 +24,7 @@ public class CurveController : MonoBehaviour
                 // Base emissive colour is read once; Update scales it, so it never drifts.
                 c = ControlThis.GetComponent<Renderer>().material.GetColor("_EmissiveColor");
             }
+            else { enabled = false; }
         }
     }
 
@@ -31,8 +32,8 @@ public class CurveController : MonoBehaviour
     void Update()
     {
         timer += Time.deltaTime*speed;
-        // Wraps to 0, so the curve is only sampled on 0..1.
-        if (timer > 1) { timer = 0; }
+        // Wraps and keeps the overshoot, so the curve is only sampled on 0..1.
+        if (timer > 1) { timer %= 1; }
         float val = Curve.Evaluate(timer);
 
         if (ControlMode == CurveMode.Visibility) { ControlThis.SetActive(val >= 0.5f); }

@@ -1370,6 +1370,7 @@ public class ItemType : MonoBehaviour
             else if(canister == null) {
                 //Akkor lett tönkretéve vagy kitörölve a játékból
                 sp_ctrl.CTRL.AirCanisters.RemoveAt(i);
+                i--;
             }
         }
 
@@ -1656,8 +1657,8 @@ public class ItemType : MonoBehaviour
 
         if (Properties.AirPressure > 0) {
             lowPressure = 0.0f;
-            if (transform.Find("led1")) { transform.Find("led1").gameObject.SetActive(false); }
-            if (transform.Find("led2")) { transform.Find("led2").gameObject.SetActive(false); }
+            if (transform.Find("Object/led1")) { transform.Find("Object/led1").gameObject.SetActive(false); }
+            if (transform.Find("Object/led2")) { transform.Find("Object/led2").gameObject.SetActive(false); }
         }
         // Marks the gauge for redraw, which Update limits to about once a second.
         canvasUpdated = false;
