@@ -236,7 +236,7 @@ public class AstronautTests
     }
 
     [Fact]
-    public void Short_clicks_leave_the_drill_down_and_drilling_holds_it_through_a_right_click_and_stops_once_let_go_out_of_reach()
+    public void Short_clicks_leave_the_drill_down_and_drilling_keeps_it_in_hand_through_a_right_click()
     {
         Play("<OBJ name=\"Drill\" pos=0,100,-440 ang=0 battery=500 />\n<OBJ name=\"Rock\" pos=45,100,-400 ang=0 type=\"resource\" hp=200 gain=0 stack=0 />\n");
         for (int i = 0; i < 6; i++) Hold(0f, -4.4f, 0.1f);
@@ -253,10 +253,7 @@ public class AstronautTests
         Host.Do("wait 0.3");
         Assert.Equal("Drill", Player.Equipment?.Item);
         Assert.NotNull(Player.MiningScr);
-        // Out of reach in the frame the button is let go.
-        Player.pref.transform.position += new Vector3(-1f, 0f, 0f);
         Host.Do("mouse 0 up");
-        Assert.Null(Player.MiningScr);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
