@@ -181,6 +181,22 @@ public class AstronautTests
     }
 
     [Fact]
+    public void A_floor_tile_left_before_its_fade_in_ends_goes_dark_and_stays_dark()
+    {
+        Play();
+        Walk("S", 0.8f);
+        Host.Do("key F");
+        Host.Do("wait 2.5");
+        GameObject tile = GameObject.Find("Station/Body/floorgrid");
+        tile.GetComponent<FloorGrid>().waitFor = 0.2f; // shorter than its 1 s fade
+        Player.pref.transform.position = tile.transform.position;
+        Host.Do("wait 0.3");
+        Player.pref.transform.position = tile.transform.position + new Vector3(0f, 0f, 3f);
+        Host.Do("wait 1.5");
+        Assert.Equal(0f, tile.GetComponent<Renderer>().material.GetFloat("_Emission"));
+    }
+
+    [Fact]
     public void A_held_oxygen_bottle_refills_the_gauge_from_the_slot_in_hand()
     {
         Play("<OBJ name=\"Oxygen\" pos=0,100,-440 ang=0 />\n", 50, 1);
@@ -217,6 +233,28 @@ public class AstronautTests
         Host.Do("mouse 1 up");
         Assert.Null(Object.FindObjectsOfType<ItemType>().First(i => i.name == "Drill").transform.parent);
         Assert.Null(Player.Equipment);
+    }
+
+    [Fact]
+    public void Short_clicks_leave_the_drill_down_and_drilling_keeps_it_in_hand_through_a_right_click()
+    {
+        Play("<OBJ name=\"Drill\" pos=0,100,-440 ang=0 battery=500 />\n<OBJ name=\"Rock\" pos=45,100,-400 ang=0 type=\"resource\" hp=200 gain=0 stack=0 />\n");
+        for (int i = 0; i < 6; i++) Hold(0f, -4.4f, 0.1f);
+        Assert.Null(Player.Equipment);
+        Hold(0f, -4.4f, 0.6f);
+        Assert.Equal("Drill", Player.Equipment.Item);
+
+        Game.Aim(new Vector3(0.45f, 1f, -4f));
+        Host.Do("mouse 0 down");
+        Host.Do("wait 0.3");
+        Host.Do("cursor 0 0");
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        Host.Do("wait 0.3");
+        Assert.Equal("Drill", Player.Equipment?.Item);
+        Assert.NotNull(Player.MiningScr);
+        Host.Do("mouse 0 up");
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
     }
 
     [Fact]
@@ -305,6 +343,36 @@ public class AstronautTests
         Assert.Equal(0, lights.Count(l => l.enabled));
 
         Throw("lever_1", 20f);
+        Assert.True(Player.Blackout);
+        Throw("switch_1", 20f);
+        Assert.False(Player.Blackout);
+        Host.Do("wait 3");
+        Assert.Equal(24, lights.Count(l => l.enabled && l.intensity == 1f));
+
+        Host.Do("key Escape");
+        Host.Do("wait 1.1");
+        Assert.Null(Globals.InteractiveGo);
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    [Fact]
+    public void Escape_waits_for_the_panel_to_fade_in_and_switch_1_on_off_on_in_the_fade_brings_the_lights_back_full()
+    {
+        Play("<OBJ name=\"Electricbox\" pos=0,100,-450 ang=0 />\n");
+        new GameObject("Sun").AddComponent<Light>(); // a light at the root of the scene
+        GameObject box = GameObject.Find("Electricbox");
+        Use("Electricbox");
+        Host.Do("wait 0.2");
+        Host.Do("key Escape");
+        Host.Do("wait 1.1");
+        Assert.Equal(box, Globals.InteractiveGo);
+        var lights = Object.FindObjectsOfType<Light>().Where(l => l.transform.parent && l.transform.parent.name == "StationLight").ToList();
+
+        Throw("lever_1", -20f);
+        Assert.True(Player.Blackout);
+        Throw("lever_1", 20f);
+        Throw("switch_1", 20f);
+        Throw("switch_1", -20f);
         Assert.True(Player.Blackout);
         Throw("switch_1", 20f);
         Assert.False(Player.Blackout);
