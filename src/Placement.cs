@@ -844,6 +844,7 @@ public class Placement : MonoBehaviour
                         }
                         else
                         {
+                            wallSegPos.RemoveAt(wallSegPos.Count - 1);
                             canI = -1;
                         }
                     }
@@ -1427,16 +1428,10 @@ public class Placement : MonoBehaviour
                 // If the first point was removed, the closing duplicate must be rewritten so the
                 // outline still ends where it starts.
                 if (iB == 0) vec[vec.Count - 1] = vec[0];
-                // Restarts the scan after a removal, because the indices have shifted.
-                i = 0;
+                // Restarts the scan after a removal, because the indices have shifted; the loop's
+                // increment brings i back to 0.
+                i = -1;
             }
-        }
-
-        // The drawn plan segments are only previews, so they are destroyed once the outline is
-        // committed.
-        for (int i = 0; i < wallSegObj.Count; i++)
-        {
-            Destroy(wallSegObj[i]);
         }
 
         SetClockwise(ref vec);
@@ -1505,8 +1500,9 @@ public class Placement : MonoBehaviour
         else
         {
             // The floor mesh needs the wall group "Room_<id>" to exist already, because
-            // PlaceFloor2 finds it by name. When triangulation fails, -1 is returned and the room
-            // is not added.
+            // PlaceFloor2 finds it by name. When triangulation fails, it is tried once more on the
+            // outline started a corner later; if that fails too, the walls are removed, -1 is
+            // returned and the room is not added.
             if(!PlaceFloor2(vec, type, rnd))
             {
                 List<Vector3> tempVec = new List<Vector3>();
@@ -1514,13 +1510,20 @@ public class Placement : MonoBehaviour
                 {
                     tempVec.Add(vec[iA]);
                 }
-                tempVec.Add(vec[0]);
-                if (!PlaceFloor2(vec, type, rnd))
+                tempVec.Add(vec[1]);
+                if (!PlaceFloor2(tempVec, type, rnd))
                 {
                     Debug.Log("Floor creation issues! Double fail!");
+                    Destroy(rName);
                     return -1;
                 }
             }
+        }
+        // The drawn plan segments are only previews, so they are destroyed once the outline is
+        // committed.
+        for (int i = 0; i < wallSegObj.Count; i++)
+        {
+            Destroy(wallSegObj[i]);
         }
         // Appends a placeholder and then overwrites it. The returned index is the new room's
         // position in Rooms.
@@ -1867,10 +1870,10 @@ public class Placement : MonoBehaviour
                 Debug.Log("LOT OF CALC - Try another..");
                 yield return new WaitForSeconds(1f);
                 List<Vector3> roomV = new List<Vector3>(vec);
-                Vector3 cutV = roomV[0];
+                Vector3 cutV = roomV[1];
                 roomV.RemoveAt(0);
                 roomV.Add(cutV);
-                StartCoroutine(PlaceFloor(vec));
+                StartCoroutine(PlaceFloor(roomV));
             }
             else
             {

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -182,5 +184,53 @@ public class RoomTests
         Tablet("Bar/room_dropdown/List/room_type_2");
         Assert.Equal(2, sp_ctrl.Global_Rooms[0].type);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
+    // Room drawing (Placement's mode 1) in the scenario's station room: a click at each corner,
+    // then on the first one to close the outline.
+    static void Draw(params float[] xz)
+    {
+        for (int i = 0; i < xz.Length; i += 2) Game.Click(xz[i], xz[i + 1]);
+    }
+
+    static List<GameObject> Segments()
+    {
+        var placement = GameObject.Find("PlacementTest").GetComponent<Placement>();
+        return (List<GameObject>)typeof(Placement).GetField("wallSegObj", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(placement);
+    }
+
+    [Fact]
+    public void A_drawn_outline_that_crosses_itself_is_refused_and_stays_drawn_to_be_mended()
+    {
+        SaveLoadTests.NewGame();
+        int rooms = Placement.Rooms.Count;
+        Host.Do("ui PlacementTest Placement.ChangePlacement 1");
+        Draw(-5f, 0f, -2f, 0f, -2f, 2f, -3f, 2f, -3f, -1f, -4f, -1f, -5f, 0f);
+        Assert.Contains("Floor creation issues! Double fail!", Host.Log);
+        Assert.Equal(rooms, Placement.Rooms.Count);
+        Assert.Equal(rooms, Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("Room_")));
+        Assert.Equal(6, Segments().Count(g => g));
+
+        // Two right clicks take back the crossing corners; two more clicks close a rectangle.
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        Host.Do("mouse 1 down");
+        Host.Do("mouse 1 up");
+        Draw(-5f, 2f, -5f, 0f);
+        Assert.Equal(rooms + 1, Placement.Rooms.Count);
+        Assert.Equal(new[] { new Vector3(-5f, 1.75f, 0f), new Vector3(-2f, 1.75f, 0f), new Vector3(-2f, 1.75f, 2f), new Vector3(-5f, 1.75f, 2f) }.OrderBy(v => v.x * 10 + v.z),
+            Placement.Rooms[rooms].vec.Distinct().OrderBy(v => v.x * 10 + v.z));
+        Assert.Empty(Segments());
+    }
+
+    [Fact]
+    public void A_drawn_T_whose_first_triangulation_fails_is_made_from_the_outline_started_a_corner_later()
+    {
+        SaveLoadTests.NewGame();
+        int rooms = Placement.Rooms.Count;
+        Host.Do("ui PlacementTest Placement.ChangePlacement 1");
+        Draw(-2f, 0f, -3f, 0f, -3f, 2f, -4f, 2f, -4f, 0f, -5f, 0f, -5f, -1f, -2f, -1f, -2f, 0f);
+        Assert.Contains("Triangulation error!", Host.Log);
+        Assert.Equal(rooms + 1, Placement.Rooms.Count);
     }
 }
