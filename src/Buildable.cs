@@ -190,11 +190,12 @@ public class Buildable : MonoBehaviour
 
     public void ChangeFreezeValue(int val)
     {
-        // The target is doubled, and freezeValue then steps by only 1 toward it on each call, so
-        // the frost fades in gradually. The alpha is 1 − freezeValue / 10, clamped to 0..1. For
-        // example, freezeValue 4 gives an alpha of 0.6, and 10 or above makes the frost invisible.
+        // The target is doubled. The first call (from the start value −3) takes it at once, and
+        // freezeValue then steps by only 1 toward it on each call, so the frost fades in
+        // gradually. The alpha is 1 − freezeValue / 10, clamped to 0..1. For example,
+        // freezeValue 4 gives an alpha of 0.6, and 10 or above makes the frost invisible.
         val *= 2;
-        if (freezeValue == -2) freezeValue = val;
+        if (freezeValue == -3) freezeValue = val;
         else if (freezeValue > val) freezeValue--;
         else if (freezeValue < val) freezeValue++;
         // The material is only touched when the value actually changed, which avoids writing a
@@ -602,7 +603,7 @@ public class Buildable : MonoBehaviour
         // is the countdown to the next intensity refresh, which happens every 1 second.
         if (slTimer == -1)
         {
-            if (QualitySettings.GetQualityLevel() == 0)
+            if (QualitySettings.GetQualityLevel() != 0)
             {
                 // This casts upward on layer 9 from one cell in front of and one cell behind the
                 // window, up to 20 units. Sun is only allowed when exactly one side is covered,

@@ -49,22 +49,21 @@ public partial class sp_ctrl : MonoBehaviour {
 		for (int c = 1, i = rDesign.transform.childCount; c < i; c++) {
 			Destroy(rDesign.transform.GetChild(c).gameObject);
 		}
-		// Zero doubles as "not set yet", so a wall lying exactly on x = 0 or z = 0 does not pin
-		// that bound; later walls can overwrite it.
-		float minx = 0, maxx = 0, minz = 0, maxz = 0;
+		// The bounds start past any wall, so the first wall sets each of them.
+		float minx = float.MaxValue, maxx = float.MinValue, minz = float.MaxValue, maxz = float.MinValue;
 		for (int i = 0; i < room.frames.Count; i++) {
 			if (room.frames[i].GetComponent<Buildable>().Item == "Wall") {
 				Vector3 pos = room.frames[i].transform.position;
-				if (minx == 0 || minx > pos.x) {
+				if (minx > pos.x) {
 					minx = pos.x;
 				}
-				if (maxx == 0 || maxx < pos.x) {
+				if (maxx < pos.x) {
 					maxx = pos.x;
 				}
-				if (minz == 0 || minz > pos.z) {
+				if (minz > pos.z) {
 					minz = pos.z;
 				}
-				if (maxz == 0 || maxz < pos.z) {
+				if (maxz < pos.z) {
 					maxz = pos.z;
 				}
 			}

@@ -28,7 +28,7 @@ public partial class sp_ctrl : MonoBehaviour
 
 		Buildable bu = go.GetComponent<Buildable>();
 		ItemType it = go.GetComponent<ItemType>();
-		if (go.name == "Wall_slim" || go.name == "Wall_window")	//	bricks, with windows
+		if (go.name == "Wall_slim" || go.name == "Window_slim")	//	bricks, with windows
 		{
 			// Walls on the top level have nothing above them to check, and the top level is also
 			// where the Global_y + 2 lookups would leave the grid.

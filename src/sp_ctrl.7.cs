@@ -64,9 +64,9 @@ public partial class sp_ctrl : MonoBehaviour
             int y = Mathf.FloorToInt(koordinata.y);
             int z = (int)koordinata.z + StructuresSize/2;
 			
-			// The bound allows x or z equal to StructuresSize, and later neighbour reads use x+1,
-			// x-1, z+1 and z-1, so the arrays must cover those edge indices.
-			if(x < 0 || x > StructuresSize || z < 0 || z > StructuresSize)
+			// The bound allows x or z from 1 up to StructuresSize, and later neighbour reads use
+			// x+1, x-1, z+1 and z-1, which the arrays (StructuresSize + 2 wide) cover.
+			if(x < 1 || x > StructuresSize || z < 1 || z > StructuresSize)
 			{
 				this.selectedBuildablePlanMode(false);
 				if(Input.GetMouseButtonDown(0))
@@ -247,8 +247,8 @@ public partial class sp_ctrl : MonoBehaviour
 			if(this.selectedBuildableData.Item.StartsWith("Wall") && this.selectedBuildableData.Block)
 			{
 				// A block wall needs at least one filled neighbour, something below, or a wall
-				// already in the cell. The y-1 read assumes y is at least 1.
-				if(this.Structures[x-1, y, z] == 0 && this.Structures[x+1, y, z] == 0 && this.Structures[x, y, z-1] == 0 && this.Structures[x, y, z+1] == 0 && this.Structures[x, y-1, z] == 0
+				// already in the cell. On level 0 nothing is below.
+				if(this.Structures[x-1, y, z] == 0 && this.Structures[x+1, y, z] == 0 && this.Structures[x, y, z-1] == 0 && this.Structures[x, y, z+1] == 0 && (y < 1 || this.Structures[x, y-1, z] == 0)
 				   && this.StructureWalls[x, y, z] == "")
 				{
 					show = false;
@@ -313,10 +313,10 @@ public partial class sp_ctrl : MonoBehaviour
 			}
 			else if(!this.selectedBuildableData.BuildOnlyWall)
 			{
-				// Non-floor pieces need structure directly beneath them. A Wall_slim on an upper
-				// level may go without it only when the neighbour on its facing side is filled. At
-				// y = 0 this reads index -1.
-				if(this.Structures[x, y-1, z] == 0)
+				// Non-floor pieces need structure directly beneath them, and on level 0 there is
+				// none. A Wall_slim on an upper level may go without it only when the neighbour on
+				// its facing side is filled.
+				if(y < 1 || this.Structures[x, y-1, z] == 0)
 				{
 					bool nope = false;
 					if(this.selectedBuildableData.Item == "Wall_slim")
@@ -937,7 +937,7 @@ public partial class sp_ctrl : MonoBehaviour
 		if(this.PushBackPlayer > 0f)
 		{
 			this.PushBackPlayer -= Time.deltaTime;
-			this.PlayerObj.transform.Translate(this.PushBackPlayerDir * Time.deltaTime * 50f);
+			this.PlayerObj.transform.Translate(this.PushBackPlayerDir * Time.deltaTime * 50f, Space.World);
 		}
 		else
 		{

@@ -117,6 +117,70 @@ public class ConstructionTests
         Assert.False(sp_ctrl.ConstructionMode || sp_ctrl.Demolish);
     }
 
+    // A slim wall with a window, as the slim walls are named.
+    GameObject Window(Vector3 pos)
+    {
+        GameObject window = Piece("Wall_slim", pos, 0);
+        window.name = "Window_slim";
+        window.GetComponent<Buildable>().Item = "Window_slim";
+        return window;
+    }
+
+    [Fact]
+    public void A_window_wall_that_carries_another_wall_is_kept()
+    {
+        Play();
+        GameObject window = Window(new Vector3(0f, 1f, 0f));
+        Call("UpdateStructure", window, true);
+        Call("UpdateStructure", Piece("Wall_slim", new Vector3(0f, 2f, 0f), 0), true);
+        Host.Do("key Delete");
+        Click(window);
+        Assert.Contains("Alátámasztást nem lehet lebontani!", Host.Screen());
+        Assert.True(window != null);
+    }
+
+    [Fact]
+    public void A_window_with_a_roof_on_one_side_lets_the_sun_in_above_the_lowest_quality_only()
+    {
+        Play();
+        Piece("Floor", new Vector3(0f, 1f, -1f), 0); // the roof in front of the window
+        Host.Do("key F12");
+        Host.Do("ui Canvas/Config/Bar/Slider_quality Slider.set_value 2");
+        Host.Do("key F12");
+        Light sun = Window(new Vector3(0f, 1f, 0f)).transform.Find("Sunshine").GetComponent<Light>();
+        Host.Do("wait 0.1");
+        Assert.True(sun.enabled);
+        Assert.Equal(180f, sun.transform.localEulerAngles.y);
+
+        Host.Do("key F12");
+        Host.Do("ui Canvas/Config/Bar/Slider_quality Slider.set_value 0");
+        Host.Do("key F12");
+        sun = Window(new Vector3(1f, 1f, 0f)).transform.Find("Sunshine").GetComponent<Light>();
+        Host.Do("wait 0.1");
+        Assert.False(sun.enabled);
+    }
+
+    [Fact]
+    public void A_piece_on_the_edge_of_the_area_or_under_level_1_is_refused_with_a_message()
+    {
+        Play();
+        Crate(new Vector3(0f, 1f, -1f));
+        Host.Do("key C");
+        Host.Do("type 0"); // Structure
+        Host.Do("type 0"); // Floor
+        Game.Click(-ctrl.StructuresSize / 2, 0f);
+        Assert.Contains("Csak az engedélyezett területen belül építhetsz!", Host.Screen());
+
+        // A window on level 0, where a player loaded standing under level 1 aims.
+        sp_ctrl.onLevel = 0f;
+        Host.Do("type 1"); // Window
+        Game.Aim(new Vector3(2f, 0f, 0f));
+        Host.Do("mouse 0 down");
+        Host.Do("mouse 0 up");
+        Assert.Contains("Kész talaj szükséges!", Host.Screen());
+        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
+    }
+
     [Fact]
     public void A_floor_takes_the_zone_type_and_its_material()
     {
