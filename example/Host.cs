@@ -637,7 +637,7 @@ public static class Host
     {
         foreach (Transform child in t)
         {
-            if (!child.gameObject.activeSelf || child.GetComponents<CanvasGroup>().Length > 0 && child.GetComponent<CanvasGroup>().alpha <= 0) continue;
+            if (!child.gameObject.activeSelf || Array.Exists(child.GetComponents<CanvasGroup>(), g => g.alpha <= 0)) continue;
             string p = path + "/" + child.name;
             foreach (TMP_Text text in child.GetComponents<TMP_Text>()) if (text.enabled && !string.IsNullOrEmpty(text.text)) sb.AppendLine(p + ": " + text.text);
             Texts(child, p, sb);

@@ -327,14 +327,17 @@ public class AstronautTests
     }
 
     [Fact]
-    public void Switch_1_at_its_end_turns_the_station_lights_off_and_back_on()
+    public void Switch_1_at_its_end_turns_the_station_lights_off_and_back_on_full_and_Escape_waits_for_the_panel_to_fade_in()
     {
         Play("<OBJ name=\"Electricbox\" pos=0,100,-450 ang=0 />\n");
+        new GameObject("Sun").AddComponent<Light>(); // a light at the root of the scene
         GameObject box = GameObject.Find("Electricbox");
         Use("Electricbox");
+        Host.Do("wait 0.2");
+        Host.Do("key Escape");
         Host.Do("wait 1.1");
         Assert.Equal(box, Globals.InteractiveGo);
-        var lights = Object.FindObjectsOfType<Light>().Where(l => l.transform.parent.name == "StationLight").ToList();
+        var lights = Object.FindObjectsOfType<Light>().Where(l => l.transform.parent && l.transform.parent.name == "StationLight").ToList();
         Assert.Equal(24, lights.Count(l => l.enabled));
 
         Throw("lever_1", -20f);
@@ -346,32 +349,7 @@ public class AstronautTests
         Assert.True(Player.Blackout);
         Throw("switch_1", 20f);
         Assert.False(Player.Blackout);
-        Host.Do("wait 3");
-        Assert.Equal(24, lights.Count(l => l.enabled && l.intensity == 1f));
-
-        Host.Do("key Escape");
-        Host.Do("wait 1.1");
-        Assert.Null(Globals.InteractiveGo);
-        Assert.DoesNotContain(Host.Log, l => l.Contains("Exception"));
-    }
-
-    [Fact]
-    public void Escape_waits_for_the_panel_to_fade_in_and_switch_1_on_off_on_in_the_fade_brings_the_lights_back_full()
-    {
-        Play("<OBJ name=\"Electricbox\" pos=0,100,-450 ang=0 />\n");
-        new GameObject("Sun").AddComponent<Light>(); // a light at the root of the scene
-        GameObject box = GameObject.Find("Electricbox");
-        Use("Electricbox");
-        Host.Do("wait 0.2");
-        Host.Do("key Escape");
-        Host.Do("wait 1.1");
-        Assert.Equal(box, Globals.InteractiveGo);
-        var lights = Object.FindObjectsOfType<Light>().Where(l => l.transform.parent && l.transform.parent.name == "StationLight").ToList();
-
-        Throw("lever_1", -20f);
-        Assert.True(Player.Blackout);
-        Throw("lever_1", 20f);
-        Throw("switch_1", 20f);
+        // Off and on again within the fade: the lights still come back full.
         Throw("switch_1", -20f);
         Assert.True(Player.Blackout);
         Throw("switch_1", 20f);

@@ -16,12 +16,14 @@ public class StartTests
     static string Text(string path) { return GameObject.Find("Canvas/" + path).GetComponent<TextMeshProUGUI>().text; }
 
     // Steps frames until the log holds the line or ten seconds of real time pass (the request is real).
-    public static bool WaitForLog(string part)
+    public static bool WaitForLog(string part) { return WaitFor(() => Host.Log.Any(l => l.Contains(part))); }
+
+    static bool WaitFor(System.Func<bool> done)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (clock.ElapsedMilliseconds < 10000)
         {
-            if (Host.Log.Any(l => l.Contains(part))) return true;
+            if (done()) return true;
             Host.Do("wait 0.1");
             System.Threading.Thread.Sleep(10);
         }
@@ -147,8 +149,7 @@ public class StartTests
             Host.Do("ui Control sp_ctrl.ChangeOnGUI VersionPanel/updateapp");
             Transform canvas = GameObject.Find("Canvas").transform;
             Assert.True(WaitForLog("Game saved"));
-            for (int i = 0; i < 100 && !canvas.Find("EscapePrompt").gameObject.activeSelf; i++) { Host.Do("wait 0.1"); System.Threading.Thread.Sleep(10); }
-            Assert.True(canvas.Find("EscapePrompt").gameObject.activeSelf);
+            Assert.True(WaitFor(() => canvas.Find("EscapePrompt").gameObject.activeSelf));
             Assert.False(canvas.Find("UpdateProcess").gameObject.activeSelf);
             Assert.Contains("HTTP/1.1 404 Not Found", Host.Log);
         }
