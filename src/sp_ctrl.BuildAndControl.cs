@@ -436,7 +436,7 @@ public partial class sp_ctrl : MonoBehaviour
 				
 				// Materials are taken before the piece is instantiated.
 				this.UseMaterialCrate(this.selectedBuildableData.Value);
-				GameObject building = (GameObject)Instantiate(this.selectedBuildableData.gameObject);
+				GameObject building = Instantiate(selectedBuildableData.gameObject);
 				building.name = this.selectedBuildableData.name;
 				building.transform.position = koordinata;
 				// Floors keep their prefab rotation.

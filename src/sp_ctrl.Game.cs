@@ -232,7 +232,7 @@ public partial class sp_ctrl : MonoBehaviour
     {
         float lerp = 0;
         Transform parent = RepText.transform.parent.transform;
-        GameObject gone = Instantiate(parent.Find("new").gameObject) as GameObject;
+        GameObject gone = Instantiate(parent.Find("new").gameObject);
         gone.transform.SetParent(parent);
         gone.name = "new1";
         gone.SetActive(true);
@@ -647,8 +647,8 @@ public partial class sp_ctrl : MonoBehaviour
         emission.rateOverTime = 5.0f;
         foreach (GameObject g in Global_Objects)
         {
-            Buildable prem = g.GetComponent<Buildable>();
-            if (prem && prem.Item == "Window") { prem.ShutterMode(true); }
+            Buildable bu = g.GetComponent<Buildable>();
+            if (bu && bu.Item == "Window") { bu.ShutterMode(true); }
         }
         float timeout = Time.realtimeSinceStartup + timer;
         while (timeout > Time.realtimeSinceStartup)
@@ -663,8 +663,8 @@ public partial class sp_ctrl : MonoBehaviour
         emission.rateOverTime = 0.5f;
         foreach (GameObject g in Global_Objects)
         {
-            Buildable prem = g.GetComponent<Buildable>();
-            if (prem && prem.Item == "Window") { prem.ShutterMode(false); }
+            Buildable bu = g.GetComponent<Buildable>();
+            if (bu && bu.Item == "Window") { bu.ShutterMode(false); }
         }
         MeteorsOnTime = false;
     }

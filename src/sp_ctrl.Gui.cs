@@ -29,7 +29,7 @@ public partial class sp_ctrl : MonoBehaviour {
         }
         //-------------------- Color map
         else if (go.name == "colormap") {
-            Vector2 mousePos = (Vector2)Input.mousePosition;
+            Vector2 mousePos = Input.mousePosition;
             Color pickedColor = Color.white;
             Vector2 colsize = go.GetComponent<RectTransform>().sizeDelta;
 
@@ -402,7 +402,7 @@ public partial class sp_ctrl : MonoBehaviour {
         }
     }
     private void CreateAsteroid ( Vector3 pos = new Vector3(), Vector3 move = new Vector3(), float size = 1f ) {
-        GameObject asteroidPrefab = (GameObject)Resources.Load("Asteroid") as GameObject;
+        GameObject asteroidPrefab = Resources.Load("Asteroid") as GameObject;
         // The prefab asset is set inactive so the copy is created inactive. Its Asteroid fields
         // are then filled in before SetActive(true) runs its startup code.
         asteroidPrefab.SetActive(false);

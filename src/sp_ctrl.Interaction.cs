@@ -315,7 +315,7 @@ public partial class sp_ctrl : MonoBehaviour
         roundpos.y = (int)Mathf.Floor(pos.y);
         roundpos.z += StructuresSize / 2;
 
-        return Structures[(int)roundpos.x, (int)roundpos.y, (int)roundpos.z];
+        return Structures[roundpos.x, roundpos.y, roundpos.z];
     }
     
 
@@ -1222,7 +1222,7 @@ public partial class sp_ctrl : MonoBehaviour
         while (lerp < 1f)
         {
             lerp += Time.deltaTime;
-            PlayerObj.transform.position += new Vector3(0f, Time.deltaTime * 2f, 0f) * (float)dir;
+            PlayerObj.transform.position += new Vector3(0f, Time.deltaTime * 2f, 0f) * dir;
             yield return null;
         }
 

@@ -26,7 +26,7 @@ public partial class sp_ctrl : MonoBehaviour {
 
 		// Title scale grows with room width: a 3-wide room gives 0.5, but anything under 1 is
 		// raised to 1, so the title never shrinks below its prefab size; a 12-wide room gives 2.
-		Vector3 TeScale = Vector3.one * ((float)room.size.x / 6f);
+		Vector3 TeScale = Vector3.one * (room.size.x / 6f);
 		if (TeScale.x < 0.5f) {
 			TeScale = Vector3.one * 0.5f;
 		}
@@ -102,7 +102,7 @@ public partial class sp_ctrl : MonoBehaviour {
 					// Angle stays -1 when the wall lies on no bound, and then nothing is spawned
 					// for it.
 					if (angle >= 0) {
-						arw = Instantiate(rDesign.transform.Find("def/wall1").gameObject) as GameObject;
+						arw = Instantiate(rDesign.transform.Find("def/wall1").gameObject);
 						arw.name = "wall";
 						arw.transform.SetParent(rDesign);
 
@@ -124,7 +124,7 @@ public partial class sp_ctrl : MonoBehaviour {
 						}
 						arw.SetActive(true);
 
-						arw = Instantiate(rDesign.transform.Find("def/border1").gameObject) as GameObject;
+						arw = Instantiate(rDesign.transform.Find("def/border1").gameObject);
 						arw.name = "border";
 						arw.transform.SetParent(rDesign);
 
@@ -469,7 +469,7 @@ public partial class sp_ctrl : MonoBehaviour {
 
 		Transform child = selectedBuildableData.transform.Find("plan_obj");
 		if (child) {
-			GameObject newPlan = Instantiate(child.gameObject) as GameObject;
+			GameObject newPlan = Instantiate(child.gameObject);
 			newPlan.name = "plan";
 			newPlan.transform.SetParent(selectedBuildablePlan.transform);
 			newPlan.transform.localPosition = child.localPosition;

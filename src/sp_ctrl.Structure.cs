@@ -325,17 +325,17 @@ public partial class sp_ctrl : MonoBehaviour
 			Buildable bu = go.GetComponent<Buildable>();
 			ItemType it = go.GetComponent<ItemType>();
 			if (go.name == "Floor") {
-				bool BL = false;
+				bool blocked = false;
 				foreach (GameObject wall in StructureList[Global_x, Global_y, Global_z]) {
 					Buildable b = wall.GetComponent<Buildable>();
 					if (b && b.Block) {
-						BL = true;
+						blocked = true;
 						break;
 					}
 				}
 				// Cells holding a blocking Buildable are not walkable. The top two levels are also
 				// left out so that the Structures lookup at Global_y + 1 stays inside the grid.
-				if (!BL && Global_y < (StructureLevels - 2)) {
+				if (!blocked && Global_y < (StructureLevels - 2)) {
 					Rooms.Add(new Vector3(Global_x - X_offset, Global_y, Global_z - X_offset));	// plash 3d coord
 
 					string rd;

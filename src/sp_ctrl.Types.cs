@@ -10,8 +10,7 @@ using UnityEngine.SceneManagement;
 public partial class sp_ctrl : MonoBehaviour
 {
  /// <summary>
- /// Per-ship record; only the field types are shown here, so meanings beyond the names are not
- /// stated.
+ /// A ship on its way: its object and Trader, the mode that called it, and its last answer.
  /// </summary>
  public struct ShipData
  {

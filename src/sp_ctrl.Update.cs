@@ -420,11 +420,11 @@ public partial class sp_ctrl : MonoBehaviour {
 		if (ZoneMode && Input.inputString != "") {
 			// Character codes 48 to 57 are the keys '0' to '9'. Key '0' selects the first child,
 			// and a digit with no matching child does nothing.
-			int num = Input.inputString [0];
-			if (num >= 48 && num <= 57) {
-				int num2 = num - 48;
-				if (GetCanvas ("Zonemenu/List").transform.childCount >= (num2 + 1)) {
-					SelectZoneType (GetCanvas ("Zonemenu/List").transform.GetChild (num2).gameObject, true);
+			int typed = Input.inputString [0];
+			if (typed >= 48 && typed <= 57) {
+				int digit = typed - 48;
+				if (GetCanvas ("Zonemenu/List").transform.childCount >= (digit + 1)) {
+					SelectZoneType (GetCanvas ("Zonemenu/List").transform.GetChild (digit).gameObject, true);
 				}
 			}
 		}
@@ -434,13 +434,13 @@ public partial class sp_ctrl : MonoBehaviour {
 				// Delete selects the first entry of List2.
 				SelectBuildable (GetCanvas ("Buildmenu/List2").transform.GetChild (0).gameObject, true);
 			} else if (Input.inputString != "") {
-				int num = Input.inputString [0];
-				if (num >= 48 && num <= 57) {
-					int num2 = num - 48;
-					if (GetCanvas ("Buildmenu/List").transform.childCount >= (num2 + 1)) {
-						GetComponent<BuildMenu> ().SelectItem (GetCanvas ("Buildmenu/List").transform.GetChild (num2).gameObject);
+				int typed = Input.inputString [0];
+				if (typed >= 48 && typed <= 57) {
+					int digit = typed - 48;
+					if (GetCanvas ("Buildmenu/List").transform.childCount >= (digit + 1)) {
+						GetComponent<BuildMenu> ().SelectItem (GetCanvas ("Buildmenu/List").transform.GetChild (digit).gameObject);
 					}
-				} else if (num == 47) {
+				} else if (typed == 47) {
 					GetComponent<BuildMenu> ().ShowGroup ("");
 				}
 			}
@@ -509,14 +509,14 @@ public partial class sp_ctrl : MonoBehaviour {
 			if (nDemolish != null) {
 				ChangeDemolish(true,nDemolish);
 				if (Input.GetMouseButtonDown (0)) {
-					Buildable Step = nDemolish.GetComponent<Buildable> ();
-					if (playerRoomType>0 && Step.Block) {
+					Buildable bu = nDemolish.GetComponent<Buildable> ();
+					if (playerRoomType>0 && bu.Block) {
 						ShowCoInfo ("<color=#f00>Csak 'nem meghatározott' szobát lehet módosítani!</color>",3f);
 					} else if (!CheckStructure (nDemolish)) {
 						ShowCoInfo ("<color=#f00>Alátámasztást nem lehet lebontani!</color>",3f);
-					} else if (Step.CheckInUse ()) {
+					} else if (bu.CheckInUse ()) {
 						ShowCoInfo ("<color=#f00>A tárgy használatban van!</color>",3f);
-					} else if (Step && Step.StructuralElement && !Input.GetKey(KeyCode.LeftControl)) {
+					} else if (bu && bu.StructuralElement && !Input.GetKey(KeyCode.LeftControl)) {
 						ShowCoInfo ("<color=#f00>Struktúrális elem törléséhez tartsd nyomva a CTRL gombot!</color>",3f);
 					} else {
 						ShowCoInfo ("<color=#fff></color>",0.1f); // hide info
