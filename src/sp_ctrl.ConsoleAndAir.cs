@@ -133,7 +133,7 @@ public partial class sp_ctrl : MonoBehaviour
             }
             else
             {
-                GetComponent<sp_ctrl>().ShowCoInfo("<color=#fa0>Hajó jelenleg nem hívható!</color>", 5f);
+                ShowCoInfo("<color=#fa0>Hajó jelenleg nem hívható!</color>", 5f);
             }
         }
 

@@ -351,7 +351,7 @@ public partial class sp_ctrl : MonoBehaviour
 
             Interactables.Clear();
             ItemType itemType;
-            NPC nPC;
+            NPC npc;
 
             foreach (GameObject go in Global_Objects)
             {
@@ -377,13 +377,13 @@ public partial class sp_ctrl : MonoBehaviour
                 {
                     if (go.CompareTag("Npc"))
                     {
-                        nPC = go.GetComponent<NPC>();
-                        if (nPC.NPC_Type != NPC.NPC_Types.Worker && nPC.NPC_Type != NPC.NPC_Types.OfficeWorker)
+                        npc = go.GetComponent<NPC>();
+                        if (npc.NPC_Type != NPC.NPC_Types.Worker && npc.NPC_Type != NPC.NPC_Types.OfficeWorker)
                             continue;
 
                          // Only workers and office workers who have stood still for more than 5 s
                          // can be commanded.
-                         if (nPC.stayTimer > 5f)
+                         if (npc.stayTimer > 5f)
                         {
                             Interactables.Add(go);
                         }

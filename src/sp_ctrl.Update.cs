@@ -56,21 +56,21 @@ public partial class sp_ctrl : MonoBehaviour {
 		if (MainMenuVisible && Input.GetKeyDown (KeyCode.Tab)) {
 			// Once at least 3 characters are typed, the last command that starts with the input is
 			// taken. Entries containing ';' are never completed.
-			TMP_InputField Text = GetCanvas ("EscapePrompt/commandline").GetComponent<TMP_InputField>();
-			if (Text.text.Length >= 3) {
+			TMP_InputField commandline = GetCanvas ("EscapePrompt/commandline").GetComponent<TMP_InputField>();
+			if (commandline.text.Length >= 3) {
 				string SelectName = "";
 				foreach (string name in consoleCmds) {
-					if (name.StartsWith (Text.text)) {
+					if (name.StartsWith (commandline.text)) {
 						SelectName = name;
 					}
 				}
 				if (SelectName != "" && !SelectName.Contains (";")) {
-					Text.text = SelectName;
+					commandline.text = SelectName;
 					// The text after the first word and its space is selected, so typing replaces
 					// the argument part.
 					int loc = SelectName.Split (' ') [0].Length;
-					Text.selectionStringFocusPosition = loc + 1;
-					Text.selectionStringAnchorPosition = SelectName.Length;
+					commandline.selectionStringFocusPosition = loc + 1;
+					commandline.selectionStringAnchorPosition = SelectName.Length;
 				}
 			}
 		}
