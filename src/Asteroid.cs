@@ -196,20 +196,19 @@ public class Asteroid : MonoBehaviour
                 if (hit.point.y < depth)
                 {
                     // ensure there is no other point in "mineral_dist"-range
-                    bool abort = true;
-                    // abort stays true only when no earlier point lies within mineral_dist, and
-                    // true means the hit point is kept.
+                    bool keep = true;
+                    // keep stays true only when no earlier point lies within mineral_dist.
                     for (int c = 0; c < allPos.Count; c++)
                     {
                         if (Vector3.Distance(hit.point, allPos[c]) < mineral_dist)
                         {
                             // too close, abort
-                            abort = false;
+                            keep = false;
                             break;
                         }
                     }
 
-                    if (abort)
+                    if (keep)
                     {
                         // add range for hit point
                         allPos.Add(hit.point);

@@ -370,14 +370,14 @@ public class ComputerInterface : MonoBehaviour
                     }
                 }
 
-                Vector3 toigy;
+                Vector3 unitPos;
                 foreach (GameObject go in sp_ctrl.Global_Units)
                 {
                     // The 0.5 offset puts a unit in the centre of its tile block before scaling by
                     // pxSize.
-                    toigy = go.transform.position + new Vector3(baseo + 0.5f, 0, baseo + 0.5f);
-                    if (Mathf.Abs(toigy.y - 0) < 0.2f)
-                        texture.SetPixel(Mathf.RoundToInt(toigy.x * pxSize), Mathf.RoundToInt(toigy.z * pxSize), go.name == "Player" ? Color.yellow : Color.white);
+                    unitPos = go.transform.position + new Vector3(baseo + 0.5f, 0, baseo + 0.5f);
+                    if (Mathf.Abs(unitPos.y - 0) < 0.2f)
+                        texture.SetPixel(Mathf.RoundToInt(unitPos.x * pxSize), Mathf.RoundToInt(unitPos.z * pxSize), go.name == "Player" ? Color.yellow : Color.white);
                 }
 
                 texture.Apply();

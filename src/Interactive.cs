@@ -257,13 +257,13 @@ public class Interactive : MonoBehaviour
     {
         float lerp = 0;
         Vector3 from = tr.localEulerAngles;
-        float secs = 5.0f;
+        float speed = 5.0f;
 
         while (lerp < 1)
         {
             // The step is 90 times deltaTime, so the flip finishes in about 1/90 of a second,
             // roughly one frame.
-            lerp += Time.deltaTime * secs * 18;
+            lerp += Time.deltaTime * speed * 18;
 
             var pos = Vector3.Slerp(from, to, lerp);
             tr.localEulerAngles = pos;

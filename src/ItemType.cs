@@ -165,8 +165,8 @@ public class ItemType : MonoBehaviour
     {
         //Párnázott határolókeret
 
-        int closestIndex = -1;
-        float closestRenderrer = 0.0f;
+        int largestIndex = -1;
+        float largestExtent = 0.0f;
 
         if (transform.Find("center") != null) { return; }
 
@@ -180,20 +180,20 @@ public class ItemType : MonoBehaviour
             if (renderer != null)
             {
                 float length = renderer.bounds.extents.magnitude;
-                if (closestRenderrer < length)
+                if (largestExtent < length)
                 {
-                    closestRenderrer = length;
-                    closestIndex = i;
+                    largestExtent = length;
+                    largestIndex = i;
                 }
             }
         }
 
-        if (closestIndex > -1)
+        if (largestIndex > -1)
         {
             GameObject center = new GameObject();
             center.name = "center";
             center.transform.SetParent(this.transform);
-            center.transform.position = checkTransform.GetChild(closestIndex).gameObject.GetComponent<MeshRenderer>().bounds.center;
+            center.transform.position = checkTransform.GetChild(largestIndex).gameObject.GetComponent<MeshRenderer>().bounds.center;
         }
     }
 
@@ -1001,17 +1001,17 @@ public class ItemType : MonoBehaviour
             // Only finished docks (State exactly 1) accept items.
             if (bd != null && bd.Properties.State == 1.0f)
             {
-                int var = 0;
+                int inDock = 0;
                 //Ha skatulya, ahova lehet rakni tárgyakat
                 if (Heavy == false && bd.CanStore == true) {
-                    var = 1;
+                    inDock = 1;
                 }
                 //Tárgy, mellyel elláthat valaki valamit
                 if (Properties.DockableIn != null && bd.Item == Properties.DockableIn.name) {
-                    var = 2;
+                    inDock = 2;
                 }
 
-                if (var > 0)
+                if (inDock > 0)
                 {
                     //minden esetben megnézzük, hogy van e szabad helye
                     compatible = bd.CheckPort(this.gameObject);
@@ -1025,7 +1025,7 @@ public class ItemType : MonoBehaviour
                         transform.position = compatible.transform.position;
 
                         //Forgatás ide kerül
-                        if (var == 2)
+                        if (inDock == 2)
                         {
                             transform.eulerAngles = compatible.transform.eulerAngles;
                         }
@@ -1051,12 +1051,12 @@ public class ItemType : MonoBehaviour
                             }
                         }
 
-                        Properties.InDock = var;
+                        Properties.InDock = inDock;
                         ShowHideHands();
 
                         // Docking an item that carries energy changes the power totals, so the
                         // computer's power data is refreshed.
-                        if (var == 2 && Properties.Energy > 0) {
+                        if (inDock == 2 && Properties.Energy > 0) {
                             sp_ctrl.CTRL.GetComponent<ComputerInterface>().RefreshPowerData();
                         }
                         return true;
