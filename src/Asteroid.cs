@@ -72,7 +72,7 @@ public class Asteroid : MonoBehaviour
             {
                 // Save writes a floored yaw so that it parses as an int. int.Parse throws on
                 // anything else, unlike the TryParse used for id.
-                this.transform.eulerAngles = new Vector3(0, (float)int.Parse(lst[a].Substring(4)), 0);
+                this.transform.eulerAngles = new Vector3(0, int.Parse(lst[a].Substring(4)), 0);
             }
             else if (lst[a].StartsWith("size:"))
             {
@@ -248,7 +248,7 @@ public class Asteroid : MonoBehaviour
             // Each used point is removed at the end of this iteration, so no two crystals share a
             // point. Clamping total to allPos.Count keeps index in range until the loop ends.
             oob.transform.position = allPos[index];
-            oob.transform.eulerAngles = new Vector3(0, (float)Random.Range(0, 360), 0);
+            oob.transform.eulerAngles = new Vector3(0, Random.Range(0, 360), 0);
 
             // type meta
             oob.GetComponent<ItemType>().parentID = "Asteroid_"+ID;

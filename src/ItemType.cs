@@ -296,7 +296,7 @@ public class ItemType : MonoBehaviour
                 Door dr = this.GetComponent<Door>();
                 if (int.TryParse(lst[i].Substring(5), out tmp) == true) {
                     // Door state is stored in tenths, so 7 becomes 0.7.
-                    dr.state = ((float)tmp / 10.0f);
+                    dr.state = (tmp / 10.0f);
                 }
             }
             
@@ -1500,7 +1500,7 @@ public class ItemType : MonoBehaviour
         int num = 0;
         Buildable itemS;
         for (int i = 0; i < RD_pos.Count; i++) {
-            List<GameObject> objs = sp_ctrl.CTRL.StructureList[(int)RD_pos[i].x, y, (int)RD_pos[i].y];
+            List<GameObject> objs = sp_ctrl.CTRL.StructureList[RD_pos[i].x, y, RD_pos[i].y];
             foreach (GameObject g in objs) {
                 if (g.name == "WallSwitch" && g != this.gameObject) {
                     itemS = g.GetComponent<Buildable>();
@@ -1531,16 +1531,16 @@ public class ItemType : MonoBehaviour
             if (min.y > RD_pos[i].y) { min.y = RD_pos[i].y; }
         }
 
-        Debug.DrawLine(new Vector3((float)min.x - (float)size, (float)y, (float)max.y - size), new Vector3((float)max.x - (float)size, (float)y, (float)max.y - size), Color.white, 5.0f);
-        Debug.DrawLine(new Vector3((float)max.x - (float)size, (float)y, (float)max.y - size), new Vector3((float)max.x - (float)size, (float)y, (float)min.y - size), Color.white, 5.0f);
-        Debug.DrawLine(new Vector3((float)max.x - (float)size, (float)y, (float)min.y - size), new Vector3((float)min.x - (float)size, (float)y, (float)min.y - size), Color.white, 5.0f);
-        Debug.DrawLine(new Vector3((float)min.x - (float)size, (float)y, (float)min.y - size), new Vector3((float)min.x - (float)size, (float)y, (float)max.y - size), Color.white, 5.0f);
+        Debug.DrawLine(new Vector3(min.x - size, y, max.y - size), new Vector3(max.x - size, y, max.y - size), Color.white, 5.0f);
+        Debug.DrawLine(new Vector3(max.x - size, y, max.y - size), new Vector3(max.x - size, y, min.y - size), Color.white, 5.0f);
+        Debug.DrawLine(new Vector3(max.x - size, y, min.y - size), new Vector3(min.x - size, y, min.y - size), Color.white, 5.0f);
+        Debug.DrawLine(new Vector3(min.x - size, y, min.y - size), new Vector3(min.x - size, y, max.y - size), Color.white, 5.0f);
 
 
         Vector2 delta = new Vector2((float)max.x - min.x, (float)max.y - min.y);
         // Lights hang one unit above the floor level of the switch, at the centre of the bounding
         // rectangle.
-        Vector3 pot = new Vector3((float)min.x + delta.x / 2.0f - size, (float)y + 1.0f, (float)min.y + delta.y / 2.0f - size);
+        Vector3 pot = new Vector3(min.x + delta.x / 2.0f - size, y + 1.0f, min.y + delta.y / 2.0f - size);
 
         // Width over depth picks the light layout: above 1.5 the lights spread along x, below 0.75
         // along z, otherwise one light is centred and the other is parked at y = -1. A room of 6

@@ -790,9 +790,9 @@ public class Player : MonoBehaviour
                     Equipment.GetComponent<ItemType>().BatteryData.energy = Inventory.iData[Inventory.inUse - 1].battery;
                 }
                 Transform t = Equipment.transform.Find("Hand_l");
-                if ((bool)t) t.gameObject.SetActive(false);
+                if (t) t.gameObject.SetActive(false);
                 t = Equipment.transform.Find("Hand_r");
-                if ((bool)t) t.gameObject.SetActive(false);
+                if (t) t.gameObject.SetActive(false);
                 Inventory.InventoryPref.EmptyHand();
                 Equipment = null;
             }
@@ -865,7 +865,7 @@ public class Player : MonoBehaviour
         while (lerp < 1)
         {
             lerp += Time.deltaTime*5;
-            if ((bool)tr)
+            if (tr)
             {
                 tr.localPosition = Vector3.Lerp(fromPos, toPos, lerp);
                 tr.localEulerAngles = Vector3.Lerp(fromAng, toAng, lerp);
@@ -897,7 +897,7 @@ public class Player : MonoBehaviour
         while (lerp < 1)
         {
             lerp += Time.deltaTime * 5;
-            if ((bool)tr)
+            if (tr)
             {
                 tr.localPosition = Vector3.Lerp(fromPos, toPos, lerp);
                 tr.localEulerAngles = Vector3.Lerp(fromAng, toAng, lerp);
