@@ -72,7 +72,7 @@ public class Asteroid : MonoBehaviour
             {
                 // Save writes a floored yaw so that it parses as an int. int.Parse throws on
                 // anything else, unlike the TryParse used for id.
-                this.transform.eulerAngles = new Vector3(0, (float)int.Parse(lst[a].Substring(4)), 0);
+                this.transform.eulerAngles = new Vector3(0, int.Parse(lst[a].Substring(4)), 0);
             }
             else if (lst[a].StartsWith("size:"))
             {
@@ -196,20 +196,19 @@ public class Asteroid : MonoBehaviour
                 if (hit.point.y < depth)
                 {
                     // ensure there is no other point in "mineral_dist"-range
-                    bool abort = true;
-                    // abort stays true only when no earlier point lies within mineral_dist, and
-                    // true means the hit point is kept.
+                    bool keep = true;
+                    // keep stays true only when no earlier point lies within mineral_dist.
                     for (int c = 0; c < allPos.Count; c++)
                     {
                         if (Vector3.Distance(hit.point, allPos[c]) < mineral_dist)
                         {
                             // too close, abort
-                            abort = false;
+                            keep = false;
                             break;
                         }
                     }
 
-                    if (abort)
+                    if (keep)
                     {
                         // add range for hit point
                         allPos.Add(hit.point);
@@ -249,7 +248,7 @@ public class Asteroid : MonoBehaviour
             // Each used point is removed at the end of this iteration, so no two crystals share a
             // point. Clamping total to allPos.Count keeps index in range until the loop ends.
             oob.transform.position = allPos[index];
-            oob.transform.eulerAngles = new Vector3(0, (float)Random.Range(0, 360), 0);
+            oob.transform.eulerAngles = new Vector3(0, Random.Range(0, 360), 0);
 
             // type meta
             oob.GetComponent<ItemType>().parentID = "Asteroid_"+ID;
