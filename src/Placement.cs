@@ -281,18 +281,18 @@ public class Placement : MonoBehaviour
             string[] tL = go.GetComponent<Buildable>().SnapTo.Split(';');
             string roomS = "";
             string typeS = "";
-            Buildable[] tAAA = FindObjectsByType<Buildable>(FindObjectsSortMode.None);
+            Buildable[] buildables = FindObjectsByType<Buildable>(FindObjectsSortMode.None);
             for (int s = 0; s < tL.Length; s++)
             {
                 roomS = tL[s].Split('/')[0];
                 typeS = tL[s].Split('/')[1];
-                for (int i = 0; i < tAAA.Length; i++)
+                for (int i = 0; i < buildables.Length; i++)
                 {
-                    if (tAAA[i].name == roomS)
+                    if (buildables[i].name == roomS)
                     {
-                        for (int f = 0; f < tAAA[i].transform.childCount; f++)
+                        for (int f = 0; f < buildables[i].transform.childCount; f++)
                         {
-                            Transform tT = tAAA[i].transform.GetChild(f);
+                            Transform tT = buildables[i].transform.GetChild(f);
                             if (tT.name == typeS)
                             {
                                 snapToList.Add(tT);
@@ -371,10 +371,10 @@ public class Placement : MonoBehaviour
         Globals.demolishMode = true;
         demolishMark.SetActive(true);
         Demolishables.Clear();
-        Buildable[] tAAA = FindObjectsOfType<Buildable>();
-        for (int i = 0; i < tAAA.Length; i++)
+        Buildable[] buildables = FindObjectsOfType<Buildable>();
+        for (int i = 0; i < buildables.Length; i++)
         {
-            Demolishables.Add(tAAA[i].gameObject);
+            Demolishables.Add(buildables[i].gameObject);
         }
     }
 
@@ -387,27 +387,27 @@ public class Placement : MonoBehaviour
         if (room < 0) return;
         RoomsData tRD = Rooms[room];
         GameObject tGo;
-        bool tX = tRD.Lights;
-        if (set == 1) tX = true;
-        else if (set == 0) tX = false;
-        else tX = !tX;
-        bool change = tX != tRD.Lights;
+        bool lightsOn = tRD.Lights;
+        if (set == 1) lightsOn = true;
+        else if (set == 0) lightsOn = false;
+        else lightsOn = !lightsOn;
+        bool change = lightsOn != tRD.Lights;
         for (int y = 0; y < Rooms[room].content.Count; y++)
         {
             tGo = Rooms[room].content[y];
             if (tGo.name.ToLower().Contains("light"))
             {
-                tGo.GetComponent<Buildable>().ChangeActive(tX);
+                tGo.GetComponent<Buildable>().ChangeActive(lightsOn);
                 ItemType it = tGo.GetComponent<ItemType>();
                 if (it)
                 {
-                    it.IsOn = tX;
+                    it.IsOn = lightsOn;
                 }
             }
         }
         if(change)
         {
-            tRD.Lights = tX;
+            tRD.Lights = lightsOn;
             Rooms[room] = tRD;
         }
     }
@@ -679,7 +679,7 @@ public class Placement : MonoBehaviour
             else if (buildType == 1)
             {
                 Vector3 pPos = PointInPlane;
-                float rDist = 0f;
+                float itemAngle = 0f;
                 int segID = 0;
                 int iRoom = inRoom;
                 // Doors search every room; other wall items stay in the player's current room.
@@ -696,8 +696,8 @@ public class Placement : MonoBehaviour
                     // Items face outward, perpendicular to the wall segment. Frames are turned a
                     // further 180° and stepped 0.45 forward. Non-frame items snap to the 0.25 grid
                     // along the wall.
-                    rDist = Rooms[iRoom].walls[segID].transform.eulerAngles.y;
-                    rDist += 90;
+                    itemAngle = Rooms[iRoom].walls[segID].transform.eulerAngles.y;
+                    itemAngle += 90;
                     if(!buildFrame)
                     {
                         pPos.x = Mathf.Round(pPos.x / 0.25f) * 0.25f;
@@ -705,18 +705,18 @@ public class Placement : MonoBehaviour
                     }
                     else
                     {
-                        rDist += 180;
+                        itemAngle += 180;
                     }
-                    if(rDist >= 360)
+                    if(itemAngle >= 360)
                     {
-                        rDist -= 360;
+                        itemAngle -= 360;
                     }
                     obj.transform.position = pPos;
-                    obj.transform.eulerAngles = new Vector3(0,rDist, 0);
+                    obj.transform.eulerAngles = new Vector3(0,itemAngle, 0);
                     if (buildFrame) obj.transform.Translate(new Vector3(0, 0, 0.45f));
                     if (Input.GetMouseButtonDown(0))
                     {
-                        PlaceObject(iRoom, buildName, obj.transform.position, rDist, 1, segID);
+                        PlaceObject(iRoom, buildName, obj.transform.position, itemAngle, 1, segID);
                         Globals.interacted = true;
                     }
                     blocked = false;
@@ -790,11 +790,11 @@ public class Placement : MonoBehaviour
                 }
                 if(wallSegPos.Count >= 2)
                 {
-                    int dd  = wallSegPos.Count - 2;
-                    int rr = wallSegPos.Count - 1;
+                    int prevIndex  = wallSegPos.Count - 2;
+                    int lastIndex = wallSegPos.Count - 1;
                     // The turn angle relative to the previous segment must not exceed 90°. A turn
                     // sharper than a right angle disables placement.
-                    float iAngle = 180 - Vector3.Angle(wallSegPos[dd] - wallSegPos[rr], pPoint - wallSegPos[rr]);
+                    float iAngle = 180 - Vector3.Angle(wallSegPos[prevIndex] - wallSegPos[lastIndex], pPoint - wallSegPos[lastIndex]);
                     if (iAngle > 90)
                     {
                         canPlace = false;
@@ -814,15 +814,15 @@ public class Placement : MonoBehaviour
             if (roomId < 0 || Rooms[roomId].id > 999) canPlace = false;
             if (wallSegObj.Count > 0)
             {
-                GameObject tAAA = wallSegObj[wallSegObj.Count-1];
-                tAAA.transform.LookAt(pPoint);
-                tAAA.transform.localScale = new Vector3(1,1, Vector3.Distance(tAAA.transform.position, pPoint));
+                GameObject lastSeg = wallSegObj[wallSegObj.Count-1];
+                lastSeg.transform.LookAt(pPoint);
+                lastSeg.transform.localScale = new Vector3(1,1, Vector3.Distance(lastSeg.transform.position, pPoint));
                 if (canPlaceOld != canPlace)
                 {
                     canPlaceOld = canPlace;
                     Color oColor = (canPlace ? new Color(0, 0.5f, 0, 0.5f) : new Color(0.5f, 0, 0, 0.5f));
-                    tAAA.transform.Find("plan").GetComponent<Renderer>().material.color = oColor;
-                    tAAA.transform.Find("plan").GetComponent<Renderer>().material.SetColor("_EmissiveColor", oColor);
+                    lastSeg.transform.Find("plan").GetComponent<Renderer>().material.color = oColor;
+                    lastSeg.transform.Find("plan").GetComponent<Renderer>().material.SetColor("_EmissiveColor", oColor);
                 }
             }
             if (Input.GetMouseButtonDown(0) && canPlace && Input.mousePosition.y > 100f)
@@ -862,14 +862,14 @@ public class Placement : MonoBehaviour
                 }
                 if (canI == 0)
                 {
-                    GameObject tAAA = (GameObject)Instantiate(Resources.Load("New/Wall_seg"));
-                    tAAA.transform.Find("wall").gameObject.SetActive(false);
-                    tAAA.transform.Find("build").gameObject.SetActive(false);
-                    tAAA.transform.Find("edge1").gameObject.SetActive(false);
-                    tAAA.transform.Find("edge2").gameObject.SetActive(false);
-                    tAAA.transform.Find("plan").gameObject.SetActive(true);
-                    tAAA.transform.position = pPoint;
-                    wallSegObj.Add(tAAA);
+                    GameObject newSeg = (GameObject)Instantiate(Resources.Load("New/Wall_seg"));
+                    newSeg.transform.Find("wall").gameObject.SetActive(false);
+                    newSeg.transform.Find("build").gameObject.SetActive(false);
+                    newSeg.transform.Find("edge1").gameObject.SetActive(false);
+                    newSeg.transform.Find("edge2").gameObject.SetActive(false);
+                    newSeg.transform.Find("plan").gameObject.SetActive(true);
+                    newSeg.transform.position = pPoint;
+                    wallSegObj.Add(newSeg);
                     wallSegPos.Add(pPoint);
                 }
             }
@@ -1441,22 +1441,22 @@ public class Placement : MonoBehaviour
         // elsewhere all branch on this above/below 999 split.
         int rnd = Random.Range(1000, 9999);
         if (roomID > -1) rnd = roomID;
-        GameObject rName = new GameObject();
-        rName.name = "Room_" + rnd;
+        GameObject roomObj = new GameObject();
+        roomObj.name = "Room_" + rnd;
         List<GameObject> tLW = new List<GameObject>();
         for (int i = 0; i < vec.Count - 1; i++)
         {
             iA = i;
             iB = i + 1;
             if (iB >= vec.Count) iB = 0;
-            GameObject tAAA = (GameObject)Instantiate(Resources.Load("New/Wall_seg"));
-            tAAA.transform.position = vec[iA];
-            tAAA.transform.name = "wall_" + i;
-            tAAA.transform.LookAt(vec[iB]);
-            tAAA.transform.localScale = new Vector3(1, 1, Vector3.Distance(vec[iA], vec[iB]));
-            tLW.Add(tAAA);
-            tAAA.transform.Find("wall").gameObject.SetActive(true);
-            tAAA.transform.SetParent(rName.transform);
+            GameObject piece = (GameObject)Instantiate(Resources.Load("New/Wall_seg"));
+            piece.transform.position = vec[iA];
+            piece.transform.name = "wall_" + i;
+            piece.transform.LookAt(vec[iB]);
+            piece.transform.localScale = new Vector3(1, 1, Vector3.Distance(vec[iA], vec[iB]));
+            tLW.Add(piece);
+            piece.transform.Find("wall").gameObject.SetActive(true);
+            piece.transform.SetParent(roomObj.transform);
             // For rooms with id 999 or below, a steel frame piece is laid roughly every 1.6 units
             // along each wall. Example: a 5-unit wall gives floor(5/1.6)=3 frames, each scaled 1/3
             // and centred at 1/6, 1/2 and 5/6 of the wall's length.
@@ -1466,32 +1466,32 @@ public class Placement : MonoBehaviour
                 // Walls shorter than 1.6 still get one frame at full length.
                 if (fCount < 1) fCount = 1;
                 float fScale = 1f / fCount;
-                GameObject fo = tAAA.transform.Find("wallframe").gameObject;
-                tAAA = fo;
+                GameObject fo = piece.transform.Find("wallframe").gameObject;
+                piece = fo;
                 for (int f = 0; f < fCount; f++)
                 {
                     if (f > 0)
                     {
                         // The first frame reuses the prefab's own child. The extra frames are
                         // copies placed under the same wall.
-                        tAAA = Instantiate(fo) as GameObject;
-                        tAAA.name = "wallframe";
-                        tAAA.transform.SetParent(fo.transform.parent);
-                        tAAA.transform.localEulerAngles = fo.transform.localEulerAngles;
+                        piece = Instantiate(fo) as GameObject;
+                        piece.name = "wallframe";
+                        piece.transform.SetParent(fo.transform.parent);
+                        piece.transform.localEulerAngles = fo.transform.localEulerAngles;
                     }
-                    tAAA.transform.localScale = new Vector3(1, fScale, 1);
-                    tAAA.transform.localPosition = new Vector3(0, 0, (fScale * 0.5f) + (f * fScale));
+                    piece.transform.localScale = new Vector3(1, fScale, 1);
+                    piece.transform.localPosition = new Vector3(0, 0, (fScale * 0.5f) + (f * fScale));
                 }
             }
             else
             {
-                tAAA.transform.Find("wall").GetComponent<Renderer>().enabled = true;
-                tAAA.transform.Find("wallframe").gameObject.SetActive(false);
+                piece.transform.Find("wall").GetComponent<Renderer>().enabled = true;
+                piece.transform.Find("wallframe").gameObject.SetActive(false);
             }
-            tAAA = (GameObject)Instantiate(Resources.Load("New/Wall_column"));
-            tAAA.transform.position = vec[iA];
-            tAAA.transform.name = "column_" + i;
-            tAAA.transform.SetParent(rName.transform);
+            piece = (GameObject)Instantiate(Resources.Load("New/Wall_column"));
+            piece.transform.position = vec[iA];
+            piece.transform.name = "column_" + i;
+            piece.transform.SetParent(roomObj.transform);
         }
         if (name == "Teszt")
         {
@@ -1514,7 +1514,7 @@ public class Placement : MonoBehaviour
                 if (!PlaceFloor2(tempVec, type, rnd))
                 {
                     Debug.Log("Floor creation issues! Double fail!");
-                    Destroy(rName);
+                    Destroy(roomObj);
                     return -1;
                 }
             }
@@ -2081,8 +2081,8 @@ public class Placement : MonoBehaviour
 
     void PlaceInRoom(GameObject go, int roomId)
     {
-        GameObject tAAA = GameObject.Find("Room_" + roomId);
-        go.transform.SetParent(tAAA.transform);
+        GameObject room = GameObject.Find("Room_" + roomId);
+        go.transform.SetParent(room.transform);
     }
     /// <summary>
     /// Splits the wall at the door. The original segment is cut to end 0.5 before pos, and the part
@@ -2092,23 +2092,23 @@ public class Placement : MonoBehaviour
     public void PlaceDoor(int rIndex, string oname, int segA, int segB, Vector3 pos, float ang)
     {
         int roomId = Rooms[rIndex].id;
-        GameObject tAAA = (GameObject)Instantiate(Resources.Load("New/" + oname));
-        tAAA.transform.position = pos;
-        tAAA.name = oname;
-        tAAA.transform.eulerAngles = new Vector3(0, ang, 0);
-        PlaceInRoom(tAAA, roomId);
-        DoorsData tddd = new DoorsData();
-        tddd.go = tAAA;
-        tddd.pos = pos;
-        tddd.angle = ang;
-        tddd.wallId = roomId;
-        tddd.segA = segA;
-        tddd.segB = segB;
-        Doors.Add(tddd);
-        Rooms[rIndex].obj.Add(tAAA);
+        GameObject door = (GameObject)Instantiate(Resources.Load("New/" + oname));
+        door.transform.position = pos;
+        door.name = oname;
+        door.transform.eulerAngles = new Vector3(0, ang, 0);
+        PlaceInRoom(door, roomId);
+        DoorsData doorData = new DoorsData();
+        doorData.go = door;
+        doorData.pos = pos;
+        doorData.angle = ang;
+        doorData.wallId = roomId;
+        doorData.segA = segA;
+        doorData.segB = segB;
+        Doors.Add(doorData);
+        Rooms[rIndex].obj.Add(door);
         RoomsData tRD = Rooms[rIndex];
-        tRD.content.Add(tAAA);
-        tRD.door = tddd;
+        tRD.content.Add(door);
+        tRD.door = doorData;
         Rooms[rIndex] = tRD;
 
         GameObject go_1 = GetWall(pos);
