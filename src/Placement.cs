@@ -1587,7 +1587,7 @@ public class Placement : MonoBehaviour
                 GameObject tGo = Instantiate(sL.transform.GetChild(0).gameObject) as GameObject;
                 tGo.transform.SetParent(sL);
                 tGo.transform.position = tp;
-                ((GameObject)tGo).name = "Light";
+                tGo.name = "Light";
             }
             stationSize = 3.1f;
             for (int i = 0; i < vertexCount; i++)
@@ -1598,7 +1598,7 @@ public class Placement : MonoBehaviour
                 GameObject tGo = Instantiate(sL.transform.GetChild(0).gameObject) as GameObject;
                 tGo.transform.SetParent(sL);
                 tGo.transform.position = tp;
-                ((GameObject)tGo).name = "Light";
+                tGo.name = "Light";
             }
         }
         // Starts at 1 so the template light itself is never toggled.

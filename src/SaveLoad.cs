@@ -271,19 +271,19 @@ public class SaveLoad : MonoBehaviour
                     {
                         //graphics quality
                         ttx = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_quality").gameObject;
-                        ttx.GetComponent<UnityEngine.UI.Slider>().value = (float)int.Parse(gts[y].Substring(3));
+                        ttx.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
                         sp.ChangeOnGUI(ttx);
                     } else if (gts[y].StartsWith("fr:"))
                     {
                         //framerate
                         ttx = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_framerate").gameObject;
-                        ttx.GetComponent<UnityEngine.UI.Slider>().value = (float)int.Parse(gts[y].Substring(3));
+                        ttx.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
                         sp.ChangeOnGUI(ttx);
                     } else if (gts[y].StartsWith("gs:"))
                     {
                         //gui size
                         ttx = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_guisize").gameObject;
-                        ttx.GetComponent<UnityEngine.UI.Slider>().value = (float)int.Parse(gts[y].Substring(3));
+                        ttx.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
                         sp.ChangeOnGUI(ttx);
                     }
                 }
@@ -305,7 +305,7 @@ public class SaveLoad : MonoBehaviour
                 } else if (save[x].StartsWith("Player_ang:"))
                 {
                     //player rotation
-                    go.transform.eulerAngles = new Vector3(0, (float)int.Parse(save[x].Substring(11)), 0);
+                    go.transform.eulerAngles = new Vector3(0, int.Parse(save[x].Substring(11)), 0);
                 } else if (save[x].StartsWith("camy:"))
                 {
                     //camera up/down
