@@ -63,9 +63,9 @@ public class Globals : MonoBehaviour
     {
         if (txt != "")
         {
-            Vector3 tmp = Camera.main.WorldToScreenPoint(pos) / 1;
+            Vector3 screenPos = Camera.main.WorldToScreenPoint(pos) / 1;
 
-            InteractDot.GetComponent<RectTransform>().anchoredPosition = new Vector2(tmp.x, tmp.y);
+            InteractDot.GetComponent<RectTransform>().anchoredPosition = new Vector2(screenPos.x, screenPos.y);
             InteractOn = 1;
             InteractDelay = 0.1f;
             // The label and the SetActive call only run when the text changes, so repeated
@@ -217,9 +217,9 @@ public class Globals : MonoBehaviour
         {
             if (Placement.Rooms[i].id == id)
             {
-                var tmp = Placement.Rooms[i];
-                tmp.owner = owner;
-                Placement.Rooms[i] = tmp;
+                var room = Placement.Rooms[i];
+                room.owner = owner;
+                Placement.Rooms[i] = room;
                 return;
             }
         }

@@ -117,16 +117,16 @@ public class SaveLoad : MonoBehaviour
 
         //print outside objects
         save = "";
-        ItemType[] hostables = Object.FindObjectsOfType<ItemType>();
+        ItemType[] items = Object.FindObjectsOfType<ItemType>();
 
-        for (int i = 0; i < hostables.Length; i++)
+        for (int i = 0; i < items.Length; i++)
         {
             // Outside objects are those in no room (RoomId 0 or below) and not parented under an
             // object named "Item". They are written after all rooms, so on load tmp_room is back
             // to -1 when they are placed.
-            if (hostables[i].RoomId <= 0 && (hostables[i].transform.parent == null || hostables[i].transform.parent.name != "Item"))
+            if (items[i].RoomId <= 0 && (items[i].transform.parent == null || items[i].transform.parent.name != "Item"))
             {
-                save += GatherObjectData(hostables[i].gameObject);
+                save += GatherObjectData(items[i].gameObject);
             }
         }
         writer.WriteLine(save);
@@ -263,28 +263,28 @@ public class SaveLoad : MonoBehaviour
                 //game settings
                 string gt = save[x].Substring(9);
                 string[] gts = gt.Split(';');
-                GameObject ttx;
+                GameObject slider;
 
                 for (int y = 0; y < gts.Length; y++)
                 {
                     if (gts[y].StartsWith("qu:"))
                     {
                         //graphics quality
-                        ttx = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_quality").gameObject;
-                        ttx.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
-                        sp.ChangeOnGUI(ttx);
+                        slider = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_quality").gameObject;
+                        slider.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
+                        sp.ChangeOnGUI(slider);
                     } else if (gts[y].StartsWith("fr:"))
                     {
                         //framerate
-                        ttx = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_framerate").gameObject;
-                        ttx.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
-                        sp.ChangeOnGUI(ttx);
+                        slider = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_framerate").gameObject;
+                        slider.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
+                        sp.ChangeOnGUI(slider);
                     } else if (gts[y].StartsWith("gs:"))
                     {
                         //gui size
-                        ttx = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_guisize").gameObject;
-                        ttx.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
-                        sp.ChangeOnGUI(ttx);
+                        slider = GameObject.Find("Canvas").transform.Find("Config/Bar/Slider_guisize").gameObject;
+                        slider.GetComponent<UnityEngine.UI.Slider>().value = int.Parse(gts[y].Substring(3));
+                        sp.ChangeOnGUI(slider);
                     }
                 }
             } else if (save[x].StartsWith("ast_timer:"))
@@ -361,10 +361,10 @@ public class SaveLoad : MonoBehaviour
                 } else if (save[x].StartsWith("</ROOM"))
                 {
                     //do last moves with the building and start its build progress
-                    int tt = Placement.GetRoomIndex(tmp_room);
-                    pl.ChangeRoom(tt, tmp_roomready);
-                    pl.SetRoomValue(tt, "type", tmp_roomtype);
-                    pl.SetRoomValue(tt, "lights", tmp_lightson);
+                    int roomIndex = Placement.GetRoomIndex(tmp_room);
+                    pl.ChangeRoom(roomIndex, tmp_roomready);
+                    pl.SetRoomValue(roomIndex, "type", tmp_roomtype);
+                    pl.SetRoomValue(roomIndex, "lights", tmp_lightson);
                     // Back to -1, so OBJ lines after the rooms are placed without a room.
                     tmp_room = -1;
                 } else if (save[x].StartsWith("<OBJ"))
@@ -500,12 +500,12 @@ public class SaveLoad : MonoBehaviour
         data = data.Replace("<", "");
         data = data.Replace(">", "");
         string name2 = name + "=";
-        string[] first = data.Split(" ");
-        for (int i = 0; i < first.Length; i++)
+        string[] tokens = data.Split(" ");
+        for (int i = 0; i < tokens.Length; i++)
         {
-            if (first[i].StartsWith(name2))
+            if (tokens[i].StartsWith(name2))
             {
-                output = first[i].Substring(name2.Length).Replace("\"", "");
+                output = tokens[i].Substring(name2.Length).Replace("\"", "");
                 return true;
             }
         }
@@ -521,12 +521,12 @@ public class SaveLoad : MonoBehaviour
         data = data.Replace("<", "");
         data = data.Replace(">", "");
         string name2 = name + "=";
-        string[] first = data.Split(" ");
-        for (int i = 0; i < first.Length; i++)
+        string[] tokens = data.Split(" ");
+        for (int i = 0; i < tokens.Length; i++)
         {
-            if (first[i].StartsWith(name2))
+            if (tokens[i].StartsWith(name2))
             {
-                string val = first[i].Substring(name2.Length);
+                string val = tokens[i].Substring(name2.Length);
                 if(int.TryParse(val, out output))
                 {
                     return true;
@@ -546,12 +546,12 @@ public class SaveLoad : MonoBehaviour
         data = data.Replace("<", "");
         data = data.Replace(">", "");
         string name2 = name + "=";
-        string[] first = data.Split(" ");
-        for (int i = 0; i < first.Length; i++)
+        string[] tokens = data.Split(" ");
+        for (int i = 0; i < tokens.Length; i++)
         {
-            if (first[i].StartsWith(name2))
+            if (tokens[i].StartsWith(name2))
             {
-                output = sp_ctrl.StringToVector3(first[i].Substring(name2.Length));
+                output = sp_ctrl.StringToVector3(tokens[i].Substring(name2.Length));
                 return true;
             }
         }
