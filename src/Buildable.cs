@@ -59,9 +59,9 @@ public class Buildable : MonoBehaviour
     public Material defMat;
     private ParticleSystem leakParticle;
     private float damageTmp;
-    private float temp;
+    private float pressureTimer;
     private int usedType = -1;
-    private Coroutine nb;
+    private Coroutine neonBlink;
     private bool RemoveInit;
 
     public void ChangeLights()
@@ -204,11 +204,11 @@ public class Buildable : MonoBehaviour
         {
             freezeValueOld = freezeValue;
             transform.Find("freeze_1").gameObject.SetActive(true);
-            var val2 = freezeValue / 10f;
-            val2 = 1 - val2;
-            if (val2 < 0) val2 = 0;
-            if (val2 > 1) val2 = 1;
-            transform.Find("freeze_1").GetComponent<Renderer>().material.color = new(0.6f, 0.75f, 1f, val2);
+            var alpha = freezeValue / 10f;
+            alpha = 1 - alpha;
+            if (alpha < 0) alpha = 0;
+            if (alpha > 1) alpha = 1;
+            transform.Find("freeze_1").GetComponent<Renderer>().material.color = new(0.6f, 0.75f, 1f, alpha);
         }
     }
 
@@ -527,8 +527,8 @@ public class Buildable : MonoBehaviour
         var dirt_effect = transform.Find("dirt_effect");
         if (dirt_effect) dirt_effect.gameObject.SetActive(false);
         var da = data.Split(";");
-        var d = Vector3.zero;
-        var z = 0f;
+        var leakPos = Vector3.zero;
+        var leakAng = 0f;
         for (var a = 0; a < da.Length; a++)
         {
             if (da[a].StartsWith("#"))
@@ -551,11 +551,11 @@ public class Buildable : MonoBehaviour
             }
             else if (da[a].StartsWith("leakpos:"))
             {
-                d = sp_ctrl.StringToVector3(da[a][8..]);
+                leakPos = sp_ctrl.StringToVector3(da[a][8..]);
             }
             else if (da[a].StartsWith("leakang:"))
             {
-                float.TryParse(da[a][8..], out z);
+                float.TryParse(da[a][8..], out leakAng);
             }
             else if (da[a].StartsWith("zone:"))
             {
@@ -591,7 +591,7 @@ public class Buildable : MonoBehaviour
         // order the keys came in. Without a leakpos key, it is created at the world origin.
         if (Damage > 0)
         {
-            if (leakParticle == null) CreateGasLeak(d, z);
+            if (leakParticle == null) CreateGasLeak(leakPos, leakAng);
             ChangeLeakPower(Mathf.Ceil(Damage) * 0.2f);
         }
     }
@@ -1235,12 +1235,12 @@ public class Buildable : MonoBehaviour
         if (ctrl == null) ctrl = sp_ctrl.CTRL;
         // The exchange runs at most every 0.2 seconds. The timer is shared by both callers in
         // Update, so a door that is also an Airduct would get only one step per tick.
-        if (temp > 0)
+        if (pressureTimer > 0)
         {
-            temp -= Time.deltaTime;
+            pressureTimer -= Time.deltaTime;
             return;
         }
-        temp = 0.2f;
+        pressureTimer = 0.2f;
         var pos = transform.position;
         // AirPressure is indexed from zero, while world x and z are centred on the origin. Adding
         // half of StructuresSize moves the floored world position into array range. The same
@@ -1299,8 +1299,8 @@ public class Buildable : MonoBehaviour
         transform.Find("Object/off").gameObject.SetActive(!mode);
         if (name.ToLower().Contains("machine") || name.ToLower().Contains("wallneon"))
         {
-            if (nb != null) StopCoroutine(nb);
-            if (mode) nb = StartCoroutine(NeonBlink_());
+            if (neonBlink != null) StopCoroutine(neonBlink);
+            if (mode) neonBlink = StartCoroutine(NeonBlink_());
         }
     }
 
@@ -1339,7 +1339,7 @@ public class Buildable : MonoBehaviour
             m.SetColor("_EmissiveColor", Color.cyan * Mathf.Lerp(0, 500, lerp));
             yield return null;
         }
-        nb = null;
+        neonBlink = null;
     }
 
     /// <summary>
