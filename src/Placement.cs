@@ -809,9 +809,9 @@ public class Placement : MonoBehaviour
             {
                 placePlan.transform.position = new Vector3(0, -1000, 0);
             }
-            int roomId = CheckInRoom(pPoint);
+            int roomIndex = CheckInRoom(pPoint);
             // A room may only be drawn inside a station room (index found, id 999 or below).
-            if (roomId < 0 || Rooms[roomId].id > 999) canPlace = false;
+            if (roomIndex < 0 || Rooms[roomIndex].id > 999) canPlace = false;
             if (wallSegObj.Count > 0)
             {
                 GameObject lastSeg = wallSegObj[wallSegObj.Count-1];
@@ -1014,10 +1014,10 @@ public class Placement : MonoBehaviour
     }
 
     /// <summary>
-    /// Legacy overload. It returns the segment start in dir. A match needs a projected point more
+    /// Legacy overload. segStart gets the segment start. A match needs a projected point more
     /// than 0.5 from both corners, within 0.5 of the cursor raised by 0.75, and away from doors.
     /// </summary>
-    bool GetWallSegment(ref Vector3 pos, ref int roomId, ref Vector3 dir)
+    bool GetWallSegment(ref Vector3 pos, ref int roomIndex, ref Vector3 segStart)
     {
         for (int i = 0; i < Rooms.Count; i++)
         {
@@ -1032,9 +1032,9 @@ public class Placement : MonoBehaviour
                 p3.z = Mathf.Round(p3.z * 4f) / 4f;
                 if (Vector3.Distance(p3, p1) > 0.5f && Vector3.Distance(p3, p2) > 0.5f && Vector3.Distance(p3, pos + new Vector3(0, 0.75f, 0)) < 0.5f && !CheckDoor(pos + new Vector3(0, 0.75f, 0)))
                 {
-                    roomId = i;
+                    roomIndex = i;
                     pos = p3;
-                    dir = p1;
+                    segStart = p1;
                     return true;
                 }
             }
@@ -1068,16 +1068,16 @@ public class Placement : MonoBehaviour
 
     /// <summary>
     /// Finds the nearest wall segment for a wall item. Only rooms with type above 0 are searched,
-    /// unless roomId restricts the search. Frames search every room and use a gap of 1.
+    /// unless roomIndex restricts the search. Frames search every room and use a gap of 1.
     /// </summary>
-    bool GetWallSegment(ref Vector3 pos, ref int roomId, ref int seg, float gap = 0.5f)
+    bool GetWallSegment(ref Vector3 pos, ref int roomIndex, ref int seg, float gap = 0.5f)
     {
-        if (Globals.placementMode == 5) roomId = -1;
+        if (Globals.placementMode == 5) roomIndex = -1;
         if (buildFrame) gap = 1;
         for (int i = 0; i < Rooms.Count; i++)
         {
             // && binds tighter than ||, so buildFrame alone admits any room.
-            if ((roomId == -1 || i == roomId) && Rooms[i].type > 0 || buildFrame)
+            if ((roomIndex == -1 || i == roomIndex) && Rooms[i].type > 0 || buildFrame)
             {
                 for (int r = 0; r < Rooms[i].vec.Count - 1; r++)
                 {
@@ -1097,14 +1097,14 @@ public class Placement : MonoBehaviour
                                     return false;
                                 }
                             }
-                            roomId = i;
+                            roomIndex = i;
                             pos = p3;
                             seg = r;
                             return true;
                         }
                         else if(!CheckDoor(pos + new Vector3(0, 0.75f, 0)))
                         {
-                            roomId = i;
+                            roomIndex = i;
                             pos = p3;
                             seg = r;
                             return true;
@@ -2332,17 +2332,17 @@ public class Placement : MonoBehaviour
     /// <summary>
     /// Same odd-crossing test as CheckInRoom, but for a single Rooms index and without the nudge.
     /// </summary>
-    public static bool CheckSpecRoom(Vector3 pos, int roomId)
+    public static bool CheckSpecRoom(Vector3 pos, int roomIndex)
     {
         Vector2 point = new Vector2(pos.x, pos.z);
         Vector2 point2 = new Vector2(pos.x, pos.z + 100);
         Vector2 a;
         Vector2 a2;
         int count = 0;
-        for (int i = 0; i < Rooms[roomId].vec.Count - 1; i++)
+        for (int i = 0; i < Rooms[roomIndex].vec.Count - 1; i++)
         {
-            a = new Vector2(Rooms[roomId].vec[i].x, Rooms[roomId].vec[i].z);
-            a2 = new Vector2(Rooms[roomId].vec[i + 1].x, Rooms[roomId].vec[i + 1].z);
+            a = new Vector2(Rooms[roomIndex].vec[i].x, Rooms[roomIndex].vec[i].z);
+            a2 = new Vector2(Rooms[roomIndex].vec[i + 1].x, Rooms[roomIndex].vec[i + 1].z);
             if (FasterLineSegmentIntersection(point, point2, a, a2))
             {
                 count++;
