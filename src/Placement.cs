@@ -1474,7 +1474,7 @@ public class Placement : MonoBehaviour
                     {
                         // The first frame reuses the prefab's own child. The extra frames are
                         // copies placed under the same wall.
-                        piece = Instantiate(fo) as GameObject;
+                        piece = Instantiate(fo);
                         piece.name = "wallframe";
                         piece.transform.SetParent(fo.transform.parent);
                         piece.transform.localEulerAngles = fo.transform.localEulerAngles;
@@ -1584,7 +1584,7 @@ public class Placement : MonoBehaviour
                 a = 6.28f / vertexCount * i;
                 a += (6.28f / vertexCount) * 0.5f;
                 tp = new Vector3(Mathf.Cos(a) * stationSize, statiopnHeight, Mathf.Sin(a) * stationSize);
-                GameObject tGo = Instantiate(sL.transform.GetChild(0).gameObject) as GameObject;
+                GameObject tGo = Instantiate(sL.transform.GetChild(0).gameObject);
                 tGo.transform.SetParent(sL);
                 tGo.transform.position = tp;
                 tGo.name = "Light";
@@ -1595,7 +1595,7 @@ public class Placement : MonoBehaviour
                 a = 6.28f / vertexCount * i;
                 a += (6.28f / vertexCount) * 0.5f;
                 tp = new Vector3(Mathf.Cos(a) * stationSize, statiopnHeight, Mathf.Sin(a) * stationSize);
-                GameObject tGo = Instantiate(sL.transform.GetChild(0).gameObject) as GameObject;
+                GameObject tGo = Instantiate(sL.transform.GetChild(0).gameObject);
                 tGo.transform.SetParent(sL);
                 tGo.transform.position = tp;
                 tGo.name = "Light";
@@ -1898,13 +1898,13 @@ public class Placement : MonoBehaviour
         mr.shadowCastingMode = ShadowCastingMode.Off;
         goC.transform.position = new Vector3(0, -0.73f, 0);
         goC.transform.SetParent(goO.transform);
-        GameObject goI = Instantiate(goC) as GameObject;
+        GameObject goI = Instantiate(goC);
         goI.name = "inside";
         goI.transform.position += new Vector3(0, 0.01f, 0);
         goI.GetComponent<Renderer>().material = InRoomMat;
         goI.SetActive(false);
         goI.transform.SetParent(goO.transform);
-        GameObject goIC = Instantiate(goC) as GameObject;
+        GameObject goIC = Instantiate(goC);
         goIC.name = "ceiling";
         goIC.transform.position += new Vector3(0, 1.42f, 0);
         goIC.GetComponent<Renderer>().material = InRoomCeiling;
@@ -2046,7 +2046,7 @@ public class Placement : MonoBehaviour
         }
         goC.layer = 9;
         goC.AddComponent<BoxCollider>();
-        GameObject goI = Instantiate(goC) as GameObject;
+        GameObject goI = Instantiate(goC);
         goI.name = "inside";
         goI.transform.position += new Vector3(0, 0.01f, 0);
         goI.GetComponent<Renderer>().material = InRoomMat;
@@ -2057,7 +2057,7 @@ public class Placement : MonoBehaviour
         goI.transform.SetParent(goO.transform);
         if (type == 1)
         {
-            GameObject goIC = Instantiate(goC) as GameObject;
+            GameObject goIC = Instantiate(goC);
             goIC.name = "ceiling";
             goIC.transform.position += new Vector3(0, 1.3f, 0);
             goIC.GetComponent<Renderer>().material = InRoomCeiling;
@@ -2119,7 +2119,7 @@ public class Placement : MonoBehaviour
         scaleZ -= 1;
         if(scaleZ > 0)
         {
-            GameObject cWall = Instantiate(go_1) as GameObject;
+            GameObject cWall = Instantiate(go_1);
             cWall.transform.position = pos + (cWall.transform.forward * 0.5f);
             cWall.name = "wall_extend";
             cWall.transform.localScale = new Vector3(1, 1, scaleZ);
