@@ -111,7 +111,7 @@ public class ComSat : MonoBehaviour
     /// btn_1..btn_3 are looked up (a fourth would fail in Find).
     /// </summary>
     public void Message(int id, string name, string message, string options) {
-        bool notfound = false;
+        bool found = false;
         string rank = "";
         msgID = id;
 
@@ -119,16 +119,15 @@ public class ComSat : MonoBehaviour
                 transform.Find("dialogue/portrait_bg/" + Profiles[n].icon).gameObject.SetActive(false);
         }
         for (int n = 0; n < Profiles.Count; n++) {
-            // Despite its name, notfound is true when a profile matched; the last matching profile
-            // wins.
+            // The last matching profile wins.
             if (Profiles[n].name == name) {
                 rank = Profiles[n].rank;
                 transform.Find("dialogue/portrait_bg/" + Profiles[n].icon).gameObject.SetActive(true);
                 transform.Find("dialogue/portrait_bg/Name").GetComponent<TextMeshProUGUI>().text = "<color=#0af>" + name + "</color>\r\n" + rank;
-                notfound = true;
+                found = true;
             }
         }
-        if (notfound) {
+        if (found) {
             transform.Find("dialogue/portrait_bg/unknown").gameObject.SetActive(false);
         } else {
             // Names starting with '#' keep their text on the Name label with the unknown portrait.
