@@ -67,7 +67,7 @@ public class NPC : MonoBehaviour
     private float checkFunTarget = 0f;
     private float foodAmount = 0f;
     private float skipFood = 0f;
-    private int visitedRoomIndex = -1;
+    private int canteenRoomIndex = -1;
     private Vector3 Handpos_l = Vector3.zero;
     private Vector3 Handpos_r = Vector3.zero;
     private Vector3 Legpos_l = Vector3.zero;
@@ -1676,11 +1676,11 @@ public class NPC : MonoBehaviour
             }
         }
 
-        // Eating only continues while seated in the canteen (visitedRoomIndex). Hunger falls 5 per
+        // Eating only continues while seated in the canteen (canteenRoomIndex). Hunger falls 5 per
         // second while eating and rises 0.4 per second otherwise, or 0.2 while asleep. For
         // example, hunger goes from 0 to above 50 in about 125 awake seconds.
-        if(visitedRoomIndex > -1
-            && inRoom == visitedRoomIndex
+        if(canteenRoomIndex > -1
+            && inRoom == canteenRoomIndex
             && foodAmount > 0
             && sitting)
         {
@@ -3397,25 +3397,25 @@ public class NPC : MonoBehaviour
                         ChangeThought("I'm hungry!", 3f);
                     }else
                     {
-                        if (visitedRoomIndex == -1)
+                        if (canteenRoomIndex == -1)
                         {
                             // The canteen (room type 3) is looked up once and cached, and it is
                             // used as a room list index.
-                            visitedRoomIndex = Placement.GetRoomByType(3);
+                            canteenRoomIndex = Placement.GetRoomByType(3);
                         }
 
-                        if (visitedRoomIndex > -1)
+                        if (canteenRoomIndex > -1)
                         {
-                            if(inRoom != visitedRoomIndex)
+                            if(inRoom != canteenRoomIndex)
                             {
                                 ChangeThought("Go to canteen..", 1f);
-                                PF.PathFindNodeByRoom(gameObject, visitedRoomIndex);
-                                stopInRoom = visitedRoomIndex;
+                                PF.PathFindNodeByRoom(gameObject, canteenRoomIndex);
+                                stopInRoom = canteenRoomIndex;
                                 stopInRoomSteps = 2;
                             }
                             else if (!transform.Find("Food").gameObject.activeSelf)
                             {
-                                GameObject kk = Placement.GetRoomObject(visitedRoomIndex, "VendingMachine");
+                                GameObject kk = Placement.GetRoomObject(canteenRoomIndex, "VendingMachine");
                                 if (kk)
                                 {
                                     pathTarget = kk;
