@@ -149,13 +149,13 @@ public class Trader : MonoBehaviour {
 					// and cuts the remaining stay to at most 1 second, so the tanker leaves once
 					// the canisters are nearly full or cash runs out.
 					if(refillCount > 50) {
-						if(isBusy < 10) {
-							isBusy = 10;
+						if(stayTimer < 10) {
+							stayTimer = 10;
 						}
 					} else {
 						pipesOn = false;
-						if(isBusy > 1) {
-							isBusy = 1;
+						if(stayTimer > 1) {
+							stayTimer = 1;
 						}
 					}
 				}
@@ -166,8 +166,8 @@ public class Trader : MonoBehaviour {
 			// While the player stands within 2 units of a point 3 units in front of the trader
 			// ship, its stay is held at 10 seconds or more, so it won't leave during a trade.
 			if(sp_ctrl.CTRL && Vector3.Distance(transform.position + new Vector3(0,0,3),sp_ctrl.CTRL.PlayerObj.transform.position) < 2) {
-				if(isBusy < 10) {
-					isBusy = 10;
+				if(stayTimer < 10) {
+					stayTimer = 10;
 				}
 			}
 		}
@@ -175,7 +175,7 @@ public class Trader : MonoBehaviour {
     }
 	private float TankerTimer = 0;
     private Transform root;
-    private float isBusy;
+    private float stayTimer;
     private float maxWait;
     private int cDiff;
     private Vector3 from;
@@ -440,17 +440,17 @@ public class Trader : MonoBehaviour {
 		Docked = true;
 		// The stay counts down from stayInDock - 3 seconds. While any departing passenger object
 		// still exists it is held at 3 or more, but only for the first 30 seconds.
-		isBusy = stayInDock-3;
+		stayTimer = stayInDock-3;
 		float maxWait = 0;
-		while(isBusy > 0) {
+		while(stayTimer > 0) {
 			if(maxWait < 30) {
 				for(int a = 0; a < DeparturingNpc.Count; a++) {
-					if(DeparturingNpc[a] != null && isBusy < 3) {
-						isBusy = 3;
+					if(DeparturingNpc[a] != null && stayTimer < 3) {
+						stayTimer = 3;
 					}
 				}
 			}
-			isBusy -= Time.deltaTime;
+			stayTimer -= Time.deltaTime;
 			maxWait += Time.deltaTime;
 			yield return null;
 		}
@@ -832,7 +832,7 @@ public class Trader : MonoBehaviour {
 			} else {
 				if(phase == Phase.Initialize) {
 					ChangeDesign(Type);
-					isBusy = stayInDock;
+					stayTimer = stayInDock;
 					state = 1;
 					maxWait = 0;
 					pFrom = new Vector3(-20f,-80f,-10f);
@@ -952,15 +952,15 @@ public class Trader : MonoBehaviour {
 					wait = 5;
 					phase++;
 				} else if(phase == Phase.CloseGate) {
-					// The stay only ends once isBusy runs out. Departing passengers hold it at 3
+					// The stay only ends once stayTimer runs out. Departing passengers hold it at 3
 					// or more, but only during the first 30 seconds of maxWait.
-					if(isBusy > 0) {
+					if(stayTimer > 0) {
 						for(int a = 0; a < DeparturingNpc.Count; a++) {
-							if(DeparturingNpc[a] != null && isBusy < 3 && maxWait < 30) {
-								isBusy = 3;
+							if(DeparturingNpc[a] != null && stayTimer < 3 && maxWait < 30) {
+								stayTimer = 3;
 							}
 						}
-						isBusy -= Time.deltaTime;
+						stayTimer -= Time.deltaTime;
 						maxWait += Time.deltaTime;
 					} else {
 						Docked = false;
