@@ -970,7 +970,7 @@ public class PathFinding : MonoBehaviour
 
         // Measure
         float time_start = Time.realtimeSinceStartup;
-        float time_fuckup = Time.realtimeSinceStartup;
+        float time_lap = Time.realtimeSinceStartup;
 
         // Yield indicator
         int yieldTimer = 0;
@@ -1104,8 +1104,8 @@ public class PathFinding : MonoBehaviour
 
 
         // Measure
-        pf_log += string.Format("\r\nSorting: {0} ms", Time.realtimeSinceStartup - time_fuckup);
-        time_fuckup = Time.realtimeSinceStartup;
+        pf_log += string.Format("\r\nSorting: {0} ms", Time.realtimeSinceStartup - time_lap);
+        time_lap = Time.realtimeSinceStartup;
 
         // Don't worry
         if(startId == to_i)
@@ -1188,8 +1188,8 @@ public class PathFinding : MonoBehaviour
         }
 
         // Measure
-        pf_log += string.Format("\r\nPathfind: {0} ms", Time.realtimeSinceStartup - time_fuckup);
-        time_fuckup = Time.realtimeSinceStartup;
+        pf_log += string.Format("\r\nPathfind: {0} ms", Time.realtimeSinceStartup - time_lap);
+        time_lap = Time.realtimeSinceStartup;
 
         // Calculate processing time of path finding.
         float time = Mathf.Floor((Time.realtimeSinceStartup - time_start) * 1000f);
@@ -1295,7 +1295,7 @@ public class PathFinding : MonoBehaviour
         nodes.Reverse();
 
         // calc path is [horizontal/vertical]
-        bool _isVertical;                
+        bool _isHorizontal;                
 
 
         // Path handling (direct to zero block path optimalization)
@@ -1503,14 +1503,14 @@ public class PathFinding : MonoBehaviour
         {
             for (int i = 0; i < nodes.Count - 1; i++)
             {
-                _isVertical = true;
+                _isHorizontal = true;
 
                 if (i > 0)
                 {
                     // Vertical schema  (difference between heights)
                     if (nodes[i].y != nodes[i - 1].y)
                     {
-                        _isVertical = false;
+                        _isHorizontal = false;
                     }
                 }
                 if (i < nodes.Count - 1)
@@ -1518,13 +1518,13 @@ public class PathFinding : MonoBehaviour
                     // Vertical schema
                     if (nodes[i].y != nodes[i + 1].y)
                     {
-                        _isVertical = false;
+                        _isHorizontal = false;
                     }
                 }
 
 
                 // Every 0.25 distance from each points
-                if (_isVertical)
+                if (_isHorizontal)
                 {
                     for (float w = 0.0f; w < 1d; w += deltaPath)
                     {
