@@ -542,7 +542,7 @@ public class Dijkstra: MonoBehaviour
     int GetNode(Vector3 pos, int group = -1)
     {
         int id = -1;
-        float tfir = 999;
+        float minDist = 999;
         float tnow;
         for(int i=0; i<Nodes.Count; i++)
         {
@@ -551,9 +551,9 @@ public class Dijkstra: MonoBehaviour
                 if(group == -1 || Nodes[i].group == group)
                 {
                     tnow = Vector3.Distance(Nodes[i].pos, pos);
-                    if(tfir > tnow)
+                    if(minDist > tnow)
                     {
-                        tfir = tnow;
+                        minDist = tnow;
                         id = i;
                     }
                 }
@@ -657,10 +657,10 @@ public class Dijkstra: MonoBehaviour
                 
                 if(ta > -1 && tb > -1 && Nodes[ta].group == Nodes[tb].group)
                 {
-                    float hlth = Time.realtimeSinceStartup;
+                    float searchStart = Time.realtimeSinceStartup;
                     int tn;
                     bool skip;
-                    List<Vector3> dta;
+                    List<Vector3> foundPath;
                     done = false;
                     Heap.Clear();
                     for(int i=0; i<Nodes.Count; i++)
@@ -703,9 +703,9 @@ public class Dijkstra: MonoBehaviour
                         Heap.RemoveAt(0);
                     }
                     done = true;
-                    dta = FindPath(tb);
+                    foundPath = FindPath(tb);
                     init = tb;
-                    var timeDiff2 = Mathf.Floor((Time.realtimeSinceStartup - hlth) * 1000);
+                    var timeDiff2 = Mathf.Floor((Time.realtimeSinceStartup - searchStart) * 1000);
                     if(timeDiff2 > 50)
                     {
                         Debug.Log("Time: " + timeDiff2 + " ms");
@@ -720,11 +720,11 @@ public class Dijkstra: MonoBehaviour
                         sp_ctrl s = Job[0].by.GetComponent<sp_ctrl>();
                         if(n)
                         {
-                            n.ReceivePath(dta);
+                            n.ReceivePath(foundPath);
                         }
                         else if (s)
                         {
-                            s.PathTestReceive(dta);
+                            s.PathTestReceive(foundPath);
                         }
                     }
                     else
@@ -738,7 +738,7 @@ public class Dijkstra: MonoBehaviour
                     {
                         NPC n = Job[0].by.GetComponent<NPC>();
                         sp_ctrl s = Job[0].by.GetComponent<sp_ctrl>();
-                        List<Vector3> tvt = new List<Vector3>();
+                        List<Vector3> emptyPath = new List<Vector3>();
                         if(n)
                         {
                             if(ta > -1 && tb > -1)
@@ -749,11 +749,11 @@ public class Dijkstra: MonoBehaviour
                             }
                             // An empty path is sent when start and goal lie in different groups
                             // or either has no node.
-                            n.ReceivePath(tvt, "101");
+                            n.ReceivePath(emptyPath, "101");
                         }
                         else if (s)
                         {
-                            s.PathTestReceive(tvt);
+                            s.PathTestReceive(emptyPath);
                         }
                     }
                 }
