@@ -2017,7 +2017,7 @@ public class NPC : MonoBehaviour
             }
             
             Turn();
-            float gg = Vector3.Distance(transform.position, targetPos);
+            float targetDist = Vector3.Distance(transform.position, targetPos);
             if (targetFollow != null && Vector3.Distance(transform.position, targetFollow.transform.position) < 1f)
             {
                 path.Clear();
@@ -2025,7 +2025,7 @@ public class NPC : MonoBehaviour
                 pathPurpose = "";
                 move = false;
             }
-            else if (gg < 0.1f || (sitOn && Vector3.Distance(transform.position, sitOn.position) < 0.65f))
+            else if (targetDist < 0.1f || (sitOn && Vector3.Distance(transform.position, sitOn.position) < 0.65f))
             {
                 PathEnd();
             }
@@ -2881,7 +2881,7 @@ public class NPC : MonoBehaviour
                 luggagePos = Vector3.zero;
                 return;
             }
-            bool didit = false;
+            bool reached = false;
             bb = pathTarget.GetComponent<Buildable>();
             if (bb)
             {
@@ -2889,10 +2889,10 @@ public class NPC : MonoBehaviour
                 // from colliding with it.
                 if(Vector3.Distance(p, t) <= 0.65f || pathTarget == hit)
                 {
-                    didit = true;
+                    reached = true;
                 }
             }
-            if (didit)
+            if (reached)
             {
                 move = false;
                 path.Clear();
@@ -3415,12 +3415,12 @@ public class NPC : MonoBehaviour
                             }
                             else if (!transform.Find("Food").gameObject.activeSelf)
                             {
-                                GameObject kk = Placement.GetRoomObject(canteenRoomIndex, "VendingMachine");
-                                if (kk)
+                                GameObject vendingMachine = Placement.GetRoomObject(canteenRoomIndex, "VendingMachine");
+                                if (vendingMachine)
                                 {
-                                    pathTarget = kk;
+                                    pathTarget = vendingMachine;
                                     pathPurpose = "buy";
-                                    PF.PathFind(gameObject, kk.transform.position);
+                                    PF.PathFind(gameObject, vendingMachine.transform.position);
                                     wait = 0.1f;
                                     return;
                                 }
@@ -3682,12 +3682,12 @@ public class NPC : MonoBehaviour
             tt.Add(Placement.Rooms[ri].content[a]);
         }
         roomObj.Clear();
-        int qq = 0;
+        int pick = 0;
         while (tt.Count > 0)
         {
-            qq = Random.Range(0, tt.Count);
-            roomObj.Add(tt[qq]);
-            tt.RemoveAt(qq);
+            pick = Random.Range(0, tt.Count);
+            roomObj.Add(tt[pick]);
+            tt.RemoveAt(pick);
         }
     }
 
@@ -3698,20 +3698,20 @@ public class NPC : MonoBehaviour
             GetRoomObjects();
         }
 
-        string ddls = "Objects in room (" + roomObj.Count + ") ? " + oName;
+        string contentList = "Objects in room (" + roomObj.Count + ") ? " + oName;
         for (int a = 0; a < roomObj.Count; a++)
         {
             bb = roomObj[a].GetComponent<Buildable>();
             if (bb)
             {
-                ddls += "\r\n" + bb.Item;
+                contentList += "\r\n" + bb.Item;
                 if (bb.Item == oName)
                 {
                     return roomObj[a];
                 }
             }
         }
-        Debug.Log(ddls);
+        Debug.Log(contentList);
         return null;
     }
 
