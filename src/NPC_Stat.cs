@@ -10,7 +10,7 @@ public class NPC_Stat : MonoBehaviour {
     List<GameObject> lst = new List<GameObject>();
     List<float> timer = new List<float>();
     List<NPC> scr = new List<NPC>();
-    GameObject b;
+    GameObject bar;
     int index;
     string info;
 
@@ -39,14 +39,14 @@ public class NPC_Stat : MonoBehaviour {
             for(int a = 0; a < Globals.NPCs.Count; a++){
                 // Only NPCs within 0.5 units of that point count as hovered.
                 if(Vector3.Distance(Globals.NPCs[a].gameObject.transform.position, worldPosition) < 0.5f){
-                    b = Globals.NPCs[a].transform.Find("infobar").gameObject;
-                    index = lst.IndexOf(b);
+                    bar = Globals.NPCs[a].transform.Find("infobar").gameObject;
+                    index = lst.IndexOf(bar);
                     if(index == -1){
-                        lst.Add(b);
+                        lst.Add(bar);
                         // The bar hides 0.1 s after the key is released or the cursor moves off.
                         timer.Add(0.1f);
                         scr.Add(Globals.NPCs[a]);
-                        b.SetActive(true);
+                        bar.SetActive(true);
                     } else {
                         if(Input.GetMouseButtonDown(0)){
                             // A click toggles pinning. 9999 keeps the bar open, and a second click
