@@ -427,7 +427,7 @@ public class Dijkstra: MonoBehaviour
         if(Nodes.Count > 0)
         {
             // Holds the x and z of the position; y of the Vector2 is the world z.
-            Vector2 c = new Vector3(go.transform.position.x, go.transform.position.z);
+            Vector2 c = new Vector2(go.transform.position.x, go.transform.position.z);
             float range = 3;
             Vector3 newpos = go.transform.position;
             for(int i=0; i<10; i++)

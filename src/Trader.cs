@@ -826,7 +826,7 @@ public class Trader : MonoBehaviour {
 					p6 = Vector3.Lerp(p4,p5,lerp);
 					transform.position = p6;
 					if(curveLookAt) {
-						transform.LookAt(Vector3.Lerp(p4,p5,Mathf.SmoothStep(0, 1, lerp / 1)));
+						transform.LookAt(Vector3.Lerp(p4,p5,Mathf.SmoothStep(0, 1, lerp)));
 					}
 				}
 			} else {
