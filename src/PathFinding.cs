@@ -489,8 +489,8 @@ public class PathFinding : MonoBehaviour
         NodesReady = true;
 
         // Calculate ending time
-        float f1 = Time.realtimeSinceStartup - oldTime;
-        sp_ctrl.CTRL.ShowDevInfo(4, string.Format("Nodes calculated: {0} ms", f1), 3f);
+        float elapsed = Time.realtimeSinceStartup - oldTime;
+        sp_ctrl.CTRL.ShowDevInfo(4, string.Format("Nodes calculated: {0} ms", elapsed), 3f);
 
         // The single yield at the end, so the whole build finishes in one frame.
         yield return null;
