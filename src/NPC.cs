@@ -67,7 +67,7 @@ public class NPC : MonoBehaviour
     private float checkFunTarget = 0f;
     private float foodAmount = 0f;
     private float skipFood = 0f;
-    private int visitedRoomIndex = -1;
+    private int canteenRoomIndex = -1;
     private Vector3 Handpos_l = Vector3.zero;
     private Vector3 Handpos_r = Vector3.zero;
     private Vector3 Legpos_l = Vector3.zero;
@@ -1676,11 +1676,11 @@ public class NPC : MonoBehaviour
             }
         }
 
-        // Eating only continues while seated in the canteen (visitedRoomIndex). Hunger falls 5 per
+        // Eating only continues while seated in the canteen (canteenRoomIndex). Hunger falls 5 per
         // second while eating and rises 0.4 per second otherwise, or 0.2 while asleep. For
         // example, hunger goes from 0 to above 50 in about 125 awake seconds.
-        if(visitedRoomIndex > -1
-            && inRoom == visitedRoomIndex
+        if(canteenRoomIndex > -1
+            && inRoom == canteenRoomIndex
             && foodAmount > 0
             && sitting)
         {
@@ -2017,7 +2017,7 @@ public class NPC : MonoBehaviour
             }
             
             Turn();
-            float gg = Vector3.Distance(transform.position, targetPos);
+            float targetDist = Vector3.Distance(transform.position, targetPos);
             if (targetFollow != null && Vector3.Distance(transform.position, targetFollow.transform.position) < 1f)
             {
                 path.Clear();
@@ -2025,7 +2025,7 @@ public class NPC : MonoBehaviour
                 pathPurpose = "";
                 move = false;
             }
-            else if (gg < 0.1f || (sitOn && Vector3.Distance(transform.position, sitOn.position) < 0.65f))
+            else if (targetDist < 0.1f || (sitOn && Vector3.Distance(transform.position, sitOn.position) < 0.65f))
             {
                 PathEnd();
             }
@@ -2881,7 +2881,7 @@ public class NPC : MonoBehaviour
                 luggagePos = Vector3.zero;
                 return;
             }
-            bool didit = false;
+            bool reached = false;
             bb = pathTarget.GetComponent<Buildable>();
             if (bb)
             {
@@ -2889,10 +2889,10 @@ public class NPC : MonoBehaviour
                 // from colliding with it.
                 if(Vector3.Distance(p, t) <= 0.65f || pathTarget == hit)
                 {
-                    didit = true;
+                    reached = true;
                 }
             }
-            if (didit)
+            if (reached)
             {
                 move = false;
                 path.Clear();
@@ -3397,30 +3397,30 @@ public class NPC : MonoBehaviour
                         ChangeThought("I'm hungry!", 3f);
                     }else
                     {
-                        if (visitedRoomIndex == -1)
+                        if (canteenRoomIndex == -1)
                         {
                             // The canteen (room type 3) is looked up once and cached, and it is
                             // used as a room list index.
-                            visitedRoomIndex = Placement.GetRoomByType(3);
+                            canteenRoomIndex = Placement.GetRoomByType(3);
                         }
 
-                        if (visitedRoomIndex > -1)
+                        if (canteenRoomIndex > -1)
                         {
-                            if(inRoom != visitedRoomIndex)
+                            if(inRoom != canteenRoomIndex)
                             {
                                 ChangeThought("Go to canteen..", 1f);
-                                PF.PathFindNodeByRoom(gameObject, visitedRoomIndex);
-                                stopInRoom = visitedRoomIndex;
+                                PF.PathFindNodeByRoom(gameObject, canteenRoomIndex);
+                                stopInRoom = canteenRoomIndex;
                                 stopInRoomSteps = 2;
                             }
                             else if (!transform.Find("Food").gameObject.activeSelf)
                             {
-                                GameObject kk = Placement.GetRoomObject(visitedRoomIndex, "VendingMachine");
-                                if (kk)
+                                GameObject vendingMachine = Placement.GetRoomObject(canteenRoomIndex, "VendingMachine");
+                                if (vendingMachine)
                                 {
-                                    pathTarget = kk;
+                                    pathTarget = vendingMachine;
                                     pathPurpose = "buy";
-                                    PF.PathFind(gameObject, kk.transform.position);
+                                    PF.PathFind(gameObject, vendingMachine.transform.position);
                                     wait = 0.1f;
                                     return;
                                 }
@@ -3682,12 +3682,12 @@ public class NPC : MonoBehaviour
             tt.Add(Placement.Rooms[ri].content[a]);
         }
         roomObj.Clear();
-        int qq = 0;
+        int pick = 0;
         while (tt.Count > 0)
         {
-            qq = Random.Range(0, tt.Count);
-            roomObj.Add(tt[qq]);
-            tt.RemoveAt(qq);
+            pick = Random.Range(0, tt.Count);
+            roomObj.Add(tt[pick]);
+            tt.RemoveAt(pick);
         }
     }
 
@@ -3698,20 +3698,20 @@ public class NPC : MonoBehaviour
             GetRoomObjects();
         }
 
-        string ddls = "Objects in room (" + roomObj.Count + ") ? " + oName;
+        string contentList = "Objects in room (" + roomObj.Count + ") ? " + oName;
         for (int a = 0; a < roomObj.Count; a++)
         {
             bb = roomObj[a].GetComponent<Buildable>();
             if (bb)
             {
-                ddls += "\r\n" + bb.Item;
+                contentList += "\r\n" + bb.Item;
                 if (bb.Item == oName)
                 {
                     return roomObj[a];
                 }
             }
         }
-        Debug.Log(ddls);
+        Debug.Log(contentList);
         return null;
     }
 
